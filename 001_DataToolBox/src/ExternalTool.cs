@@ -1,0 +1,58 @@
+using System.Xml;
+using ToolInterfaces;
+using BrileBex;
+using Parameters;
+using LogManager;
+using System.Collections;
+
+namespace DataToolBox 
+{
+  public class ExternalTool: ITool 
+  {
+    public string ToolPath;
+    public Hashtable Commands;
+
+    public ExternalTool(XmlNode ToolDef)
+    {
+      ToolPath = DataSource.GetAttrValue(ToolDef, "CLASS");
+      
+      foreach(XmlNode n in ToolDef.ChildNodes)
+        {
+          RunExec re = new RunExec(n);
+        }      
+    }
+
+    public virtual IProcessContext RunAfter 
+    {
+      get {
+        return null;
+      }
+    }
+
+    public virtual InitResult InitializeAction(IProcessContext Context) 
+    {
+      return InitResult.Error;
+    }
+    public virtual ExecutionResult PerformAction(IProcessContext Context) 
+    {
+      return ExecutionResult.Complete;
+    }
+
+    public virtual string[] Init(IWorkspace wrk, ILogbookWriter log)
+    {
+      return null;
+    }
+
+    public virtual void BuildDataPacket(DataPacket pkt, System.Windows.Forms.DataObject o)
+    {
+    }
+    public virtual void FillDataObject(System.Windows.Forms.DataObject obj, DataPacket Dp)
+    {
+    }
+
+    public virtual IParameter[] GetConfigSet()
+    {
+      return null;
+    }
+  }
+}

@@ -1,0 +1,130 @@
+using System.Xml;
+
+namespace DataToolBox
+{
+    /// <summary>
+    /// Stores a set of transactions related to a single user-action that triggered the modification.
+    /// </summary>
+    public class UserOperation
+    {
+        /// <summary>
+        /// When skipping a transaction, consider other transactions
+        /// that take place within the context of the parent node.
+        /// </summary>
+        private int SkipTransactions(XmlNode deletedNode, int StartIndex)
+        {
+            int i = StartIndex;
+            XmlNodeChangedEventArgs t;
+            while (i < Transactions.Length)
+            {
+                t = Transactions[i];
+                if (t.Node != deletedNode && t.OldParent != deletedNode && t.NewParent != deletedNode)
+                    break;
+                if (t.Action == XmlNodeChangedAction.Insert)
+                    i = SkipTransactions(t.Node, i + 1);
+                else
+                    i += 1;
+            }
+            return i;
+        }
+        /// <summary>
+        /// A string describing the user-action
+        /// </summary>
+        public string Name
+        {
+            get { return myName; }
+        }
+        private XmlNodeChangedEventArgs[] Transactions;
+        string myName;
+        /// <summary>
+        /// Returns the number of actions that went into creating this transaction.
+        /// </summary>
+        public int NumberOfTransactions
+        {
+            get { if (Transactions == null) return 0; return Transactions.Length; }
+        }
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        /// <param name="Name">A string describing the user-action</param>
+        public UserOperation(string Name)
+        {
+            myName = Name;
+            Transactions = null;
+        }
+        /// <summary>
+        /// Redo the user action stored in this transaction
+        /// </summary>
+        public void Redo()
+        {
+            if (Transactions != null)
+                foreach (XmlNodeChangedEventArgs t in Transactions)
+                    switch (t.Action)
+                    {
+                        case XmlNodeChangedAction.Insert:
+                            if (t.Node.NodeType == XmlNodeType.Attribute)
+                                t.NewParent.Attributes.Append((XmlAttribute)t.Node);
+                            else
+                                t.NewParent.AppendChild(t.Node);
+                            break;
+                        case XmlNodeChangedAction.Remove:
+                            if (t.Node.NodeType == XmlNodeType.Attribute)
+                                t.OldParent.Attributes.Remove((XmlAttribute)t.Node);
+                            else
+                                t.OldParent.RemoveChild(t.Node);
+                            break;
+                        case XmlNodeChangedAction.Change:
+                            t.Node.Value = t.NewValue;
+                            break;
+                    }
+        }
+        /// <summary>
+        /// Undo the user action stored in this transaction
+        /// </summary>
+        public void Undo()
+        {
+            XmlNodeChangedEventArgs t;
+            if (Transactions != null)
+                for (int i = 0; i < Transactions.Length; )
+                {
+                    t = Transactions[i];
+                    switch (t.Action)
+                    {
+                        case XmlNodeChangedAction.Insert:
+                            if (t.Node.NodeType == XmlNodeType.Attribute)
+                                t.NewParent.Attributes.Remove((XmlAttribute)t.Node);
+                            else
+                                t.NewParent.RemoveChild(t.Node);
+                            i = SkipTransactions(t.Node, i + 1);
+                            break;
+                        case XmlNodeChangedAction.Remove:
+                            if (t.Node.NodeType == XmlNodeType.Attribute)
+                                t.OldParent.Attributes.Append((XmlAttribute)t.Node);
+                            else
+                                t.OldParent.AppendChild(t.Node);
+                            i += 1;
+                            break;
+                        case XmlNodeChangedAction.Change:
+                            t.Node.Value = t.OldValue;
+                            i += 1;
+                            break;
+                    }
+                }
+        }
+        /// <summary>
+        /// Add this transaction to the list of transactions within this user-action
+        /// </summary>
+        /// <param name="t">The transaction that is associated with this action</param>
+        public void AddTransaction(XmlNodeChangedEventArgs t)
+        {
+            if (Transactions == null)
+            {
+                Transactions = new XmlNodeChangedEventArgs[] { t };
+                return;
+            }
+            int l = Transactions.Length;
+            System.Array.Resize(ref Transactions, l + 1);
+            Transactions[l] = t;
+        }
+    }
+}

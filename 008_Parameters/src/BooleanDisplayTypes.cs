@@ -1,0 +1,12 @@
+namespace Parameters
+{
+	public enum BooleanDisplayTypes
+	{
+		Checkbox,
+		Switch,
+		SwitchWithLed,
+		Led,
+		SlidingSwitch
+	}
+
+}

@@ -1,0 +1,10 @@
+namespace Parameters
+{
+	public enum EnumControlTypes
+	{
+		ListBox,
+		CheckBoxes,
+		Buttons
+	}
+
+}

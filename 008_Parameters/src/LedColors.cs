@@ -1,0 +1,10 @@
+namespace Parameters
+{
+	public enum LedColors
+	{
+		Red,
+		Yellow,
+		Green
+	}
+
+}

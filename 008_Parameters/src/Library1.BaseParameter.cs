@@ -1,0 +1,498 @@
+using System;
+using System.Collections;
+using System.ComponentModel;
+using System.Drawing;
+using System.Reflection;
+using System.Resources;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace Parameters;
+
+public class BaseParameter : IParameter
+{
+	protected bool IsReadOnly;
+
+	protected bool Mandatory;
+
+	protected bool Undefined;
+
+	protected string InitValue;
+
+	protected string CurrentValue;
+
+	protected string PreviousValue;
+
+	protected string type_name;
+
+	protected string myHint;
+
+	protected DataToolTypes myType;
+
+	protected Hashtable myOptions;
+
+	protected ContextMenuStrip myMenu;
+
+	protected TextBox myField;
+
+	protected XmlNode myDef;
+
+	protected string myName;
+
+	protected string myDescr;
+
+	protected Color myColor;
+
+	protected ToolTip myTip;
+
+	protected int myNumberOfLines;
+
+	protected int myMaxNumberOfChars;
+
+	protected static int Counter = 0;
+
+	public virtual event ParameterValueChangedEventHandler ValueChanged
+	{
+		add
+		{
+			this.OnValueChanged += value;
+		}
+		remove
+		{
+			this.OnValueChanged -= value;
+		}
+	}
+
+	private event ParameterValueChangedEventHandler OnValueChanged;
+
+	public int NumberOfLines
+	{
+		get
+		{
+			return myNumberOfLines;
+		}
+		set
+		{
+			myField.Multiline = value > 1;
+			if (myField.Multiline)
+			{
+				myNumberOfLines = value;
+				myField.Height = (myField.Font.Height + 2) * value;
+				myField.AcceptsReturn = true;
+				myField.AcceptsTab = true;
+			}
+			else
+			{
+				myNumberOfLines = 1;
+				myField.Height = myField.Font.Height;
+				myField.AcceptsReturn = false;
+				myField.AcceptsTab = false;
+			}
+		}
+	}
+
+	public int MaxNumberOfChars
+	{
+		get
+		{
+			return myMaxNumberOfChars;
+		}
+		set
+		{
+			if (value != myMaxNumberOfChars)
+			{
+				myField.MaxLength = value;
+				myMaxNumberOfChars = value;
+			}
+		}
+	}
+
+	public virtual Hashtable Options
+	{
+		get
+		{
+			return myOptions;
+		}
+		set
+		{
+			myOptions = value;
+			if (value == null)
+			{
+				return;
+			}
+			if (value["mandatory"] != null)
+			{
+				string text = (string)value["mandatory"];
+				Mandatory = text == "yes";
+			}
+			if (value["readonly"] != null)
+			{
+				string text2 = (string)value["readonly"];
+				DisplayOnly = text2 == "yes";
+			}
+			if (value["lines"] != null)
+			{
+				string s = (string)value["lines"];
+				try
+				{
+					NumberOfLines = int.Parse(s);
+				}
+				catch (Exception)
+				{
+					NumberOfLines = 1;
+				}
+			}
+			if (value["length"] != null)
+			{
+				string s2 = (string)value["length"];
+				try
+				{
+					MaxNumberOfChars = int.Parse(s2);
+				}
+				catch (Exception)
+				{
+					MaxNumberOfChars = 0;
+				}
+			}
+		}
+	}
+
+	public virtual XmlNode XmlDefinition
+	{
+		get
+		{
+			return myDef;
+		}
+		set
+		{
+			myDef = value;
+			if (value == null)
+			{
+				return;
+			}
+			if (value.Attributes["NAME"] != null)
+			{
+				string value2 = value.Attributes["NAME"].Value;
+				myName = value2;
+				myField.Name = value2;
+			}
+			if (value.Attributes["TYPE"] != null)
+			{
+				type_name = value.Attributes["TYPE"].Value;
+			}
+			if (value.Attributes["OPTIONS"] != null)
+			{
+				ParametersManager.SetParameterOptions(this, value.Attributes["OPTIONS"].Value);
+			}
+			if (value.Attributes["DESC"] != null)
+			{
+				myDescr = value.Attributes["DESC"].Value;
+			}
+			if (value.Attributes["DEFAULT_VALUE"] != null)
+			{
+				Value = value.Attributes["DEFAULT_VALUE"].Value;
+			}
+			if (value.Attributes["HELP"] != null)
+			{
+				myHint = value.Attributes["HELP"].Value;
+			}
+		}
+	}
+
+	public virtual string Name
+	{
+		get
+		{
+			return myName;
+		}
+		set
+		{
+			myName = value;
+			myField.Name = value;
+		}
+	}
+
+	public virtual string Description
+	{
+		get
+		{
+			return myDescr;
+		}
+		set
+		{
+			myDescr = value;
+		}
+	}
+
+	public virtual string Hint
+	{
+		get
+		{
+			return myHint;
+		}
+		set
+		{
+			myHint = value;
+		}
+	}
+
+	public virtual DataToolTypes Type => myType;
+
+	public virtual string TypeName => type_name;
+
+	public virtual string Value
+	{
+		get
+		{
+			return myField.Text;
+		}
+		set
+		{
+			PreviousValue = myField.Text;
+			if (!string.IsNullOrEmpty(value))
+			{
+				string text2 = (InitValue = (myField.Text = value));
+			}
+			else
+			{
+				InitValue = value;
+				myField.Text = "";
+			}
+			string text4 = myField.Text;
+			CurrentValue = text4;
+			Undefined = string.IsNullOrEmpty(text4);
+		}
+	}
+
+	public virtual ToolTip Tip
+	{
+		get
+		{
+			return myTip;
+		}
+		set
+		{
+			myTip?.Dispose();
+			myTip = value;
+		}
+	}
+
+	public virtual bool IsMandatory
+	{
+		get
+		{
+			return Mandatory;
+		}
+		set
+		{
+			Mandatory = value;
+		}
+	}
+
+	public virtual bool IsUndefined => Undefined;
+
+	public virtual bool HasChanged => InitValue != Value;
+
+	public virtual object UserSettings
+	{
+		get
+		{
+			return null;
+		}
+		set
+		{
+		}
+	}
+
+	public virtual object Tag
+	{
+		get
+		{
+			return myField.Tag;
+		}
+		set
+		{
+			myField.Tag = value;
+		}
+	}
+
+	public virtual bool DisplayOnly
+	{
+		get
+		{
+			return IsReadOnly;
+		}
+		set
+		{
+			myField.Enabled = !value;
+			IsReadOnly = value;
+		}
+	}
+
+	public virtual ContextMenuStrip ContextMenu => myMenu;
+
+	public virtual Control FormControl => myField;
+
+	public virtual BitmapHandler DrawHandler => null;
+
+	public virtual StringHandler TextHandler => null;
+
+	public virtual XmlHandler XmlNodeHandler => null;
+
+	protected void CheckStatus()
+	{
+		bool undefined = (Undefined = string.IsNullOrEmpty(myField.Text));
+		if (!Mandatory)
+		{
+			return;
+		}
+		if (undefined)
+		{
+			Color backColor = Color.FromKnownColor(KnownColor.Salmon);
+			myField.BackColor = backColor;
+		}
+		else
+		{
+			((TextBoxBase)myField).BackColor = myColor;
+		}
+	}
+
+	private void InitObject()
+	{
+		myHint = null;
+		Mandatory = false;
+		Undefined = true;
+		IsReadOnly = false;
+		myOptions = new Hashtable();
+		myMenu = null;
+		Color color = (myColor = Color.FromKnownColor(KnownColor.Window));
+		myType = DataToolTypes.CMN_String;
+		Tip = null;
+		type_name = "STR";
+		myField = new TextBox();
+		int counter = Counter;
+		Counter = Counter + 1;
+		string text2 = (myName = $"PARAM{counter}");
+		myField.Name = text2;
+		myField.Multiline = false;
+		EventHandler value = Field_OnChange;
+		myField.Leave += value;
+		myField.Padding = new Padding(2);
+		myMaxNumberOfChars = 0;
+		myNumberOfLines = 1;
+	}
+
+	private void Field_OnChange(object sender, EventArgs e)
+	{
+		ParameterValueChangedEventArgs e2 = new ParameterValueChangedEventArgs(PreviousValue, myField.Text);
+		ParameterValueChangedEventHandler onValueChangedEvent = this.OnValueChanged;
+		onValueChangedEvent?.Invoke(this, e2);
+		PreviousValue = myField.Text;
+		CheckStatus();
+	}
+
+	public BaseParameter(string initValue)
+	{
+		InitObject();
+		Value = initValue;
+	}
+
+	public BaseParameter()
+	{
+		InitObject();
+	}
+
+	protected void raise_OnValueChanged(object value0, ParameterValueChangedEventArgs value1)
+	{
+		this.OnValueChanged?.Invoke(value0, value1);
+	}
+
+	public virtual Control BuildLabel(string TypeFace, FontStyle Style, ushort Size)
+	{
+		ResourceManager o = new ResourceManager("Parameters.Resources", Assembly.GetExecutingAssembly());
+		Label val = new Label();
+		val.Font = new Font(TypeFace, (float)Size, Style, GraphicsUnit.Point, (byte)0);
+		val.Text = myDescr;
+		val.AutoSize = false;
+		val.Padding = new Padding(4);
+		if (Mandatory)
+		{
+			val.BackgroundImage = (Image)o.GetObject("labelbgmandatory");
+		}
+		else
+		{
+			val.BackgroundImage = (Image)o.GetObject("labelbg");
+		}
+		val.BackgroundImageLayout = ImageLayout.Stretch;
+		return val;
+	}
+
+	public virtual string BuildHTMLString()
+	{
+		return $"<INPUT TYPE='TEXT' NAME='{myField.Name}' VALUE='{myField.Text}'>";
+	}
+
+	public virtual void SaveValueInItem(XmlNode item)
+	{
+		if (item != null && item.Attributes != null)
+		{
+			XmlAttribute xmlAttribute = item.Attributes[myName];
+			if (xmlAttribute == null)
+			{
+				xmlAttribute = item.OwnerDocument.CreateAttribute(myName);
+				item.Attributes.Append(xmlAttribute);
+			}
+			if (Value != null)
+			{
+				xmlAttribute.Value = string.Copy(Value);
+			}
+			else
+			{
+				xmlAttribute.Value = "";
+			}
+		}
+	}
+
+	public virtual void RestoreValueFromItem(XmlNode item)
+	{
+		if (item != null && item.Attributes != null && item.Attributes[myName] != null)
+		{
+			Value = item.Attributes[myName].Value;
+			PreviousValue = myField.Text;
+		}
+	}
+
+	public virtual object Clone()
+	{
+		BaseParameter obj = new BaseParameter
+		{
+			myMaxNumberOfChars = myMaxNumberOfChars,
+			myNumberOfLines = myNumberOfLines,
+			XmlDefinition = myDef,
+			Undefined = Undefined,
+			DisplayOnly = IsReadOnly,
+			Mandatory = Mandatory,
+			Value = myField.Text,
+			myColor = myColor
+		};
+		if (myField.Name != null)
+		{
+			string name = (string)myField.Name.Clone();
+			obj.myName = name;
+			obj.myField.Name = name;
+		}
+		if (myDescr != null)
+		{
+			obj.myDescr = (string)myDescr.Clone();
+		}
+		if (myHint != null)
+		{
+			obj.myHint = (string)myHint.Clone();
+		}
+		obj.myType = myType;
+		obj.myMenu = myMenu;
+		obj.myDef = myDef;
+		return obj;
+	}
+}
