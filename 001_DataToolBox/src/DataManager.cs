@@ -61,7 +61,7 @@ namespace DataToolBox
                 Model = XmlDefinition.OwnerDocument;
                 if (XmlDefinition.Attributes["COLOR"] != null)
                 {
-                    MyColor = Parameters.BaseParameter.HTMLToColor(XmlDefinition.Attributes["COLOR"].Value);
+                    MyColor = Parameters.ColorInput.HTMLToColor(XmlDefinition.Attributes["COLOR"].Value);
                 }
                 else
                 {

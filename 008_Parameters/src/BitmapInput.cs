@@ -215,7 +215,7 @@ namespace Parameters{
 						try 
 						{
 							Color c; 
-							c = HTMLToColor((String) value["bgcolor"]); 
+							c = ColorInput.HTMLToColor((String) value["bgcolor"]); 
 							pic.BackColor = c; 
 
 						}
@@ -232,7 +232,7 @@ namespace Parameters{
 						{
 							Color c1; 
 							pic.BorderStyle = BorderStyle.FixedSingle; 
-							c1 = HTMLToColor((String)value["bordercolor"]);
+							c1 = ColorInput.HTMLToColor((String)value["bordercolor"]);
 							pic.ForeColor = c1;
 									
 						}

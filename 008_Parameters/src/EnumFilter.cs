@@ -68,6 +68,22 @@ namespace Parameters
 		private EnumFilterArgs myFilter;
 
 		/// <summary>
+		/// An EnumFilterForm constructor
+		/// </summary>
+		/// <param name="filter">The EnumFilterArgs to edit</param>
+		public EnumFilterForm(EnumFilterArgs filter)
+		{
+			InitializeComponent();
+			myFilter = filter;
+			foreach (EnumValue val in filter.Values) {
+				chklstValues.Items.Add(val.Label, val.Checked);
+			}
+			if (filter.Mode == EnumFilterMode.Inclusive) chkInclusive.Checked = true;
+			else if (filter.Mode == EnumFilterMode.Exclusive) chkExclusive.Checked = true;
+			else chkStateOff.Checked = true;
+		}
+
+		/// <summary>
 		/// Clean up any resources being used.
 		/// </summary>
 		[System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Security", "CA2122:DoNotIndirectlyExposeMethodsWithLinkDemands")]

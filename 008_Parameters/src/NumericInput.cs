@@ -592,7 +592,7 @@ namespace Parameters
 			string newv = myField.Text;
 
 			CurrentValue = newv;
-			OnValueChanged(this, new ParameterValueChangedEventArgs(PreviousValue, newv));
+			raise_OnValueChanged(this, new ParameterValueChangedEventArgs(PreviousValue, newv));
 		}
 
 		private void Gauge_MouseMove(object sender, MouseEventArgs e)
@@ -639,7 +639,7 @@ namespace Parameters
 				
 				string newv = myField.Text;
 				CurrentValue = newv;
-				OnValueChanged(this, new ParameterValueChangedEventArgs(PreviousValue, newv));
+				raise_OnValueChanged(this, new ParameterValueChangedEventArgs(PreviousValue, newv));
 			}
 		}
 
@@ -672,7 +672,7 @@ namespace Parameters
 			{
 				decimal v = updw.Value;
 				Value = v.ToString(FormatInfo);
-				OnValueChanged(this, new ParameterValueChangedEventArgs(PreviousValue, CurrentValue));
+				raise_OnValueChanged(this, new ParameterValueChangedEventArgs(PreviousValue, CurrentValue));
 			}
 		}
 

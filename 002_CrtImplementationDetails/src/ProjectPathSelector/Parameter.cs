@@ -334,7 +334,7 @@ namespace ProjectPathSelector
                 this.UpdateValue();
                 if (this.PreviousValue != this.Value)
                 {
-                    this.OnValueChanged(this, new Parameters.ParameterValueChangedEventArgs(this.PreviousValue, this.Value));
+                    this.raise_OnValueChanged(this, new Parameters.ParameterValueChangedEventArgs(this.PreviousValue, this.Value));
                 }
             }
         }
@@ -353,7 +353,7 @@ namespace ProjectPathSelector
                 this.UpdateValue();
                 if (this.PreviousValue != this.Value)
                 {
-                    this.OnValueChanged(this, new Parameters.ParameterValueChangedEventArgs(this.PreviousValue, this.Value));
+                    this.raise_OnValueChanged(this, new Parameters.ParameterValueChangedEventArgs(this.PreviousValue, this.Value));
                 }
             }
 
@@ -372,7 +372,7 @@ namespace ProjectPathSelector
             this.UpdateValue();
             if (this.PreviousValue != this.Value)
             {
-                this.OnValueChanged(this, new Parameters.ParameterValueChangedEventArgs(this.PreviousValue, this.Value));
+                this.raise_OnValueChanged(this, new Parameters.ParameterValueChangedEventArgs(this.PreviousValue, this.Value));
             }
         }
         public static System.Xml.XmlNode[] ValueToXmlNodes(System.Xml.XmlDocument doc, string val)
