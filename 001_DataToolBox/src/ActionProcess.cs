@@ -462,7 +462,7 @@ namespace DataToolBox
 				catch (ThreadAbortException){Thread.ResetAbort();}
 				
 			
-				if (OpResult == ExecutionResult.Completed)
+				if (OpResult == ExecutionResult.Successfull)
 				{
 					this.CommitTransactions();
 					Complete(ExecutionStatus.Completed);
@@ -492,7 +492,7 @@ namespace DataToolBox
 				}
 				catch (ThreadAbortException){Thread.ResetAbort();}
 				
-				if (OpResult == ExecutionResult.Completed)
+				if (OpResult == ExecutionResult.Successfull)
 				{
 					this.CommitTransactions();
 					Complete(ExecutionStatus.Completed);
@@ -694,7 +694,7 @@ namespace DataToolBox
 					if (OnProcessStatusChanged != null)
 						OnProcessStatusChanged(this);
 				ExecutionResult OpResult = ToolAtWork.PerformAction(this);
-				if (OpResult == ExecutionResult.Completed)
+				if (OpResult == ExecutionResult.Successfull)
 				{
 					this.CommitTransactions();
 					Complete(ExecutionStatus.Completed);
@@ -919,22 +919,22 @@ namespace DataToolBox
 			{
 				except = e;
 				prcs.Log.ShowError("ZENROVEX has catched the following exception produced by the tool : "+except.Message,null, $"Source={except.Source}\r\nStack={except.StackTrace}");
-				InitToolResult = InitResult.InitFailed;
+				InitToolResult = InitResult.Abort;
 			}
 
 			switch (InitToolResult)
 			{
-				case InitResult.InitFailed :
+				case InitResult.Abort :
 					prcs.Log.WriteInfo("Action is aborted");
 					prcs.Status = ExecutionStatus.Failed;
 					break;
 					
-				case InitResult.Cancelled :
+				case InitResult.Stop :
 					prcs.Log.WriteInfo("Action is terminated");
 					prcs.Status = ExecutionStatus.Cancelled;
 					break;
 					
-				case InitResult.ScheduleAfter :
+				case InitResult.Schedule :
 					aProcess = (ActionProcess) prcs.ToolAtWork.RunAfter;
 					if (aProcess != null)
 					{

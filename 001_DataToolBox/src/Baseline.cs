@@ -4,7 +4,7 @@ using System.IO;
 using System.Drawing;
 using System.Xml;
 using System.ComponentModel;
-using WorkspaceDef;
+using static DataToolBox.WorkspaceDef;
 using ToolInterfaces;
 
 namespace DataToolBox
@@ -86,7 +86,7 @@ namespace DataToolBox
 			{
 				ComparedTo = value;
 				if(BaselineChanged != null)
-					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.DETECTION, null));
+					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.ChangeReference, null));
 			}
 		}
 		Image myIcon;
@@ -119,6 +119,10 @@ namespace DataToolBox
             {
                 return MyManager;
             }
+            set
+            {
+                MyManager = value;
+            }
         }
 
 		#region BaselineChanged
@@ -130,7 +134,7 @@ namespace DataToolBox
 		{
 			BLName = Name;
 			myDescription = "";
-			State = BaselineState.NOT_SAVED;
+			State = BaselineState.Open;
 			this.Parent = Parent;
 			ComparedTo = "The Big Bang";
 			if(Parent != null)
@@ -147,7 +151,7 @@ namespace DataToolBox
 		{
 			BLName = Name;
 			myDescription = "";
-			State = BaselineState.NOT_SAVED;
+			State = BaselineState.Open;
 			Parent = null;
 			Evolutions = null;
 			IsActivated = false;
@@ -206,7 +210,7 @@ namespace DataToolBox
                 Deletion.ParentNode.RemoveChild(Deletion);
 
                 if (BaselineChanged != null)
-                    BaselineChanged(this, new BaselineEventArgs(BaselineEventType.RESETEDITED, IDNode));
+                    BaselineChanged(this, new BaselineEventArgs(BaselineEventType.UndeleteChild, IDNode));
                 Activate(null);
             }
         }
@@ -223,7 +227,7 @@ namespace DataToolBox
 					source.DeleteItem(DataNode);
 				Creation.ParentNode.RemoveChild(Creation);
 				if(BaselineChanged != null)
-					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.DELETION, ParentNode));
+					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.DeleteChild, ParentNode));
 				Activate(null);
 			}
 
@@ -257,7 +261,7 @@ namespace DataToolBox
 			if(!Edit.HasChildNodes)
 				Edit.ParentNode.RemoveChild(Edit);
 			if(BaselineChanged != null)
-				BaselineChanged(this, new BaselineEventArgs(BaselineEventType.EDITION, IDNode));
+				BaselineChanged(this, new BaselineEventArgs(BaselineEventType.Edit, IDNode));
 			Activate(null);
 		}
 
@@ -286,7 +290,7 @@ namespace DataToolBox
 				DataManager.QueryImageKeySuffix += OnImageQuery;
 				DataManager.QueryAttributesColor += OnColorQuery;
 				if(BaselineChanged != null)
-					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.ACTIVATE, null));
+					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.Open, null));
 			}
 		}
 
@@ -311,7 +315,7 @@ namespace DataToolBox
 				{
 					Evolutions.RecordCreation(Item);
 					if(BaselineChanged != null)
-						BaselineChanged(this, new BaselineEventArgs(BaselineEventType.CREATION, Item.ParentNode));
+						BaselineChanged(this, new BaselineEventArgs(BaselineEventType.AddChild, Item.ParentNode));
 				}
 			}
 		}
@@ -324,7 +328,7 @@ namespace DataToolBox
 				{
 					Evolutions.RecordEdition(OldItem, NewItem);
 					if(BaselineChanged != null)
-						BaselineChanged(this, new BaselineEventArgs(BaselineEventType.EDITION, OldItem));
+						BaselineChanged(this, new BaselineEventArgs(BaselineEventType.Edit, OldItem));
 				}
 			}
 		}
@@ -338,7 +342,7 @@ namespace DataToolBox
 				{
 					Evolutions.RecordDeletion(Item, RootItem);
 					if(BaselineChanged != null)
-						BaselineChanged(this, new BaselineEventArgs(BaselineEventType.DELETION, Item.ParentNode));
+						BaselineChanged(this, new BaselineEventArgs(BaselineEventType.DeleteChild, Item.ParentNode));
 				}
 			}
 		}
@@ -487,7 +491,7 @@ namespace DataToolBox
 			{
 				Evolutions.Close();
 				if(BaselineChanged != null)
-					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.CLOSED, null));
+					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.Close, null));
 				Deactivate();
 				ToReturn.InheritFromBaseline(this);
 			}
@@ -547,7 +551,7 @@ namespace DataToolBox
 			if(Evolutions != null)
 				Evolutions.Save();
 			if(BaselineChanged != null)
-				BaselineChanged(this, new BaselineEventArgs(BaselineEventType.SAVE, null));
+				BaselineChanged(this, new BaselineEventArgs(BaselineEventType.Save, null));
 
 		}
 

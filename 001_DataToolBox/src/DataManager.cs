@@ -490,13 +490,13 @@ namespace DataToolBox
             UseMultiView.Name = "MULTIVIEW";
             UseMultiView.Description = "Use multiview explorer";
             UseMultiView.Value = "NO";
-            UseMultiView.Display = Parameters.BooleanDisplayTypes.YesNo;
+            UseMultiView.Display = Parameters.BooleanDisplayTypes.Checkbox;
 
             UseSliceTree = new Parameters.BooleanInput();
             UseSliceTree.Name = "SLICETREE";
             UseSliceTree.Description = "Use slice tree in explorer";
             UseSliceTree.Value = "NO";
-            UseSliceTree.Display = Parameters.BooleanDisplayTypes.YesNo;
+            UseSliceTree.Display = Parameters.BooleanDisplayTypes.Checkbox;
 
             Parameters.IParameter[] parameters = new Parameters.IParameter[] { TreeDepth, UseMultiView, UseSliceTree };
             if (TriggersConfig.Count > 0)
@@ -524,7 +524,7 @@ namespace DataToolBox
                 {
                     parameter = new Parameters.BooleanInput();
                     parameter.Name = triggerName;
-                    parameter.Display = Parameters.BooleanDisplayTypes.YesNo;
+                    parameter.Display = Parameters.BooleanDisplayTypes.Checkbox;
                 }
                 string eventName = DataSource.GetAttrValue(trigger, "EVENT");
                 string description = DataSource.GetAttrValue(trigger, "DESC");
@@ -840,7 +840,7 @@ namespace DataToolBox
                 Parameters.DataToolTypes nodeType = GetNodeType(itm);
                 if (itm.HasChildNodes)
                 {
-                    if (TreeDepth.Value == "0" && nodeType == Parameters.DataToolTypes.Series)
+                    if (TreeDepth.Value == "0" && nodeType == Parameters.DataToolTypes.DTT_Series)
                     {
                         return false;
                     }
@@ -850,11 +850,11 @@ namespace DataToolBox
                 {
                     return true;
                 }
-                if (nodeType == Parameters.DataToolTypes.Folder || nodeType == Parameters.DataToolTypes.Query)
+                if (nodeType == Parameters.DataToolTypes.DTT_Folder || nodeType == Parameters.DataToolTypes.DTT_Query)
                 {
                     return true;
                 }
-                if (nodeType == Parameters.DataToolTypes.Item)
+                if (nodeType == Parameters.DataToolTypes.DTT_Item)
                 {
                     XmlNode modelNode = GetModelNode(itm);
                     if (modelNode != null)
@@ -887,35 +887,35 @@ namespace DataToolBox
             Parameters.DataToolTypes nodeType;
             if (Node.Attributes["TARGETNODE"] != null)
             {
-                nodeType = Parameters.DataToolTypes.Link;
+                nodeType = Parameters.DataToolTypes.DTT_Link;
             }
             else
             {
                 XmlAttribute idAttribute = Node.Attributes["ID"];
                 if (idAttribute != null && idAttribute.Value.StartsWith("__query__"))
                 {
-                    nodeType = Parameters.DataToolTypes.Query;
+                    nodeType = Parameters.DataToolTypes.DTT_Query;
                 }
                 else
                 {
-                    nodeType = Parameters.DataToolTypes.Folder;
+                    nodeType = Parameters.DataToolTypes.DTT_Folder;
                     XmlNode modelNode = GetModelNode(Node);
                     if (modelNode != null)
                     {
                         if (modelNode.Name == "ITEM")
                         {
-                            nodeType = Parameters.DataToolTypes.Item;
+                            nodeType = Parameters.DataToolTypes.DTT_Item;
                         }
                         else if (modelNode.Name == "SERIES")
                         {
                             XmlNode parent = Node.ParentNode;
                             if (parent != null && parent.Name == Node.Name + "S")
                             {
-                                nodeType = Parameters.DataToolTypes.ItemInSeries;
+                                nodeType = Parameters.DataToolTypes.DTT_SeriesItem;
                             }
                             else
                             {
-                                nodeType = Parameters.DataToolTypes.Series;
+                                nodeType = Parameters.DataToolTypes.DTT_Series;
                             }
                         }
                     }
@@ -926,50 +926,50 @@ namespace DataToolBox
 
         public virtual Parameters.DataToolTypes GetAttributeType(XmlNode AttrOrIndexDef)
         {
-            Parameters.DataToolTypes attributeType = Parameters.DataToolTypes.Unknown;
+            Parameters.DataToolTypes attributeType = Parameters.DataToolTypes.External;
             XmlAttribute typeAttribute = AttrOrIndexDef.Attributes["TYPE"];
             if (typeAttribute != null)
             {
                 switch (typeAttribute.Value)
                 {
                     case "STR":
-                        attributeType = Parameters.DataToolTypes.String;
+                        attributeType = Parameters.DataToolTypes.CMN_String;
                         break;
                     case "TXT":
-                        attributeType = Parameters.DataToolTypes.Text;
+                        attributeType = Parameters.DataToolTypes.CMN_Text;
                         break;
                     case "NUM":
-                        attributeType = Parameters.DataToolTypes.Number;
+                        attributeType = Parameters.DataToolTypes.CMN_Numeric;
                         break;
                     case "DATETIME":
-                        attributeType = Parameters.DataToolTypes.DateTime;
+                        attributeType = Parameters.DataToolTypes.CMN_DateTime;
                         break;
                     case "BOOL":
-                        attributeType = Parameters.DataToolTypes.Boolean;
+                        attributeType = Parameters.DataToolTypes.CMN_Boolean;
                         break;
                     case "FILE":
-                        attributeType = Parameters.DataToolTypes.File;
+                        attributeType = Parameters.DataToolTypes.CMN_File;
                         break;
                     case "DIR":
-                        attributeType = Parameters.DataToolTypes.Directory;
+                        attributeType = Parameters.DataToolTypes.CMN_Directory;
                         break;
                     case "COLOR":
-                        attributeType = Parameters.DataToolTypes.Color;
+                        attributeType = Parameters.DataToolTypes.CMN_Color;
                         break;
                     case "IPADDR":
-                        attributeType = Parameters.DataToolTypes.IPAddress;
+                        attributeType = Parameters.DataToolTypes.CMN_IPAddress;
                         break;
                     case "REG":
-                        attributeType = Parameters.DataToolTypes.Registry;
+                        attributeType = Parameters.DataToolTypes.CMN_Register;
                         break;
                     case "BMP":
-                        attributeType = Parameters.DataToolTypes.Bitmap;
+                        attributeType = Parameters.DataToolTypes.CMN_Bitmap;
                         break;
                     case "ENUM":
-                        attributeType = Parameters.DataToolTypes.Enumerate;
+                        attributeType = Parameters.DataToolTypes.CMN_Enumerate;
                         break;
                     case "GRP":
-                        attributeType = Parameters.DataToolTypes.Group;
+                        attributeType = Parameters.DataToolTypes.CMN_Group;
                         break;
                 }
             }
@@ -982,10 +982,10 @@ namespace DataToolBox
             XmlNode modelNode = GetModelNode(Node);
             switch (GetNodeType(Node))
             {
-                case Parameters.DataToolTypes.Item:
+                case Parameters.DataToolTypes.DTT_Item:
                     description = DataSource.GetAttrValue(modelNode, "NAME");
                     break;
-                case Parameters.DataToolTypes.Folder:
+                case Parameters.DataToolTypes.DTT_Folder:
                     if (modelNode != null)
                     {
                         description = "Folder of " + DataSource.GetAttrValue(modelNode, "NAME");
@@ -995,10 +995,10 @@ namespace DataToolBox
                         description = "User-defined folder";
                     }
                     break;
-                case Parameters.DataToolTypes.Link:
+                case Parameters.DataToolTypes.DTT_Link:
                     description = string.Format("Link to {0} of {1}", DataSource.GetAttrValue(modelNode, "NODENAME"), DataSource.GetAttrValue(modelNode, "DATAMODEL"));
                     break;
-                case Parameters.DataToolTypes.Query:
+                case Parameters.DataToolTypes.DTT_Query:
                     description = DataSource.GetAttrValue(modelNode, "NAME");
                     if (description == null)
                     {
@@ -1009,10 +1009,10 @@ namespace DataToolBox
                         description = description + " (Dynamic query)";
                     }
                     break;
-                case Parameters.DataToolTypes.Series:
+                case Parameters.DataToolTypes.DTT_Series:
                     description = "Series of " + DataSource.GetAttrValue(modelNode, "NAME");
                     break;
-                case Parameters.DataToolTypes.ItemInSeries:
+                case Parameters.DataToolTypes.DTT_SeriesItem:
                     description = "Item in a series of " + DataSource.GetAttrValue(modelNode, "NAME");
                     break;
                 default:

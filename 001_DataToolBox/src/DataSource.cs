@@ -8,7 +8,7 @@
  * whose change callback sets DataChanged and raises SourceChangedExternal; Dispose releases that
  * watcher.
  */
-using WorkspaceDef;
+using static DataToolBox.WorkspaceDef;
 using System;
 using System.Xml;
 using System.IO;

@@ -46,7 +46,7 @@ namespace DataToolBox
             System.IO.FileNotFoundException SchemaFileNotFoundE = null;
             //CC Загружаем данные из .xml файла definitionfile
             try { xmlDoc.Load(def_file); }
-            catch (Exception ex) { e = ex; LogBook.Add(ErrorLevel.ERROR, "Error occured while loading the XML file "+def_file, null, e.Message); };
+            catch (Exception ex) { e = ex; LogBook.Add(ErrorLevel.Error, "Error occured while loading the XML file "+def_file, null, e.Message); };
 
             // Building XML Schema
             da = new XmlNamespaceManager(new NameTable());
@@ -59,7 +59,7 @@ namespace DataToolBox
             catch (System.IO.FileNotFoundException oo)
             {
                 SchemaFileNotFoundE = oo;
-                LogBook.Add(ErrorLevel.ERROR, "The following schema (XSD) is missing in the application directory :\n" + SchemaFileNotFoundE.FileName,
+                LogBook.Add(ErrorLevel.Error, "The following schema (XSD) is missing in the application directory :\n" + SchemaFileNotFoundE.FileName,
                 null, "Some elements may not be loaded properly. Be sure the schema files are present in the application folder and ZENROVEX has sufficient privileges to load them.\n" +
                      "If you can't recover them, re-install ZENROVEX this will not change your project data.");
             };
@@ -84,10 +84,10 @@ namespace DataToolBox
             switch (e.Severity)
             {
                 case XmlSeverityType.Error:
-                    LogBook.Add(ErrorLevel.ERROR, DefinitionFile +" : Not compliant with schema. Error is : " + e.Message);
+                    LogBook.Add(ErrorLevel.Error, DefinitionFile +" : Not compliant with schema. Error is : " + e.Message);
                     break;
                 case XmlSeverityType.Warning:
-                    LogBook.Add(ErrorLevel.WARNING, DefinitionFile + " : Not compliant with schema. Error is : " + e.Message);
+                    LogBook.Add(ErrorLevel.Warning, DefinitionFile + " : Not compliant with schema. Error is : " + e.Message);
                     break;
                 default:
                     break;

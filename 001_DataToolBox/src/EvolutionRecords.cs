@@ -230,7 +230,7 @@ namespace DataToolBox
 		private void Create()
 		{
 			string path = this.FilePath + @"\" + this.BaselineName;
-			LogManager.LogBook.Add(LogManager.ErrorLevel.INFO, "New baseline initialized in " + this.FilePath);
+			LogManager.LogBook.Add(LogManager.ErrorLevel.Info, "New baseline initialized in " + this.FilePath);
 			if (!Directory.Exists(path))
 			{
 				Directory.CreateDirectory(path);
@@ -301,11 +301,11 @@ namespace DataToolBox
 				}
 				if (this.Source.Data.DocumentElement.Attributes["STATE"].Value == "OPEN")
 				{
-					this.State = ToolInterfaces.BaselineState.LIVE;
+					this.State = ToolInterfaces.BaselineState.Open;
 				}
 				else
 				{
-					this.State = ToolInterfaces.BaselineState.FROZEN;
+					this.State = ToolInterfaces.BaselineState.Closed;
 				}
 				this.Root = this.Source.GetNodeByName("EVOLUTIONS");
 				this.ParentBaselineName = this.Source.Data.DocumentElement.Attributes["PARENT"].Value;
@@ -370,7 +370,7 @@ namespace DataToolBox
 		
 		public void Close()
 		{
-			this.State = ToolInterfaces.BaselineState.FROZEN;
+			this.State = ToolInterfaces.BaselineState.Closed;
 			if (null != this.Source)
 			{
 				this.Source.Data.DocumentElement.Attributes["STATE"].Value = "CLOSED";

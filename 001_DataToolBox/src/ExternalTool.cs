@@ -31,11 +31,11 @@ namespace DataToolBox
 
     public virtual InitResult InitializeAction(IProcessContext Context) 
     {
-      return InitResult.Error;
+      return InitResult.Abort;
     }
     public virtual ExecutionResult PerformAction(IProcessContext Context) 
     {
-      return ExecutionResult.Complete;
+      return ExecutionResult.Successfull;
     }
 
     public virtual string[] Init(IWorkspace wrk, ILogbookWriter log)

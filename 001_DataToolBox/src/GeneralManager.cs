@@ -802,8 +802,8 @@ namespace DataToolBox
 				{
 					string fn = filenames[i];
 					if (
-						((el.Rule != ElementSelection.SelectRule.Deny) && el.RuleSettings.Contains(fn))
-						|| ((el.Rule == ElementSelection.SelectRule.Deny) && !el.RuleSettings.Contains(fn))
+						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(fn))
+						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(fn))
 						)
 						LoadOneTool(fn);
 				}
@@ -828,8 +828,8 @@ namespace DataToolBox
 				{
                     string fn = filenames[i];
 					if (
-						((el.Rule != ElementSelection.SelectRule.Deny) && el.RuleSettings.Contains(fn))
-						|| ((el.Rule == ElementSelection.SelectRule.Deny) && !el.RuleSettings.Contains(fn))
+						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(fn))
+						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(fn))
 						)
 					{
 						aModel = new DataManager(WorkspaceDef.WorkspaceDirectory, fn);
@@ -905,7 +905,7 @@ namespace DataToolBox
 				{
 					aNewBaseline = CurrentBaseline;
 					aPath = ph.Path + "\\" + aNewBaseline.Name;
-                    if (aNewBaseline.State == BaselineState.Saved)
+                    if (aNewBaseline.State == BaselineState.Closed)
                         isReadOnly = true;
 				}
                 else aPath = ph.Path;
@@ -1077,8 +1077,8 @@ namespace DataToolBox
 				{
 					string fn = filenames[i];
 					if (
-						((el.Rule != ElementSelection.SelectRule.Deny) && el.RuleSettings.Contains(fn))
-						|| ((el.Rule == ElementSelection.SelectRule.Deny) && !el.RuleSettings.Contains(fn))
+						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(fn))
+						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(fn))
 						)
 					LoadOneRenderer(fn);
 				}

@@ -130,7 +130,7 @@ namespace DataToolBox {
 
             myContext.CompleteStep(1);
 
-            return (ExecutionResult.Complete);
+            return (ExecutionResult.Successfull);
         }
 
         private ExecutionResult Import(XmlNode node)
@@ -167,7 +167,7 @@ namespace DataToolBox {
               {
                 myContext.Log.ShowInfo("The file has no XML elements");
               }
-            return (ExecutionResult.Complete);
+            return (ExecutionResult.Successfull);
         }
 
         private int CountNodes(XmlNode n)
@@ -277,10 +277,10 @@ namespace DataToolBox {
                 fi = file;
                 if (Context.Log.Query(fi.Description, fi) == System.Windows.Forms.DialogResult.OK)
                 {
-                    return (InitResult.OK);
+                    return (InitResult.Continue);
                 }
             }
-            return (InitResult.Cancel);           
+            return (InitResult.Stop);           
         }
 
         public virtual ExecutionResult PerformAction(IProcessContext Context)

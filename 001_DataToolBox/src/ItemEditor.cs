@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Drawing;
 using System.Drawing.Text;
-using GDManagement;
 using Parameters;
 
 namespace DataToolBox
@@ -106,9 +105,7 @@ namespace DataToolBox
 					myLabel.Margin = new Padding(1);
 
 					myParameter.RestoreValueFromItem(CurrentItem);
-					if ((myParameter.Type == DataToolTypes.ExistingFile)
-						|| (myParameter.Type == DataToolTypes.ExistingHTMLTemplate)
-						|| (myParameter.Type == DataToolTypes.FileList))
+					if (myParameter.Type == DataToolTypes.CMN_File)
 					{
 						string Value = myParameter.Value;
 						if (!string.IsNullOrEmpty(Value))
@@ -188,9 +185,7 @@ namespace DataToolBox
 			{
 				IParameter myParameter = (IParameter)myField.Tag;
 				myParameter.RestoreValueFromItem(CurrentItem);
-				if ((myParameter.Type == DataToolTypes.ExistingFile)
-					|| (myParameter.Type == DataToolTypes.ExistingHTMLTemplate)
-					|| (myParameter.Type == DataToolTypes.FileList))
+				if (myParameter.Type == DataToolTypes.CMN_File)
 				{
 					string Value = myParameter.Value;
 					if (!string.IsNullOrEmpty(Value))
@@ -610,9 +605,7 @@ namespace DataToolBox
 
 						if (myParameter.Value != (string)InitialValues[myParameter])
 						{
-							if ((myParameter.Type == DataToolTypes.ExistingFile)
-								|| (myParameter.Type == DataToolTypes.ExistingHTMLTemplate)
-								|| (myParameter.Type == DataToolTypes.FileList))
+							if (myParameter.Type == DataToolTypes.CMN_File)
 								myParameter.Value = WorkspaceDef.AbsoluteToRelativePath(myParameter.Value);
 
 							if (MergeItem == null)

@@ -58,7 +58,7 @@ namespace DataToolBox
 					catch(Exception ex)
 					{
 						E=ex;
-						this.WorkspaceDef.SystemLogger.WriteError("Can't load assembly "+LibraryPath+ ". Renderer "+Name+" is not loaded.",null,E.Message);
+						WorkspaceDef.SystemLogger.WriteError("Can't load assembly "+LibraryPath+ ". Renderer "+Name+" is not loaded.",null,E.Message);
 						this.XmlIsValid=false;
 						return;
 					}
@@ -87,7 +87,7 @@ namespace DataToolBox
 				}
 				else
 				{
-					this.WorkspaceDef.SystemLogger.WriteError("Assembly "+LibraryPath+" required by the renderer "+Name+" is not found. Renderer not loaded.");
+					WorkspaceDef.SystemLogger.WriteError("Assembly "+LibraryPath+" required by the renderer "+Name+" is not found. Renderer not loaded.");
 					this.XmlIsValid=false;
 				}
 			}			

@@ -322,7 +322,7 @@ namespace DataToolBox
         }
 
         public string Build(GeneralManager GMan, bool ShowXMLOnly) {
-            return Build(GMan, null, ShowXMLOnly);
+            return Build(GMan, (string)null, ShowXMLOnly);
         }
 
     }

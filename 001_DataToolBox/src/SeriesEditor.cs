@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Drawing;
 using System.Drawing.Text;
-using GDManagement;
 using Parameters;
 
 namespace DataToolBox

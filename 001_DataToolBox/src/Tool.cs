@@ -10,7 +10,7 @@ using System.Xml;
 using ToolInterfaces;
 using System.Reflection;
 using System.Collections;
-using WorkspaceDef;
+using static DataToolBox.WorkspaceDef;
 using System.Text.RegularExpressions;
 
 namespace DataToolBox

@@ -157,10 +157,10 @@ namespace DataToolBox
 			XmlIsValid = false;
 			switch (e.Severity) {
 			case XmlSeverityType.Error :
-				LogBook.Add (ErrorLevel.ERROR, e.Message);
+				LogBook.Add (ErrorLevel.Error, e.Message);
 				break;
 			case XmlSeverityType.Warning :
-				LogBook.Add (ErrorLevel.WARNING, e.Message);
+				LogBook.Add (ErrorLevel.Warning, e.Message);
 				break;
 			}
 		}

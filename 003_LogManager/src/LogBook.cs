@@ -167,6 +167,83 @@ namespace LogManager
 		}
 
 		/// <summary>
+		/// Fills ListViewCache with the rows the view asks for, clipped to the captured messages;
+		/// a range the cache already covers is kept.
+		/// </summary>
+		private void ListViewCacheProvider(object sender, System.Windows.Forms.CacheVirtualItemsEventArgs e)
+		{
+			if (ListViewCache != null && e.StartIndex >= CacheStart && e.EndIndex <= CacheEnd)
+				return;
+			ArrayList l = CapturedMessages;
+			if (l == null)
+				return;
+			int end = Math.Min(e.EndIndex, l.Count - 1);
+			if (end < e.StartIndex)
+				return;
+			System.Windows.Forms.ListViewItem[] cache = new System.Windows.Forms.ListViewItem[end - e.StartIndex + 1];
+			for (int i = 0; i < cache.Length; i++)
+			{
+				cache[i] = BuildListItem((LogMessage)l[e.StartIndex + i]);
+			}
+			CacheStart = e.StartIndex;
+			CacheEnd = end;
+			ListViewCache = cache;
+		}
+
+		/// <summary>
+		/// One row per message, in the columns AttachToListView declares; the icon is the level.
+		/// </summary>
+		System.Windows.Forms.ListViewItem BuildListItem(LogMessage m)
+		{
+			System.Windows.Forms.ListViewItem item = new System.Windows.Forms.ListViewItem(((DateTime)m.CaptureDate).ToString("yyyy/MM/dd HH:mm:ss"), m.ErrorLevel());
+			item.SubItems.Add(m.Text);
+			item.SubItems.Add(m.ActionName);
+			item.SubItems.Add(m.LoggedBy);
+			item.SubItems.Add(m.ItemID);
+			item.SubItems.Add(m.Help);
+			if (!m.ForeColor.IsEmpty)
+				item.ForeColor = m.ForeColor;
+			if (!m.BackColor.IsEmpty)
+				item.BackColor = m.BackColor;
+			return item;
+		}
+
+		/// <summary>
+		/// One line of a text log: date, level, text, action, logger, item and help, tab separated.
+		/// </summary>
+		public static string FormatMessageForDisk(LogMessage m)
+		{
+			return String.Format("{0}\t{1}\t{2}\t{3}\t{4}\t{5}\t{6}",
+				((DateTime)m.CaptureDate).ToString("yyyy/MM/dd HH:mm:ss"), m.ErrorLevel(), m.Text,
+				m.ActionName, m.LoggedBy, m.ItemID, m.Help);
+		}
+
+		/// <summary>
+		/// A MESSAGE element for the LOGBOOK element of an XML log; null for no message.
+		/// </summary>
+		public static System.Xml.XmlNode FormatMessageForXml(LogMessage m)
+		{
+			if (m == null)
+				return null;
+			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+			System.Xml.XmlElement node = doc.CreateElement("MESSAGE");
+			node.SetAttribute("DATE", ((DateTime)m.CaptureDate).ToString("yyyy/MM/dd HH:mm:ss"));
+			node.SetAttribute("LEVEL", m.ErrorLevel());
+			if (m.ActionName != null)
+				node.SetAttribute("ACTION", m.ActionName);
+			if (m.LoggedBy != null)
+				node.SetAttribute("LOGGEDBY", m.LoggedBy);
+			if (m.ItemID != null)
+				node.SetAttribute("ITEM", m.ItemID);
+			node.AppendChild(doc.CreateElement("TEXT")).InnerText = m.Text ?? "";
+			if (m.Help != null)
+				node.AppendChild(doc.CreateElement("HELP")).InnerText = m.Help;
+			if (m.Answer != null)
+				node.AppendChild(doc.CreateElement("ANSWER")).InnerText = m.Answer;
+			return node;
+		}
+
+		/// <summary>
 		/// Writes every message in the shared list, unfiltered, inside a LOGBOOK element with this
 		/// logbook's name and description; messages whose XML node is null are skipped.
 		/// </summary>
@@ -239,6 +316,8 @@ namespace LogManager
 				ewh = ne;
 				MessageEvents.Add(ne);
 				process = new System.Threading.Thread(CaptureProcess);
+				// A background thread, so a waiting worker does not keep the program alive.
+				process.IsBackground = true;
 				CurrentIndex = 0;
 				if (Messages != null)
 				    CurrentIndex = Messages.Count;
@@ -389,11 +468,11 @@ namespace LogManager
 			{
 				if (LogFileFormat == FileFormat.Xml)
 				{
-					String footer = "</LOGBOOK>\n";
-					// The footer is 11 characters, so this seeks 12 bytes back from the end, the
-					// closing tag plus a CR LF line ending. New entries then overwrite the old
-					// closing tag, which ReleaseResources writes again.
-					LogStream.Seek(-1 - footer.Length, System.IO.SeekOrigin.End);
+					String footer = "</LOGBOOK>" + Environment.NewLine;
+					// Seeks back over the closing tag and the line ending WriteLine put after it.
+					// New entries then overwrite the old closing tag, which ReleaseResources
+					// writes again.
+					LogStream.Seek(-footer.Length, System.IO.SeekOrigin.End);
 				}
 				else
 				{

@@ -451,6 +451,9 @@ namespace LogManager
 				{
 					if (CurrentLogbook != null)
 					{
+						// Released first: its worker's last pass would otherwise Invoke on this
+						// thread while Dispose waits for that pass.
+						CurrentLogbook.ReleaseFromListView();
 						((IDisposable) CurrentLogbook).Dispose();
 					}
 					tabLogbooks.TabPages.Remove(tabLogbooks.SelectedTab);

@@ -1,6 +1,6 @@
 namespace LogManager
 {
-	public class MessageDisplay : global::System.Windows.Forms.Form
+	public partial class MessageDisplay : global::System.Windows.Forms.Form
 	{
 		private global::System.Windows.Forms.Label label1;
 

@@ -246,7 +246,7 @@ namespace ItemTypeHandler
         
         public override Parameters.DataToolTypes Type
         {
-            get { return Parameters.DataToolTypes.Item; }
+            get { return Parameters.DataToolTypes.DTT_Item; }
         }
 
         /// <summary>

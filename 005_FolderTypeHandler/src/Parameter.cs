@@ -96,7 +96,7 @@ namespace FolderTypeHandler
 
         public override DataToolTypes Type//BaseParameter : Parameters.INotifier
         {
-            get {return DataToolTypes.folder_str ;}
+            get {return DataToolTypes.DTT_Folder ;}
         }
 
         public override Control FormControl//BaseParameter : Parameters.INotifier

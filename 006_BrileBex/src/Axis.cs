@@ -201,6 +201,16 @@ namespace BrileBex
 
 		float[] sub_marks;
 
+		public Axis(IPlottingServices p, string min, string max)
+		{
+			plot = p;
+			minimum = min;
+			maximum = max;
+			prefs = new AxisUserPrefs();
+			fnt = new Font(prefs.FontName, prefs.FontSize);
+			name = prefs.Title;
+		}
+
 		public string Name {set {name = value;prefs.Title=value;} get {return name;}}
 
 		public Font Font {
@@ -261,9 +271,9 @@ namespace BrileBex
 				float interv = default(float);
 				int num;
 
-				float logical_len = plot.GetDistance(minimum,maximum);
+				logical_len = plot.GetDistance(minimum,maximum);
 
-				if (plot.DataType == DataToolTypes.Time)
+				if (plot.DataType == DataToolTypes.CMN_Numeric)
 				{
 					switch(precision)
 					{
@@ -273,7 +283,7 @@ namespace BrileBex
 					case 3: interv = 0.01F; break;
 					}
 				}
-				else if (plot.DataType == DataToolTypes.Date)
+				else if (plot.DataType == DataToolTypes.CMN_DateTime)
 				{
 					switch(precision)
 					{
@@ -408,7 +418,7 @@ namespace BrileBex
 					break;
 				}
 
-				marks = Markers;
+				marks = Markers ?? new float[0];	// null: no marker fits the axis
 
 				switch(prefs.align)
 				{

@@ -84,7 +84,7 @@ namespace BrileBex {
 						int n = 0;
 						foreach(SeriesOfPoints sop in series.Values) {
 							RectangleF bb = sop.GetBounds();
-							PointF origin = sop.GetOrigin();
+							PointInSeries origin = sop.GetOrigin();
 
 							layers[sop] = new Layer(sop.IndexPlotter, sop.ValuePlotter, origin, bb);
 							current_layer = (Layer)layers[sop];
@@ -115,7 +115,7 @@ namespace BrileBex {
 						}
 
 						if (prev != null) {
-							PointF origin = prev.GetOrigin();
+							PointInSeries origin = prev.GetOrigin();
 							only_layer = new Layer(prev.IndexPlotter, prev.ValuePlotter, origin, max_bb);
 							only_layer.Preferences = prefs.CommonLayerPrefs;
 							only_layer.Location = new PointF(0,0);
@@ -138,7 +138,7 @@ namespace BrileBex {
 						}
 
 						if (prev != null) {
-							PointF origin = prev.GetOrigin();
+							PointInSeries origin = prev.GetOrigin();
 							only_layer = new Layer(prev.IndexPlotter, prev.ValuePlotter, origin, max_bb);
 							only_layer.Preferences = prefs.CommonLayerPrefs;
 							only_layer.Location = new PointF(0,0);
@@ -155,13 +155,13 @@ namespace BrileBex {
 						int c = 0;
 						foreach(SeriesOfPoints sop in series.Values) {
 							RectangleF bb = sop.GetBounds();
-							PointF origin = sop.GetOrigin();
+							PointInSeries origin = sop.GetOrigin();
 
 							layers[sop] = new Layer(sop.IndexPlotter, sop.ValuePlotter, origin, bb);
 							current_layer = (Layer)layers[sop];
 							current_layer.Preferences = (LayerUserPrefs)prefs.LayerPrefs[sop.Name];
 							
-							AxisAlignment alignment = (c%2!=0)?AxisAlignment.Far:AxisAlignment.Near;
+							AxisAlignment alignment = (c%2!=0)?AxisAlignment.Right:AxisAlignment.Left;
 							current_layer.VerticalAxis.Alignment = alignment;
 							current_layer.Location = new PointF(0,0);
 							current_layer.Size = bounds.Size;
@@ -226,7 +226,7 @@ namespace BrileBex {
 							Control c = p.FormControl;
 							c.Dock = DockStyle.Top;
 							prefs_panel.Panel2.Controls.Add(c);
-							Label lbl = p.BuildLabel("Arial", FontStyle.Bold, 10);
+							Control lbl = p.BuildLabel("Arial", FontStyle.Bold, 10);
 							lbl.Dock = DockStyle.Top;
 							prefs_panel.Panel2.Controls.Add(lbl);
 						}

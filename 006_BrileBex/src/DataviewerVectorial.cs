@@ -837,7 +837,7 @@ namespace BrileBex
 						double 		relat_pos_x	= g.ClipBounds.Width * x_px;
 						x_px		= (float)(relat_pos_x / layer_bounds.Width);
 						RectangleF	layer_bounds1	= l.Bounds;
-						double		relat_pos_y	= g.ClipBounds.Height * offset_px;
+						double		relat_pos_y	= Math.Abs( g.ClipBounds.Height ) * offset_px;	// under the layer's flip, Mono gives the clip a negative height
 						offset_px		= (float)(relat_pos_y / layer_bounds1.Height);
 
 						// The first point only positions the tracer; every later point draws from

@@ -395,11 +395,13 @@ namespace BrileBex
         {
             Graphics g = Graphics;
             if (g == null) return 0;
+            float[] marks = h_axis.Markers;
+            if (marks == null) return 0;
             int series_num = series_to_draw.Count;
             foreach (SeriesOfPoints s in series_to_draw)
                 if (s.LowerSeries != null)
                 { series_num = 1; break; }
-            return (float)((float)g.ClipBounds.Width / (h_axis.Markers.Length * series_num));
+            return (float)((float)g.ClipBounds.Width / (marks.Length * series_num));
         }
 
         private void ReleaseResources()

@@ -77,7 +77,7 @@ namespace BrileBex {
 			g.FillRectangle (custGrad, canv);
 			
 			if (Pages != null)
-				if (style != MultiPageStyle.ClassicTabs)
+				if (style != MultiPageStyle.ClassicFolder)
 				{
 					DrawCircleTabs();
 				}
@@ -140,7 +140,7 @@ namespace BrileBex {
 
 				SetClippingRegions();
 					
-				if (style == MultiPageStyle.ClassicTabs)
+				if (style == MultiPageStyle.ClassicFolder)
 					this.AddControl(tabs);
 
 				move_ends = false;
@@ -289,7 +289,7 @@ namespace BrileBex {
                 }
 
                 this.SetClippingRegions();
-				if (this.style == MultiPageStyle.ClassicTabs)
+				if (this.style == MultiPageStyle.ClassicFolder)
 					this.AddControl(tabs);
 
 			}
@@ -431,7 +431,7 @@ namespace BrileBex {
 			{
 				if (tab_clip.Contains(e.X, e.Y))
 				{
-					if (style != MultiPageStyle.ClassicTabs)
+					if (style != MultiPageStyle.ClassicFolder)
 					{
 						this.move_starts = true;
 						previous_p = new PointF(e.X, e.Y);
@@ -462,7 +462,7 @@ namespace BrileBex {
 
 			if (tab_clip.Contains(e.X, e.Y))
 			{
-				if (style == MultiPageStyle.ClassicTabs)
+				if (style == MultiPageStyle.ClassicFolder)
 					this.tabs.OnMouseUp(e);
 			}
 			else if (page_clip.Contains(e.X, e.Y))
@@ -481,7 +481,7 @@ namespace BrileBex {
 		{
 			if (tab_clip.Contains(e.X, e.Y))
 			{
-				if (style == MultiPageStyle.ClassicTabs)
+				if (style == MultiPageStyle.ClassicFolder)
 					this.tabs.OnMouseMove(e);
 				else
 				{
@@ -548,7 +548,7 @@ namespace BrileBex {
 
 		private void SetClippingRegions(){
 			SizeF client_size = this.bounds.Size;
-			if(style == MultiPageStyle.ClassicTabs){
+			if(style == MultiPageStyle.ClassicFolder){
 				float offset2 = tabs.TabSize.Height *2;
 				switch (tabs.Position){
 				case ClassicTabsPosition.Left:{
@@ -961,7 +961,7 @@ namespace BrileBex {
 					{
 						child_g.DrawImage(this.bmp,0,0);
 						
-						if (style == MultiPageStyle.ClassicTabs)
+						if (style == MultiPageStyle.ClassicFolder)
 						{ 
 							RectangleF tab_clip_reg = RectangleF.Intersect(source_rect, tab_clip);
 							if (!tab_clip_reg.IsEmpty)

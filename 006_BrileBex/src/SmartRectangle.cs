@@ -43,6 +43,7 @@ namespace BrileBex
                 bounds.Width = 100;
                 bounds.Height = 100;
                 dim = new DimmableControl();
+                dim.Size = bounds.Size;
                 dim.Invalidated += new InvalidateEventHandler(InvalidationHandler);
                 done = true;
             }

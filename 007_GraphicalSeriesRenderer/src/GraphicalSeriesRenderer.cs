@@ -64,7 +64,7 @@ namespace GraphicalSeriesRenderer
                 IDataModel m = myContext.ParentForm.DataManager.GetModel(selectedNode);
                 if(m != null)
                 {
-                    if(m.GetNodeType(selectedNode) == DataToolTypes.GraphicSeries)
+                    if(m.GetNodeType(selectedNode) == DataToolTypes.DTT_Series)
                         RenderChart(selectedNode, myContext.ParentForm.DataManager);
                 }
             }
@@ -86,7 +86,7 @@ namespace GraphicalSeriesRenderer
             IDataModel m = myContext.ParentForm.Model;
             if (m != null)
             {
-                if (m.GetNodeType(e.ParentItem) == DataToolTypes.GraphicSeries)
+                if (m.GetNodeType(e.ParentItem) == DataToolTypes.DTT_Series)
                     RenderChart(e.ParentItem, myContext.ParentForm.DataManager);
             }
         }
@@ -163,7 +163,7 @@ namespace GraphicalSeriesRenderer
             if(m != null)
             {
                 DataToolTypes t = m.GetNodeType(n);
-                if(t == DataToolTypes.GraphicSeries)
+                if(t == DataToolTypes.DTT_Series)
                 {
                     ChartHandler c = (ChartHandler)ChartsCache[n];
                     if(c != null)
@@ -176,7 +176,7 @@ namespace GraphicalSeriesRenderer
                             d.Dispose();
                     }
                 }
-                else if(t == DataToolTypes.Observation)
+                else if(t == DataToolTypes.DTT_SeriesItem)
                 {
                     ChartHandler c = (ChartHandler)ChartsCache[n.ParentNode];
                     if(c != null)
@@ -198,7 +198,7 @@ namespace GraphicalSeriesRenderer
             if(m != null)
             {
                 DataToolTypes t = m.GetNodeType(n);
-                if(t == DataToolTypes.GraphicSeries)
+                if(t == DataToolTypes.DTT_Series)
                 {
                     ChartHandler ch = (ChartHandler)ChartsCache[n];
                     if(ch != null)
@@ -206,7 +206,7 @@ namespace GraphicalSeriesRenderer
                     else
                         RenderChart(n, myContext.ParentForm.DataManager);
                 }
-                else if(t == DataToolTypes.Observation)
+                else if(t == DataToolTypes.DTT_SeriesItem)
                 {
                     XmlNode series = n.ParentNode;
                     if(series != null)

@@ -449,10 +449,6 @@ namespace Parameters
 					{ 
 						myDescr = value.Attributes["DESC"].Value;					
 					}
-					if (value.Attributes["DEFAULT_VALUE"] != null)
-					{ 
-						Value = value.Attributes["DEFAULT_VALUE"].Value;
-					}
 					if (value.Attributes["HELP"] != null)
 					{ 
 						myHint = value.Attributes["HELP"].Value;						
@@ -476,6 +472,10 @@ namespace Parameters
 							index++;
 						}
 						Array.Resize(ref myParameters, index);
+					}
+					if (value.Attributes["DEFAULT_VALUE"] != null)
+					{ 
+						Value = value.Attributes["DEFAULT_VALUE"].Value;
 					}
 					BuildControl();
 				}

@@ -40,7 +40,7 @@ namespace Parameters
 		private void FocusHandler(object sender,EventArgs e)
 		{((NumericUpDown)sender).Select(0,3);}
 		private void ValueChangeHandler(object sender,EventArgs e)
-		{myField.Text=Value;}
+		{myField.Text=Value;CheckStatus();}
 		public IPAddrInput()
 		{
 			pnl=new TableLayoutPanel();
@@ -119,7 +119,7 @@ namespace Parameters
 					flds[1].Text=subs[1];
 					flds[2].Text=subs[2];
 					flds[3].Text=subs[3];
-					myField.Text=value;
+					myField.Text=value;CheckStatus();
 					CurrentValue=Value;
 					raise_OnValueChanged(this,new ParameterValueChangedEventArgs(PreviousValue,Value));
 				}

@@ -53,7 +53,7 @@ namespace TabularSeriesRenderer
 				IDataModel dm = myContext.ParentForm.DataManager.GetModel( Node );
 				if (dm != null)
 				{
-					if ( dm.GetNodeType(Node) == DataToolTypes.tt_DataSeries)
+					if ( dm.GetNodeType(Node) == DataToolTypes.DTT_Series)
 					{
 						RenderTable( Node, dm );
 					}
@@ -64,7 +64,7 @@ namespace TabularSeriesRenderer
 				IDataModel dm = myContext.ParentForm.DataManager.GetModel( parent );
 				if (dm != null)
 				{
-					if ( dm.GetNodeType(parent) == DataToolTypes.tt_DataSeries)
+					if ( dm.GetNodeType(parent) == DataToolTypes.DTT_Series)
 					{
 						RenderTable( parent, dm );
 						((TableHandler)(TablesCache[parent])).Table.Dock = DockStyle.Fill;
@@ -289,7 +289,7 @@ namespace TabularSeriesRenderer
 			if (model != null)
 			{
 				DataToolTypes dtype = model.GetNodeType(n);
-				if (dtype == DataToolTypes.tt_DataSeries)
+				if (dtype == DataToolTypes.DTT_Series)
 				{
 					TableHandler handler = (TableHandler)(TablesCache[n]);
 					if (handler != null)
@@ -301,7 +301,7 @@ namespace TabularSeriesRenderer
 							((IDisposable)handler).Dispose();
 					}
 				}
-				else if (dtype == DataToolTypes.tt_DataSeriesValues )
+				else if (dtype == DataToolTypes.DTT_SeriesItem )
 				{
 					// retrieve parent item
 					TableHandler handler = (TableHandler) TablesCache[n.ParentNode];
@@ -339,7 +339,7 @@ namespace TabularSeriesRenderer
 			if (model != null)
 			{
 				DataToolTypes dtype = model.GetNodeType(n);
-				if (dtype == DataToolTypes.tt_DataSeries)
+				if (dtype == DataToolTypes.DTT_Series)
 				{
 					TableHandler hdl = (TableHandler)(TablesCache[n]);
 					if (hdl != null)
@@ -352,7 +352,7 @@ namespace TabularSeriesRenderer
 						RenderTable( n, model );
 					}
 				}
-				else if (dtype == DataToolTypes.tt_DataSeriesValues )
+				else if (dtype == DataToolTypes.DTT_SeriesItem )
 				{
 					// retrieve parent item
 					XmlNode parent = n.ParentNode;

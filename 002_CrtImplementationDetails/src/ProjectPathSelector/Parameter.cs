@@ -166,7 +166,7 @@ namespace ProjectPathSelector
         {
             get
             {
-                return Parameters.DataToolTypes.PROJECTPATH;
+                return Parameters.DataToolTypes.External;
             }
         }
 

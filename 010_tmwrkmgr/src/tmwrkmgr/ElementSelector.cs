@@ -38,7 +38,7 @@ namespace tmwrkmgr
         }
         public override DataToolTypes Type
         {
-            get { return DataToolTypes.RepositoryItem; }
+            get { return DataToolTypes.External; }
         }
 
         public override string Value

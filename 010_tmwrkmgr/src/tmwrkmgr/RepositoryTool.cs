@@ -258,7 +258,7 @@ namespace tmwrkmgr
 
 				foreach(ElementSelection sel in this.wrk.ModelsPath)
 				{
-					BaseWorkspaceElement[]ar=sel.GetListOfElements(WorkspaceElementType.Model);
+					BaseWorkspaceElement[]ar=sel.GetListOfElements(WorkspaceElementType.Database);
 					if (ar==null)
 						continue;
 					foreach(BaseWorkspaceElement el in ar)

@@ -1,0 +1,9 @@
+namespace DataToolBox
+{
+	public enum DataManagerEventTypes
+	{
+		Information,
+		Warning,
+		Error
+	}
+}

@@ -1,0 +1,4 @@
+namespace DataToolBox
+{
+	public delegate void IndexChangedEventHandler(object sender, IndexChangedEventArgs e);
+}
