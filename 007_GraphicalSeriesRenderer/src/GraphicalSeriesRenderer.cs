@@ -202,7 +202,10 @@ namespace GraphicalSeriesRenderer
                 {
                     ChartHandler ch = (ChartHandler)ChartsCache[n];
                     if(ch != null)
+                    {
                         ch.Title.Text = n.Attributes["NAME"].Value;
+                        ch.Chart.Series = n;
+                    }
                     else
                         RenderChart(n, myContext.ParentForm.DataManager);
                 }
@@ -393,6 +396,14 @@ namespace GraphicalSeriesRenderer
                     ChartsPrefs = prefs;
                     profiles["__graphic_series__"] = prefs;
                 }
+            }
+
+            // Draw the series given at start
+            if (Context.DataContext.Items != null)
+            {
+                IWorkspaceForm.DisplayEventArgs start = new IWorkspaceForm.DisplayEventArgs();
+                start.DisplayedItems = Context.DataContext.Items;
+                RefreshList(start);
             }
 		}
 		

@@ -48,6 +48,7 @@ namespace TabularSeriesRenderer
 			Titles.Clear();
 			
 			// refresh first the items to display
+			if (items != null)
 			foreach (XmlNode Node in items)
 			{
 				IDataModel dm = myContext.ParentForm.DataManager.GetModel( Node );
@@ -108,7 +109,10 @@ namespace TabularSeriesRenderer
 			ArrayList Lgn = myContext.ParentForm.DataManager.GetAllItemsOrdered( hdl.Series );
 
 			if (hdl.horiz)
-				list.Columns.Clear();
+			{	// keep the first column, the attributes' names
+				while (list.Columns.Count > 1)
+					list.Columns.RemoveAt(1);
+			}
 			else
 				list.Items.Clear();
 			
@@ -343,8 +347,9 @@ namespace TabularSeriesRenderer
 				{
 					TableHandler hdl = (TableHandler)(TablesCache[n]);
 					if (hdl != null)
-					{	// rename the title
+					{	// rename the title and refill the table (items removed from the series)
 						hdl.Title.Text = n.Attributes["NAME"].Value;
+						FillTable( hdl );
 					}
 					else
 					{
