@@ -475,7 +475,7 @@ namespace DataToolBox
 						Complete(ExecutionStatus.Failed);
 				}
 				GeneralManager gm = (GeneralManager) myManager;
-				gm.EndUserOperation();
+				if (gm != null) gm.EndUserOperation();
 				RunNextProcesses();
 			}
 		}

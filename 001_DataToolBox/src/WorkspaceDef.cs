@@ -231,7 +231,8 @@ namespace DataToolBox
 			return sel.GetListOfElements (t);
 		}
 
-		public WorkspaceDef (string InitDir)
+		/// Sets up the system-wide logbook and its writer, if not done yet
+		public static void StartSystemLogbook ()
 		{
             if (SystemLogbook == null)
             {
@@ -248,6 +249,11 @@ namespace DataToolBox
 				writer.Author = "ZENROVEX";
 				SystemLogger = writer;
 			}
+		}
+
+		public WorkspaceDef (string InitDir)
+		{
+			StartSystemLogbook ();
 
 			ReferencedWorkspaces = new ArrayList ();
 			FileData = new XmlDocument ();

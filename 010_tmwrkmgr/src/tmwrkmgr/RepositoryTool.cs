@@ -172,8 +172,6 @@ namespace tmwrkmgr
 					this.myContext.Log.ShowError("You must select a folder inside your repository.");
 					continue;
 				}
-				this.myContext.AddStep("Generating the workspace definition file for the new template",1);
-
                 this.dest_folder = this.category + this.wrk.Name + "\\";
 				this.types_folder=this.dest_folder+"Types"+"\\";
 				this.bmp_folder=this.dest_folder+"Bitmaps\\";
@@ -182,6 +180,7 @@ namespace tmwrkmgr
 				this.renderers_folder=this.dest_folder+"Renderers"+"\\";
 
 				myContext.AddStep("Creating folders in the repository",6);
+				this.myContext.AddStep("Generating the workspace definition file for the new template",1);
 
 				this.file_lists=new Hashtable();
 
@@ -334,9 +333,9 @@ namespace tmwrkmgr
 			p_spd.MinValue=nb_steps;
 			p_spd.MaxValue=color_slides_nb;
 			p_spd.StepValue=color_slides_step;
-			p_spd.ButtonCursor = NumericButtonCursor.Middle;
-			p_spd.ButtonDisplayType = NumericButtonType.Range;
-			p_spd.Display = NumericDisplay.TextBox | NumericDisplay.TrackBar;
+			p_spd.ButtonCursor = NumericButtonCursor.Dot;
+			p_spd.ButtonDisplayType = NumericButtonType.Normal;
+			p_spd.Display = NumericDisplay.Slider;
 
 			BitmapInput p_imgw=new BitmapInput();
 			p_imgw.Name="Background Image";
@@ -509,7 +508,7 @@ namespace tmwrkmgr
 			{
 				string wrk_file=((BaseParameter)Context.Parameters["workspace_file"]).Value;
 				if (this.PrepareWorkspaceCopy(wrk_file))
-					return InitResult.Success;
+					return InitResult.Continue;
 				Context.Log.ShowError("The workspace definition file "+wrk_file+" is not valid !");
 			}
 			else if (Context.ActionToPerform=="CREATE")
@@ -519,13 +518,13 @@ namespace tmwrkmgr
 				if (Directory.Exists(newwrk_folder))
 				{
 					if (PrepareNewWorkspace())
-						return InitResult.Success;
+						return InitResult.Continue;
 				}
 				else
 					Context.Log.ShowError("The destination folder "+this.newwrk_folder+" doesn't exist !");
 			}
 	
-			return InitResult.Fail;
+			return InitResult.Abort;
 		}
 
 		public virtual ExecutionResult PerformAction(IProcessContext Context)
@@ -534,12 +533,12 @@ namespace tmwrkmgr
 			{
 				
 				if (CopyWorkspaceToRepository())
-					return ExecutionResult.OK;
+					return ExecutionResult.Successfull;
 			}
 			else if (Context.ActionToPerform=="CREATE")
 			{	
 				if (CreateNewWorkspace())
-					return ExecutionResult.OK;
+					return ExecutionResult.Successfull;
 			}
 			return ExecutionResult.Failed;
 		}
