@@ -8,7 +8,7 @@ runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export MONO_IOMAP=all
 log=$(mktemp)
 set +e
-xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" bin/SuiteTests.dll -noshadow -parallel none 2>&1 | tee "$log"
+timeout 1800 xvfb-run -a -s "-screen 0 1280x1024x24" mono "$runner" bin/SuiteTests.dll -noshadow -parallel none 2>&1 | tee "$log"
 status=${PIPESTATUS[0]}
 set -e
 totals=$(grep -E "Total: [0-9]+, Errors: [0-9]+, Failed: [0-9]+, Skipped: [0-9]+" "$log" | tail -n 1)

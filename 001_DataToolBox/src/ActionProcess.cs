@@ -626,7 +626,7 @@ namespace DataToolBox
 			{
 				foreach (ActionProcess NetxtP in NextProcesses)
 				{
-					if (NetxtP.Status == ExecutionStatus.Ready)
+					if (NetxtP.Status == ExecutionStatus.Waiting)
 						NetxtP.Run();
 				}
 			}
@@ -864,6 +864,10 @@ namespace DataToolBox
 					result = "Ready";
 					break;
 
+				case ExecutionStatus.Waiting :
+					result = "Waiting";
+					break;
+
 				case ExecutionStatus.Paused :
 					result = "Paused";
 					break;
@@ -940,6 +944,7 @@ namespace DataToolBox
 					{
 						aProcess.NextProcesses.Add(prcs);
 						prcs.PreviousProcess = aProcess;
+						prcs.Status = ExecutionStatus.Waiting;
 						prcs.Log.WriteInfo("Tool required the action to be schedule after \"" + aProcess.ActionToProcess.Name + "\"");
 						if (OnProcessAdded != null)
 							OnProcessAdded(prcs);
@@ -956,12 +961,14 @@ namespace DataToolBox
 							switch (aProcess.Status)
 							{
 								case ExecutionStatus.Ready :
+								case ExecutionStatus.Waiting :
 								case ExecutionStatus.Paused :
 								case ExecutionStatus.Running :
 									if (!CheckCompatibility(prcs, aProcess))
 									{
 										aProcess.NextProcesses.Add(prcs);
 										prcs.PreviousProcess = aProcess;
+										prcs.Status = ExecutionStatus.Waiting;
 										scheduled = true;
 									}
 									break;

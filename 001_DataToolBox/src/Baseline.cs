@@ -490,10 +490,13 @@ namespace DataToolBox
 			if(dialog.ShowDialog() == DialogResult.OK)
 			{
 				Evolutions.Close();
+				State = BaselineState.Closed;
 				if(BaselineChanged != null)
 					BaselineChanged(this, new BaselineEventArgs(BaselineEventType.Close, null));
 				Deactivate();
 				ToReturn.InheritFromBaseline(this);
+				// whoever follows the live baseline follows its child from now on
+				ToReturn.BaselineChanged += BaselineChanged;
 			}
 			else
 			{

@@ -18,6 +18,8 @@ namespace DataToolBox
 		private Hashtable nodes;
 		private Label label1;
 		private TreeView lstBaselines;
+		// the baseline last selected, kept for when the closed dialog's tree has no handle any more (Mono)
+		private Baseline selectedBaseline;
 
 		// Methods
 		public BaselineFileOpenDialog(Baseline[] ListOfBaselines)
@@ -120,6 +122,7 @@ namespace DataToolBox
             this.lstBaselines.Name = "lstBaselines";
             this.lstBaselines.Size = new System.Drawing.Size(462, 164);
             this.lstBaselines.TabIndex = 0;
+            this.lstBaselines.AfterSelect += new System.Windows.Forms.TreeViewEventHandler(this.lstBaselines_AfterSelect);
             // 
             // label1
             // 
@@ -189,6 +192,11 @@ namespace DataToolBox
 			base.Dispose(false);
 		}
 		
+		private void lstBaselines_AfterSelect(object sender, TreeViewEventArgs e)
+		{
+			this.selectedBaseline = (Baseline) e.Node.Tag;
+		}
+
 		// Properties
 		public Baseline SelectedBaseline
 		{
@@ -198,7 +206,7 @@ namespace DataToolBox
 				{
 					return (Baseline) this.lstBaselines.SelectedNode.Tag;
 				}
-				return null;
+				return this.selectedBaseline;
 			}
 		}
 	}

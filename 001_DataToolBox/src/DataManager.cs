@@ -45,8 +45,8 @@ namespace DataToolBox
         static DataManager()
         {
             NamespaceManager = new XmlNamespaceManager(new NameTable());
-            NamespaceManager.AddNamespace(string.Empty, "http://www.themadcat.fr/models");
-            NamespaceManager.AddNamespace("zenrovex", "http://www.themadcat.fr/models");
+            NamespaceManager.AddNamespace(string.Empty, "http://www.workspace-schemas.example/models");
+            NamespaceManager.AddNamespace("zenrovex", "http://www.workspace-schemas.example/models");
         }
 
         public DataManager(string wrk_path, string ModelPath)
@@ -327,6 +327,7 @@ namespace DataToolBox
 
         public void DeleteItem(XmlNode Node)
         {
+            RunTriggers(Node, "BEFDEL", null);
             DeleteItem(Node, null);
         }
 
@@ -1347,6 +1348,7 @@ namespace DataToolBox
                 DataSource source = GetSource(Item);
                 if (source != null && !source.ReadOnly)
                 {
+                    RunTriggers(Item, "BEFCREATE", null);
                     if (Parent == null)
                     {
                         source.Data.DocumentElement.AppendChild(Item);
@@ -1362,6 +1364,7 @@ namespace DataToolBox
                         SetID(Item);
                         RaiseOnItemAdded(Item);
                         SetupFolders(Item, modelNode);
+                        RunTriggers(Item, "AFTCREATE", null);
                     }
                 }
             }
@@ -1378,8 +1381,10 @@ namespace DataToolBox
             DataSource source = GetSource(Item);
             if (source != null && !source.ReadOnly)
             {
+                RunTriggers(Item, "BEFEDIT", null);
                 RaiseOnItemEdit(Item, NewNode);
                 source.DataChanged = true;
+                RunTriggers(NewNode, "AFTEDIT", null);
             }
         }
 
@@ -1388,6 +1393,7 @@ namespace DataToolBox
             DataSource source = GetSource(Parent);
             if (source != null && !source.ReadOnly)
             {
+                RunTriggers(Item, "BEFLINK", null);
                 XmlDocument document = source.Data;
                 XmlNode link = document.CreateNode(XmlNodeType.Element, "L2" + Item.Name, null);
                 if (link != null)
@@ -1412,6 +1418,7 @@ namespace DataToolBox
                         RaiseOnItemAdded(link);
                         source.DataChanged = true;
                     }
+                    RunTriggers(Item, "AFTLINK", null);
                 }
                 return link;
             }
@@ -1492,7 +1499,11 @@ namespace DataToolBox
                 }
                 if (imported != null)
                 {
-                    SetID(imported);
+                    // an item in a series is known by its index in the new series, as AddItemInSeries names it
+                    if (Parent != null && Parent.Name == imported.Name + "S")
+                        SetItemAttributeValue(imported, "ID", GetItemIndex(Item) + "@" + Parent.Attributes["ID"].Value);
+                    else
+                        SetID(imported);
                     if (Parent == null)
                     {
                         source.Data.DocumentElement.AppendChild(imported);

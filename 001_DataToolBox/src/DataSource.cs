@@ -321,8 +321,13 @@ namespace DataToolBox
         public void InitNewDataSource(string SourceName, string Model, string Title)
         {
             // String.Copy throws if SourceName is null. The name becomes the full save path used
-            // by WriteDataToDisk, and this method does not touch SourcePath or SourceFileName.
+            // by WriteDataToDisk; SourcePath and SourceFileName are split from it as the
+            // path-taking constructors set them, leaving out the baseline subfolder.
             this.DataSourceName = String.Copy(SourceName);
+            SourceFileName = SourceName.Substring(SourceName.LastIndexOf('\\') + 1);
+            SourcePath = SourceName.Substring(0, SourceName.Length - SourceFileName.Length - 1);
+            if (Baseline != null)
+                SourcePath = SourcePath.Substring(0, SourcePath.Length - Baseline.Name.Length - 1);
             
             if (Model != null)
             {

@@ -121,7 +121,7 @@ namespace DataToolBox
             get
             {
                 string repo_path = WorkspaceDef.WorkspaceRepositoryPath;
-                return (DefinitionFile.StartsWith(repo_path));
+                return ((Location + DefinitionFile).StartsWith(repo_path));
             }
         }
         public bool IsValid
@@ -413,8 +413,8 @@ namespace DataToolBox
                     int g;
                     string cur_file = uncheck_files[j];
                     FileInfo cur_file_info = new FileInfo(cur_file);
-                    if ((Rule == ElementSelectionRule.AddAllThenIgnore && !RuleSettings.Contains(cur_file_info.Name)) || // if list of files NOT to consider, and file is not in this list,                    
-                        (Rule == ElementSelectionRule.IgnoreAllThenAdd && RuleSettings.Contains(cur_file_info.Name)))  // if list of files TO consider, and file is in this list
+                    if ((Rule == ElementSelectionRule.AddAllThenIgnore && !RuleSettings.Contains(cur_file)) || // if list of files NOT to consider, and file is not in this list,                    
+                        (Rule == ElementSelectionRule.IgnoreAllThenAdd && RuleSettings.Contains(cur_file)))  // if list of files TO consider, and file is in this list
                     {
                         BaseWorkspaceElement em = new BaseWorkspaceElement(WorkspacePath, t, cur_file);
                         if (em != null && em.IsValid)

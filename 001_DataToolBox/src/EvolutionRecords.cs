@@ -467,6 +467,12 @@ namespace DataToolBox
 					document.Save(path);
 				}
 				this.BaselineName = NewName;
+				// the source now reads and writes the moved file, keeping the evolutions in memory
+				DataSource moved = new DataSource(this.FilePath, NewName + "." + "xbl", false);
+				moved.Data = this.Source.Data;
+				this.Source.Dispose();
+				this.Source = moved;
+				this.FileName = NewName + "." + "xbl";
 			}
 		}
 	}

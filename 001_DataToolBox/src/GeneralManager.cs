@@ -226,6 +226,8 @@ namespace DataToolBox
 			Renderers = new Hashtable();
 			Reports = new ArrayList();
 			Container = wrk;
+			WorkspaceDef.Workspace = wrk;
+			WorkspaceDef.DataManager = this;
 			SystemLogBook = lgb;
 			UndoStack = new Stack();
 			RedoStack = new Stack();
@@ -233,9 +235,9 @@ namespace DataToolBox
 			Schemas = new XmlSchemaSet();
 			try
 			{
-				Schemas.Add("http://www.themadcat.fr/tools", Application.StartupPath + "\\TOOLS.xsd");
-				Schemas.Add("http://www.themadcat.fr/reports", Application.StartupPath + "\\REPORTS.xsd");
-				Schemas.Add("http://www.themadcat.fr/renderers", Application.StartupPath + "\\RENDERERS.xsd");
+				Schemas.Add("http://www.workspace-schemas.example/tools", Application.StartupPath + "\\TOOLS.xsd");
+				Schemas.Add("http://www.workspace-schemas.example/reports", Application.StartupPath + "\\REPORTS.xsd");
+				Schemas.Add("http://www.workspace-schemas.example/renderers", Application.StartupPath + "\\RENDERERS.xsd");
 			}
 			catch (FileNotFoundException e)
 			{
@@ -695,7 +697,10 @@ namespace DataToolBox
 			{
 				DataSource ds = dbh.SourceHandler;
 				if (ds.Baseline == CurrentBaseline)
+				{
 					ds.SwitchToBaseline(bl);
+					ds.ReadOnly = (bl != null) && (bl.State == BaselineState.Closed);
+				}
 			}
 			CurrentBaseline = bl;
 			LogBook.Add(ErrorLevel.Info, "Done");
@@ -791,6 +796,7 @@ namespace DataToolBox
 		/// <remarks>Workspace provides the option in which folders and files the data may be found.</remarks>
 		public void LoadTools(WorkspaceDef wrk)
 		{
+			Tools.Add(ImportExportTool.BuiltInTool());
 			if (wrk.ToolsPath.Count == 0)
 				return;
             string saveWsPath = WorkspaceDef.WorkspaceDirectory;
@@ -819,6 +825,7 @@ namespace DataToolBox
         public void LoadDataModels(WorkspaceDef wrk)
         {
             DataManager aModel;
+            Parameters.ParametersManager.LoadExternalTypes(wrk.TypesPath);
             string saveWsPath = WorkspaceDef.WorkspaceDirectory;
             foreach (ElementSelection el in wrk.ModelsPath)
             {
@@ -875,7 +882,7 @@ namespace DataToolBox
                 if (dm.IsEmpty)
                 {
                     DataManagers.RemoveAt(i);
-                    DataManagerCache.Remove(dm);
+                    DataManagerCache.Remove(dm.Name);
                 }
             }
         }
@@ -941,7 +948,8 @@ namespace DataToolBox
 			string[] filenames;
 			try
 			{
-				filenames = Directory.GetFiles(aPath, "*.xml");
+				// <Model>DB.XML: the extension in any case, as on Windows
+				filenames = Array.FindAll(Directory.GetFiles(aPath), f => f.ToLower().EndsWith(".xml"));
 			}
 			catch (IOException ioe)
 			{
@@ -1005,6 +1013,7 @@ namespace DataToolBox
 				&& (wrk.ProjectsDataPath.Count != 0))
         {
 				myProjects = wrk.ProjectsDataPath;
+				WorkspaceDef.WorkingProjectPath = wrk.ProjectPath;
 				myProjectPath = WorkspaceDef.WorkingProjectPath;
 				Baseline bl = (Baseline)WorkspaceDef.Workspace.Baseline;
 				InitialBaseline = bl;
@@ -1176,8 +1185,9 @@ namespace DataToolBox
 				newBL.Load(ph.Path, true);
 				ph.BaselineName = newBL.Name;
 				LogBook.Add(ErrorLevel.Info, "Load baseline data");
-				foreach (DataSource ds in DatabasesCache.Values)
+				foreach (DatabaseHandler dbh in DatabasesCache.Values)
 				{
+					DataSource ds = dbh.SourceHandler;
 					if (ds.SourcePath == ph.Path)
 						ds.SwitchToBaseline(newBL);
 				}

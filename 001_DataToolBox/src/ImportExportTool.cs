@@ -188,6 +188,24 @@ namespace DataToolBox {
           return i;
         }
 
+        /// <summary>
+        /// The built-in tool a workspace offers with its own tools: IMPORT and EXPORT.
+        /// </summary>
+        internal static Tool BuiltInTool() {
+            Tool t = new Tool("ImportExportTool");
+            Action a = new Action(t);
+            a.Name = "IMPORT";
+            a.Description = "Import an XML file";
+            t.AddAction(a);
+            a = new Action(t);
+            a.Name = "EXPORT";
+            a.Description = "Export to an XML file";
+            a.MultiSelectAllowed = true;
+            a.ReadOnly = true;
+            t.AddAction(a);
+            return t;
+        }
+
         public virtual IProcessContext RunAfter {
             get {
                 return null;

@@ -190,6 +190,7 @@ namespace DataToolBox {
 
         public void RemoveFromPanel(TableLayoutPanel pnl) {
             pnl.SuspendLayout();
+            this.RowIndex = pnl.GetRow(this.DetailPanel);
             pnl.Controls.Remove(this.Icon);
             pnl.Controls.Remove(this.DetailPanel);
             pnl.Controls.Remove(this.StatusPanel);

@@ -412,10 +412,10 @@ namespace DataToolBox
             ListViewItem ss = new ListViewItem(s.Name);
             ListViewItem.ListViewSubItem d;
             ListViewItem.ListViewSubItem newSub = new ListViewItem.ListViewSubItem();
-            newSub.Text = s.Name;
+            newSub.Text = "0%";
             ss.SubItems.Add(newSub);
             ListViewItem.ListViewSubItem n1s = new ListViewItem.ListViewSubItem();
-            n1s.Text = "0%";
+            n1s.Text = ActionProcess.StatusLabel(s.Status);
             ss.SubItems.Add(n1s);
             d = new ListViewItem.ListViewSubItem();
             d.Text = ActionProcess.StatusLabel(s.Status);

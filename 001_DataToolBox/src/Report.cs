@@ -99,7 +99,7 @@ namespace DataToolBox
 			prvIcon = null;
             ParamList = new ArrayList();
 			if (ReportDef != null) {
-                FileName = ReportDef.OwnerDocument.BaseURI;
+                FileName = new Uri(ReportDef.OwnerDocument.BaseURI).LocalPath;
 				myName = DataSource.GetAttrValue(ReportDef, "NAME");
                 Group =  DataSource.GetAttrValue(ReportDef, "GROUP");
                 string IconPath = DataSource.GetAttrValue(ReportDef, "ICON");
@@ -113,10 +113,10 @@ namespace DataToolBox
 				if (ReportDef.HasChildNodes) {
 					foreach (XmlNode child in ReportDef.ChildNodes) {
 						if (child.Name == "QUERY") {
-							XPath = child.InnerXml;
+							XPath = child.InnerText;
 						}
 						if (child.Name == "STYLESHEET") {
-							StyleSheet = WorkspaceDef.RelativeToAbsolutePath(child.InnerXml);
+							StyleSheet = WorkspaceDef.RelativeToAbsolutePath(child.InnerText);
 						}
 						if (child.Name == "PARAMETER") {
 							IParameter p = ParametersManager.BuildParameter(child);
@@ -152,7 +152,7 @@ namespace DataToolBox
 
         public void SaveACopy(string filename) {
             XmlDocument doc = new XmlDocument();
-            XmlNode NewItem = doc.CreateElement("REPORT");
+            XmlNode NewItem = doc.CreateElement("REPORT", "http://www.workspace-schemas.example/reports");
             XmlAttribute attr = doc.CreateAttribute("NAME");
             attr.Value = this.myName;
             NewItem.Attributes.Append(attr);
@@ -163,12 +163,14 @@ namespace DataToolBox
             attr.Value = Group;
             NewItem.Attributes.Append(attr);
             doc.AppendChild(NewItem);
-            XmlNode QueryNode = doc.CreateElement("QUERY");
+            XmlNode QueryNode = doc.CreateElement("QUERY", NewItem.NamespaceURI);
             QueryNode.InnerText = this.XPath;
             doc.DocumentElement.AppendChild(QueryNode);
-            XmlNode StyleSheetNode = doc.CreateElement("STYLESHEET");
+            XmlNode StyleSheetNode = doc.CreateElement("STYLESHEET", NewItem.NamespaceURI);
             StyleSheetNode.InnerText = WorkspaceDef.AbsoluteToRelativePath(StyleSheet);
             doc.DocumentElement.AppendChild(StyleSheetNode);
+            foreach (IParameter p in ParamList)
+                doc.DocumentElement.AppendChild(doc.ImportNode(p.XmlDefinition, true));
             doc.Save(filename);
         }
 
@@ -305,7 +307,8 @@ namespace DataToolBox
                     xslt.Load(xslfile);
                     XmlException catched_exception = null;
                     try {
-                        xslt.Transform(tmp_name, args, System.Xml.XmlWriter.Create(result_path));
+                        using (XmlWriter output = System.Xml.XmlWriter.Create(result_path))
+                            xslt.Transform(tmp_name, args, output);
                         result_file = result_path;
                     }
                     catch (XmlException ex) {

@@ -268,11 +268,11 @@ namespace DataToolBox
 
 			myXMLValidationHandler = new ValidationEventHandler(XsdValidationEventHandler);
 			NamespaceManager = new XmlNamespaceManager(new NameTable());
-			NamespaceManager.AddNamespace(string.Empty, "http://www.themadcat.fr/workspaces");
-			NamespaceManager.AddNamespace ("zenrovex", "http://www.themadcat.fr/workspaces");
+			NamespaceManager.AddNamespace(string.Empty, "http://www.workspace-schemas.example/workspaces");
+			NamespaceManager.AddNamespace ("zenrovex", "http://www.workspace-schemas.example/workspaces");
 			Schemas = new XmlSchemaSet ();
 			try {
-				Schemas.Add ("http://www.themadcat.fr/workspaces", @Application.StartupPath+"\\WORKSPACES.xsd");
+				Schemas.Add ("http://www.workspace-schemas.example/workspaces", @Application.StartupPath+"\\WORKSPACES.xsd");
 			}
 			catch (FileNotFoundException fnf) {
 				SystemLogger.ShowError ("The following schema (XSD) is missing : "+ fnf.FileName);
@@ -399,11 +399,11 @@ namespace DataToolBox
 			
 			myXMLValidationHandler = new ValidationEventHandler(XsdValidationEventHandler);
 			NamespaceManager = new XmlNamespaceManager(new NameTable());
-			NamespaceManager.AddNamespace(string.Empty, "http://www.themadcat.fr/workspaces");
-			NamespaceManager.AddNamespace ("zenrovex", "http://www.themadcat.fr/workspaces");
+			NamespaceManager.AddNamespace(string.Empty, "http://www.workspace-schemas.example/workspaces");
+			NamespaceManager.AddNamespace ("zenrovex", "http://www.workspace-schemas.example/workspaces");
 			Schemas = new XmlSchemaSet ();
 			try {
-				Schemas.Add ("http://www.themadcat.fr/workspaces", @Application.StartupPath+"\\WORKSPACES.xsd");
+				Schemas.Add ("http://www.workspace-schemas.example/workspaces", @Application.StartupPath+"\\WORKSPACES.xsd");
 			}
 			catch (FileNotFoundException) {
 			}
@@ -565,6 +565,7 @@ namespace DataToolBox
                             WorkspaceDirectory = dir;
                             
                             ProjectsDataPath.Clear();
+                            ProjectPath = null;
                             ModelsPath.Clear();
                             ToolsPath.Clear();
                             RenderersPath.Clear();
@@ -1032,16 +1033,16 @@ namespace DataToolBox
 								if (wp.InnerText == RootPath)
 									known = true;
 							if (! known) {
-								XmlNode newnode = data.CreateElement ("WORKSPACEPATH", "http://www.themadcat.fr/workspaces");
+								XmlNode newnode = data.CreateElement ("WORKSPACEPATH", "http://www.workspace-schemas.example/workspaces");
 								newnode.InnerText = RootPath;
 								n.AppendChild (newnode);
 								data.Save (p);
 							}
 						}
 						else {
-							n = data.CreateElement ("REFERENCEDBY", "http://www.themadcat.fr/workspaces");
+							n = data.CreateElement ("REFERENCEDBY", "http://www.workspace-schemas.example/workspaces");
 							data.DocumentElement.AppendChild (n);
-							XmlNode newnode = data.CreateElement ("WORKSPACEPATH", "http://www.themadcat.fr/workspaces");
+							XmlNode newnode = data.CreateElement ("WORKSPACEPATH", "http://www.workspace-schemas.example/workspaces");
 							newnode.InnerText = RootPath;
 							n.AppendChild (newnode);
 							data.Save (p);
@@ -1101,7 +1102,7 @@ namespace DataToolBox
 								continue;
 						}
 						
-						node = FileData.CreateElement ("PROJECTPATH", "http://www.themadcat.fr/workspaces");
+						node = FileData.CreateElement ("PROJECTPATH", "http://www.workspace-schemas.example/workspaces");
 						node.InnerText = AbsoluteToRelativePath(proj.Path);
 						if (!String.IsNullOrEmpty(proj.BaselineName)) {
 							XmlAttribute b = FileData.CreateAttribute ("BASELINE");
@@ -1130,7 +1131,7 @@ namespace DataToolBox
 						mms.SaveToXML ("RENDERERSSELECTION", FileData.DocumentElement);
 
 					foreach (string tp in TypesPath) {
-						node = FileData.CreateElement ("TYPESPATH", "http://www.themadcat.fr/workspaces");
+						node = FileData.CreateElement ("TYPESPATH", "http://www.workspace-schemas.example/workspaces");
 						node.InnerText = AbsoluteToRelativePath(tp);
 						FileData.DocumentElement.AppendChild (node);
 					}
@@ -1154,7 +1155,7 @@ namespace DataToolBox
 			XmlDeclaration decl = FileData.CreateXmlDeclaration("1.0", "UTF-8", "yes");
 			FileData.AppendChild(decl);
 			
-			string txt = string.Format("<WORKSPACE NAME='{0}' xmlns='http://www.themadcat.fr/workspaces'><IDENTIFIER>{1}</IDENTIFIER><DESCRIPTION>{2}</DESCRIPTION>",
+			string txt = string.Format("<WORKSPACE NAME='{0}' xmlns='http://www.workspace-schemas.example/workspaces'><IDENTIFIER>{1}</IDENTIFIER><DESCRIPTION>{2}</DESCRIPTION>",
 				System.Security.SecurityElement.Escape(Name), System.Security.SecurityElement.Escape(ID), System.Security.SecurityElement.Escape(AboutText));
 			if (Icon != null && Icon.Tag != null)
 				txt += string.Format ("<ICON>{0}</ICON>", AbsoluteToRelativePath((string)Icon.Tag));

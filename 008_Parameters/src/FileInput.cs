@@ -18,7 +18,7 @@ namespace Parameters
 		private FileDialog dlg;
 		[NonSerialized]
 		private TableLayoutPanel pnl;
-		public static string WorkspaceDirectory;
+		public static string WorkspaceDirectory = "";
 		private void BrowseClick(object sender,EventArgs e)
 		{
 			if(File.Exists(Value)){dlg.FileName=Value;}

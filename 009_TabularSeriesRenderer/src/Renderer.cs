@@ -315,7 +315,11 @@ namespace TabularSeriesRenderer
 						{
 							ColumnHeader	ch = (ColumnHeader)(handler.Indexes[n]);
 							if (ch != null)
+							{	// the rows' cells of that column go with it
+								foreach (ListViewItem li in handler.Table.Items)
+									li.SubItems.RemoveAt(ch.Index);
 								handler.Table.Columns.Remove(ch);
+							}
 						}
 						else
 						{

@@ -393,7 +393,7 @@ namespace WorkspaceEditorTool
             xwsdoc.AppendChild(maindoc);
 
             attr = xwsdoc.CreateAttribute("xmlns");
-            attr.Value = "http://www.toolmaker.example/workspaces";
+            attr.Value = "http://www.workspace-schemas.example/workspaces";
             maindoc.Attributes.Append(attr);
 
             attr = xwsdoc.CreateAttribute("NAME");
@@ -536,7 +536,7 @@ namespace WorkspaceEditorTool
                     mdl.AppendChild(reportnode);
 
                     attr = mdl.CreateAttribute("xmlns");
-                    attr.Value = "http://www.toolmaker.example/reports";
+                    attr.Value = "http://www.workspace-schemas.example/reports";
                     reportnode.Attributes.Append(attr);
 
                     reportnode.Attributes.Append((XmlAttribute)mdl.ImportNode(report_node.Attributes["NAME"], false));
@@ -628,7 +628,7 @@ namespace WorkspaceEditorTool
             mdl.AppendChild(toolnode);
 
             attr = mdl.CreateAttribute("xmlns");
-            attr.Value = "http://www.toolmaker.example/tools";
+            attr.Value = "http://www.workspace-schemas.example/tools";
             toolnode.Attributes.Append(attr);
 
             if (def.Attributes["NAME"] != null)
@@ -738,7 +738,7 @@ namespace WorkspaceEditorTool
             mdl.AppendChild(rendereronde);
 
             attr = mdl.CreateAttribute("xmlns");
-            attr.Value = "http://www.toolmaker.example/renderers";
+            attr.Value = "http://www.workspace-schemas.example/renderers";
             rendereronde.Attributes.Append(attr);
 
             if (def.Attributes["NAME"] != null)
@@ -843,7 +843,7 @@ namespace WorkspaceEditorTool
                     }
 
                     attr = mdl.CreateAttribute("xmlns");
-                    attr.Value = "http://www.toolmaker.example/models";
+                    attr.Value = "http://www.workspace-schemas.example/models";
                     child1.Attributes.Append(attr);
 
                     CopyAttribute(mdl, child1, model.Attributes["NAME"]);

@@ -94,6 +94,7 @@ namespace ProjectPathSelector
             this.fldProject.Name = "fldProject";
             this.fldProject.Size = new System.Drawing.Size(355, 20);
             this.fldProject.TabIndex = 3;
+            this.fldProject.Leave += new System.EventHandler(this.fldProjectLeave);
             this.btnBrowse.Dock = System.Windows.Forms.DockStyle.Fill;
             this.btnBrowse.Location = new System.Drawing.Point(436, 3);
             this.btnBrowse.Name = "btnBrowse";
@@ -357,6 +358,11 @@ namespace ProjectPathSelector
                 }
             }
 
+        }
+
+        private void fldProjectLeave(object sender, EventArgs e)
+        {
+            this.UpdateValue();
         }
 
         private void btnRemoveClick(object sender, EventArgs e)

@@ -167,7 +167,10 @@ namespace tmwrkmgr
 					this.myContext.Log.ShowError("Have you selected an incorrect folder ? Please try again.");
 					continue;
 				}
-                if (this.category == WorkspaceDef.WorkspaceRepositoryPath)
+				// paths compared with the system's separator, as the folder dialog gives them
+				string repo=WorkspaceDef.WorkspaceRepositoryPath.Replace('\\',Path.DirectorySeparatorChar);
+				string cat=this.category.Replace('\\',Path.DirectorySeparatorChar);
+                if (cat == repo || !cat.StartsWith(repo))
 				{
 					this.myContext.Log.ShowError("You must select a folder inside your repository.");
 					continue;
@@ -413,7 +416,10 @@ namespace tmwrkmgr
 					if (b!=null && b.Length>0)
 					{
 						if (Directory.Exists(b[0]))
+						{	// the main project comes first, as the workspace's project when it opens
 							wrk.ProjectPath=b[0];
+							wrk.ProjectsDataPath.Insert(0,new ProjectHandler(b[0],null));
+						}
 						for(int i=1;i<b.Length;i+=2)
 						{
 							if (Directory.Exists(b[i]))
@@ -454,6 +460,7 @@ namespace tmwrkmgr
 			this.myContext.SetStepProgress(1,4);
 			this.MakeFolder(renderers_folder);
 			this.myContext.SetStepProgress(1,5);
+			this.MakeFolder(this.dest_folder+"Project");
 			
 			myContext.CompleteStep(1,2);
 
@@ -507,9 +514,12 @@ namespace tmwrkmgr
 			if (Context.ActionToPerform=="COPY")
 			{
 				string wrk_file=((BaseParameter)Context.Parameters["workspace_file"]).Value;
-				if (this.PrepareWorkspaceCopy(wrk_file))
+				if (WorkspaceDef.WorkspaceRepositoryPath==null)
+					Context.Log.ShowError("No workspace repository is defined (registry key HKCU\\Software\\ZENROVEX\\WorkspaceRepository) !");
+				else if (this.PrepareWorkspaceCopy(wrk_file))
 					return InitResult.Continue;
-				Context.Log.ShowError("The workspace definition file "+wrk_file+" is not valid !");
+				else
+					Context.Log.ShowError("The workspace definition file "+wrk_file+" is not valid !");
 			}
 			else if (Context.ActionToPerform=="CREATE")
 			{

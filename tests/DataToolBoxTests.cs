@@ -1,0 +1,258 @@
+using System;
+using System.Collections;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using DataToolBox;
+using LogManager;
+using Parameters;
+using ToolInterfaces;
+using Xunit;
+
+// DataToolBox (001): a workspace folder opened and loaded through GeneralManager, as a program does.
+public class DataToolBoxTests : IDisposable
+{
+	const string Granite = "3,LAB/Lab", Chalk = "4,LAB/Lab", BatchA = "6,LAB/Lab";
+	static readonly string Bin = Path.GetDirectoryName(typeof(DataToolBoxTests).Assembly.Location);
+	readonly string dir = Path.Combine(Path.GetTempPath(), "dtb-" + Guid.NewGuid().ToString("N"));
+
+	// The definition readers load the schemas from Application.StartupPath, which under
+	// xunit.console is the runner's folder, not bin/ where DataToolBox ships them.
+	static DataToolBoxTests()
+	{
+		foreach (string xsd in Directory.GetFiles(Bin, "*.xsd"))
+			File.Copy(xsd, Path.Combine(Application.StartupPath, Path.GetFileName(xsd)), true);
+	}
+
+	// The test workspace (tests/data/workspace), copied so that the tests may change it.
+	public DataToolBoxTests()
+	{
+		string from = Path.Combine(Bin, "testdata", "workspace");
+		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+		{
+			string to = Path.Combine(dir, f.Substring(from.Length + 1));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		LogbookWriter quiet = new LogbookWriter();
+		quiet.SetQuietMode(true);
+		WorkspaceDef.SystemLogger = quiet;
+	}
+
+	public void Dispose()
+	{
+		Directory.Delete(dir, true);
+	}
+
+	// Opens the workspace folder as a program does.
+	GeneralManager Open()
+	{
+		WorkspaceDef def = new WorkspaceDef(dir);
+		def.CheckPaths();
+		GeneralManager gm = new GeneralManager(new Host(def.ID), WorkspaceDef.SystemLogbook);
+		gm.LoadDataModels(def);
+		gm.LoadTools(def);
+		gm.LoadRenderers(def);
+		gm.LoadReports(def);
+		gm.LoadProjects(def);
+		return gm;
+	}
+
+	static XmlNode Node(GeneralManager gm, string xpath) => (XmlNode)gm.PerformSearch(null, xpath)[0];
+
+	[Fact]
+	public void OpensWorkspaceAndLeavesOutAnInvalidDefinition()
+	{
+		File.Copy(Path.Combine(Bin, "ProjectPathSelector.dll"), Path.Combine(dir, "Types", "ProjectPathSelector.dll"));
+		File.WriteAllText(Path.Combine(dir, "Models", "Broken.xml"),
+			"<DATAMODEL xmlns='http://www.workspace-schemas.example/models'><ITEM/></DATAMODEL>");
+		LogBook log = new LogBook();
+		log.Levels = (int)ErrorLevel.Error;
+
+		GeneralManager gm = Open();
+
+		Assert.Equal(new[] { "Lab" }, gm.Models.Select(m => m.ModelName));
+		Assert.Equal("Granite", gm.GetNodeById(Granite).Attributes["NAME"].Value);
+		Assert.Same(gm, WorkspaceDef.DataManager);
+		XmlDocument attr = new XmlDocument();
+		attr.LoadXml("<ATTRIBUTE NAME='P' TYPE='PROJECTPATHSELECTOR'/>");
+		Assert.Equal("ProjectPathSelector.Parameter", ParametersManager.BuildParameter(attr.DocumentElement).GetType().FullName);
+		log.GetAllMessages(0);
+		Assert.Contains(Enumerable.Range(0, log.GetSize()).Select(log.GetMessage), m => m.Text.Contains("Broken.xml"));
+	}
+
+	[Fact]
+	public void CreatesEditsAndDeletesDataThatSaveAllWritesAndReloadReads()
+	{
+		File.Delete(Path.Combine(dir, "Project", "LabDB.XML"));
+		GeneralManager gm = Open();
+		DataManager lab = gm.GetDataManagerByName("Lab");
+		XmlNode samples = Node(gm, "/LabDB/SAMPLES");
+
+		XmlNode basalt = gm.CreateItem(samples, "SAMPLE");
+		XmlNode chalk = gm.CreateItem(samples, "SAMPLE");
+		XmlNode old = basalt.Clone();
+		basalt.Attributes["NAME"].Value = "Basalt";
+		gm.EditItem(basalt, old);
+		lab.CreateFolder(basalt, null);
+		XmlNode series = gm.CreateSeries(basalt, "MEASURE");
+		gm.AddItemInSeries(series, "5");
+		gm.AddItemInSeries(series, "1");
+		XmlNode batch = gm.CreateItem(Node(gm, "/LabDB/BATCHES"), "BATCH");
+		gm.CreateLink(batch, basalt);
+		lab.DeleteItem(chalk);
+		gm.SaveAll();
+
+		Assert.True(File.Exists(Path.Combine(dir, "Project", "LabDB.XML")));
+		gm = Open();
+		basalt = Node(gm, "//SAMPLE");
+		Assert.Equal("0", basalt.Attributes["WEIGHT"].Value);
+		Assert.Equal("New folder", basalt["FOLDER"].Attributes["NAME"].Value);
+		Assert.Equal(new[] { "1", "5" }, gm.GetAllItemsOrdered(Node(gm, "//MEASURES")).Cast<XmlNode>().Select(m => m.Attributes["T"].Value));
+		Assert.Same(basalt, gm.ResolveDataLink(Node(gm, "//BATCH/L2SAMPLE")));
+		Assert.Equal(1, gm.PerformSearch(null, "//SAMPLE").Count);
+	}
+
+	[Fact]
+	public void UndoesAndRedoesAUserOperation()
+	{
+		GeneralManager gm = Open();
+		XmlNode granite = gm.GetNodeById(Granite);
+
+		gm.StartUserOperation("Rename and add");
+		granite.Attributes["NAME"].Value = "Gneiss";
+		XmlNode added = gm.CreateItem(granite.ParentNode, "SAMPLE");
+		gm.EndUserOperation();
+		gm.Undo();
+
+		Assert.Equal("Granite", granite.Attributes["NAME"].Value);
+		Assert.Null(added.ParentNode);
+		gm.Redo();
+		Assert.Equal("Gneiss", granite.Attributes["NAME"].Value);
+		Assert.Same(granite.ParentNode, added.ParentNode);
+	}
+
+	[Fact]
+	public void SearchesResolvesLinksAndFindsItemsById()
+	{
+		GeneralManager gm = Open();
+		DataManager lab = gm.GetDataManagerByName("Lab");
+		string heavy = lab.Model.DocumentElement.SelectSingleNode("zenrovex:QUERY", DataManager.NamespaceManager).Attributes["XPATH"].Value;
+
+		ArrayList found = gm.PerformSearch(null, heavy);
+		XmlNode link = (XmlNode)gm.PerformSearch(gm.GetNodeById(BatchA), "L2SAMPLE")[0];
+
+		Assert.Equal(new[] { "Granite" }, found.Cast<XmlNode>().Select(n => n.Attributes["NAME"].Value));
+		Assert.Same(found[0], gm.ResolveDataLink(link));
+		Assert.Same(found[0], gm.GetNodeById(Granite));
+		Assert.Same(lab, gm.GetModel(link));
+	}
+
+	[Fact]
+	public void CopiesItemsOutAndPastesThemElsewhere()
+	{
+		GeneralManager gm = Open();
+		DataManager lab = gm.GetDataManagerByName("Lab");
+		XmlNode granite = gm.GetNodeById(Granite), batch = gm.GetNodeById(BatchA);
+		XmlDocument clipboard = new XmlDocument();
+		gm.ExportItem(clipboard, null, gm.GetNodeById(Chalk));
+
+		Assert.Equal(DragDropEffects.Copy, lab.CanDropItem(granite.ParentNode, clipboard.DocumentElement));
+		Assert.Equal(DragDropEffects.Link, lab.CanDropItem(batch, granite));
+		Assert.Equal(DragDropEffects.None, lab.CanDropItem(batch.ParentNode, granite));
+		XmlNode copy = gm.ImportItem(granite.ParentNode, clipboard.DocumentElement, false);
+		XmlNode link = gm.ImportItem(batch, gm.GetNodeById(Chalk), false);
+
+		Assert.Equal("Chalk", copy.Attributes["NAME"].Value);
+		Assert.NotEqual(Chalk, copy.Attributes["ID"].Value);
+		Assert.Same(granite.ParentNode, copy.ParentNode);
+		Assert.Equal(Chalk, link.Attributes["TARGETNODE"].Value);
+	}
+
+	[Fact]
+	public void WorksInTheProjectTheDefinitionNames()
+	{
+		string xws = Path.Combine(dir, "Laboratory.xws");
+		File.WriteAllText(xws, File.ReadAllText(xws).Replace("<PROJECTPATH>Project<", "<PROJECTPATH>Trials<"));
+		Directory.CreateDirectory(Path.Combine(dir, "Trials"));
+
+		GeneralManager gm = Open();
+		gm.CreateItem(Node(gm, "/LabDB/SAMPLES"), "SAMPLE");
+		gm.SaveAll();
+
+		Assert.EndsWith("Trials", gm.ProjectPath);
+		Assert.True(File.Exists(Path.Combine(dir, "Trials", "LabDB.XML")));
+	}
+
+	[Fact]
+	public void LeavesOutAModelWithoutItems()
+	{
+		File.WriteAllText(Path.Combine(dir, "Models", "Empty.xml"),
+			"<DATAMODEL NAME='Empty' xmlns='http://www.workspace-schemas.example/models'><FOLDER NODENAME='NOTHING'/></DATAMODEL>");
+
+		GeneralManager gm = Open();
+
+		Assert.Equal(new[] { "Lab" }, gm.Models.Select(m => m.ModelName));
+		Assert.Null(gm.GetModel("Empty"));
+	}
+
+	[Fact]
+	public void PastesASampleWithItsSeries()
+	{
+		GeneralManager gm = Open();
+		XmlNode granite = gm.GetNodeById(Granite);
+		XmlDocument clipboard = new XmlDocument();
+		gm.ExportItem(clipboard, null, granite);
+
+		XmlNode copy = gm.ImportItem(granite.ParentNode, clipboard.DocumentElement, false);
+
+		XmlNode series = copy["MEASURES"];
+		Assert.NotEqual(granite["MEASURES"].Attributes["ID"].Value, series.Attributes["ID"].Value);
+		Assert.Equal(new[] { "0", "10" }, gm.GetAllItemsOrdered(series).Cast<XmlNode>().Select(m => m.Attributes["T"].Value));
+		Assert.Equal("10@" + series.Attributes["ID"].Value, gm.GetItemInSeries(series, "10").Attributes["ID"].Value);
+	}
+
+	// The program that hosts the workspace, as far as DataToolBox asks it while loading and editing.
+	class Host : IWorkspace
+	{
+		readonly string id;
+		readonly Hashtable tools = new Hashtable(), renderers = new Hashtable(), attributes = new Hashtable();
+
+		public Host(string id) { this.id = id; }
+
+		public event IWorkspace.BaselineEventHandler BaselineChanged, BaselineReferenceChanged;
+		public event IWorkspace.AccessRightsEventHandler AccessRightsChanged;
+		public event IWorkspace.DatabaseEventHandler DatabaseSaved;
+		public event IWorkspace.ProjectReloadedEventHandler ProjectReloaded;
+		public bool IsInCommandLineMode => true;
+		public bool IsLocked => false;
+		public IBaseline Baseline => null;
+		public string WorkspaceID => id;
+		public Image WorkspaceIcon => null;
+		public IDataManager DatabaseManager => WorkspaceDef.DataManager;
+		public Hashtable UserProfileForTools => tools;
+		public Hashtable UserProfileForRenderers => renderers;
+		public Hashtable UserProfileForAttributes => attributes;
+		public void SetActionsState(XmlNode n) { }
+		public void AppendActions(ToolStripItemCollection MenuItems, EventHandler Hdl) { }
+		public DialogResult RunActionWizard(string Title, ArrayList Parameters) => DialogResult.Cancel;
+		public void InitializeToolStrip(ToolStrip ts) { }
+		public void SaveFormLayout(string id, Form frm, object userDefinedPrefs) { }
+		public void SaveFormLayout(string id, Form frm) { }
+		public object RestoreFormLayout(string id, Form frm) => null;
+		public void ShowItem(XmlNode Item) { }
+		public DataPacket PerformSearch(XmlNode root, string XQuery) => null;
+		public string GetItemSource(XmlNode Item) => null;
+		public string GetItemTypeDescription(XmlNode Item) => null;
+		public void SetFormTitle() { }
+		public void SetFormTitle(string Info) { }
+		public void RefreshAll() { }
+		public bool IsAccessGranted(string Action) => true;
+		public bool IsAccessGranted(string Action, string ItemName) => true;
+		public string AbsoluteToRelativePath(string p) => WorkspaceDef.AbsoluteToRelativePath(p);
+		public string RelativeToAbsolutePath(string p) => WorkspaceDef.RelativeToAbsolutePath(p);
+		public void RunWorkspace(string WorkspacePath) { }
+	}
+}

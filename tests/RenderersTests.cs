@@ -1,0 +1,292 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml;
+using BrileBex;
+using Parameters;
+using RendererHost;
+using RendererInterfaces;
+using Xunit;
+
+// The renderer plug-ins (007, 009) through the example that hosts them (examples/RendererHost).
+public class RenderersTests : IDisposable
+{
+	const string Readings = "1,WEATHEREX/WEATHER";
+	const string Months = "2,WEATHEREX/WEATHER";
+	static readonly string Bin = Path.GetDirectoryName(typeof(RenderersTests).Assembly.Location);
+	static readonly string Example = Path.GetFullPath(Path.Combine(Bin, "..", "examples", "RendererHost", "workspace"));
+	readonly string dir = Path.Combine(Path.GetTempPath(), "renderers-" + Guid.NewGuid().ToString("N"));
+	HostForm host;
+
+	public void Dispose()
+	{
+		if (host != null)
+			host.Dispose();
+		Directory.Delete(dir, true);
+	}
+
+	// The example's workspace, copied so the tests may change it; its renderers are the built ones.
+	HostForm Open(string id)
+	{
+		foreach (string f in Directory.GetFiles(Example, "*", SearchOption.AllDirectories))
+		{
+			string to = Path.Combine(dir, f.Substring(Example.Length + 1));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		foreach (string xrd in Directory.GetFiles(Path.Combine(dir, "Renderers")))
+			File.WriteAllText(xrd, File.ReadAllText(xrd).Replace(@"..\..\..\bin\", Bin + "/"));
+		host = new HostForm(dir, id, null);
+		host.Show();
+		Application.DoEvents();
+		return host;
+	}
+
+	static IEnumerable<Control> All(Control c)
+	{
+		foreach (Control k in c.Controls)
+		{
+			yield return k;
+			foreach (Control x in All(k))
+				yield return x;
+		}
+	}
+
+	static void Raise(Control c, string method, EventArgs e) =>
+		typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+
+	static void Raise(ListView c, ColumnClickEventArgs e) =>
+		typeof(ListView).GetMethod("OnColumnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+
+	IRenderer Renderer(string ns) => host.Renderers.Cast<IRenderer>().Single(r => r.GetType().Namespace == ns);
+	ChartPanel Chart => All(host).OfType<ChartPanel>().Single();
+	Label ChartTitle => All(Chart.Parent).OfType<Label>().Single(l => l.Parent == Chart.Parent);
+	ListView Table => All(host).OfType<ListView>().Single();
+	Label TableTitle => All(Table.Parent).OfType<Label>().Single(l => l.Parent == Table.Parent);
+	ToolStripButton Btn(string text) => host.Tools.Items.OfType<ToolStripButton>().Single(b => b.Text == text);
+
+	static byte[] Png(Image i)
+	{
+		using (var m = new MemoryStream())
+		{
+			i.Save(m, ImageFormat.Png);
+			return m.ToArray();
+		}
+	}
+
+	// Answers the next modal dialog from inside its modal loop.
+	static IDisposable Answer(Action<Form> act)
+	{
+		var t = new Timer { Interval = 50 };
+		t.Tick += (s, e) =>
+		{
+			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
+			if (f == null)
+				return;
+			t.Stop();
+			act(f);
+		};
+		t.Start();
+		return t;
+	}
+
+	[Fact]
+	public void Graphical_DrawsTheSeriesAsAChartWithItsTitle()
+	{
+		Open(Readings);
+		Assert.Same(host.Item, Chart.Series);
+		Assert.Equal("Station Nord", ChartTitle.Text.Trim());
+		using (var b = (Bitmap)Chart.Image)
+		{
+			var colours = new HashSet<int>();
+			for (int x = 0; x < b.Width; x += 3)
+				for (int y = 0; y < b.Height; y += 3)
+					colours.Add(b.GetPixel(x, y).ToArgb());
+			Assert.True(colours.Count > 3);
+		}
+		// its preferences are kept in the workspace profile, by series
+		Assert.NotNull(((Hashtable)host.UserProfileForRenderers["__graphic_series__"])[Readings]);
+	}
+
+	[Fact]
+	public void Graphical_DrawsTheSeriesItIsGivenAtInit()
+	{
+		Open(Readings);
+		int charts = -1;
+		// the renderers subscribe in Init, after this: it sees what Init alone drew
+		host.RootItemChanged += (f, e) => charts = All(host).OfType<ChartPanel>().Count();
+		host.ShowItem(host.Item);
+		Assert.Equal(1, charts);
+	}
+
+	[Fact]
+	public void Graphical_AddingChangingDeletingAnItemRedraws()
+	{
+		Open(Readings);
+		byte[] before = Png(Chart.Image);
+		XmlNode item = host.Manager.AddItemInSeries(host.Item, "01/20/2024 00:00:00");
+		XmlNode old = item.CloneNode(false);
+		item.Attributes["TEMP"].Value = "25";
+		item.Attributes["RAIN"].Value = "25";
+		host.Manager.EditItem(item, old);
+		byte[] changed = Png(Chart.Image);
+		Assert.NotEqual(before, changed);
+
+		// as SeriesEditor's delete button does
+		host.Manager.RemoveItemFromSeries(host.Item, item);
+		Assert.Equal(before, Png(Chart.Image));
+	}
+
+	[Fact]
+	public void Graphical_SaveToDiskWritesTheImageInTheFormatOfItsExtension()
+	{
+		Open(Readings);
+		Assert.False(Btn("Save to disk").Enabled);
+		Raise(ChartTitle, "OnClick", EventArgs.Empty);
+		string file = Path.Combine(dir, "chart.jpg");
+		using (Answer(f =>
+		{
+			((IParameter)All(f).First(c => c.Tag is BitmapInput).Tag).Value = file;
+			All(f).OfType<Button>().Single(b => b.Text == "Finish").PerformClick();
+		}))
+			Btn("Save to disk").PerformClick();
+		using (Image saved = Image.FromFile(file))
+		{
+			Assert.Equal(ImageFormat.Jpeg.Guid, saved.RawFormat.Guid);
+			Assert.Equal(Chart.Size, saved.Size);
+		}
+	}
+
+	[Fact]
+	public void Graphical_CopyPutsTheChartOnTheClipboard()
+	{
+		Open(Readings);
+		Raise(ChartTitle, "OnClick", EventArgs.Empty);
+		Clipboard.SetText("no image");
+		Btn("Copy To Clipboard").PerformClick();
+		// Mono's X11 clipboard takes the image but gives none back (GetImage is null), so only its presence is checked
+		Assert.True(Clipboard.ContainsImage());
+	}
+
+	[Fact]
+	public void Graphical_ClickingATitleSelectsItsSeries()
+	{
+		Open(Readings);
+		ArrayList selected = null;
+		host.SelectionChanged += (f, e) => selected = e.Selection;
+		Raise(ChartTitle, "OnClick", EventArgs.Empty);
+		Assert.Equal(new object[] { host.Item }, selected.Cast<object>());
+		Assert.Same(selected, Renderer("GraphicalSeriesRenderer").SelectedItems);
+		Assert.Equal(Color.Aquamarine, ChartTitle.BackColor);
+	}
+
+	[Fact]
+	public void Tabular_ShowsTheSeriesAttributesByIndexValues()
+	{
+		Open(Readings);
+		Assert.Equal("Station Nord", TableTitle.Text.Trim());
+		Assert.Equal(15, Table.Columns.Count);
+		Assert.Equal("Attributes / Indexes", Table.Columns[0].Text);
+		Assert.Equal("01/03/2024 00:00:00", Table.Columns[3].Text);
+		Assert.Equal(new[] { "Temperature (C)", "Rain (mm)" }, Table.Items.Cast<ListViewItem>().Select(i => i.Text));
+		Assert.Equal("2.0", Table.Items[0].SubItems[3].Text);
+		Assert.Equal("4.5", Table.Items[1].SubItems[3].Text);
+	}
+
+	[Fact]
+	public void Tabular_VerticalShowsItemsByAttributesAndARowSelectsItsItem()
+	{
+		Open(Months);
+		Assert.Equal("TabularSeriesRenderer", ((IRenderer)host.Renderers.Cast<object>().Single()).GetType().Namespace);
+		Assert.Equal(new[] { "Indexes / Attributes", "Rain (mm)", "Sunshine (h)" }, Table.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+		Assert.Equal(new[] { "2", "40.1", "82" }, Table.Items[1].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text));
+
+		Table.Items[1].Selected = true;
+		Application.DoEvents();
+		Assert.Equal("2@2,WEATHEREX/WEATHER", ((XmlNode)host.Selection.Cast<object>().Single()).Attributes["ID"].Value);
+	}
+
+	[Fact]
+	public void Tabular_ClickingAColumnSelectsItsItem()
+	{
+		Open(Readings);
+		Raise(Table, new ColumnClickEventArgs(3));
+		XmlNode item = (XmlNode)Renderer("TabularSeriesRenderer").SelectedItems.Cast<object>().Single();
+		Assert.Equal("01/03/2024 00:00:00@1,WEATHEREX/WEATHER", item.Attributes["ID"].Value);
+		Assert.Equal(SystemColors.Highlight, Table.Items[0].SubItems[3].BackColor);
+		Assert.Contains(item.Attributes["ID"].Value, host.Status.Text);
+	}
+
+	[Fact]
+	public void Tabular_CollapsesAndExpands()
+	{
+		Open(Readings);
+		Raise(TableTitle, "OnDoubleClick", EventArgs.Empty);
+		Assert.False(Table.Visible);
+		Assert.True(Btn("Expand all").Enabled);
+		Btn("Expand all").PerformClick();
+		Assert.True(Table.Visible);
+		Btn("Collapse all").PerformClick();
+		Assert.False(Table.Visible);
+		Assert.False(Btn("Collapse all").Enabled);
+	}
+
+	[Fact]
+	public void Tabular_ItemChangesUpdateTheTable()
+	{
+		Open(Readings);
+		XmlNode item = host.Manager.GetItemInSeries(host.Item, "01/03/2024 00:00:00");
+		XmlNode old = item.CloneNode(false);
+		item.Attributes["TEMP"].Value = "12.5";
+		host.Manager.EditItem(item, old);
+		Assert.Equal("12.5", Table.Items[0].SubItems[3].Text);
+
+		host.Manager.AddItemInSeries(host.Item, "01/20/2024 00:00:00");
+		Assert.Equal("01/20/2024 00:00:00", Table.Columns[15].Text);
+
+		host.Manager.RemoveItemFromSeries(host.Item, item);
+		Assert.Equal("01/04/2024 00:00:00", Table.Columns[3].Text);
+		Assert.Equal("-0.5", Table.Items[0].SubItems[3].Text);
+	}
+
+	[Fact]
+	public void Tabular_ADeletedItemTakesItsCellsWithItsColumn()
+	{
+		Open(Readings);
+		// as the workspace tree deletes: the event comes before the node leaves its series
+		((DataToolBox.DataManager)host.Model).DeleteItem(host.Manager.GetItemInSeries(host.Item, "01/03/2024 00:00:00"));
+		Assert.Equal("01/04/2024 00:00:00", Table.Columns[3].Text);
+		Assert.Equal("-0.5", Table.Items[0].SubItems[3].Text);
+	}
+
+	[Fact]
+	public void Example_StartsFromTheReadmeCommandAndShowsBothRenderers()
+	{
+		string readme = File.ReadAllText(Path.Combine(Bin, "..", "README.md"));
+		Assert.Contains("mono bin/RendererHost.exe examples/RendererHost/workspace \"" + Readings + "\"", readme);
+		var start = new ProcessStartInfo("mono", "bin/RendererHost.exe examples/RendererHost/workspace \"" + Readings + "\"")
+		{
+			WorkingDirectory = Path.Combine(Bin, ".."),
+			UseShellExecute = false,
+			RedirectStandardError = true,
+		};
+		using (Process p = Process.Start(start))
+		{
+			bool ended = p.WaitForExit(8000);
+			if (!ended)
+				p.Kill();
+			Assert.False(ended, p.StandardError.ReadToEnd());
+		}
+
+		Open(Readings);
+		Assert.Equal(new[] { "GraphicalSeriesRenderer", "TabularSeriesRenderer" }, host.Renderers.Cast<object>().Select(r => r.GetType().Namespace));
+		Assert.True(Chart.Visible && Table.Visible);
+	}
+}
