@@ -4,7 +4,9 @@ set -eo pipefail
 cd "$(dirname "$0")"
 dotnet build Suite.slnx -nologo -v q
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
-runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+# The runner sits beside the suite, so that Application.StartupPath is bin/, where the schemas are.
+cp "$packages/xunit.runner.console/2.9.3/tools/net48/"xunit.* bin/
+runner=bin/xunit.console.exe
 export MONO_IOMAP=all
 log=$(mktemp)
 set +e

@@ -68,12 +68,6 @@ public class DataToolBoxActionsTests : IDisposable
 	readonly ActionsWorkspace wrk = new ActionsWorkspace();
 	GeneralManager gm;
 
-	// The definition readers load the schemas from Application.StartupPath: the runner's folder.
-	static DataToolBoxActionsTests()
-	{
-		foreach (string xsd in Directory.GetFiles(Bin, "*.xsd"))
-			File.Copy(xsd, Path.Combine(Application.StartupPath, Path.GetFileName(xsd)), true);
-	}
 
 	public DataToolBoxActionsTests()
 	{
@@ -301,7 +295,7 @@ public class DataToolBoxActionsTests : IDisposable
 		Assert.Equal(ExecutionStatus.Completed, import.Status);
 		XmlNode basalt = Node(Samples).SelectSingleNode("SAMPLE[@NAME='Basalt']");
 		Assert.NotNull(basalt.Attributes["ID"]);
-		Assert.Equal(2, basalt.SelectNodes("MEASURES/MEASURE").Count);
+		Assert.Equal("2.75", gm.GetItemInSeries(basalt.SelectSingleNode("MEASURES"), "10").Attributes["VALUE"].Value);
 		Assert.Null(basalt.SelectSingleNode("ROCK"));
 	}
 
@@ -437,7 +431,7 @@ public class DataToolBoxActionsTests : IDisposable
 	}
 
 	[Fact]
-	public void RenamedLiveBaselineKeepsRecordingInItsNewFile()
+	public void RenamedLiveBaselineKeepsRecordingAndSavingInItsNewPlace()
 	{
 		Open("V1");
 		Answer(f =>
@@ -454,7 +448,9 @@ public class DataToolBoxActionsTests : IDisposable
 		chalk.Attributes["WEIGHT"].Value = "41";
 		gm.EditItem(chalk, old);
 		wrk.BL.Save();
+		gm.SaveAll();
 		Assert.False(File.Exists(Path.Combine(project, "V1.xbl")));
+		Assert.Contains("WEIGHT=\"41\"", File.ReadAllText(Path.Combine(project, "V9", "LabDB.XML")));
 		var xbl = new XmlDocument();
 		xbl.Load(Path.Combine(project, "V9.xbl"));
 		Assert.Equal("V1", xbl.DocumentElement.GetAttribute("AKA"));

@@ -18,13 +18,6 @@ public class DataToolBoxTests : IDisposable
 	static readonly string Bin = Path.GetDirectoryName(typeof(DataToolBoxTests).Assembly.Location);
 	readonly string dir = Path.Combine(Path.GetTempPath(), "dtb-" + Guid.NewGuid().ToString("N"));
 
-	// The definition readers load the schemas from Application.StartupPath, which under
-	// xunit.console is the runner's folder, not bin/ where DataToolBox ships them.
-	static DataToolBoxTests()
-	{
-		foreach (string xsd in Directory.GetFiles(Bin, "*.xsd"))
-			File.Copy(xsd, Path.Combine(Application.StartupPath, Path.GetFileName(xsd)), true);
-	}
 
 	// The test workspace (tests/data/workspace), copied so that the tests may change it.
 	public DataToolBoxTests()

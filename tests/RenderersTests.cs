@@ -23,17 +23,25 @@ public class RenderersTests : IDisposable
 	static readonly string Bin = Path.GetDirectoryName(typeof(RenderersTests).Assembly.Location);
 	static readonly string Example = Path.GetFullPath(Path.Combine(Bin, "..", "examples", "RendererHost", "workspace"));
 	readonly string dir = Path.Combine(Path.GetTempPath(), "renderers-" + Guid.NewGuid().ToString("N"));
+	readonly System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
 	HostForm host;
+
+	// the example's dates are written as LANG=C formats them
+	public RenderersTests()
+	{
+		System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+	}
 
 	public void Dispose()
 	{
 		if (host != null)
 			host.Dispose();
 		Directory.Delete(dir, true);
+		System.Threading.Thread.CurrentThread.CurrentCulture = culture;
 	}
 
 	// The example's workspace, copied so the tests may change it; its renderers are the built ones.
-	HostForm Open(string id)
+	HostForm Open(string id, string action = null)
 	{
 		foreach (string f in Directory.GetFiles(Example, "*", SearchOption.AllDirectories))
 		{
@@ -43,7 +51,7 @@ public class RenderersTests : IDisposable
 		}
 		foreach (string xrd in Directory.GetFiles(Path.Combine(dir, "Renderers")))
 			File.WriteAllText(xrd, File.ReadAllText(xrd).Replace(@"..\..\..\bin\", Bin + "/"));
-		host = new HostForm(dir, id, null);
+		host = new HostForm(dir, id, action);
 		host.Show();
 		Application.DoEvents();
 		return host;
@@ -250,6 +258,7 @@ public class RenderersTests : IDisposable
 
 		host.Manager.AddItemInSeries(host.Item, "01/20/2024 00:00:00");
 		Assert.Equal("01/20/2024 00:00:00", Table.Columns[15].Text);
+		Assert.Equal(Table.Columns[2].Width, Table.Columns[1].Width);
 
 		host.Manager.RemoveItemFromSeries(host.Item, item);
 		Assert.Equal("01/04/2024 00:00:00", Table.Columns[3].Text);
@@ -267,6 +276,49 @@ public class RenderersTests : IDisposable
 	}
 
 	[Fact]
+	public void Example_WhatTheEditorSavesReachesTheRenderersAndTheDisk()
+	{
+		Open(Readings);
+		bool saved = false;
+		host.DatabaseSaved += w => saved = true;
+		var temp = All(host).Select(c => c.Tag).OfType<IParameter>().Single(p => p.Name == "TEMP");
+		temp.Value = "12.5";
+		Btn("Save").PerformClick();
+		Assert.Equal("12.5", Table.Items[0].SubItems[1].Text);
+		Assert.True(saved);
+		Assert.Contains("TEMP=\"12.5\"", File.ReadAllText(Path.Combine(dir, "Project", "WEATHERDB.xml")));
+	}
+
+	[Fact]
+	public void Example_RunsTheActionNamedOnItsCommandLineOnTheItem()
+	{
+		string file = Path.Combine(dir, "export.xml");
+		using (Answer(f =>
+		{
+			((IParameter)All(f).First(c => c.Tag is FileInput).Tag).Value = file;
+			All(f).OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+		}))
+			Open(Readings, "EXPORT");
+		// the export may end after the window shows
+		XmlDocument export = null;
+		var sw = Stopwatch.StartNew();
+		while (export == null && sw.ElapsedMilliseconds < 5000)
+		{
+			Application.DoEvents();
+			try
+			{
+				export = new XmlDocument();
+				export.Load(file);
+			}
+			catch (Exception)
+			{
+				export = null;
+			}
+		}
+		Assert.Equal("Station Nord", export.DocumentElement.Attributes["NAME"].Value);
+	}
+
+	[Fact]
 	public void Example_StartsFromTheReadmeCommandAndShowsBothRenderers()
 	{
 		string readme = File.ReadAllText(Path.Combine(Bin, "..", "README.md"));
@@ -277,6 +329,7 @@ public class RenderersTests : IDisposable
 			UseShellExecute = false,
 			RedirectStandardError = true,
 		};
+		start.EnvironmentVariables["LANG"] = "C";
 		using (Process p = Process.Start(start))
 		{
 			bool ended = p.WaitForExit(8000);

@@ -27,12 +27,6 @@ public class TmwrkmgrTests : IDisposable
 	readonly string savedRepo;
 	readonly LogBook log = new LogBook { Levels = 255 };
 
-	// The definition readers load the schemas from Application.StartupPath: the runner's folder here.
-	static TmwrkmgrTests()
-	{
-		foreach (string xsd in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.xsd"))
-			File.Copy(xsd, Path.Combine(Application.StartupPath, Path.GetFileName(xsd)), true);
-	}
 
 	public TmwrkmgrTests()
 	{

@@ -48,6 +48,11 @@ namespace DataToolBox
 					    if (Evolutions != null)
 						    Evolutions.Rename(value);
 				    BLName = value;              
+					// the data files of the live baseline moved with its folder
+					if(IsActivated && MyManager != null)
+						foreach(IDatabase db in MyManager.Databases)
+							if(((DataSource)db.Source).Baseline == this)
+								((DataSource)db.Source).FollowBaseline();
 				}
 			}
 		}

@@ -1501,7 +1501,12 @@ namespace DataToolBox
                 {
                     // an item in a series is known by its index in the new series, as AddItemInSeries names it
                     if (Parent != null && Parent.Name == imported.Name + "S")
-                        SetItemAttributeValue(imported, "ID", GetItemIndex(Item) + "@" + Parent.Attributes["ID"].Value);
+                    {
+                        // the index is the item's INDEX attribute (an item from a file has no ID)
+                        if (imported.Attributes["ID"] == null)
+                            imported.Attributes.Append(source.Data.CreateAttribute("ID"));
+                        SetItemAttributeValue(imported, "ID", DataSource.GetAttrValue(Item, DataSource.GetAttrValue(GetIndexDef(Parent), "NAME")) + "@" + Parent.Attributes["ID"].Value);
+                    }
                     else
                         SetID(imported);
                     if (Parent == null)

@@ -442,6 +442,17 @@ namespace DataToolBox
         }
 
         /// <summary>
+        /// Points the source at its file again after its baseline has been renamed, which moved the baseline folder
+        /// </summary>
+        public void FollowBaseline()
+        {
+            if (this.Baseline != null)
+            {
+                DataSourceName = SourcePath + @"\" + this.Baseline.Name + @"\" + SourceFileName;
+            };
+        }
+
+        /// <summary>
         /// Switches source of data from one org another in case of baselining
         /// </summary>
         /// <param name="NewBL">New baseline of data source. Could be set to 'null' to switch from stable baseline to the main development version.

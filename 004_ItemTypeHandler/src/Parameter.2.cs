@@ -67,7 +67,7 @@ namespace ItemTypeHandler
                 {
                     if (mgr == null)
                     {
-                        IDataSet mod = DataToolBox.WorkspaceDef.DataManager.GetModel(i);
+                        IDataModel mod = DataToolBox.WorkspaceDef.DataManager.GetModel(i);
                         mgr = (DataManager)mod;
                         if (mgr != null)
                         {

@@ -110,6 +110,12 @@ namespace FolderTypeHandler
            {
               return(DataToolBox.DataSource.GetAttrValue(folder, "ID"));
            }//means send folder by ID
+           set
+           {
+              folder = DataToolBox.WorkspaceDef.DataManager.GetNodeById(value);//the folder of that ID
+              display_str = (folder != null) ? DataToolBox.DataManager.GetFullPath(folder) : null;
+              myField.Text = display_str;
+           }
         }//end of Value
 
         public override StringHandler TextHandler

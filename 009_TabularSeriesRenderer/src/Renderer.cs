@@ -169,6 +169,8 @@ namespace TabularSeriesRenderer
 					}
 				}
 			}
+			if (hdl.horiz)	// sized again together: a column sized while it is the last one fills the list
+				list.AutoResizeColumns(ColumnHeaderAutoResizeStyle.HeaderSize);
 		}
 
 		private void RenderTable(XmlNode Series, IDataModel dm)

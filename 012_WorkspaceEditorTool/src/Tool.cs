@@ -916,7 +916,7 @@ namespace WorkspaceEditorTool
             if (root.Name != "WORKSPACE")
             {
                 Context.Log.ShowError("Selected item is not a Workspace Item !");
-                return InitResult.DisplayMessage;
+                return InitResult.Abort;
             }
 
             DestFolder.IsMandatory = true;
@@ -933,7 +933,7 @@ namespace WorkspaceEditorTool
 
             pstRunWorkspace.Name = "Run Workspace";
             pstRunWorkspace.Description = "Shall we switch to the new workspace after generation ?";
-            pstRunWorkspace.Display = BooleanDisplayTypes.CheckBox;
+            pstRunWorkspace.Display = BooleanDisplayTypes.Checkbox;
             pstRunWorkspace.Value = "Y";
 
             if (run_wizard)
@@ -950,9 +950,9 @@ namespace WorkspaceEditorTool
 
                     RunWorkspace = (pstRunWorkspace.Value == "YES");
 
-                    return InitResult.OK;
+                    return InitResult.Continue;
                 }
-                else return InitResult.DisplayMessage;
+                else return InitResult.Stop;
             }
             else
             {
@@ -964,7 +964,7 @@ namespace WorkspaceEditorTool
 
                 RunWorkspace = true;
 
-                return InitResult.OK;
+                return InitResult.Continue;
             }
         }
 
@@ -985,7 +985,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Starting workspace generation...");
             DirectoryInfo di = new DirectoryInfo(DestPath);
             if ((di.GetFiles().Length > 0) && (Context.Log.Confirm("Destination folder is not empty. Shall we continue ? Project Data will be kept unchanged") != DialogResult.OK))
-                return ExecutionResult.AbortedByUser;
+                return ExecutionResult.Cancelled;
 
             Context.Log.WriteInfo("Creating sub-directories...");
             try
@@ -1062,7 +1062,7 @@ namespace WorkspaceEditorTool
                 Context.App.RunWorkspace(DestPath);
             }
 
-            return ExecutionResult.OK;
+            return ExecutionResult.Successfull;
         }
 
         public virtual IParameter[] GetConfigSet()

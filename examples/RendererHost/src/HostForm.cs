@@ -22,15 +22,16 @@ namespace RendererHost
 	public class HostForm : Form, IWorkspaceForm, IWorkspace
 	{
 		public GeneralManager Manager;
-		public WorkspaceDef Definition;
 		public XmlNode Item;
-		public Control Editor;
 		public ArrayList Renderers = new ArrayList();
 		public ArrayList Selection;
 		public ToolStrip Tools;
 		public ToolStripStatusLabel Status;
 
 		string ItemID;
+		string ActionName;
+		WorkspaceDef Definition;
+		Control Editor;
 		IDataModel ItemModel;
 		XmlNode OldItem;
 		Baseline CurrentBaseline;
@@ -76,7 +77,14 @@ namespace RendererHost
 			DataManager.OnItemDeleted += DeletedHandler;
 
 			this.ItemID = ItemID;
+			this.ActionName = ActionName;
 			RunWorkspace(WorkspacePath);
+		}
+
+		// the action named on the command line runs once the window shows
+		protected override void OnShown(EventArgs e)
+		{
+			base.OnShown(e);
 			if (ActionName != null && Item != null)
 				RunAction(ActionName);
 		}
@@ -243,14 +251,14 @@ namespace RendererHost
 		}
 
 		#region IWorkspaceForm
-		event IWorkspaceForm.ItemEventHandler OnItemAdded, OnItemChanged, OnItemDeleted, OnItemUnDeleted;
+		event IWorkspaceForm.ItemEventHandler OnItemAdded, OnItemChanged, OnItemDeleted;
 		event IWorkspaceForm.DisplayEventHandler OnRootItemChanged;
 		event IWorkspaceForm.SelectionEventHandler OnSelectionChanged;
 
 		public event IWorkspaceForm.ItemEventHandler ItemAdded { add { OnItemAdded += value; } remove { OnItemAdded -= value; } }
 		public event IWorkspaceForm.ItemEventHandler ItemChanged { add { OnItemChanged += value; } remove { OnItemChanged -= value; } }
 		public event IWorkspaceForm.ItemEventHandler ItemDeleted { add { OnItemDeleted += value; } remove { OnItemDeleted -= value; } }
-		public event IWorkspaceForm.ItemEventHandler ItemUnDeleted { add { OnItemUnDeleted += value; } remove { OnItemUnDeleted -= value; } }
+		event IWorkspaceForm.ItemEventHandler IWorkspaceForm.ItemUnDeleted { add { } remove { } }
 		public event IWorkspaceForm.DisplayEventHandler RootItemChanged { add { OnRootItemChanged += value; } remove { OnRootItemChanged -= value; } }
 		public event IWorkspaceForm.SelectionEventHandler SelectionChanged { add { OnSelectionChanged += value; } remove { OnSelectionChanged -= value; } }
 		event IWorkspaceForm.EventHandler IWorkspaceForm.Refresh { add { } remove { } }
