@@ -62,6 +62,11 @@ namespace RendererHost
 			Split = new SplitContainer();
 			Split.Dock = DockStyle.Fill;
 			Controls.Add(Split);
+			// the queue of the actions run on the item, a row each
+			ProcessQueue queue = new ProcessQueue();
+			queue.Dock = DockStyle.Bottom;
+			queue.Height = 60;
+			Controls.Add(queue);
 			Controls.Add(Tools);
 			Controls.Add(bar);
 			Split.SplitterDistance = 420;
