@@ -259,7 +259,7 @@ namespace DataToolBox
 				Step CurrentStep = (Step)this.Steps[StepNumber-1];
 				if (CurrentStep.Status != ExecutionStatus.Running)
 				{
-					CurrentStep.Ticks = 1;
+					CurrentStep.Ticks = Math.Min(1, CurrentStep.TotalTicks);
 					CurrentStep.Status = ExecutionStatus.Running;
 					CurrentStep.StartTime = DateTime.Now;
 					if (!CompleteSilence)

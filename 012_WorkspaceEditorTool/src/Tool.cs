@@ -928,7 +928,7 @@ namespace WorkspaceEditorTool
             if (root.Attributes["LASTGENERATION"] != null)
                 DestFolder.Value = root.Attributes["LASTGENERATION"].Value;
 
-            if ((Context.ActionToPerform == "REGENERATION") && (!String.IsNullOrEmpty(DestFolder.Value)))
+            if ((Context.ActionToPerform == "REGENERATION") && (!DestFolder.IsUndefined))
                 run_wizard = false;
 
             pstRunWorkspace.Name = "Run Workspace";
