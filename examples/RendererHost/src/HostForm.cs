@@ -403,6 +403,8 @@ namespace RendererHost
 				Status.Text = "Workspace " + WorkspacePath + " could not be opened";
 				return;
 			}
+			// the folders its definition leaves out are the default ones (Models, Tools, Renderers, Types, Reports, Project)
+			Definition.CheckPaths();
 			FileInput.WorkspaceDirectory = WorkspaceDef.WorkspaceDirectory;
 			WorkspaceDef.WorkingProjectPath = Definition.ProjectPath;
 			CurrentBaseline = null;
@@ -419,6 +421,7 @@ namespace RendererHost
 			Manager.LoadProjects(Definition);
 			Manager.LoadRenderers(Definition);
 			Manager.LoadTools(Definition);
+			Manager.LoadReports(Definition);
 			Text = Definition.Name;
 
 			ShowItem(Manager.GetNodeById(ItemID));
