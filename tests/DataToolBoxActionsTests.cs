@@ -62,7 +62,6 @@ public class DataToolBoxActionsTests : IDisposable
 {
 	const string Samples = "1,LAB/Lab", Granite = "3,LAB/Lab", Chalk = "4,LAB/Lab", Measures = "5,LAB/Lab";
 	static readonly string Bin = Path.GetDirectoryName(typeof(DataToolBoxActionsTests).Assembly.Location);
-	static readonly string Source = Path.Combine(Bin, "testdata", "workspace");
 	readonly string dir = Path.Combine(Path.GetTempPath(), "dtbactions-" + Guid.NewGuid().ToString("N"));
 	readonly string project;
 	readonly ActionsWorkspace wrk = new ActionsWorkspace();
@@ -73,12 +72,7 @@ public class DataToolBoxActionsTests : IDisposable
 	{
 		// Report builds its temporary files in %TEMP%
 		Environment.SetEnvironmentVariable("TEMP", Path.GetTempPath());
-		foreach (string f in Directory.GetFiles(Source, "*", SearchOption.AllDirectories))
-		{
-			string to = Path.Combine(dir, f.Substring(Source.Length + 1));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
+		DataToolBoxTests.CopyWorkspace(dir);
 		string xtl = Path.Combine(dir, "Tools", "Bench.xtl");
 		File.WriteAllText(xtl, File.ReadAllText(xtl).Replace(@"..\..\", Bin + "/"));
 		project = Path.Combine(dir, "Project");

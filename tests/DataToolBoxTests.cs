@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -8,7 +7,6 @@ using System.Xml;
 using DataToolBox;
 using LogManager;
 using Parameters;
-using ToolInterfaces;
 using Xunit;
 
 // DataToolBox (001): a workspace folder opened and loaded through GeneralManager, as a program does.
@@ -22,13 +20,7 @@ public class DataToolBoxTests : IDisposable
 	// The test workspace (tests/data/workspace), copied so that the tests may change it.
 	public DataToolBoxTests()
 	{
-		string from = Path.Combine(Bin, "testdata", "workspace");
-		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
-		{
-			string to = Path.Combine(dir, f.Substring(from.Length + 1));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
-		}
+		CopyWorkspace(dir);
 		LogbookWriter quiet = new LogbookWriter();
 		quiet.SetQuietMode(true);
 		WorkspaceDef.SystemLogger = quiet;
@@ -39,12 +31,25 @@ public class DataToolBoxTests : IDisposable
 		Directory.Delete(dir, true);
 	}
 
+	internal static void CopyWorkspace(string dir)
+	{
+		string from = Path.Combine(Bin, "testdata", "workspace");
+		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+		{
+			string to = Path.Combine(dir, f.Substring(from.Length + 1));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+	}
+
 	// Opens the workspace folder as a program does.
 	GeneralManager Open()
 	{
 		WorkspaceDef def = new WorkspaceDef(dir);
 		def.CheckPaths();
-		GeneralManager gm = new GeneralManager(new Host(def.ID), WorkspaceDef.SystemLogbook);
+		ActionsWorkspace host = new ActionsWorkspace();
+		GeneralManager gm = new GeneralManager(host, WorkspaceDef.SystemLogbook);
+		host.Manager = gm;
 		gm.LoadDataModels(def);
 		gm.LoadTools(def);
 		gm.LoadRenderers(def);
@@ -205,47 +210,5 @@ public class DataToolBoxTests : IDisposable
 		Assert.NotEqual(granite["MEASURES"].Attributes["ID"].Value, series.Attributes["ID"].Value);
 		Assert.Equal(new[] { "0", "10" }, gm.GetAllItemsOrdered(series).Cast<XmlNode>().Select(m => m.Attributes["T"].Value));
 		Assert.Equal("10@" + series.Attributes["ID"].Value, gm.GetItemInSeries(series, "10").Attributes["ID"].Value);
-	}
-
-	// The program that hosts the workspace, as far as DataToolBox asks it while loading and editing.
-	class Host : IWorkspace
-	{
-		readonly string id;
-		readonly Hashtable tools = new Hashtable(), renderers = new Hashtable(), attributes = new Hashtable();
-
-		public Host(string id) { this.id = id; }
-
-		public event IWorkspace.BaselineEventHandler BaselineChanged, BaselineReferenceChanged;
-		public event IWorkspace.AccessRightsEventHandler AccessRightsChanged;
-		public event IWorkspace.DatabaseEventHandler DatabaseSaved;
-		public event IWorkspace.ProjectReloadedEventHandler ProjectReloaded;
-		public bool IsInCommandLineMode => true;
-		public bool IsLocked => false;
-		public IBaseline Baseline => null;
-		public string WorkspaceID => id;
-		public Image WorkspaceIcon => null;
-		public IDataManager DatabaseManager => WorkspaceDef.DataManager;
-		public Hashtable UserProfileForTools => tools;
-		public Hashtable UserProfileForRenderers => renderers;
-		public Hashtable UserProfileForAttributes => attributes;
-		public void SetActionsState(XmlNode n) { }
-		public void AppendActions(ToolStripItemCollection MenuItems, EventHandler Hdl) { }
-		public DialogResult RunActionWizard(string Title, ArrayList Parameters) => DialogResult.Cancel;
-		public void InitializeToolStrip(ToolStrip ts) { }
-		public void SaveFormLayout(string id, Form frm, object userDefinedPrefs) { }
-		public void SaveFormLayout(string id, Form frm) { }
-		public object RestoreFormLayout(string id, Form frm) => null;
-		public void ShowItem(XmlNode Item) { }
-		public DataPacket PerformSearch(XmlNode root, string XQuery) => null;
-		public string GetItemSource(XmlNode Item) => null;
-		public string GetItemTypeDescription(XmlNode Item) => null;
-		public void SetFormTitle() { }
-		public void SetFormTitle(string Info) { }
-		public void RefreshAll() { }
-		public bool IsAccessGranted(string Action) => true;
-		public bool IsAccessGranted(string Action, string ItemName) => true;
-		public string AbsoluteToRelativePath(string p) => WorkspaceDef.AbsoluteToRelativePath(p);
-		public string RelativeToAbsolutePath(string p) => WorkspaceDef.RelativeToAbsolutePath(p);
-		public void RunWorkspace(string WorkspacePath) { }
 	}
 }

@@ -449,7 +449,7 @@ namespace DataToolBox
             if (this.Baseline != null)
             {
                 DataSourceName = SourcePath + @"\" + this.Baseline.Name + @"\" + SourceFileName;
-            };
+            }
         }
 
         /// <summary>

@@ -413,7 +413,6 @@ namespace DataToolBox
                     int g;
                     // Built with the separator the rule lists are written with, whatever the system's own.
                     string cur_file = WorkspacePath + Path + "\\" + new FileInfo(uncheck_files[j]).Name;
-                    FileInfo cur_file_info = new FileInfo(cur_file);
                     if ((Rule == ElementSelectionRule.AddAllThenIgnore && !RuleSettings.Contains(cur_file)) || // if list of files NOT to consider, and file is not in this list,                    
                         (Rule == ElementSelectionRule.IgnoreAllThenAdd && RuleSettings.Contains(cur_file)))  // if list of files TO consider, and file is in this list
                     {

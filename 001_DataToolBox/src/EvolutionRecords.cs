@@ -467,7 +467,7 @@ namespace DataToolBox
 					document.Save(path);
 				}
 				this.BaselineName = NewName;
-				// the source now reads and writes the moved file, keeping the evolutions in memory
+				// the source reads and writes the moved file, keeping the evolutions in memory
 				DataSource moved = new DataSource(this.FilePath, NewName + "." + "xbl", false);
 				moved.Data = this.Source.Data;
 				this.Source.Dispose();

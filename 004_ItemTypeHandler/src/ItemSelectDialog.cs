@@ -163,18 +163,6 @@ namespace ItemTypeHandler
 
         public string Filters
         {
-            get
-            {
-                string ret = null;
-                foreach (string f in cmbFilter.Items)
-                {
-                    if (f.Length > 0)
-                    {
-                        ret = (ret == null) ? f : ret + ";" + f;
-                    }
-                }
-                return ret;
-            }
             set
             {
                 cmbFilter.Items.Clear();
@@ -208,14 +196,11 @@ namespace ItemTypeHandler
             set
             {
                 recent.Clear();
-                if (value != null)
+                foreach (XmlNode n in value)
                 {
-                    foreach (XmlNode n in value)
+                    if (n != null)
                     {
-                        if (n != null)
-                        {
-                            recent.Add(n);
-                        }
+                        recent.Add(n);
                     }
                 }
             }
@@ -277,10 +262,6 @@ namespace ItemTypeHandler
 
         private void AddNode(TreeNodeCollection parent, XmlNode n)
         {
-            if (n == null)
-            {
-                return;
-            }
             string name = (n.Attributes != null && n.Attributes.Count > 0) ? n.Attributes[0].Value : n.Name;
             TreeNode t = parent.Add(name);
             t.Tag = n;

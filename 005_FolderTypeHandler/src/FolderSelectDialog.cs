@@ -154,10 +154,6 @@ namespace FolderTypeHandler
         /// </summary>
         private TreeNode AddFolders(TreeNodeCollection parent, XmlNode n, IDataModel model)
         {
-            if (n == null)
-            {
-                return null;
-            }
             TreeNode t = new TreeNode(n.Attributes.Count > 0 ? n.Attributes[0].Value : n.Name);
             t.Tag = n;
             foreach (XmlNode child in n.ChildNodes)

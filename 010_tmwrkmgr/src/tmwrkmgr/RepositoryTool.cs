@@ -514,12 +514,9 @@ namespace tmwrkmgr
 			if (Context.ActionToPerform=="COPY")
 			{
 				string wrk_file=((BaseParameter)Context.Parameters["workspace_file"]).Value;
-				if (WorkspaceDef.WorkspaceRepositoryPath==null)
-					Context.Log.ShowError("No workspace repository is defined (registry key HKCU\\Software\\ZENROVEX\\WorkspaceRepository) !");
-				else if (this.PrepareWorkspaceCopy(wrk_file))
+				if (this.PrepareWorkspaceCopy(wrk_file))
 					return InitResult.Continue;
-				else
-					Context.Log.ShowError("The workspace definition file "+wrk_file+" is not valid !");
+				Context.Log.ShowError("The workspace definition file "+wrk_file+" is not valid !");
 			}
 			else if (Context.ActionToPerform=="CREATE")
 			{
