@@ -13,6 +13,7 @@ using LogManager;
 using Parameters;
 using ToolInterfaces;
 using Xunit;
+using static UserActions;
 
 namespace ActionsTestTool
 {
@@ -119,34 +120,8 @@ public class DataToolBoxActionsTests : IDisposable
 	DataPacket Packet(params string[] ids) => new DataPacket(gm, new ArrayList(ids.Select(Node).ToList()));
 	DataManager Lab => gm.GetDataManagerByName("Lab");
 
-	static IEnumerable<Control> All(Control c)
-	{
-		foreach (Control k in c.Controls)
-		{
-			yield return k;
-			foreach (Control x in All(k))
-				yield return x;
-		}
-	}
 
-	static T Ctl<T>(Control f, string name) where T : Control => All(f).OfType<T>().First(c => c.Name == name);
-	static Button Btn(Control f, string text) => All(f).OfType<Button>().First(b => b.Text == text);
 
-	// Answers the next modal dialog from inside its modal loop, as the user would.
-	static void Answer(Action<Form> act)
-	{
-		var t = new System.Windows.Forms.Timer { Interval = 50 };
-		t.Tick += (s, e) =>
-		{
-			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
-			if (f == null)
-				return;
-			t.Stop();
-			t.Dispose();
-			act(f);
-		};
-		t.Start();
-	}
 
 	// A question of the log (QueryBox) answered with a value for its parameter.
 	static void Reply(string value) => Answer(f =>

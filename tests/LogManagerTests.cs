@@ -10,6 +10,7 @@ using System.Xml;
 using LogManager;
 using Parameters;
 using Xunit;
+using static UserActions;
 
 public class LogManagerTests
 {
@@ -20,36 +21,10 @@ public class LogManagerTests
 		Directory.CreateDirectory(dir);
 	}
 
-	static IEnumerable<Control> All(Control c)
-	{
-		foreach (Control k in c.Controls)
-		{
-			yield return k;
-			foreach (Control x in All(k))
-				yield return x;
-		}
-	}
 
-	static T Ctl<T>(Form f, string name) where T : Control => All(f).OfType<T>().First(c => c.Name == name);
 
 	static void Click(Form f, string text) => All(f).OfType<Button>().First(b => b.Text.Replace("&", "") == text).PerformClick();
 
-	// Answers the next modal dialog from inside its modal loop, as the user would.
-	static IDisposable Answer(Action<Form> act)
-	{
-		var t = new System.Windows.Forms.Timer { Interval = 50 };
-		t.Tick += (s, e) =>
-		{
-			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
-			if (f == null)
-				return;
-			t.Stop();
-			t.Dispose();
-			act(f);
-		};
-		t.Start();
-		return t;
-	}
 
 	// The logbook's worker captures asynchronously and may Invoke on this thread meanwhile.
 	static void WaitFor(Func<bool> cond)

@@ -11,6 +11,7 @@ using Parameters;
 using RendererHost;
 using ToolInterfaces;
 using Xunit;
+using static UserActions;
 
 // The workspace editor tool (012) and the ITEM and FOLDER type handlers (004, 005), plug-ins of
 // DataToolBox, in the example host over a copy of tests/data/plugins/workspace.
@@ -65,33 +66,8 @@ public class PluginsTests : IDisposable
 		return host;
 	}
 
-	static IEnumerable<Control> All(Control c)
-	{
-		foreach (Control k in c.Controls)
-		{
-			yield return k;
-			foreach (Control x in All(k))
-				yield return x;
-		}
-	}
 
-	static Button Btn(Control f, string text) => All(f).OfType<Button>().First(b => b.Text == text);
 
-	// Answers the next modal dialog from inside its modal loop, as the user would.
-	static void Answer(Action<Form> act)
-	{
-		var t = new System.Windows.Forms.Timer { Interval = 50 };
-		t.Tick += (s, e) =>
-		{
-			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
-			if (f == null)
-				return;
-			t.Stop();
-			t.Dispose();
-			act(f);
-		};
-		t.Start();
-	}
 
 	// The wizard "Generate workspace": its destination folder, then whether to run the workspace.
 	static void Wizard(string dest, string run, List<string> shown = null) => Answer(f =>

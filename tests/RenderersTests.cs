@@ -14,6 +14,7 @@ using Parameters;
 using RendererHost;
 using RendererInterfaces;
 using Xunit;
+using static UserActions;
 
 // The renderer plug-ins (007, 009) through the example that hosts them (examples/RendererHost).
 public class RenderersTests : IDisposable
@@ -57,15 +58,6 @@ public class RenderersTests : IDisposable
 		return host;
 	}
 
-	static IEnumerable<Control> All(Control c)
-	{
-		foreach (Control k in c.Controls)
-		{
-			yield return k;
-			foreach (Control x in All(k))
-				yield return x;
-		}
-	}
 
 	static void Raise(Control c, string method, EventArgs e) =>
 		typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
@@ -89,21 +81,6 @@ public class RenderersTests : IDisposable
 		}
 	}
 
-	// Answers the next modal dialog from inside its modal loop.
-	static IDisposable Answer(Action<Form> act)
-	{
-		var t = new Timer { Interval = 50 };
-		t.Tick += (s, e) =>
-		{
-			Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x.Modal && x.Visible);
-			if (f == null)
-				return;
-			t.Stop();
-			act(f);
-		};
-		t.Start();
-		return t;
-	}
 
 	[Fact]
 	public void Graphical_DrawsTheSeriesAsAChartWithItsTitle()

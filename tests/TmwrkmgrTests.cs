@@ -16,6 +16,7 @@ using Microsoft.Win32;
 using Parameters;
 using PathSelector;
 using Xunit;
+using static UserActions;
 
 // The workspace manager program (010 tmwrkmgr) run as its Main joins it: dummy, RepositoryTool through
 // DataToolBox's ActionProcess, the ActionWizard, on a repository registered as the user's.
@@ -61,15 +62,6 @@ public class TmwrkmgrTests : IDisposable
 			Copy(d, Path.Combine(to, Path.GetFileName(d)));
 	}
 
-	static IEnumerable<Control> All(Control c)
-	{
-		foreach (Control k in c.Controls)
-		{
-			yield return k;
-			foreach (Control x in All(k))
-				yield return x;
-		}
-	}
 
 	static void Click(Form f, string text) => All(f).OfType<Button>().First(b => b.Text == text).PerformClick();
 
