@@ -192,7 +192,10 @@ public class LogManagerTests
 	[Fact]
 	public void BrowserCreatesEditsShowsSavesResetsAndDeletesLogbooks()
 	{
-		var saved = new LogBook { Name = "Saved", Levels = (int)ErrorLevel.Info };
+		var saved = new LogBook { Name = "Saved", Levels = (int)ErrorLevel.Info, Logger = "S" };
+		saved.Activate();
+		LogBook.Add(Msg(ErrorLevel.Info, "earlier", "S", null));
+		WaitFor(() => saved.GetSize() == 1);
 		var list = new ArrayList { saved };
 		var browser = new LogBookBrowser(new ArrayList { "Build" }, new ArrayList { "B" }, list);
 		browser.Show();
@@ -200,8 +203,9 @@ public class LogManagerTests
 		Assert.True(browser.IsLogbookPresent("Saved"));
 		ToolStripItemCollection tools = All(browser).OfType<ToolStrip>().First(t => !(t is StatusStrip)).Items;
 		TabControl tabs = All(browser).OfType<TabControl>().First();
+		Assert.Equal("earlier", ((ListView)tabs.SelectedTab.Controls[0]).Items[0].SubItems[1].Text);
 
-		string file = Path.Combine(dir, "new.log");
+		string file = Path.Combine(dir, "new.xlg");
 		Answer(f =>
 		{
 			Ctl<TextBox>(f, "txtName").Text = "New";
@@ -237,13 +241,21 @@ public class LogManagerTests
 		Answer(f => Click(f, "Yes"));
 		tools["btnReset"].PerformClick();
 		Assert.Equal(0, lgb.GetSize());
-		Assert.Equal(0, new FileInfo(file).Length);
+		LogBook.Add(Msg(ErrorLevel.Warning, "after reset", "B", "Build"));
+		WaitFor(() => lgb.GetSize() == 1);
 
+		// Deleted after a click in its message list.
+		lv.Focus();
 		Answer(f => Click(f, "Yes"));
 		tools["btnDelete"].PerformClick();
 		Assert.False(browser.IsLogbookPresent("New"));
+		var doc = new XmlDocument();
+		doc.Load(file);
+		Assert.Equal("after reset", doc.SelectSingleNode("/LOGBOOK/MESSAGE/TEXT").InnerText);
+		Assert.Single(doc.SelectNodes("/LOGBOOK/MESSAGE").Cast<XmlNode>());
 
 		browser.Close();
 		Assert.Equal(new[] { saved }, list.Cast<LogBook>());
+		saved.Dispose();
 	}
 }

@@ -412,8 +412,8 @@ namespace LogManager
 		}
 
 		/// <summary>
-		/// Clears the captured list and the view, then reopens the attached file and truncates it
-		/// to zero length.
+		/// Clears the captured list and the view, then empties the attached file and reopens it,
+		/// so that an XML log starts again with its header.
 		/// </summary>
 		public void Reset()
 		{
@@ -432,11 +432,8 @@ namespace LogManager
 			if (DirectToDisk)
 			{
 				DetachFromFile();
+				System.IO.File.Delete(LogFile);
 				AttachToFile(LogFile);
-				if (LogStream.Length > 0)
-				{
-					LogStream.SetLength(0);
-				}
 			}
 		}
 
@@ -524,6 +521,9 @@ namespace LogManager
 
 			List = lst;
 			lst.VirtualMode = true;
+			lst.RetrieveVirtualItem += this.ListViewItemProvider;
+			lst.CacheVirtualItems += this.ListViewCacheProvider;
+			lst.SearchForVirtualItem += this.ListViewSearchHandler;
 
 			if (CapturedMessages != null)
 			{
@@ -533,10 +533,6 @@ namespace LogManager
 			{
 				lst.VirtualListSize = 0;
 			}
-
-			lst.RetrieveVirtualItem += this.ListViewItemProvider;
-			lst.CacheVirtualItems += this.ListViewCacheProvider;
-			lst.SearchForVirtualItem += this.ListViewSearchHandler;
 		}
 
 		public void ReleaseFromListView()

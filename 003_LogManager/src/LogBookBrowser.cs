@@ -456,6 +456,8 @@ namespace LogManager
 						CurrentLogbook.ReleaseFromListView();
 						((IDisposable) CurrentLogbook).Dispose();
 					}
+					// Focus leaves the page first: Mono fails to move it off a page being removed.
+					tabLogbooks.Focus();
 					tabLogbooks.TabPages.Remove(tabLogbooks.SelectedTab);
 				}
 			}
