@@ -125,7 +125,8 @@ public class ParametersTests : IDisposable
 			$"<ATTRIBUTE NAME='P' TYPE='{type}' OPTIONS='mandatory=yes' DESC='p'><ENUM VALUE='a'/></ATTRIBUTE>"));
 		Assert.True(p.IsMandatory);
 		Assert.True(p.IsUndefined);
-		p.Value = value;
+		// Filled as the item editor fills it: from the item's value.
+		p.RestoreValueFromItem(Def($"<ITEM P='{value}'/>"));
 		Assert.False(p.IsUndefined);
 	}
 

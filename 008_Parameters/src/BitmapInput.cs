@@ -536,6 +536,7 @@ namespace Parameters{
 			{
 				myField.Text = item.Attributes[myName].Value;
 				PreviousValue = myField.Text; 
+				Undefined = string.IsNullOrEmpty(myField.Text);
 			}
 		}
 		

@@ -170,7 +170,7 @@ namespace Parameters
 		}
 		public override void RestoreValueFromItem(System.Xml.XmlNode item)
 		{
-			if(item!=null && item.Attributes!=null && item.Attributes[myName]!=null){myField.Text=item.Attributes[myName].Value;}
+			if(item!=null && item.Attributes!=null && item.Attributes[myName]!=null){myField.Text=item.Attributes[myName].Value;Undefined=string.IsNullOrEmpty(myField.Text);}
 		}
 		public static string AbsoluteToRelativePath(string p)
 		{
