@@ -481,6 +481,8 @@ public class DataToolBoxActionsTests : IDisposable
 		editor.Item = Node(Chalk);
 		Assert.Equal(new[] { "NAME", "WEIGHT" }, All(editor).Where(c => c.Tag is IParameter).Select(c => ((IParameter)c.Tag).Name).OrderBy(n => n));
 		Assert.Equal("40", ((IParameter)Field(editor, "WEIGHT").Tag).Value);
+		// each label, as high as its field, has room for its line of text: Mono draws none otherwise
+		Assert.All(All(editor).OfType<Label>(), l => Assert.True(l.ClientSize.Height - l.Padding.Vertical >= l.Font.Height, l.Text));
 
 		((IParameter)Field(editor, "WEIGHT").Tag).Value = "45";
 		Assert.Equal(1, editor.SaveChanges());

@@ -415,7 +415,7 @@ public class BaseParameter : IParameter
 		val.Font = new Font(TypeFace, (float)Size, Style, GraphicsUnit.Point, (byte)0);
 		val.Text = myDescr;
 		val.AutoSize = false;
-		val.Padding = new Padding(4);
+		val.Padding = new Padding(4, 2, 4, 2);
 		if (Mandatory)
 		{
 			val.BackgroundImage = (Image)o.GetObject("labelbgmandatory");
