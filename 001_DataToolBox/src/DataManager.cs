@@ -255,7 +255,7 @@ namespace DataToolBox
                     iconPath = WorkspaceDef.RelativeToAbsolutePath(iconPath);
                     if (iconPath != null && File.Exists(iconPath))
                     {
-                        Image image = Image.FromFile(iconPath);
+                        Image image = Image.FromFile(iconPath.Replace('\\', Path.DirectorySeparatorChar));
                         SmallIcons.Images.Add(key, image);
                         BigIcons.Images.Add(key, image);
                         iconLoaded = true;
@@ -288,8 +288,8 @@ namespace DataToolBox
                         openIconPath = WorkspaceDef.RelativeToAbsolutePath(openIconPath);
                         if (openIconPath != null && File.Exists(openIconPath))
                         {
-                            SmallIcons.Images.Add(key + "_OPEN", Image.FromFile(openIconPath));
-                            BigIcons.Images.Add(key + "_OPEN", Image.FromFile(openIconPath));
+                            SmallIcons.Images.Add(key + "_OPEN", Image.FromFile(openIconPath.Replace('\\', Path.DirectorySeparatorChar)));
+                            BigIcons.Images.Add(key + "_OPEN", Image.FromFile(openIconPath.Replace('\\', Path.DirectorySeparatorChar)));
                             openIconLoaded = true;
                         }
                     }
@@ -1113,7 +1113,7 @@ namespace DataToolBox
                     }
                     if (image == null && imagePath != null && File.Exists(imagePath))
                     {
-                        image = Image.FromFile(imagePath);
+                        image = Image.FromFile(imagePath.Replace('\\', Path.DirectorySeparatorChar));
                         image.Tag = imagePath;
                         BigIcons.Images.Add(id, image);
                         SmallIcons.Images.Add(id, image);

@@ -234,7 +234,7 @@ namespace DataToolBox
             // 3. Load instance icon if not null
             iconFile = IconPath;
             if (iconFile != null && File.Exists(iconFile))
-                Icon = Image.FromFile(IconPath);
+                Icon = Image.FromFile(IconPath.Replace('\\', Path.DirectorySeparatorChar));
             else
                 Icon = (Image)resources.GetObject(IconFileName);
         }

@@ -78,7 +78,9 @@ namespace DataToolBox
 								icon_path=DataSource.GetAttrValue(node,"ICON");
 								if(icon_path!=null)
 								{
-									M.Icon=Image.FromFile(icon_path);
+									if(!Path.IsPathRooted(icon_path))
+										icon_path=SourceWorkspacePath+icon_path;
+									M.Icon=Image.FromFile(icon_path.Replace('\\',Path.DirectorySeparatorChar));
 								}
 								Modes.Add(M);
 							}

@@ -703,7 +703,8 @@ namespace DataToolBox
 								case "ICON":
                                     try
                                     {
-										Icon = Image.FromFile (RelativeToAbsolutePath(p));
+										Icon = Image.FromFile (RelativeToAbsolutePath(p).Replace('\\', Path.DirectorySeparatorChar));
+										Icon.Tag = p;
 									}
 									catch (FileNotFoundException) {
 										if (not_quiet)
@@ -881,7 +882,8 @@ namespace DataToolBox
 								case "ICON":
                                     try
                                     {
-										Icon = Image.FromFile (RelativeToAbsolutePath(p));
+										Icon = Image.FromFile (RelativeToAbsolutePath(p).Replace('\\', Path.DirectorySeparatorChar));
+										Icon.Tag = p;
 									}
 									catch (FileNotFoundException) {
 									}
