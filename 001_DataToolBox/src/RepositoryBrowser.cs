@@ -107,7 +107,7 @@ namespace DataToolBox
 			foreach (BaseWorkspaceElement el in elements)
 			{
 				TreeNode n = group.Nodes.Add(el.Label);
-				n.Tag = el.Location + el.DefinitionFile;
+				n.Tag = es.WorkspacePath + es.Path + "\\" + el.DefinitionFile;	// as ElementSelection.GetListOfElements matches it
 			}
 		}
 
