@@ -520,7 +520,7 @@ namespace WorkspaceEditorTool
             string strQueryPath;
 
             XmlNode root = (XmlNode) myContext.DataContext.Items[0];
-            nodes = myContext.DataContext.PerformSearch(root, "//REPORT");
+            nodes = myContext.DataContext.PerformSearch(root, ".//REPORT");
 
             string strValue, strBaseName, FileName;
 
@@ -578,7 +578,7 @@ namespace WorkspaceEditorTool
                         }
                     }
 
-                    ArrayList param_nodes = myContext.DataContext.PerformSearch(report_node, "//PARAMETER");
+                    ArrayList param_nodes = myContext.DataContext.PerformSearch(report_node, ".//PARAMETER");
                     if (param_nodes != null)
                     {
                         foreach (XmlNode param_node in param_nodes)
@@ -821,7 +821,7 @@ namespace WorkspaceEditorTool
             string strBaseName;
 
             XmlNode root = (XmlNode)myContext.DataContext.Items[0];
-            nodes = myContext.DataContext.PerformSearch(root, "//MODEL");
+            nodes = myContext.DataContext.PerformSearch(root, ".//MODEL");
 
             if (nodes != null)
             {
@@ -934,7 +934,7 @@ namespace WorkspaceEditorTool
             pstRunWorkspace.Name = "Run Workspace";
             pstRunWorkspace.Description = "Shall we switch to the new workspace after generation ?";
             pstRunWorkspace.Display = BooleanDisplayTypes.Checkbox;
-            pstRunWorkspace.Value = "Y";
+            pstRunWorkspace.Value = "YES";
 
             if (run_wizard)
             {
@@ -1018,7 +1018,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up tools...");
-            nodes = (XmlNodeList)root.SelectNodes("//TOOL");
+            nodes = (XmlNodeList)root.SelectNodes(".//TOOL");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)
@@ -1029,7 +1029,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up renderers...");
-            nodes = (XmlNodeList)root.SelectNodes("//RENDERER");
+            nodes = (XmlNodeList)root.SelectNodes(".//RENDERER");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)
@@ -1040,7 +1040,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up type handlers...");
-            nodes = (XmlNodeList)root.SelectNodes("//TYPEHANDLER");
+            nodes = (XmlNodeList)root.SelectNodes(".//TYPEHANDLER");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)
