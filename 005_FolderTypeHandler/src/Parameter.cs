@@ -141,10 +141,10 @@ namespace FolderTypeHandler
             if (dlg.ShowDialog() == DialogResult.OK)
             {
                 XmlNode n = dlg.Selection;
-                folder = n;// remember the user's choice
                 //also need to check that there is a selection
                 if (n != null)
                 {
+                    folder = n;// remember the user's choice
                     myField.Text = DataToolBox.DataManager.GetFullPath(n);
                 }
 
