@@ -578,7 +578,7 @@ namespace WorkspaceEditorTool
                         }
                     }
 
-                    ArrayList param_nodes = myContext.DataContext.PerformSearch(report_node, ".//PARAMETER");
+                    XmlNodeList param_nodes = report_node.SelectNodes(".//PARAMETER");
                     if (param_nodes != null)
                     {
                         foreach (XmlNode param_node in param_nodes)
