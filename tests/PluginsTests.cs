@@ -42,6 +42,9 @@ public class PluginsTests : IDisposable
 		File.Copy(Path.Combine(Bin, "FolderTypeHandler.dll"), Path.Combine(ws, "Types", "FOLDER.dll"));
 		File.Copy(Path.Combine(Bin, "ProjectPathSelector.dll"), Path.Combine(ws, "Types", "ProjectPathSelector.dll"));
 		Directory.CreateDirectory(gen);
+		Directory.CreateDirectory(Path.Combine(ws, "Bitmaps"));
+		using (var icon = new System.Drawing.Bitmap(5, 7))
+			icon.Save(Path.Combine(ws, "Bitmaps", "icon.png"));
 		LogbookWriter quiet = new LogbookWriter();
 		quiet.SetQuietMode(true);
 		WorkspaceDef.SystemLogger = quiet;
@@ -69,14 +72,15 @@ public class PluginsTests : IDisposable
 
 
 
-	// The wizard "Generate workspace": its destination folder, then whether to run the workspace.
+	// The wizard "Generate workspace": its destination folder, then whether to run the workspace (null: as offered).
 	static void Wizard(string dest, string run, List<string> shown = null) => Answer(f =>
 	{
 		if (shown != null)
 			shown.Add(f.Text);
 		((IParameter)All(f).First(c => c.Tag is IParameter).Tag).Value = dest;
 		Btn(f, "Next >").PerformClick();
-		((IParameter)All(f).First(c => c.Tag is IParameter).Tag).Value = run;
+		if (run != null)
+			((IParameter)All(f).First(c => c.Tag is IParameter).Tag).Value = run;
 		Btn(f, "Finish").PerformClick();
 	});
 
@@ -92,16 +96,17 @@ public class PluginsTests : IDisposable
 	{
 		Open(Laboratory);
 		GeneralManager editor = host.Manager;
-		Wizard(gen, "YES");
+		Wizard(gen, null);
 		ActionProcess p = host.RunAction("GENERATION");
 
 		Assert.Equal(ExecutionStatus.Completed, p.Status);
-		foreach (string f in new[] { "Laboratory.xws", "Models/Lab.xml", "Tools/Bench.xtl", "Tools/SuiteTests.dll", "Renderers/Table.xrd",
-			"Renderers/TabularSeriesRenderer.dll", "Types/ITEM.dll", "Reports/Heavy samples.xpt" })
-			Assert.True(File.Exists(Path.Combine(gen, f)), f);
+		// its own elements only, not those of the other WORKSPACE item
+		Assert.Equal(new[] { "Bitmaps/icon.png", "Laboratory.xws", "Models/Lab.xml", "Renderers/Table.xrd", "Renderers/TabularSeriesRenderer.dll",
+			"Reports/Heavy samples.xpt", "Reports/Light samples.xpt", "Tools/Bench.xtl", "Tools/SuiteTests.dll", "Types/ITEM.dll" },
+			Directory.GetFiles(gen, "*", SearchOption.AllDirectories).Select(f => f.Substring(gen.Length + 1)).Where(f => !f.StartsWith("Project/")).OrderBy(f => f, StringComparer.Ordinal));
 		Assert.Equal(gen, editor.GetNodeById(Laboratory).Attributes["LASTGENERATION"].Value);
 
-		// the host runs the generated workspace
+		// the host runs the generated workspace, as offered, with its icons
 		GeneralManager gm = host.Manager;
 		Assert.NotSame(editor, gm);
 		Assert.Equal(new[] { "Lab" }, gm.Models.Select(m => m.ModelName));
@@ -114,9 +119,12 @@ public class PluginsTests : IDisposable
 		Assert.Equal("AFTCREATE", sample.SelectSingleNode("zenrovex:TRIGGER", DataManager.NamespaceManager).Attributes["EVENT"].Value);
 		Assert.Equal(new[] { "WEIGH" }, gm.Tools.Cast<DataToolBox.Tool>().Single(t => t.Name == "Bench").Actions.Keys.Cast<string>());
 		Assert.True(gm.Renderers.ContainsKey("Table"));
-		Report report = gm.Reports.Cast<Report>().Single();
+		Assert.Equal(5, ((RendererMode)((RendererHandler)gm.Renderers["Table"]).Modes[0]).Icon.Width);
+		Assert.Equal(5, gm.Tools.Cast<DataToolBox.Tool>().Single(t => t.Name == "Bench").Icon.Width);
+		Report report = gm.Reports.Cast<Report>().Single(r => r.Name == "Heavy samples");
 		Assert.Equal("//SAMPLE[@WEIGHT > %%MIN%%]", report.Query);
-		Assert.Equal("MIN", report.Parameters.Cast<IParameter>().Single().Name);
+		Assert.Equal(new[] { "Heavy samples: MIN", "Light samples: MAX" }, gm.Reports.Cast<Report>()
+			.Select(r => r.Name + ": " + string.Join(",", r.Parameters.Cast<IParameter>().Select(a => a.Name))).OrderBy(n => n));
 		XmlDocument attr = new XmlDocument();
 		attr.LoadXml("<ATTRIBUTE NAME='SEE' TYPE='ITEM'/>");
 		Assert.Equal("ItemTypeHandler.Parameter", ParametersManager.BuildParameter(attr.DocumentElement).GetType().FullName);
@@ -199,6 +207,7 @@ public class PluginsTests : IDisposable
 		browse.PerformClick();
 
 		Assert.Equal(new[] { @"\\Shelf\Boxes\Green", @"\\Shelf\Boxes\Blue" }, lst.Items.Cast<ListViewItem>().Select(i => i.Text));
+		Assert.Equal(Green, lst.Items[0].ImageKey);	// its picture, PIC, is its icon
 		Save();
 		Assert.Equal(Green + ";" + Blue, host.Manager.GetNodeById(Red).Attributes["SEE"].Value);
 
@@ -260,6 +269,16 @@ public class PluginsTests : IDisposable
 		host.ShowItem(host.Manager.GetNodeById(Red));
 		place = Field(Editor, "PLACE");
 		Assert.Equal(@"\\Shelf\Boxes\Attic", All(place.FormControl).OfType<TextBox>().Single().Text);
+		Assert.Equal(Attic, place.Value);
+
+		// OK on a node that is no folder (greyed) changes nothing
+		Answer(f =>
+		{
+			TreeView tree = All(f).OfType<TreeView>().Single();
+			tree.SelectedNode = Nodes(tree.Nodes).First(n => n.ForeColor == System.Drawing.SystemColors.GrayText);
+			Btn(f, "Ok").PerformClick();
+		});
+		Btn(place.FormControl, "...").PerformClick();
 		Assert.Equal(Attic, place.Value);
 	}
 

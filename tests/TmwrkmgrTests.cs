@@ -128,7 +128,10 @@ public class TmwrkmgrTests : IDisposable
 		string splash = Path.Combine(root, "splash.png"), bg = Path.Combine(root, "bg.png");
 		Directory.CreateDirectory(dest);
 		Directory.CreateDirectory(project);
-		using (var b = new Bitmap(8, 8)) { b.Save(splash); b.Save(bg); }
+		string tpl = Path.Combine(repo, "Cat", "Template");
+		Directory.CreateDirectory(Path.Combine(tpl, "Types"));
+		Directory.CreateDirectory(Path.Combine(tpl, "Bitmaps"));
+		using (var b = new Bitmap(8, 8)) { b.Save(splash); b.Save(bg); b.Save(Path.Combine(tpl, "Bitmaps", "logo.png")); }
 
 		bool cancelled = Run("CREATE", dest, w =>
 		{
@@ -169,6 +172,11 @@ public class TmwrkmgrTests : IDisposable
 		ElementSelection sel = w2.ModelsPath.Cast<ElementSelection>().Single(s => s.Rule == ElementSelectionRule.IgnoreAllThenAdd);
 		Assert.Equal(Norm(Path.Combine(repo, "Cat", "Template")), Norm(sel.WorkspacePath));
 		Assert.Equal("Stock.xml", Path.GetFileName(Norm((string)sel.RuleSettings.Cast<string>().Single())));
+		// the template's types, and the cross reference between the two
+		Assert.Contains(Norm(Path.Combine(tpl, "Types")), w2.TypesPath.Cast<string>().Select(Norm));
+		var doc = new XmlDocument();
+		doc.Load(Path.Combine(tpl, "template.xws"));
+		Assert.Equal(Norm(dest), Norm(doc.DocumentElement["REFERENCEDBY"]["WORKSPACEPATH"].InnerText));
 	}
 
 	[Fact]
@@ -193,8 +201,10 @@ public class TmwrkmgrTests : IDisposable
 		var doc = new XmlDocument();
 		doc.Load(Path.Combine(copy, "workspace.xws"));
 		Assert.Equal(Norm(source), Norm(doc.DocumentElement["REFERENCEDBY"]["WORKSPACEPATH"].InnerText));
+		Assert.Equal(@"Bitmaps\logo.png", doc.DocumentElement["ICON"].InnerText);
 		var w = new WorkspaceDef(copy);
 		Assert.Equal("Source", w.Name);
+		Assert.Equal(16, w.Icon.Width);
 		Assert.Equal("Orders", w.GetListOfElements(WorkspaceElementType.Database).Single().Name);
 	}
 
