@@ -120,9 +120,11 @@ public class PluginsTests : IDisposable
 		Assert.Equal(new[] { "WEIGH" }, gm.Tools.Cast<DataToolBox.Tool>().Single(t => t.Name == "Bench").Actions.Keys.Cast<string>());
 		Assert.True(gm.Renderers.ContainsKey("Table"));
 		Assert.Equal(5, ((RendererMode)((RendererHandler)gm.Renderers["Table"]).Modes[0]).Icon.Width);
-		Assert.Equal(5, gm.Tools.Cast<DataToolBox.Tool>().Single(t => t.Name == "Bench").Icon.Width);
+		DataToolBox.Tool bench = gm.Tools.Cast<DataToolBox.Tool>().Single(t => t.Name == "Bench");
+		Assert.Equal(new[] { 5, 5 }, new[] { bench.Icon.Width, ((DataToolBox.Action)bench.Actions["WEIGH"]).Icon.Width });
 		Report report = gm.Reports.Cast<Report>().Single(r => r.Name == "Heavy samples");
 		Assert.Equal("//SAMPLE[@WEIGHT > %%MIN%%]", report.Query);
+		Assert.Equal(5, report.Icon.Width);
 		Assert.Equal(new[] { "Heavy samples: MIN", "Light samples: MAX" }, gm.Reports.Cast<Report>()
 			.Select(r => r.Name + ": " + string.Join(",", r.Parameters.Cast<IParameter>().Select(a => a.Name))).OrderBy(n => n));
 		XmlDocument attr = new XmlDocument();

@@ -124,7 +124,7 @@ namespace DataToolBox {
                 p=WorkspaceDef.RelativeToAbsolutePath(i);
                 if (System.IO.File.Exists(p))
                 {
-                    Icon = System.Drawing.Image.FromFile(p);
+                    Icon = System.Drawing.Image.FromFile(p.Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 }
             }
         }

@@ -106,7 +106,7 @@ namespace DataToolBox
                 if (!String.IsNullOrEmpty(IconPath)) { 
                     IconPath = WorkspaceDef.RelativeToAbsolutePath(IconPath);
                     if (File.Exists(IconPath)) {
-                        this.prvIcon = Image.FromFile(IconPath);
+                        this.prvIcon = Image.FromFile(IconPath.Replace('\\', Path.DirectorySeparatorChar));
                         myIcon = IconPath;
                     }
                 }
@@ -143,7 +143,7 @@ namespace DataToolBox
             if (!String.IsNullOrEmpty(iconpath)) {
                 iconpath = WorkspaceDef.RelativeToAbsolutePath(iconpath);
                 if (File.Exists(iconpath)) {
-                    this.prvIcon = Image.FromFile(iconpath);
+                    this.prvIcon = Image.FromFile(iconpath.Replace('\\', Path.DirectorySeparatorChar));
                     myIcon = iconpath;
                 }
             }
