@@ -225,7 +225,7 @@ namespace BrileBex
             ClearControls();
             double V = logical_bounds.Height;
             double v = logical_bounds.Y;
-            double h_axis_position = bounds.Height * (V + v);
+            double h_axis_position = area.Bounds.Height * (V + v);
             h_axis_location = (int) (h_axis_position / logical_bounds.Height);
             RectangleF p = new RectangleF();
             p.X = 0;
