@@ -206,6 +206,15 @@ namespace BrileBex
 			plot = p;
 			minimum = min;
 			maximum = max;
+			// precision: the coarsest of Markers' intervals that the span holds at least twice
+			float span = p.GetDistance(min, max);
+			float[] intervals = {1};
+			if (p.DataType == DataToolTypes.CMN_Numeric)
+				intervals = new float[] {10, 1, 0.1F, 0.01F};
+			else if (p.DataType == DataToolTypes.CMN_DateTime)
+				intervals = new float[] {365*24*3600*10000000F, 30*24*3600*10000000F, 24*3600*10000000F, 3600*10000000F, 60*10000000F, 10000000F};
+			while (precision < intervals.Length - 1 && span < 2 * intervals[precision])
+				precision++;
 			prefs = new AxisUserPrefs();
 			fnt = new Font(prefs.FontName, prefs.FontSize);
 			name = prefs.Title;
