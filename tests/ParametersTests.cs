@@ -353,6 +353,8 @@ public class ParametersTests : IDisposable
 		float day = TimeSpan.TicksPerDay;
 		Assert.Equal(day, date.GetDistance(d, new DateTime(2020, 1, 2).ToString()));
 		Assert.Equal("02/01/2020", date.GetNextValue(d, day, 2));
+		// an axis marker five days on: the float falls short of the day by milliseconds
+		Assert.Equal("06/01/2020", date.GetNextValue(d, 5 * day, 2));
 
 		IPlottingServices en = ParametersManager.GetPlottingServices(Def(
 			"<ATTRIBUTE NAME='E' TYPE='ENUM'><ENUM VALUE='a'/><ENUM VALUE='b'/><ENUM VALUE='c'/></ATTRIBUTE>"));

@@ -44,6 +44,9 @@ namespace Parameters
 			if (DateTime.TryParse(orig, out d2))
 			{
 				d1 = d2.AddTicks((long)distance);
+				// labels without fractions take the nearest second: a float of whole days may fall just short
+				if (precision >= 0 && precision < 5)
+					d1 = d2.AddSeconds(Math.Round(distance / TimeSpan.TicksPerSecond));
 				switch (precision)
 				{
 					case 0:
