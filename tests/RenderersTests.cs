@@ -81,6 +81,49 @@ public class RenderersTests : IDisposable
 		}
 	}
 
+	static bool Differ(Color a, Color b) => Math.Abs(a.R - b.R) + Math.Abs(a.G - b.G) + Math.Abs(a.B - b.B) > 24;
+
+	// The runs of pixels, from..to, where on holds: (first, last)
+	static List<(int first, int last)> Runs(Func<int, bool> on, int from, int to)
+	{
+		var runs = new List<(int first, int last)>();
+		for (int i = from; i < to; i++)
+			if (on(i))
+			{
+				if (runs.Count > 0 && runs[runs.Count - 1].last == i - 1)
+					runs[runs.Count - 1] = (runs[runs.Count - 1].first, i);
+				else
+					runs.Add((i, i));
+			}
+		return runs;
+	}
+
+	// Where lines cross a run of pixels: pixels standing out from both the pixels two before and two after them.
+	static List<int> Lines(Func<int, Color> px, int from, int to) =>
+		Runs(i => Differ(px(i), px(i - 2)) && Differ(px(i), px(i + 2)), from + 2, to - 2).Select(r => r.first).ToList();
+
+	// The chart's plotting area: its grid lines by day (along its top row) and by mm (top first, down a column
+	// beyond the last reading, to the day axis).
+	static (List<int> days, List<int> mm, int right, int bottom) Area(Bitmap b)
+	{
+		var days = Lines(x => b.GetPixel(x, 4), 40, b.Width);
+		int right = (days[days.Count - 2] + days[days.Count - 1]) / 2;
+		int bottom = Enumerable.Range(0, b.Height).First(y => b.GetPixel(right, y).GetBrightness() < 0.2);
+		return (days, Lines(y => b.GetPixel(right, y), 0, bottom), right, bottom);
+	}
+
+	// Sets the rain of each reading (by its rank), as the editor would.
+	void Rain(Func<int, string> mm)
+	{
+		var items = host.Item.ChildNodes.Cast<XmlNode>().ToList();
+		for (int i = 0; i < items.Count; i++)
+		{
+			XmlNode old = items[i].CloneNode(false);
+			items[i].Attributes["RAIN"].Value = mm(i);
+			host.Manager.EditItem(items[i], old);
+		}
+	}
+
 
 	[Fact]
 	public void Graphical_DrawsTheSeriesAsAChartWithItsTitle()
@@ -95,6 +138,10 @@ public class RenderersTests : IDisposable
 				for (int y = 0; y < b.Height; y += 3)
 					colours.Add(b.GetPixel(x, y).ToArgb());
 			Assert.True(colours.Count > 3);
+			// the day axis has a marker a day, the rain axis one a millimetre (1 to 7 mm), each with its grid line
+			var area = Area(b);
+			Assert.InRange(area.days.Count, 14, 17);
+			Assert.Equal(7, area.mm.Count);
 		}
 		// its preferences are kept in the workspace profile, by series
 		Assert.NotNull(((Hashtable)host.UserProfileForRenderers["__graphic_series__"])[Readings]);
@@ -127,6 +174,50 @@ public class RenderersTests : IDisposable
 		// as SeriesEditor's delete button does
 		host.Manager.RemoveItemFromSeries(host.Item, item);
 		Assert.Equal(before, Png(Chart.Image));
+	}
+
+	[Fact]
+	public void Graphical_AFlatSeriesLiesOnItsGridLine()
+	{
+		Open(Readings);
+		Rain(i => "4");
+		using (var b = (Bitmap)Chart.Image)
+		{
+			var area = Area(b);
+			int inside = (area.days[2] + area.days[3]) / 2;
+			int top = Enumerable.Range(0, area.bottom).First(y => Differ(b.GetPixel(inside, y), b.GetPixel(area.right, y)));
+			// the top grid line is 4 mm's
+			Assert.InRange(top - area.mm[0], -2, 2);
+		}
+	}
+
+	[Fact]
+	public void Graphical_BarsChosenInThePreferencesMenuDrawOnePerReading()
+	{
+		Open(Readings);
+		// 4 mm every other day from the second, 2 mm the others
+		Rain(i => i % 2 == 1 ? "4" : "2");
+		using (var f = new Form())
+		{
+			Control menu = Chart.PreferencesMenu;
+			menu.Dock = DockStyle.Fill;
+			f.Controls.Add(menu);
+			f.Show();
+			var tree = All(menu).OfType<TreeView>().Single();
+			tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().Single(n => n.Text == "Series Rain (mm)");
+			ComboBox tracer = All(menu).OfType<ComboBox>().Single(c => c.Items.Contains("Bars"));
+			tracer.SelectedIndex = tracer.Items.IndexOf("Bars");
+		}
+		using (var b = (Bitmap)Chart.Image)
+		{
+			var area = Area(b);
+			// across 3.5 mm, past the grid lines: the bars of 4 mm, each on its day's line (days[0] is the second day's)
+			int y35 = (area.mm[0] + area.mm[1]) / 2;
+			var bars = Runs(x => Differ(b.GetPixel(x, y35), b.GetPixel(area.right, y35)), 0, area.right).Where(r => r.last - r.first > 3).ToList();
+			Assert.Equal(7, bars.Count);
+			for (int k = 0; k < 7; k++)
+				Assert.InRange(area.days[2 * k], bars[k].first, bars[k].last);
+		}
 	}
 
 	[Fact]
