@@ -206,6 +206,8 @@ public class DataToolBoxTests : IDisposable
 
 		XmlNode copy = gm.ImportItem(granite.ParentNode, clipboard.DocumentElement, false);
 
+		// a pasted sample is a new item: it gets the next ID of its data
+		Assert.Equal("8,LAB/Lab", copy.Attributes["ID"].Value);
 		XmlNode series = copy["MEASURES"];
 		Assert.NotEqual(granite["MEASURES"].Attributes["ID"].Value, series.Attributes["ID"].Value);
 		Assert.Equal(new[] { "0", "10" }, gm.GetAllItemsOrdered(series).Cast<XmlNode>().Select(m => m.Attributes["T"].Value));

@@ -1500,7 +1500,7 @@ namespace DataToolBox
                 if (imported != null)
                 {
                     // an item in a series is known by its index in the new series, as AddItemInSeries names it
-                    if (Parent != null && Parent.Name == imported.Name + "S")
+                    if (Parent != null && Parent.Name == imported.Name + "S" && GetNodeType(Parent) == Parameters.DataToolTypes.DTT_Series)
                     {
                         // the index is the item's INDEX attribute (an item from a file has no ID)
                         if (imported.Attributes["ID"] == null)
