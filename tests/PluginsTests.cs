@@ -157,6 +157,10 @@ public class PluginsTests : IDisposable
 		Assert.Equal(ExecutionStatus.Completed, p.Status);
 		Assert.Equal(new[] { "Generate workspace" }, wizards);
 		Assert.True(File.Exists(Path.Combine(gen, "Laboratory.xws")));
+		// the editor shows the item as the action left it, and Undo takes the action back
+		Assert.Equal(gen, Field(Editor, "LASTGENERATION").Value);
+		host.Manager.Undo();
+		Assert.Equal("", host.Manager.GetNodeById(Laboratory).Attributes["LASTGENERATION"].Value);
 	}
 
 	[Fact]

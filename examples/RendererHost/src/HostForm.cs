@@ -105,7 +105,7 @@ namespace RendererHost
 				WorkspaceDef.SystemLogger.ShowError("No tool of the workspace has the action " + ActionName);
 				return null;
 			}
-			return Manager.PerformAction(act, new Hashtable(), ItemPacket());
+			return Manager.PerformAction(act, new Hashtable(), new DataPacket(Manager, new ArrayList(new XmlNode[] { Item })));
 		}
 
 		DataPacket ItemPacket()
@@ -315,7 +315,7 @@ namespace RendererHost
 		string IWorkspace.GetItemTypeDescription(XmlNode Item) { return null; }
 		void IWorkspace.SetFormTitle() { }
 		void IWorkspace.SetFormTitle(string Info) { }
-		void IWorkspace.RefreshAll() { }
+		void IWorkspace.RefreshAll() { Invoke(new MethodInvoker(delegate { ShowItem(Item); })); }
 		bool IWorkspace.IsAccessGranted(string Action) { return true; }
 		bool IWorkspace.IsAccessGranted(string Action, string ItemName) { return true; }
 
