@@ -21,7 +21,7 @@ namespace ActionsTestTool
 	// library, whose class named Tool DataToolBox creates.
 	public class Tool : ITool
 	{
-		public static int Ticks;
+		public static int Ticks, Weighs;
 
 		public IProcessContext RunAfter { get { return null; } }
 		public string[] Init(IWorkspace wrk, ILogbookWriter log) { return new[] { "Lab" }; }
@@ -45,6 +45,7 @@ namespace ActionsTestTool
 				return ExecutionResult.Successfull;
 			}
 			// WEIGH: two steps, and the weight of the items it was given
+			Interlocked.Increment(ref Weighs);
 			Context.AddSteps(new[] { "Weigh", "Label" });
 			Context.StartStep(1);
 			Thread.Sleep(300);
@@ -77,7 +78,7 @@ public class DataToolBoxActionsTests : IDisposable
 		string xtl = Path.Combine(dir, "Tools", "Bench.xtl");
 		File.WriteAllText(xtl, File.ReadAllText(xtl).Replace(@"..\..\", Bin + "/"));
 		project = Path.Combine(dir, "Project");
-		ActionsTestTool.Tool.Ticks = 0;
+		ActionsTestTool.Tool.Ticks = ActionsTestTool.Tool.Weighs = 0;
 	}
 
 	public void Dispose()
@@ -278,6 +279,15 @@ public class DataToolBoxActionsTests : IDisposable
 		// after the creation the trigger's action weighs the new sample
 		WaitFor(() => created.Attributes["WEIGHT"].Value == "999");
 		Assert.Equal("New sample", created.Attributes["NAME"].Value);
+
+		// after an edit: what the trigger's action commits starts the trigger no more
+		EnableTrigger(Lab, wrk, "Weigh edited samples");
+		XmlNode old = created.CloneNode(false);
+		created.Attributes["WEIGHT"].Value = "1";
+		gm.EditItem(created, old);
+		WaitFor(() => created.Attributes["WEIGHT"].Value == "999");
+		Thread.Sleep(500);
+		Assert.Equal(2, ActionsTestTool.Tool.Weighs);
 	}
 
 	[Fact]

@@ -494,7 +494,9 @@ namespace DataToolBox
 				
 				if (OpResult == ExecutionResult.Successfull)
 				{
+					DataManager.CommittingTrigger = true;
 					this.CommitTransactions();
+					DataManager.CommittingTrigger = false;
 					Complete(ExecutionStatus.Completed);
 				}
 				else

@@ -1792,8 +1792,16 @@ namespace DataToolBox
             return null;
         }
 
+        // set while a trigger-run action commits its changes: they start no trigger again
+        [ThreadStatic]
+        internal static bool CommittingTrigger;
+
         public ActionProcess RunTriggers(XmlNode Item, string TriggerName, Hashtable Parameters)
         {
+            if (CommittingTrigger)
+            {
+                return null;
+            }
             ArrayList items = new ArrayList();
             items.Add(Item);
             GeneralManager manager = (GeneralManager)Container;
