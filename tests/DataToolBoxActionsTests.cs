@@ -196,6 +196,17 @@ public class DataToolBoxActionsTests : IDisposable
 		var log = new LogBook { Levels = 255, ActionName = failed.LogWriter.ActionName };
 		log.GetAllMessages(0);
 		Assert.Contains(Enumerable.Range(0, log.GetSize()), i => log.GetMessage(i).Text == "Action is aborted");
+
+		// Cancel in the progress window of a running action: it ends cancelled
+		ActionProcess stopped = gm.PerformAction(weigh, new Hashtable(), Packet(Granite));
+		WaitFor(() => stopped.Status == ExecutionStatus.Running);
+		Ctl<Button>(stopped.myForm, "btnCancel").PerformClick();
+		Thread.Sleep(200);
+		Application.DoEvents();
+		Assert.Equal(ExecutionStatus.Cancelled, stopped.Status);
+		log = new LogBook { Levels = 255, ActionName = stopped.LogWriter.ActionName };
+		log.GetAllMessages(0);
+		Assert.Contains(Enumerable.Range(0, log.GetSize()), i => log.GetMessage(i).Text == "Action execution is terminated. Status is Cancelled.");
 	}
 
 	[Fact]

@@ -459,7 +459,7 @@ namespace DataToolBox
 						OnProcessStatusChanged(this);
 					OpResult = ToolAtWork.PerformAction(this);
 				}
-				catch (ThreadAbortException){Thread.ResetAbort();}
+				catch (ThreadAbortException){Thread.ResetAbort(); OpResult = ExecutionResult.Cancelled;}
 				
 			
 				if (OpResult == ExecutionResult.Successfull)
@@ -490,7 +490,7 @@ namespace DataToolBox
 					Status=ExecutionStatus.Running;
 					OpResult = ToolAtWork.PerformAction(this);
 				}
-				catch (ThreadAbortException){Thread.ResetAbort();}
+				catch (ThreadAbortException){Thread.ResetAbort(); OpResult = ExecutionResult.Cancelled;}
 				
 				if (OpResult == ExecutionResult.Successfull)
 				{
