@@ -146,6 +146,12 @@ public class DataToolBoxTests : IDisposable
 		Assert.Same(found[0], gm.ResolveDataLink(link));
 		Assert.Same(found[0], gm.GetNodeById(Granite));
 		Assert.Same(lab, gm.GetModel(link));
+		// the model's query, a node of the data, lists what it finds
+		XmlNode query = lab.GetChildNodes(Node(gm, "/LabDB")).Cast<XmlNode>().Single(n => n.Name == "QUERY");
+		Assert.Equal(new[] { "Granite" }, lab.GetChildNodes(query).Cast<XmlNode>().Select(n => n.Attributes["NAME"].Value));
+		// a query with a mistake finds nothing
+		Assert.Null(gm.PerformSearch(null, "//SAMPLE["));
+		Assert.Null(gm.PerformSearch(link, "L2SAMPLE["));
 	}
 
 	[Fact]

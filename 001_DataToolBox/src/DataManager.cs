@@ -473,7 +473,7 @@ namespace DataToolBox
             {
                 XmlAttribute idAttribute = Model.CreateAttribute("ID");
                 query.Attributes.Append(idAttribute);
-                idAttribute.Value = "__query__," + Name;
+                idAttribute.Value = "__query__," + WorkspaceDef.Workspace.WorkspaceID + "/" + Name;
             }
         }
 

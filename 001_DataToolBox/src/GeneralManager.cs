@@ -558,46 +558,54 @@ namespace DataToolBox
 			ArrayList retn = null;
 			XmlNodeList nl;
 			XmlNamespaceManager nsmgr;
-			if (root != null)
+			try
 			{
-				nsmgr = new XmlNamespaceManager(root.OwnerDocument.NameTable);
-				nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
-				nsmgr.AddNamespace("fn", "http://www.w3.org/2005/xpath-functions");
-				nl = root.SelectNodes(XQuery,
-									nsmgr);
-				if (nl != null)
+				if (root != null)
 				{
-					retn = new ArrayList();
-					foreach (XmlNode node in nl)
+					nsmgr = new XmlNamespaceManager(root.OwnerDocument.NameTable);
+					nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
+					nsmgr.AddNamespace("fn", "http://www.w3.org/2005/xpath-functions");
+					nl = root.SelectNodes(XQuery,
+										nsmgr);
+					if (nl != null)
 					{
-						retn.Add(node);
+						retn = new ArrayList();
+						foreach (XmlNode node in nl)
+						{
+							retn.Add(node);
+						}
 					}
 				}
-			}
-			else
-			{
-				foreach (DataManager dm in DataManagers)
+				else
 				{
-					DataSource[] dsl = dm.Databases;
-					for (int id = 0; id < dsl.Length; id++)
+					foreach (DataManager dm in DataManagers)
 					{
-						DataSource ds = dsl[id];
-						nsmgr = new XmlNamespaceManager(ds.Data.NameTable);
-						nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
-						nsmgr.AddNamespace("fn", "http://www.w3.org/2005/xpath-functions");
-						nl = ds.Data.DocumentElement.SelectNodes(XQuery,
-										nsmgr);
-						if (nl != null)
+						DataSource[] dsl = dm.Databases;
+						for (int id = 0; id < dsl.Length; id++)
 						{
-							if (retn == null)
-								retn = new ArrayList();
-							foreach (XmlNode node in nl)
+							DataSource ds = dsl[id];
+							nsmgr = new XmlNamespaceManager(ds.Data.NameTable);
+							nsmgr.AddNamespace("xs", "http://www.w3.org/2001/XMLSchema");
+							nsmgr.AddNamespace("fn", "http://www.w3.org/2005/xpath-functions");
+							nl = ds.Data.DocumentElement.SelectNodes(XQuery,
+											nsmgr);
+							if (nl != null)
 							{
-								retn.Add(node);
+								if (retn == null)
+									retn = new ArrayList();
+								foreach (XmlNode node in nl)
+								{
+									retn.Add(node);
+								}
 							}
 						}
 					}
 				}
+			}
+			catch (System.Xml.XPath.XPathException e)
+			{
+				LogBook.Add(ErrorLevel.Error, "Invalid search query " + XQuery + " : " + e.Message);
+				return null;
 			}
 			return retn;
 		}
