@@ -123,13 +123,20 @@ public class DataToolBoxTests : IDisposable
 		granite.Attributes["NAME"].Value = "Gneiss";
 		XmlNode added = gm.CreateItem(granite.ParentNode, "SAMPLE");
 		gm.EndUserOperation();
+		gm.SaveAll();
 		gm.Undo();
 
 		Assert.Equal("Granite", granite.Attributes["NAME"].Value);
 		Assert.Null(added.ParentNode);
+		// what is undone or redone is saved
+		string data = Path.Combine(dir, "Project", "LabDB.XML");
+		gm.SaveAll();
+		Assert.DoesNotContain("Gneiss", File.ReadAllText(data));
 		gm.Redo();
 		Assert.Equal("Gneiss", granite.Attributes["NAME"].Value);
 		Assert.Same(granite.ParentNode, added.ParentNode);
+		gm.SaveAll();
+		Assert.Contains("Gneiss", File.ReadAllText(data));
 	}
 
 	[Fact]

@@ -1690,6 +1690,7 @@ namespace DataToolBox
 			if (todo != null)
 			{
 				todo.Undo();
+				todo.MarkSourcesChanged(DatabasesCache);
 				done = todo;
                 RedoStack.Push(todo);
 			}
@@ -1721,6 +1722,7 @@ namespace DataToolBox
 			if (todo != null)
 			{
 				todo.Redo();
+				todo.MarkSourcesChanged(DatabasesCache);
 				done = todo;
 				UndoStack.Push(todo);
 			}

@@ -112,6 +112,19 @@ namespace DataToolBox
                 }
         }
         /// <summary>
+        /// Marks changed the data sources (DatabaseHandlers by document) of the nodes of this user action
+        /// </summary>
+        public void MarkSourcesChanged(System.Collections.Hashtable Sources)
+        {
+            if (Transactions != null)
+                foreach (XmlNodeChangedEventArgs t in Transactions)
+                {
+                    DatabaseHandler dbh = (DatabaseHandler)Sources[t.Node.OwnerDocument];
+                    if (dbh != null)
+                        dbh.SourceHandler.DataChanged = true;
+                }
+        }
+        /// <summary>
         /// Add this transaction to the list of transactions within this user-action
         /// </summary>
         /// <param name="t">The transaction that is associated with this action</param>
