@@ -424,6 +424,18 @@ public class DataToolBoxActionsTests : IDisposable
 	public void RenamedLiveBaselineKeepsRecordingAndSavingInItsNewPlace()
 	{
 		Open("V1");
+		// the name of another baseline is refused: the live one keeps its name and files
+		new Baseline("V2", wrk.BL);
+		Answer(f =>
+		{
+			Ctl<TextBox>(f, "txtName").Text = "V2";
+			Answer(error => error.Close());
+			Btn(f, "Ok").PerformClick();
+		});
+		new BaselineProp(wrk.BL).ShowDialog();
+		Assert.Equal("V1", wrk.BL.Name);
+		Assert.True(File.Exists(Path.Combine(project, "V1.xbl")));
+
 		Answer(f =>
 		{
 			Ctl<TextBox>(f, "txtName").Text = "V9";

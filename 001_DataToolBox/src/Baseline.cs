@@ -46,7 +46,8 @@ namespace DataToolBox
 				{
 					if(IsActivated)
 					    if (Evolutions != null)
-						    Evolutions.Rename(value);
+						    if (!Evolutions.Rename(value))
+							    return;
 				    BLName = value;              
 					// the data files of the live baseline moved with its folder
 					if(IsActivated && MyManager != null)

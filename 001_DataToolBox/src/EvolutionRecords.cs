@@ -417,7 +417,7 @@ namespace DataToolBox
 			}
 		}
 
-		public void Rename(string NewName)
+		public bool Rename(string NewName)
 		{
 			string text = this.FilePath + @"\" + this.BaselineName;
 			string text2 = (this.FilePath + @"\") + NewName;
@@ -433,7 +433,7 @@ namespace DataToolBox
 				catch (IOException exception)
 				{
 					MessageBox.Show("An error occured (" + exception.Message + "). Baseline can't be renamed. Maybe the new name is already in use.", "Baseline Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
-					return;
+					return false;
 				}
 				this.Source.Data.DocumentElement.Attributes["NAME"].Value = NewName;
 				XmlAttribute node = this.Source.Data.DocumentElement.Attributes["AKA"];
@@ -474,6 +474,7 @@ namespace DataToolBox
 				this.Source = moved;
 				this.FileName = NewName + "." + "xbl";
 			}
+			return true;
 		}
 	}
 }
