@@ -353,6 +353,7 @@ public class DataToolBoxActionsTests : IDisposable
 		Answer(f =>
 		{
 			Ctl<TextBox>(f, "txtName").Text = "V2";
+			Ctl<TextBox>(f, "txtDescription").Text = "Chalk weighed again";
 			Btn(f, "Ok").PerformClick();
 		});
 		Baseline v2 = v1.Close();
@@ -362,6 +363,7 @@ public class DataToolBoxActionsTests : IDisposable
 		var xbl = new XmlDocument();
 		xbl.Load(Path.Combine(project, "V2.xbl"));
 		Assert.Equal("V1", xbl.DocumentElement.GetAttribute("PARENT"));
+		Assert.Equal("Chalk weighed again", xbl.SelectSingleNode("/BASELINE/DESCRIPTION").InnerText);
 
 		// the child goes on from the parent's data
 		gm.SwitchToBaseline(v2);

@@ -479,6 +479,7 @@ namespace DataToolBox
 			this.Parent = Parent;
 			Evolutions = new EvolutionsManager(BLName, Parent.Evolutions.FilePath);
 			Evolutions.ParentBaselineName = Parent.Name;
+			Evolutions.Description = myDescription;
 			Evolutions.Load();
 			string[] Files = Directory.GetFiles(Parent.Evolutions.FilePath + "\\" + Parent.Name);
 			for(int i = 0; i < Files.Length; i++)
