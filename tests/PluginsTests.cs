@@ -90,7 +90,10 @@ public class PluginsTests : IDisposable
 	[Fact]
 	public void GenerationWritesAWorkspaceThatOpensWithItsModelsToolsRenderersTypesAndReports()
 	{
+		int types = ParametersManager.NumberOfExternalTypes;
 		Open(Laboratory);
+		// the workspace's three types, loaded once
+		Assert.Equal(types + 3, ParametersManager.NumberOfExternalTypes);
 		GeneralManager editor = host.Manager;
 		Wizard(gen, "YES");
 		ActionProcess p = host.RunAction("GENERATION");

@@ -395,8 +395,6 @@ namespace RendererHost
 		public void RunWorkspace(string WorkspacePath)
 		{
 			CloseItem();
-			// the statics DataToolBox and the parameters read
-			WorkspaceDef.Workspace = this;
 			Definition = new WorkspaceDef(WorkspacePath);
 			if (!Definition.IsValid)
 			{
@@ -406,17 +404,14 @@ namespace RendererHost
 			// the folders its definition leaves out are the default ones (Models, Tools, Renderers, Types, Reports, Project)
 			Definition.CheckPaths();
 			FileInput.WorkspaceDirectory = WorkspaceDef.WorkspaceDirectory;
-			WorkspaceDef.WorkingProjectPath = Definition.ProjectPath;
 			CurrentBaseline = null;
 			if (!String.IsNullOrEmpty(Definition.BaselineName))
 			{
 				CurrentBaseline = new Baseline(Definition.BaselineName);
 				CurrentBaseline.BaselineChanged += new Baseline.BaselineEventHandler(BaselineHandler);
 			}
-			ParametersManager.LoadExternalTypes(Definition.TypesPath);
 
 			Manager = new GeneralManager(this, WorkspaceDef.SystemLogbook);
-			WorkspaceDef.DataManager = Manager;
 			Manager.LoadDataModels(Definition);
 			Manager.LoadProjects(Definition);
 			Manager.LoadRenderers(Definition);
