@@ -58,7 +58,7 @@ namespace ActionsTestTool
 	}
 }
 
-// DataToolBox's actions and processes, triggers, baselines, reports and item editors (issue 5),
+// DataToolBox's actions and processes, triggers, baselines, reports and item editors,
 // on a copy of the test workspace opened as a workspace window would open it.
 public class DataToolBoxActionsTests : IDisposable
 {
