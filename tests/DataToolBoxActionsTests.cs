@@ -21,7 +21,7 @@ namespace ActionsTestTool
 	// library, whose class named Tool DataToolBox creates.
 	public class Tool : ITool
 	{
-		public static int Ticks;
+		public static int Ticks, Weighs;
 
 		public IProcessContext RunAfter { get { return null; } }
 		public string[] Init(IWorkspace wrk, ILogbookWriter log) { return new[] { "Lab" }; }
@@ -45,6 +45,7 @@ namespace ActionsTestTool
 				return ExecutionResult.Successfull;
 			}
 			// WEIGH: two steps, and the weight of the items it was given
+			Interlocked.Increment(ref Weighs);
 			Context.AddSteps(new[] { "Weigh", "Label" });
 			Context.StartStep(1);
 			Thread.Sleep(300);
@@ -57,7 +58,7 @@ namespace ActionsTestTool
 	}
 }
 
-// DataToolBox's actions and processes, triggers, baselines, reports and item editors (issue 5),
+// DataToolBox's actions and processes, triggers, baselines, reports and item editors,
 // on a copy of the test workspace opened as a workspace window would open it.
 public class DataToolBoxActionsTests : IDisposable
 {
@@ -77,7 +78,7 @@ public class DataToolBoxActionsTests : IDisposable
 		string xtl = Path.Combine(dir, "Tools", "Bench.xtl");
 		File.WriteAllText(xtl, File.ReadAllText(xtl).Replace(@"..\..\", Bin + "/"));
 		project = Path.Combine(dir, "Project");
-		ActionsTestTool.Tool.Ticks = 0;
+		ActionsTestTool.Tool.Ticks = ActionsTestTool.Tool.Weighs = 0;
 	}
 
 	public void Dispose()
@@ -195,6 +196,17 @@ public class DataToolBoxActionsTests : IDisposable
 		var log = new LogBook { Levels = 255, ActionName = failed.LogWriter.ActionName };
 		log.GetAllMessages(0);
 		Assert.Contains(Enumerable.Range(0, log.GetSize()), i => log.GetMessage(i).Text == "Action is aborted");
+
+		// Cancel in the progress window of a running action: it ends cancelled
+		ActionProcess stopped = gm.PerformAction(weigh, new Hashtable(), Packet(Granite));
+		WaitFor(() => stopped.Status == ExecutionStatus.Running);
+		Ctl<Button>(stopped.myForm, "btnCancel").PerformClick();
+		Thread.Sleep(200);
+		Application.DoEvents();
+		Assert.Equal(ExecutionStatus.Cancelled, stopped.Status);
+		log = new LogBook { Levels = 255, ActionName = stopped.LogWriter.ActionName };
+		log.GetAllMessages(0);
+		Assert.Contains(Enumerable.Range(0, log.GetSize()), i => log.GetMessage(i).Text == "Action execution is terminated. Status is Cancelled.");
 	}
 
 	[Fact]
@@ -278,6 +290,15 @@ public class DataToolBoxActionsTests : IDisposable
 		// after the creation the trigger's action weighs the new sample
 		WaitFor(() => created.Attributes["WEIGHT"].Value == "999");
 		Assert.Equal("New sample", created.Attributes["NAME"].Value);
+
+		// after an edit: what the trigger's action commits starts the trigger no more
+		EnableTrigger(Lab, wrk, "Weigh edited samples");
+		XmlNode old = created.CloneNode(false);
+		created.Attributes["WEIGHT"].Value = "1";
+		gm.EditItem(created, old);
+		WaitFor(() => created.Attributes["WEIGHT"].Value == "999");
+		Thread.Sleep(500);
+		Assert.Equal(2, ActionsTestTool.Tool.Weighs);
 	}
 
 	[Fact]
@@ -332,6 +353,7 @@ public class DataToolBoxActionsTests : IDisposable
 		Answer(f =>
 		{
 			Ctl<TextBox>(f, "txtName").Text = "V2";
+			Ctl<TextBox>(f, "txtDescription").Text = "Chalk weighed again";
 			Btn(f, "Ok").PerformClick();
 		});
 		Baseline v2 = v1.Close();
@@ -341,6 +363,7 @@ public class DataToolBoxActionsTests : IDisposable
 		var xbl = new XmlDocument();
 		xbl.Load(Path.Combine(project, "V2.xbl"));
 		Assert.Equal("V1", xbl.DocumentElement.GetAttribute("PARENT"));
+		Assert.Equal("Chalk weighed again", xbl.SelectSingleNode("/BASELINE/DESCRIPTION").InnerText);
 
 		// the child goes on from the parent's data
 		gm.SwitchToBaseline(v2);
@@ -403,6 +426,18 @@ public class DataToolBoxActionsTests : IDisposable
 	public void RenamedLiveBaselineKeepsRecordingAndSavingInItsNewPlace()
 	{
 		Open("V1");
+		// the name of another baseline is refused: the live one keeps its name and files
+		new Baseline("V2", wrk.BL);
+		Answer(f =>
+		{
+			Ctl<TextBox>(f, "txtName").Text = "V2";
+			Answer(error => error.Close());
+			Btn(f, "Ok").PerformClick();
+		});
+		new BaselineProp(wrk.BL).ShowDialog();
+		Assert.Equal("V1", wrk.BL.Name);
+		Assert.True(File.Exists(Path.Combine(project, "V1.xbl")));
+
 		Answer(f =>
 		{
 			Ctl<TextBox>(f, "txtName").Text = "V9";

@@ -123,13 +123,20 @@ public class DataToolBoxTests : IDisposable
 		granite.Attributes["NAME"].Value = "Gneiss";
 		XmlNode added = gm.CreateItem(granite.ParentNode, "SAMPLE");
 		gm.EndUserOperation();
+		gm.SaveAll();
 		gm.Undo();
 
 		Assert.Equal("Granite", granite.Attributes["NAME"].Value);
 		Assert.Null(added.ParentNode);
+		// what is undone or redone is saved
+		string data = Path.Combine(dir, "Project", "LabDB.XML");
+		gm.SaveAll();
+		Assert.DoesNotContain("Gneiss", File.ReadAllText(data));
 		gm.Redo();
 		Assert.Equal("Gneiss", granite.Attributes["NAME"].Value);
 		Assert.Same(granite.ParentNode, added.ParentNode);
+		gm.SaveAll();
+		Assert.Contains("Gneiss", File.ReadAllText(data));
 	}
 
 	[Fact]
@@ -146,6 +153,12 @@ public class DataToolBoxTests : IDisposable
 		Assert.Same(found[0], gm.ResolveDataLink(link));
 		Assert.Same(found[0], gm.GetNodeById(Granite));
 		Assert.Same(lab, gm.GetModel(link));
+		// the model's query, a node of the data, lists what it finds
+		XmlNode query = lab.GetChildNodes(Node(gm, "/LabDB")).Cast<XmlNode>().Single(n => n.Name == "QUERY");
+		Assert.Equal(new[] { "Granite" }, lab.GetChildNodes(query).Cast<XmlNode>().Select(n => n.Attributes["NAME"].Value));
+		// a query with a mistake finds nothing
+		Assert.Null(gm.PerformSearch(null, "//SAMPLE["));
+		Assert.Null(gm.PerformSearch(link, "L2SAMPLE["));
 	}
 
 	[Fact]
@@ -206,6 +219,8 @@ public class DataToolBoxTests : IDisposable
 
 		XmlNode copy = gm.ImportItem(granite.ParentNode, clipboard.DocumentElement, false);
 
+		// a pasted sample is a new item: it gets the next ID of its data
+		Assert.Equal("8,LAB/Lab", copy.Attributes["ID"].Value);
 		XmlNode series = copy["MEASURES"];
 		Assert.NotEqual(granite["MEASURES"].Attributes["ID"].Value, series.Attributes["ID"].Value);
 		Assert.Equal(new[] { "0", "10" }, gm.GetAllItemsOrdered(series).Cast<XmlNode>().Select(m => m.Attributes["T"].Value));

@@ -46,7 +46,8 @@ namespace DataToolBox
 				{
 					if(IsActivated)
 					    if (Evolutions != null)
-						    Evolutions.Rename(value);
+						    if (!Evolutions.Rename(value))
+							    return;
 				    BLName = value;              
 					// the data files of the live baseline moved with its folder
 					if(IsActivated && MyManager != null)
@@ -478,6 +479,7 @@ namespace DataToolBox
 			this.Parent = Parent;
 			Evolutions = new EvolutionsManager(BLName, Parent.Evolutions.FilePath);
 			Evolutions.ParentBaselineName = Parent.Name;
+			Evolutions.Description = myDescription;
 			Evolutions.Load();
 			string[] Files = Directory.GetFiles(Parent.Evolutions.FilePath + "\\" + Parent.Name);
 			for(int i = 0; i < Files.Length; i++)

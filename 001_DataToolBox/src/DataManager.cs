@@ -473,7 +473,7 @@ namespace DataToolBox
             {
                 XmlAttribute idAttribute = Model.CreateAttribute("ID");
                 query.Attributes.Append(idAttribute);
-                idAttribute.Value = "__query__," + Name;
+                idAttribute.Value = "__query__," + WorkspaceDef.Workspace.WorkspaceID + "/" + Name;
             }
         }
 
@@ -1500,7 +1500,7 @@ namespace DataToolBox
                 if (imported != null)
                 {
                     // an item in a series is known by its index in the new series, as AddItemInSeries names it
-                    if (Parent != null && Parent.Name == imported.Name + "S")
+                    if (Parent != null && Parent.Name == imported.Name + "S" && GetNodeType(Parent) == Parameters.DataToolTypes.DTT_Series)
                     {
                         // the index is the item's INDEX attribute (an item from a file has no ID)
                         if (imported.Attributes["ID"] == null)
@@ -1792,8 +1792,16 @@ namespace DataToolBox
             return null;
         }
 
+        // set while a trigger-run action commits its changes: they start no trigger again
+        [ThreadStatic]
+        internal static bool CommittingTrigger;
+
         public ActionProcess RunTriggers(XmlNode Item, string TriggerName, Hashtable Parameters)
         {
+            if (CommittingTrigger)
+            {
+                return null;
+            }
             ArrayList items = new ArrayList();
             items.Add(Item);
             GeneralManager manager = (GeneralManager)Container;

@@ -105,7 +105,7 @@ namespace RendererHost
 				WorkspaceDef.SystemLogger.ShowError("No tool of the workspace has the action " + ActionName);
 				return null;
 			}
-			return Manager.PerformAction(act, new Hashtable(), ItemPacket());
+			return Manager.PerformAction(act, new Hashtable(), new DataPacket(Manager, new ArrayList(new XmlNode[] { Item })));
 		}
 
 		DataPacket ItemPacket()
@@ -315,7 +315,7 @@ namespace RendererHost
 		string IWorkspace.GetItemTypeDescription(XmlNode Item) { return null; }
 		void IWorkspace.SetFormTitle() { }
 		void IWorkspace.SetFormTitle(string Info) { }
-		void IWorkspace.RefreshAll() { }
+		void IWorkspace.RefreshAll() { Invoke(new MethodInvoker(delegate { ShowItem(Item); })); }
 		bool IWorkspace.IsAccessGranted(string Action) { return true; }
 		bool IWorkspace.IsAccessGranted(string Action, string ItemName) { return true; }
 
@@ -395,8 +395,6 @@ namespace RendererHost
 		public void RunWorkspace(string WorkspacePath)
 		{
 			CloseItem();
-			// the statics DataToolBox and the parameters read
-			WorkspaceDef.Workspace = this;
 			Definition = new WorkspaceDef(WorkspacePath);
 			if (!Definition.IsValid)
 			{
@@ -406,17 +404,14 @@ namespace RendererHost
 			// the folders its definition leaves out are the default ones (Models, Tools, Renderers, Types, Reports, Project)
 			Definition.CheckPaths();
 			FileInput.WorkspaceDirectory = WorkspaceDef.WorkspaceDirectory;
-			WorkspaceDef.WorkingProjectPath = Definition.ProjectPath;
 			CurrentBaseline = null;
 			if (!String.IsNullOrEmpty(Definition.BaselineName))
 			{
 				CurrentBaseline = new Baseline(Definition.BaselineName);
 				CurrentBaseline.BaselineChanged += new Baseline.BaselineEventHandler(BaselineHandler);
 			}
-			ParametersManager.LoadExternalTypes(Definition.TypesPath);
 
 			Manager = new GeneralManager(this, WorkspaceDef.SystemLogbook);
-			WorkspaceDef.DataManager = Manager;
 			Manager.LoadDataModels(Definition);
 			Manager.LoadProjects(Definition);
 			Manager.LoadRenderers(Definition);
