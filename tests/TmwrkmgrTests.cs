@@ -172,6 +172,10 @@ public class TmwrkmgrTests : IDisposable
 		ElementSelection sel = w2.ModelsPath.Cast<ElementSelection>().Single(s => s.Rule == ElementSelectionRule.IgnoreAllThenAdd);
 		Assert.Equal(Norm(Path.Combine(repo, "Cat", "Template")), Norm(sel.WorkspacePath));
 		Assert.Equal("Stock.xml", Path.GetFileName(Norm((string)sel.RuleSettings.Cast<string>().Single())));
+		// and the new workspace loads the template's model it names
+		var gm = new GeneralManager(new ActionsWorkspace(), WorkspaceDef.SystemLogbook);
+		gm.LoadDataModels(w2);
+		Assert.Contains("Stock", gm.DataManagers.Cast<DataManager>().Select(m => m.Name));
 		// the template's types, and the cross reference between the two
 		Assert.Contains(Norm(Path.Combine(tpl, "Types")), w2.TypesPath.Cast<string>().Select(Norm));
 		var doc = new XmlDocument();

@@ -815,9 +815,10 @@ namespace DataToolBox
 				for (int i = 0; i < filenames.Length; i++)
 				{
 					string fn = filenames[i];
+					string listed = WorkspaceDef.WorkspaceDirectory + el.Path + "\\" + Path.GetFileName(fn);	// as the rule lists are written
 					if (
-						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(fn))
-						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(fn))
+						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(listed))
+						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(listed))
 						)
 						LoadOneTool(fn);
 				}
@@ -842,9 +843,10 @@ namespace DataToolBox
 				for (int i = 0; i < filenames.Length; i++)
 				{
                     string fn = filenames[i];
+                    string listed = WorkspaceDef.WorkspaceDirectory + el.Path + "\\" + Path.GetFileName(fn);	// as the rule lists are written
 					if (
-						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(fn))
-						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(fn))
+						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(listed))
+						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(listed))
 						)
 					{
 						aModel = new DataManager(WorkspaceDef.WorkspaceDirectory, fn);
@@ -1093,9 +1095,10 @@ namespace DataToolBox
 				for (int i = 0; i < filenames.Length; i++)
 				{
 					string fn = filenames[i];
+					string listed = WorkspaceDef.WorkspaceDirectory + el.Path + "\\" + Path.GetFileName(fn);	// as the rule lists are written
 					if (
-						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(fn))
-						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(fn))
+						((el.Rule != ElementSelectionRule.AddAllThenIgnore) && el.RuleSettings.Contains(listed))
+						|| ((el.Rule == ElementSelectionRule.AddAllThenIgnore) && !el.RuleSettings.Contains(listed))
 						)
 					LoadOneRenderer(fn);
 				}
