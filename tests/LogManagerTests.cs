@@ -253,9 +253,13 @@ public class LogManagerTests
 		doc.Load(file);
 		Assert.Equal("after reset", doc.SelectSingleNode("/LOGBOOK/MESSAGE/TEXT").InnerText);
 		Assert.Single(doc.SelectNodes("/LOGBOOK/MESSAGE").Cast<XmlNode>());
+		// then the logbook left shown
+		Answer(f => Click(f, "Yes"));
+		tools["btnDelete"].PerformClick();
+		Assert.False(browser.IsLogbookPresent("Saved"));
+		Assert.Equal("No logbook.", All(browser).OfType<StatusStrip>().Single().Items["lblLgbInfo"].Text);
 
 		browser.Close();
-		Assert.Equal(new[] { saved }, list.Cast<LogBook>());
-		saved.Dispose();
+		Assert.Empty(list);
 	}
 }

@@ -459,6 +459,8 @@ namespace LogManager
 					// Focus leaves the page first: Mono fails to move it off a page being removed.
 					tabLogbooks.Focus();
 					tabLogbooks.TabPages.Remove(tabLogbooks.SelectedTab);
+					// the page shown now, or none (Mono reports no selection when the last page goes)
+					tabLogbooks_Selected(tabLogbooks, new TabControlEventArgs(tabLogbooks.SelectedTab, tabLogbooks.SelectedIndex, TabControlAction.Selected));
 				}
 			}
 		}
