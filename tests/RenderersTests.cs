@@ -195,8 +195,15 @@ public class RenderersTests : IDisposable
 	public void Graphical_BarsChosenInThePreferencesMenuDrawOnePerReading()
 	{
 		Open(Readings);
-		// 4 mm every other day from the second, 2 mm the others
+		// 4 mm every other day from the second, 2 mm the others; on the last day two more readings, 8 hours apart
 		Rain(i => i % 2 == 1 ? "4" : "2");
+		foreach (string hour in new[] { "08", "16" })
+		{
+			XmlNode item = host.Manager.AddItemInSeries(host.Item, "01/14/2024 " + hour + ":00:00");
+			XmlNode old = item.CloneNode(false);
+			item.Attributes["RAIN"].Value = hour == "08" ? "2" : "4";
+			host.Manager.EditItem(item, old);
+		}
 		using (var f = new Form())
 		{
 			Control menu = Chart.PreferencesMenu;
@@ -211,12 +218,14 @@ public class RenderersTests : IDisposable
 		using (var b = (Bitmap)Chart.Image)
 		{
 			var area = Area(b);
-			// across 3.5 mm, past the grid lines: the bars of 4 mm, each on its day's line (days[0] is the second day's)
+			// across 3.5 mm, past the grid lines: the bars of 4 mm, each on its day's line (days[0] is the second day's),
+			// and the last day's 16:00 one beside its own, none hiding another
 			int y35 = (area.mm[0] + area.mm[1]) / 2;
 			var bars = Runs(x => Differ(b.GetPixel(x, y35), b.GetPixel(area.right, y35)), 0, area.right).Where(r => r.last - r.first > 3).ToList();
-			Assert.Equal(7, bars.Count);
+			Assert.Equal(8, bars.Count);
 			for (int k = 0; k < 7; k++)
 				Assert.InRange(area.days[2 * k], bars[k].first, bars[k].last);
+			Assert.InRange(area.days[12] + (area.days[13] - area.days[12]) * 2 / 3, bars[7].first, bars[7].last);
 		}
 	}
 

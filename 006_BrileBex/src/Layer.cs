@@ -395,13 +395,21 @@ namespace BrileBex
         {
             Graphics g = Graphics;
             if (g == null) return 0;
-            float[] marks = h_axis.Markers;
-            if (marks == null) return 0;
+            // a bar is as wide as the two closest points of the layer stand apart
+            float step = logical_bounds.Width;
             int series_num = series_to_draw.Count;
             foreach (SeriesOfPoints s in series_to_draw)
+            {
                 if (s.LowerSeries != null)
-                { series_num = 1; break; }
-            return (float)((float)g.ClipBounds.Width / (marks.Length * series_num));
+                    series_num = 1;
+                PointInSeries[] pts = s.Points;
+                for (int i = 1; pts != null && i < pts.Length; i++)
+                {
+                    float d = Math.Abs(GetLocation(pts[i]).X - GetLocation(pts[i - 1]).X);
+                    if (d > 0 && d < step) step = d;
+                }
+            }
+            return (float)((float)g.ClipBounds.Width * step / (logical_bounds.Width * series_num));
         }
 
         private void ReleaseResources()
