@@ -208,12 +208,7 @@ namespace BrileBex
 			maximum = max;
 			// precision: the coarsest of Markers' intervals that the span holds at least twice
 			float span = p.GetDistance(min, max);
-			float[] intervals = {1};
-			if (p.DataType == DataToolTypes.CMN_Numeric)
-				intervals = new float[] {10, 1, 0.1F, 0.01F};
-			else if (p.DataType == DataToolTypes.CMN_DateTime)
-				intervals = new float[] {365*24*3600*10000000F, 30*24*3600*10000000F, 24*3600*10000000F, 3600*10000000F, 60*10000000F, 10000000F};
-			while (precision < intervals.Length - 1 && span < 2 * intervals[precision])
+			while (0 < Interval(precision + 1) && Interval(precision + 1) < Interval(precision) && span < 2 * Interval(precision))
 				precision++;
 			prefs = new AxisUserPrefs();
 			fnt = new Font(prefs.FontName, prefs.FontSize);
@@ -275,37 +270,43 @@ namespace BrileBex
 		}
 
 		public IPlottingServices Plotter {get {return plot;}}
+		// the interval between two markers at a precision (0 past the finest)
+		float Interval(int precision)
+		{
+			float interv = default(float);
+			if (plot.DataType == DataToolTypes.CMN_Numeric)
+			{
+				switch(precision)
+				{
+				case 0: interv = 10;break; 
+				case 1: interv = 1; break;
+				case 2: interv = 0.1F; break;
+				case 3: interv = 0.01F; break;
+				}
+			}
+			else if (plot.DataType == DataToolTypes.CMN_DateTime)
+			{
+				switch(precision)
+				{
+				case 0: interv = 365*24*3600*10000000F; break; 
+				case 1: interv = 30*24*3600*10000000F; break;
+				case 2: interv = 24*3600*10000000F; break;
+				case 3: interv = 3600*10000000F; break;
+				case 4: interv = 60*10000000F; break;
+				case 5: interv = 10000000F; break;
+				}
+			}
+			else
+				interv = 1;
+			return interv;
+		}
+
 		public float[] Markers {
 			get {				
-				float interv = default(float);
+				float interv = Interval(precision);
 				int num;
 
 				logical_len = plot.GetDistance(minimum,maximum);
-
-				if (plot.DataType == DataToolTypes.CMN_Numeric)
-				{
-					switch(precision)
-					{
-					case 0: interv = 10;break; 
-					case 1: interv = 1; break;
-					case 2: interv = 0.1F; break;
-					case 3: interv = 0.01F; break;
-					}
-				}
-				else if (plot.DataType == DataToolTypes.CMN_DateTime)
-				{
-					switch(precision)
-					{
-					case 0: interv = 365*24*3600*10000000F; break; 
-					case 1: interv = 30*24*3600*10000000F; break;
-					case 2: interv = 24*3600*10000000F; break;
-					case 3: interv = 3600*10000000F; break;
-					case 4: interv = 60*10000000F; break;
-					case 5: interv = 10000000F; break;
-					}
-				}
-				else
-					interv = 1;
 
 				num = (int)Math.Round(logical_len/interv,MidpointRounding.AwayFromZero);
 
