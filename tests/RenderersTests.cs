@@ -296,6 +296,9 @@ public class RenderersTests : IDisposable
 		Table.Items[1].Selected = true;
 		Application.DoEvents();
 		Assert.Equal("2@2,WEATHEREX/WEATHER", ((XmlNode)host.Selection.Cast<object>().Single()).Attributes["ID"].Value);
+		Table.Items[1].Selected = false;
+		Application.DoEvents();
+		Assert.Empty(host.Selection);
 	}
 
 	[Fact]
@@ -346,10 +349,14 @@ public class RenderersTests : IDisposable
 	public void Tabular_ADeletedItemTakesItsCellsWithItsColumn()
 	{
 		Open(Readings);
+		Raise(Table, new ColumnClickEventArgs(14));
 		// as the workspace tree deletes: the event comes before the node leaves its series
 		((DataToolBox.DataManager)host.Model).DeleteItem(host.Manager.GetItemInSeries(host.Item, "01/03/2024 00:00:00"));
 		Assert.Equal("01/04/2024 00:00:00", Table.Columns[3].Text);
 		Assert.Equal("-0.5", Table.Items[0].SubItems[3].Text);
+		// the last column, selected before, is gone: a click selects another
+		Raise(Table, new ColumnClickEventArgs(3));
+		Assert.Equal("01/04/2024 00:00:00@1,WEATHEREX/WEATHER", ((XmlNode)host.Selection.Cast<object>().Single()).Attributes["ID"].Value);
 	}
 
 	[Fact]

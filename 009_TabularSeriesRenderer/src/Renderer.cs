@@ -396,7 +396,7 @@ namespace TabularSeriesRenderer
 					selectedLabel = null;
 				}
 
-				if (li.Tag != null)
+				if (e.IsSelected && li.Tag != null)
 				{   handler.SelectedIndex = li.Index;
 					// send the selection event to the workspace form
 					Selection.Add((XmlNode)(li.Tag));
@@ -426,7 +426,7 @@ namespace TabularSeriesRenderer
 					selectedLabel = null;
 				}
 
-				if (handler.SelectedIndex >= 0)
+				if (handler.SelectedIndex >= 0 && handler.SelectedIndex < list.Columns.Count)	// gone with a deleted item or a refill
 				{
 					foreach (ListViewItem li in list.Items)
 					{
