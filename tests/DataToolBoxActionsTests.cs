@@ -574,7 +574,7 @@ public class DataToolBoxActionsTests : IDisposable
 	[Fact]
 	public void DataPacketHoldsCopiesOfItemsSearchesThemAndClones()
 	{
-		Open();
+		Open("V1");
 		DataPacket packet = Packet(Granite, Chalk);
 		Assert.Equal(new[] { "Granite", "Chalk" }, packet.Items.Cast<XmlNode>().Select(n => n.Attributes["NAME"].Value));
 		Assert.NotSame(Node(Granite), packet.Items[0]);
@@ -587,6 +587,9 @@ public class DataToolBoxActionsTests : IDisposable
 		Assert.Equal("40", ((XmlNode)packet.Items[1]).Attributes["WEIGHT"].Value);
 		Assert.Equal("40", Node(Chalk).Attributes["WEIGHT"].Value);
 		Assert.Same(gm, clone.Manager);
+		// in the baseline and project of the packet
+		Assert.Equal(new object[] { packet.Baseline, packet.ProjectPath }, new object[] { clone.Baseline, clone.ProjectPath });
+		Assert.True(clone.SwitchToBaseline(new Baseline("V1")));
 	}
 }
 

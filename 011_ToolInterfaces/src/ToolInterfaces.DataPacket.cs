@@ -382,6 +382,10 @@ namespace ToolInterfaces
 			DataPacket NewPck = new DataPacket();
 			NewPck.initItems = this.initItems;
 			NewPck.myManager = this.myManager;
+			NewPck.initBaseline = this.initBaseline;
+			NewPck.myCurrentBaseline = this.myCurrentBaseline;
+			NewPck.myProjectPath = this.myProjectPath;
+			NewPck.myDoc = this.myDoc;
 			if (Items != null) 
 			{
 				NewPck.Items = new ArrayList();
