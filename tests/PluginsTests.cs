@@ -162,6 +162,7 @@ public class PluginsTests : IDisposable
 	[Fact]
 	public void RegenerationOfAWorkspaceNeverGeneratedAsksWhereToGenerate()
 	{
+		Directory.Delete(gen);	// a folder not made yet
 		Open(Laboratory);
 		var wizards = new List<string>();
 		Wizard(gen, "NO", wizards);

@@ -984,7 +984,7 @@ namespace WorkspaceEditorTool
 
             Context.Log.WriteInfo("Starting workspace generation...");
             DirectoryInfo di = new DirectoryInfo(DestPath);
-            if ((di.GetFiles().Length > 0) && (Context.Log.Confirm("Destination folder is not empty. Shall we continue ? Project Data will be kept unchanged") != DialogResult.OK))
+            if (di.Exists && (di.GetFiles().Length > 0) && (Context.Log.Confirm("Destination folder is not empty. Shall we continue ? Project Data will be kept unchanged") != DialogResult.OK))
                 return ExecutionResult.Cancelled;
 
             Context.Log.WriteInfo("Creating sub-directories...");
