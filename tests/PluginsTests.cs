@@ -280,6 +280,7 @@ public class PluginsTests : IDisposable
 		place = Field(Editor, "PLACE");
 		Assert.Equal(@"\\Shelf\Boxes\Attic", All(place.FormControl).OfType<TextBox>().Single().Text);
 		Assert.Equal(Attic, place.Value);
+		Assert.Equal(@"\\Shelf\Boxes\Attic", place.TextHandler(Attic));
 
 		// OK on a node that is no folder (greyed) changes nothing
 		Answer(f =>
@@ -290,6 +291,21 @@ public class PluginsTests : IDisposable
 		});
 		Btn(place.FormControl, "...").PerformClick();
 		Assert.Equal(Attic, place.Value);
+	}
+
+	[Fact]
+	public void ProjectPathTypedInTheEditorIsItsValueAndReportsTheChange()
+	{
+		Open(Laboratory);
+		IParameter paths = Field(Editor, "PROJECTPATH");
+		var changes = new List<string>();
+		paths.ValueChanged += (s, e) => changes.Add(e.NewValue);
+		TextBox typed = All(paths.FormControl).OfType<TextBox>().Single();
+		typed.Text = "Trials";
+		typeof(Control).GetMethod("OnLeave", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(typed, new object[] { EventArgs.Empty });
+		Assert.Equal(new[] { "Trials" }, changes);
+		Save();
+		Assert.Equal("Trials", host.Manager.GetNodeById(Laboratory).Attributes["PROJECTPATH"].Value);
 	}
 
 	static IEnumerable<TreeNode> Nodes(TreeNodeCollection nodes)

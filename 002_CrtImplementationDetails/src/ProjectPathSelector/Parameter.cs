@@ -362,7 +362,12 @@ namespace ProjectPathSelector
 
         private void fldProjectLeave(object sender, EventArgs e)
         {
+            this.PreviousValue = this.val;
             this.UpdateValue();
+            if (this.PreviousValue != this.Value)
+            {
+                this.raise_OnValueChanged(this, new Parameters.ParameterValueChangedEventArgs(this.PreviousValue, this.Value));
+            }
         }
 
         private void btnRemoveClick(object sender, EventArgs e)
