@@ -142,6 +142,51 @@ public class ParametersTests : IDisposable
 		Assert.False(p.IsUndefined);
 	}
 
+	// The up-down box, the slider and one wheel notch over the rotary button, as the user moves them.
+	[Theory]
+	[InlineData("mini=0,maxi=10", "2", "3")]
+	[InlineData("showas=slider,mini=0,maxi=10", "2", "3")]
+	[InlineData("showas=button,mini=0,maxi=1,step=0.25", "0.5", "0.75")]
+	public void NumericInputMovedByTheUserReportsItsChange(string options, string deflt, string moved)
+	{
+		IParameter p = ParametersManager.BuildParameter(Def($"<ATTRIBUTE NAME='P' TYPE='NUM' OPTIONS='{options}' DEFAULT_VALUE='{deflt}' DESC='p'/>"));
+		string seen = null;
+		p.ValueChanged += (s, e) => seen = e.PreviousValue + ">" + e.NewValue;
+		foreach (Control c in p.FormControl.Controls)
+			if (c is NumericUpDown) ((NumericUpDown)c).Value = 3;
+			else if (c is TrackBar) ((TrackBar)c).Value = 3;
+			else if (c is PictureBox) typeof(Control).GetMethod("OnMouseWheel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(c, new object[] { new MouseEventArgs(MouseButtons.None, 0, 0, 0, 120) });
+		Assert.Equal(deflt + ">" + moved, seen);
+		Assert.Equal(moved, p.Value);
+		// set by the program, not moved by the user
+		seen = null;
+		p.Value = "0.25";
+		Assert.Null(seen);
+		Assert.Equal("0.25", p.Value);
+	}
+
+	[Fact]
+	public void CircularGaugeDrawsItsRedZone()
+	{
+		// the options are written with a decimal point, whatever the machine's culture
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		IParameter p = ParametersManager.BuildParameter(Def(
+			"<ATTRIBUTE NAME='P' TYPE='NUM' OPTIONS='showas=gauge,gaugetype=circular,mini=0,maxi=10,redzone=5.0' DEFAULT_VALUE='1' DESC='p'/>"));
+		Bitmap bg = null;
+		foreach (Control c in p.FormControl.Controls)
+			if (c is PictureBox) bg = (Bitmap)c.BackgroundImage;
+		Assert.Equal(Color.Green.ToArgb(), bg.GetPixel(5, 23).ToArgb());
+		Assert.Equal(Color.Red.ToArgb(), bg.GetPixel(41, 23).ToArgb());
+	}
+
+	[Fact]
+	public void NumericInputWithoutLimitsIsClonedAsAPlainField()
+	{
+		var p = (IParameter)ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='P' TYPE='NUM' DEFAULT_VALUE='5' DESC='p'/>")).Clone();
+		Assert.IsType<TextBox>(p.FormControl.Controls[0]);
+	}
+
 	[Fact]
 	public void GroupWithAMandatoryEmptyFieldIsUndefined()
 	{

@@ -127,6 +127,7 @@ namespace Parameters
 						gb = lb;
 					}
 					gr.FillRectangle(gb, r);
+					gb.Dispose();
 				}
 
 				// Shadow effect
@@ -141,6 +142,7 @@ namespace Parameters
 				}
 				gsh.InterpolationColors = this.shadoweffect;
 				gr.FillRectangle(gsh, r);
+				gsh.Dispose();
 				gr.DrawString(curVal.ToString(), myFont, white_pen, 3, 2);
 				gr.DrawString(curVal.ToString(), myFont, black_pen, 2, 1);
 				
@@ -182,8 +184,10 @@ namespace Parameters
 						int yp = (int) ((curVal - minVal) * he / ml);
 						gr.FillRectangle(tf, 0, 0, (int) r.Width, (int) r.Height - yp);
 					}
+					tf.Dispose();
 				}
 
+				gr.Dispose();
 				return bitmap;
 			}
 			return null;
@@ -400,7 +404,11 @@ namespace Parameters
 			g.RotateTransform((float) r);
 			g.TranslateTransform(-this.img_cursor.Width * 0.5f, - this.img_cursor.Height * 0.5f);
 			g.DrawImage(img_cursor, 0, 0, img_cursor.Width, img_cursor.Height);
+			g.Dispose();
+			Image old = rotary.Image;
 			rotary.Image = bmp;
+			if(old != img_cursor)
+				old.Dispose();
 		}
 
 		private void BuildGradient(string t)
@@ -506,7 +514,10 @@ namespace Parameters
 		#region Event methods
 		private void BarRenderer(object sender, EventArgs e)
 		{
+			Image old = lineargauge.BackgroundImage;
 			lineargauge.BackgroundImage = GenerateBitmap(lineargauge.Width, lineargauge.Height);
+			if(old != null)
+				old.Dispose();
 		}
 
 		private void Rotary_RotateBegins(object sender, MouseEventArgs e)
@@ -543,7 +554,7 @@ namespace Parameters
 
 		private void Rotary_RotatesWheel(object sender, MouseEventArgs e)
 		{
-			decimal th = (decimal) e.Delta * step;
+			decimal th = (decimal) (e.Delta / SystemInformation.MouseWheelScrollDelta) * step;
 			decimal p = decimal.Truncate((curVal + th) / step) * step;
 			decimal c = decimal.Round(p, this.precision);
 			if(c >= this.minVal)
@@ -582,7 +593,10 @@ namespace Parameters
 				ComputeVal(Y);
 			}
 
+			Image old = lineargauge.BackgroundImage;
 			lineargauge.BackgroundImage = GenerateBitmap(lineargauge.Width, lineargauge.Height);
+			if(old != null)
+				old.Dispose();
 			PreviousValue = myField.Text;
 			myField.Text = this.curVal.ToString(FormatInfo);
 			myField.Refresh();
@@ -630,7 +644,10 @@ namespace Parameters
 					}
 				}
 
+				Image old = lineargauge.BackgroundImage;
 				lineargauge.BackgroundImage = GenerateBitmap(lineargauge.Width, lineargauge.Height);
+				if(old != null)
+					old.Dispose();
 				PreviousValue = myField.Text;
 				myField.Text = this.curVal.ToString(FormatInfo);
 				myField.Refresh();
@@ -662,7 +679,9 @@ namespace Parameters
 			if(userchange == true)
 			{
 				int v = bar.Value;
+				string old = CurrentValue;
 				Value = v.ToString(FormatInfo);
+				raise_OnValueChanged(this, new ParameterValueChangedEventArgs(old, CurrentValue));
 			}
 		}
 
@@ -671,8 +690,9 @@ namespace Parameters
 			if(userchange == true)
 			{
 				decimal v = updw.Value;
+				string old = CurrentValue;
 				Value = v.ToString(FormatInfo);
-				raise_OnValueChanged(this, new ParameterValueChangedEventArgs(PreviousValue, CurrentValue));
+				raise_OnValueChanged(this, new ParameterValueChangedEventArgs(old, CurrentValue));
 			}
 		}
 
@@ -916,7 +936,7 @@ namespace Parameters
 					decimal i = new decimal(1);
 					decimal ip = i;
 					int p = 0;
-					while(i > step)
+					while(step % i != 0)
 					{
 						decimal pw = (decimal) dp;
 						i = ip / pw;
@@ -1043,6 +1063,8 @@ namespace Parameters
 					redzone_angle = 0.0f;
 					redzone_value = decimal.MaxValue;
 				}
+				if(gauge == GaugeType.Circular)
+					DrawCircularGauge();
 			}
 			get
 			{
@@ -1317,7 +1339,7 @@ namespace Parameters
 						try
 						{
 							decimal di;
-							di = decimal.Parse(sk);
+							di = decimal.Parse(sk, FormatInfo);
 							this.GaugeRedZone = di;
 						}
 						catch(FormatException)
@@ -1403,8 +1425,6 @@ namespace Parameters
 					}
 					this.PreviousValue = myField.Text;
 
-					this.userchange = true;
-
 					switch(myDisplay)
 					{
 						case NumericDisplay.Slider:
@@ -1434,6 +1454,7 @@ namespace Parameters
 							break;
 						}
 					}
+					this.userchange = true;
 					Undefined = false;
 				}
 				else
@@ -1531,6 +1552,7 @@ namespace Parameters
 			}
 			n.MinValue = this.minVal;
 			n.MaxValue = this.maxVal;
+			n.UseLimits = this.LimitsOn;
 			n.StepValue = this.step;
 			n.ButtonCursor = btn_cursor_type;
 
