@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
+using System.Net;
 using System.Reflection;
 using System.Resources;
 using System.Runtime.CompilerServices;
@@ -256,7 +257,7 @@ public class BaseParameter : IParameter
 			}
 			else
 			{
-				InitValue = value;
+				InitValue = "";
 				myField.Text = "";
 			}
 			string text4 = myField.Text;
@@ -361,6 +362,7 @@ public class BaseParameter : IParameter
 	private void InitObject()
 	{
 		myHint = null;
+		InitValue = "";
 		Mandatory = false;
 		Undefined = true;
 		IsReadOnly = false;
@@ -430,7 +432,7 @@ public class BaseParameter : IParameter
 
 	public virtual string BuildHTMLString()
 	{
-		return $"<INPUT TYPE='TEXT' NAME='{myField.Name}' VALUE='{myField.Text}'>";
+		return $"<INPUT TYPE='TEXT' NAME='{myField.Name}' VALUE='{WebUtility.HtmlEncode(myField.Text)}'>";
 	}
 
 	public virtual void SaveValueInItem(XmlNode item)
@@ -467,8 +469,8 @@ public class BaseParameter : IParameter
 	{
 		BaseParameter obj = new BaseParameter
 		{
-			myMaxNumberOfChars = myMaxNumberOfChars,
-			myNumberOfLines = myNumberOfLines,
+			MaxNumberOfChars = myMaxNumberOfChars,
+			NumberOfLines = myNumberOfLines,
 			XmlDefinition = myDef,
 			Undefined = Undefined,
 			DisplayOnly = IsReadOnly,
