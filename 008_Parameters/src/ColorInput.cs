@@ -161,9 +161,10 @@ namespace Parameters
 						byte b = 0;
 
 						// Reads the six characters after the first, which is taken to be '#', so
-						// the text needs at least seven characters. Each pair becomes one byte:
+						// the text needs at least seven characters; digits are read in either
+						// case. Each pair becomes one byte:
 						// "#FF8000" gives 16*15+15 = 255, 16*8+0 = 128 and 0.
-						if(6==new System.Text.ASCIIEncoding().GetBytes(value, 1, 6, st, 0)) {
+						if(6==new System.Text.ASCIIEncoding().GetBytes(value.ToUpper(), 1, 6, st, 0)) {
 							r = (byte)((16 * Array.IndexOf<byte>(hexa, st[0])) + Array.IndexOf<byte>(hexa, st[1]));
 							g = (byte)((16 * Array.IndexOf<byte>(hexa, st[2])) + Array.IndexOf<byte>(hexa, st[3]));
 							b = (byte)((16 * Array.IndexOf<byte>(hexa, st[4])) + Array.IndexOf<byte>(hexa, st[5]));
@@ -231,7 +232,7 @@ namespace Parameters
 				/// </summary>
 				/// <remarks>
 				/// <para>In HTML format : #RRGGBB.</para>
-				/// An empty value is set to "#FFFFFF"
+				/// An empty value, or one shorter than "#RRGGBB", is set to "#FFFFFF"
 				/// </remarks>
 				public override string Value {
 						get {
@@ -242,10 +243,10 @@ namespace Parameters
 
 								PreviousValue = CurrentValue;
 
-								// An empty value falls back to white; any other text is parsed and
-								// then rewritten by ColorToHTML, so the stored text always has the
-								// "#RRGGBB" form.
-								if(!string.IsNullOrEmpty(value)) {
+								// An empty value, or one too short to parse, falls back to white; any
+								// other text is parsed and then rewritten by ColorToHTML, so the stored
+								// text always has the "#RRGGBB" form.
+								if(!string.IsNullOrEmpty(value) && value.Length >= 7) {
 										Color c = HTMLToColor(value);
 										lbl.BackColor = c;
 								} else  {
