@@ -44,7 +44,7 @@ namespace Parameters
 		private StringHandler my_hdl;
 		/// <summary>
 		/// Checkboxes or radio buttons built by ControlType for the CheckBoxes and Buttons layouts,
-		/// indexed like Values; it stays null until one of those layouts is built, which is why the
+		/// indexed like Values; it is null unless one of those layouts is built, which is why the
 		/// Value setter checks it first.
 		/// </summary>
 		Control[] controls = null;
@@ -206,6 +206,8 @@ public override Hashtable Options {
 							}
 						}
 					}
+					// The layout in place is rebuilt for the new values; OPTIONS may choose another.
+					this.ControlType = ctrl_type;
 					if (value.Attributes["NAME"] != null) {
 						myName = value.Attributes["NAME"].Value;
 					}
@@ -392,6 +394,7 @@ public override Hashtable Options {
 			}
 			set {
 				ctrl_type = value;
+				this.controls = null;
 				
 				// The panel is first reset to the list box or the drop-down; the switch below
 				// replaces that for the checkbox and button layouts.
@@ -555,12 +558,13 @@ public override Hashtable Options {
 		/// <param name="new_val">Adds this EnumValue to the enum parameter.</param>
 		public void AddEnumerateValue(EnumValue new_val) {
 			if (new_val != null) {
-				// Added to all three lists together to keep their indexes aligned; generated
-				// controls are not rebuilt until ControlType is applied again. A null argument is
-				// ignored.
+				// Added to all three lists together to keep their indexes aligned, then the layout
+				// is applied again so the generated controls cover the new value. A null argument
+				// is ignored.
 				Values.Add(new_val);
 				this.lst.Items.Add(new_val.Label);
 				cmb.Items.Add(new_val.Label);
+				this.ControlType = ctrl_type;
 			}
 		}
 	}
