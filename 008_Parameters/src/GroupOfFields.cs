@@ -487,13 +487,14 @@ namespace Parameters
 
 			p.Expandable = Expandable;
 			p.Horizontal = Horizontal;
-			p.myParameters = this.myParameters;
+			p.myParameters = Array.ConvertAll(myParameters, f => (IParameter)f.Clone());
 			p.BuildControl();
 			p.XmlDefinition = myDef;
 			p.Undefined = this.Undefined;
 			p.DisplayOnly = this.IsReadOnly;
 			p.Mandatory = this.Mandatory;
-			p.Value = this.myField.Text;
+			for(int i = 0; i < p.myParameters.Length && i < myParameters.Length; i++)
+				p.myParameters[i].Value = myParameters[i].Value;
 			if (myName != null) p.myName = (string)(myName.Clone());
 			if (myDescr != null) p.myDescr = (string)(myDescr.Clone());
 			if (myHint != null) p.myHint = (string)(myHint.Clone());
@@ -581,6 +582,8 @@ namespace Parameters
 			[param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
+				IsReadOnly = value;
+				BuildControl();
 			}
 		}
 		public override Control FormControl
