@@ -361,6 +361,7 @@ namespace Parameters{
 			{
 				myField.Enabled = !value; 
 				btnBrowse.Enabled = !value; 
+				IsReadOnly = value; 
 			}
 		}
 		/// <summary> Returns true if the user wants a preview of the bitmap (shows a <c>pictureBox</c> widget) </summary>
@@ -466,7 +467,8 @@ namespace Parameters{
 			p.Mandatory = Mandatory; 
 			p.Value = Value;
 			p.myDefExt = this.myDefExt; 
-			p.ForOut = this.ForOut; 
+			if (p.ForOut != this.ForOut) 
+				p.ForOutput = this.ForOut; 
 			
 			String newName,newDescr,newHint; 
 			 
