@@ -241,7 +241,7 @@ namespace Parameters
 
 			if (attr_def.Attributes["TYPE"] != null)
 			{
-				type_name = attr_def.Attributes["TYPE"].Value;
+				type_name = attr_def.Attributes["TYPE"].Value.ToUpper();
 				}
 
 			if (type_name == "NUM")
