@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Globalization;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Parameters;
@@ -88,6 +89,45 @@ public class ParametersTests : IDisposable
 	}
 
 	[Fact]
+	public void TextFieldReportsTheUsersEditAndWritesItInHtml()
+	{
+		IParameter p = ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='P' TYPE='STR' DESC='p'/>"));
+		Assert.False(p.HasChanged);
+		p.Value = null;
+		Assert.False(p.HasChanged);
+		((TextBox)p.FormControl).Text = "O'Hara & Sons";
+		Assert.True(p.HasChanged);
+		Assert.Equal("<INPUT TYPE='TEXT' NAME='P' VALUE='O&#39;Hara &amp; Sons'>", p.BuildHTMLString());
+	}
+
+	[Fact]
+	public void ColorIsReadFromTheTextInAnyCase()
+	{
+		IParameter p = ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='P' TYPE='COLOR' DEFAULT_VALUE='#ff8000' DESC='p'/>"));
+		Assert.Equal("#FF8000", p.Value);
+		p.RestoreValueFromItem(Def("<ITEM P='#FFF'/>"));
+		Assert.Equal("#FFFFFF", p.Value);
+	}
+
+	[Fact]
+	public void EnumShownAsCheckboxesTakesValuesAddedInCode()
+	{
+		var e = new EnumInput { MultiSelection = true, ControlType = EnumControlTypes.CheckBoxes };
+		e.AddEnumerateValue(new EnumValue("a", "A"));
+		e.AddEnumerateValue(new EnumValue("b", "B"));
+		e.Value = "b";
+		Assert.Equal("b", e.Value);
+		Assert.Equal(2, e.FormControl.Controls.Count);
+		// a definition without options keeps the layout
+		e.XmlDefinition = Def("<ATTRIBUTE NAME='E' TYPE='ENUM' DEFAULT_VALUE='c'><ENUM VALUE='a'/><ENUM VALUE='b'/><ENUM VALUE='c'/></ATTRIBUTE>");
+		Assert.Equal(3, e.FormControl.Controls.Count);
+		e.ControlType = EnumControlTypes.ListBox;
+		e.AddEnumerateValue(new EnumValue("d", "D"));
+		e.Value = "c,d";
+		Assert.Equal("c,d", e.Value);
+	}
+
+	[Fact]
 	public void GroupShowsItsFieldsAndSavesThemOnAnItem()
 	{
 		string xml = "<ATTRIBUTE NAME='G' TYPE='GRP' OPTIONS='expandable=yes' DEFAULT_VALUE='d,4' DESC='Group'>"
@@ -106,6 +146,31 @@ public class ParametersTests : IDisposable
 		IParameter h = ParametersManager.BuildParameter(Def(xml));
 		h.RestoreValueFromItem(item);
 		Assert.Equal("x,7,YES", h.Value);
+		h.DisplayOnly = true;	// as the item editor shows a read-only item
+		Assert.False(((GroupOfFields)h).Parameters[0].FormControl.Enabled);
+	}
+
+	// As the action wizard keeps the parameters it ran with: their clones.
+	[Fact]
+	public void ClonesKeepTheSettingsAndValuesOfTheirParameters()
+	{
+		var s = (BaseParameter)ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='S' TYPE='STR' OPTIONS='length=5' DESC='s'/>"));
+		s.NumberOfLines = 3;
+		var field = (TextBox)((IParameter)s.Clone()).FormControl;
+		Assert.Equal(5, field.MaxLength);
+		Assert.True(field.Multiline);
+
+		var b = (BitmapInput)ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='B' TYPE='BMP' OPTIONS='readonly=yes' DESC='b'/>"));
+		b.ForOutput = true;
+		var bc = (BitmapInput)b.Clone();
+		Assert.True(bc.DisplayOnly);
+		Assert.IsType<SaveFileDialog>(typeof(BitmapInput).GetField("dlg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bc));
+
+		var g = (GroupOfFields)ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='G' TYPE='GRP' DESC='g'>"
+			+ "<ATTRIBUTE NAME='A' TYPE='STR' DESC='a'/><ATTRIBUTE NAME='C' TYPE='BOOL' DESC='c'/></ATTRIBUTE>"));
+		g.Value = "x,YES";
+		Assert.Equal("x,YES", ((IParameter)g.Clone()).Value);
+		Assert.True(g.FormControl.Contains(g.Parameters[0].FormControl));
 	}
 
 	[Theory]
@@ -345,6 +410,7 @@ public class ParametersTests : IDisposable
 	public void PlottingServicesSpaceValuesByType()
 	{
 		IPlottingServices num = ParametersManager.GetPlottingServices(Def("<ATTRIBUTE NAME='N' TYPE='NUM'/>"));
+		Assert.Same(num, ParametersManager.GetPlottingServices(Def("<ATTRIBUTE NAME='N' TYPE='num'/>")));
 		Assert.Equal("0", num.GetZero());
 		Assert.Equal(3f, num.GetDistance("1", "4"));
 		Assert.Equal("3.5", num.GetNextValue("1", 2.5f, 1));
