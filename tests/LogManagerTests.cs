@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Xml;
 using LogManager;
@@ -110,6 +111,43 @@ public class LogManagerTests
 		Assert.Equal(2, doc.SelectNodes("/LOGBOOK/MESSAGE").Count);
 		// Each message keeps its own line: nothing of the first run was overwritten.
 		Assert.Equal(2, File.ReadAllLines(file).Count(l => l.StartsWith("<MESSAGE")));
+	}
+
+	[Fact]
+	public void DisposeClosesTheFileWhateverTheWorkerIsDoing()
+	{
+		// Each Dispose runs on a thread of its own, so that one that hangs fails the test.
+		Func<Action, bool> ends = a => Task.Run(a).Wait(5000);
+		string file = Path.Combine(dir, "d.xlg");
+
+		// after Deactivate, once the worker has stopped
+		var stopped = new LogBook { Name = "Stopped", Levels = (int)ErrorLevel.Info, Logger = "D" };
+		stopped.AttachToFile(file);
+		stopped.Activate();
+		stopped.Deactivate();
+		((Thread)typeof(LogBook).GetField("process", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(stopped)).Join();
+		Assert.True(ends(stopped.Dispose));
+		// a saved logbook never activated
+		Assert.True(ends(new LogBook { Name = "Stopped", LogFile = file, DirectToDisk = true }.Dispose));
+		// on the thread of its list view, right after a message
+		var listed = new LogBook { Name = "Listed", Levels = (int)ErrorLevel.Info, Logger = "D" };
+		listed.AttachToFile(file);
+		listed.Activate();
+		LogBook.Add(Msg(ErrorLevel.Info, "first", "D", null));
+		WaitFor(() => listed.GetSize() == 1);
+		Assert.True(ends(() =>
+		{
+			var lv = new ListView();
+			Assert.NotEqual(IntPtr.Zero, lv.Handle);
+			listed.AttachToListView(lv);
+			LogBook.Add(Msg(ErrorLevel.Info, "listed", "D", null));
+			listed.Dispose();
+			lv.Dispose();
+		}));
+
+		var doc = new XmlDocument();
+		doc.Load(file);
+		Assert.Equal(new[] { "first", "listed" }, doc.SelectNodes("/LOGBOOK/MESSAGE/TEXT").Cast<XmlNode>().Select(n => n.InnerText));
 	}
 
 	[Fact]

@@ -121,12 +121,12 @@ namespace LogManager
 		}
 
 		/// <summary>
-		/// Runs on the UI thread via Invoke; resizing the virtual list makes the view request the
-		/// new rows.
+		/// Runs on the UI thread via BeginInvoke, possibly after the list view was released;
+		/// resizing the virtual list makes the view request the new rows.
 		/// </summary>
 		void UpdateList()
 		{
-			if (CapturedMessages != null)
+			if (CapturedMessages != null && List != null)
 				List.VirtualListSize = CapturedMessages.Count;
 		}
 
@@ -254,6 +254,7 @@ namespace LogManager
 			{
 				System.IO.StreamWriter sw = new System.IO.StreamWriter(fs);
 				sw.WriteLine(String.Format("<LOGBOOK NAME='{0}'>\n<DESCRIPTION>{1}</DESCRIPTION>", Name, GetDescription()));
+				lock (Messages)
 				foreach (LogMessage lm in Messages)
 				{
 					System.Xml.XmlNode node = FormatMessageForXml(lm);
@@ -278,6 +279,7 @@ namespace LogManager
 			if (fs != null)
 			{
 				System.IO.StreamWriter sw = new System.IO.StreamWriter(fs);
+				lock (Messages)
 				foreach (LogMessage lm in Messages)
 				{
 					sw.WriteLine(FormatMessageForDisk(lm));
@@ -314,6 +316,7 @@ namespace LogManager
 				// which still reads every new message through the cursor.
 				System.Threading.EventWaitHandle ne = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.AutoReset);
 				ewh = ne;
+				lock (Messages)
 				MessageEvents.Add(ne);
 				process = new System.Threading.Thread(CaptureProcess);
 				// A background thread, so a waiting worker does not keep the program alive.
@@ -335,8 +338,9 @@ namespace LogManager
 
 		/// <summary>
 		/// The handle is created before the worker is woken so that its last pass can signal it,
-		/// and Active is cleared first so that pass ends the loop. Only the disk case waits, so the
-		/// final entries are written before the closing tag and the file close.
+		/// and Active is cleared first so that pass ends the loop. Only the disk case waits, for the
+		/// worker to end (at once when it never ran or has stopped), so the final entries are
+		/// written before the closing tag and the file close.
 		/// </summary>
 		private void ReleaseResources()
 		{
@@ -346,9 +350,10 @@ namespace LogManager
 			{
 				ewh.Set();	// The process must stop now.
 			}
-			if (DirectToDisk)
+			if (DirectToDisk && Writer != null)
 			{
-				WaitForLastMessages.WaitOne();	// wait for the background processing to complete.
+				if (process != null)
+					process.Join();	// wait for the background processing to complete.
 				if (LogFileFormat == FileFormat.Xml)
 				{
 					Writer.WriteLine("</LOGBOOK>");
@@ -391,10 +396,13 @@ namespace LogManager
 		/// </summary>
 		public static void Add(LogMessage m)
 		{
-			Messages.Add(m);
-			foreach (System.Threading.EventWaitHandle ewh in MessageEvents)
+			lock (Messages)
 			{
-				ewh.Set();
+				Messages.Add(m);
+				foreach (System.Threading.EventWaitHandle ewh in MessageEvents)
+				{
+					ewh.Set();
+				}
 			}
 		}
 
@@ -417,6 +425,7 @@ namespace LogManager
 		/// </summary>
 		public void Reset()
 		{
+			lock (Messages)
 			if (CapturedMessages != null)
 				CapturedMessages.Clear();
 			if (List != null)
@@ -429,6 +438,7 @@ namespace LogManager
 				{
 				}
 			}
+			lock (Messages)
 			if (DirectToDisk)
 			{
 				DetachFromFile();
@@ -478,18 +488,22 @@ namespace LogManager
 			}
 			this.LogFile = fileName;
 
-			this.Writer = new System.IO.StreamWriter(LogStream);
-			DirectToDisk = true;
-
-			// Only a new or empty file gets the opening tag and description.
-			if (LogFileFormat == FileFormat.Xml && LogStream.Length == 0)
+			lock (Messages)
 			{
-				Writer.WriteLine(String.Format("<LOGBOOK NAME='{0}'>\n<DESCRIPTION>{1}</DESCRIPTION>", Name, GetDescription()));
+				this.Writer = new System.IO.StreamWriter(LogStream);
+				DirectToDisk = true;
+
+				// Only a new or empty file gets the opening tag and description.
+				if (LogFileFormat == FileFormat.Xml && LogStream.Length == 0)
+				{
+					Writer.WriteLine(String.Format("<LOGBOOK NAME='{0}'>\n<DESCRIPTION>{1}</DESCRIPTION>", Name, GetDescription()));
+				}
 			}
 		}
 
 		public void DetachFromFile()
 		{
+			lock (Messages)
 			if (DirectToDisk)
 			{
 				DirectToDisk = false;
@@ -555,6 +569,7 @@ namespace LogManager
 			// A message passes when its level shares a bit with Levels and its action name and
 			// logger equal ActionName and Logger; a null or empty filter value lets any value
 			// through. Every examined message advances the cursor, whether it matches or not.
+			lock (Messages)
 			if (CurrentIndex < Messages.Count)
 			{
 				do 
@@ -605,13 +620,15 @@ namespace LogManager
 				//	There are new messages in the log
 				//
 			}
-			if (List != null)
+			System.Windows.Forms.ListView lst = List;
+			if (lst != null)
 			{
 				try
 				{
-					// Invoke runs the resize on the thread that owns the list view; an
-					// InvalidOperationException from it is ignored.
-					List.Invoke((ILogBookEnvironment.UpdateList)UpdateList);
+					// BeginInvoke queues the resize on the thread that owns the list view without
+					// waiting, so a Dispose on that thread never waits on a pass that waits on it;
+					// an InvalidOperationException from it is ignored.
+					lst.BeginInvoke((ILogBookEnvironment.UpdateList)UpdateList);
 				}
 				catch (System.InvalidOperationException)
 				{
