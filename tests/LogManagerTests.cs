@@ -255,6 +255,10 @@ public class LogManagerTests
 		Assert.True(browser.IsLogbookPresent("New"));
 		var lgb = (LogBook)tabs.SelectedTab.Tag;
 		Assert.Equal("B", lgb.Logger);
+		// A logbook shown again brings its tab forward: the buttons act on the one in view.
+		browser.DisplayLogbook(saved);
+		Assert.Same(saved, tabs.SelectedTab.Tag);
+		browser.DisplayLogbook(lgb);
 
 		LogBook.Add(Msg(ErrorLevel.Error, "browsed", "B", "Build"));
 		WaitFor(() => lgb.GetSize() == 1);

@@ -185,6 +185,7 @@ namespace LogManager
 				if ( tabLogbooks.TabPages[lgb.Name] != null)
 				{
 					tabLogbooks.TabPages[lgb.Name].ToolTipText = lgb.GetDescription();
+					tabLogbooks.SelectedTab = tabLogbooks.TabPages[lgb.Name];
 				}
 				else
 				{
