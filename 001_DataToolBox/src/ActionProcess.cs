@@ -460,6 +460,7 @@ namespace DataToolBox
 					OpResult = ToolAtWork.PerformAction(this);
 				}
 				catch (ThreadAbortException){Thread.ResetAbort(); OpResult = ExecutionResult.Cancelled;}
+				catch (Exception e){Log.WriteError("ZENROVEX has catched the following exception produced by the tool : "+e.Message,null, $"Source={e.Source}\r\nStack={e.StackTrace}");}
 				
 			
 				if (OpResult == ExecutionResult.Successfull)
@@ -491,6 +492,7 @@ namespace DataToolBox
 					OpResult = ToolAtWork.PerformAction(this);
 				}
 				catch (ThreadAbortException){Thread.ResetAbort(); OpResult = ExecutionResult.Cancelled;}
+				catch (Exception e){Log.WriteError("ZENROVEX has catched the following exception produced by the tool : "+e.Message,null, $"Source={e.Source}\r\nStack={e.StackTrace}");}
 				
 				if (OpResult == ExecutionResult.Successfull)
 				{
@@ -695,7 +697,9 @@ namespace DataToolBox
 				if (!myWorkspace.IsInCommandLineMode)
 					if (OnProcessStatusChanged != null)
 						OnProcessStatusChanged(this);
-				ExecutionResult OpResult = ToolAtWork.PerformAction(this);
+				ExecutionResult OpResult = ExecutionResult.Failed;
+				try {OpResult = ToolAtWork.PerformAction(this);}
+				catch (Exception e){Log.WriteError("ZENROVEX has catched the following exception produced by the tool : "+e.Message,null, $"Source={e.Source}\r\nStack={e.StackTrace}");}
 				if (OpResult == ExecutionResult.Successfull)
 				{
 					this.CommitTransactions();
@@ -784,7 +788,6 @@ namespace DataToolBox
 				System.Windows.Forms.DialogResult result = LogWriter.Confirm ("This action has performed data transactions before being cancelled. Do you want to commit them to your database ?\nIf you reply 'cancel' all data transactions will be lost.");
 				if (result == System.Windows.Forms.DialogResult.OK) this.CommitTransactions();
 			}
-			NumberOfActionsInProcess--;
 			if (!myWorkspace.IsInCommandLineMode)
 				if (OnProcessStatusChanged != null)
 					OnProcessStatusChanged(this);
