@@ -143,12 +143,12 @@ namespace DataToolBox
 			State = BaselineState.Open;
 			this.Parent = Parent;
 			ComparedTo = "The Big Bang";
+			Evolutions = null;
 			if(Parent != null)
 			{
 				InheritFromBaseline(Parent);
 				ComparedTo = Parent.Name;
 			}
-			Evolutions = null;
 			MyManager = null;
 			IsActivated = false;
 		}
@@ -677,6 +677,8 @@ namespace DataToolBox
                 {
                     DeleteItem(evol);
                 }
+                else
+                    return false;
             }
             if (evol.Name == "DELETION")
             {
