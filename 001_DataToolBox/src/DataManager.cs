@@ -595,7 +595,7 @@ namespace DataToolBox
                 {
                     TriggersConfig[triggerName] = parameter;
                 }
-                else if (TriggersConfig.ContainsKey(triggerName))
+                else if (!valid && TriggersConfig.ContainsKey(triggerName))
                 {
                     TriggersConfig.Remove(triggerName);
                 }
@@ -1071,7 +1071,7 @@ namespace DataToolBox
             }
             XmlNode template = GetModelNode(Node);
             XmlNode attributeDef = FindAttributeDef(template, attrName);
-            if (attributeDef == null && attrName == "NAME" && template.Name == "FOLDER")
+            if (attributeDef == null && template != null && attrName == "NAME" && template.Name == "FOLDER")
             {
                 return CreateDefaultNameAttributeDef();
             }
@@ -1459,6 +1459,7 @@ namespace DataToolBox
                 RaiseOnItemDeleted(moved, moved);
                 moved = Parent.AppendChild(moved);
                 RaiseOnItemAdded(moved);
+                source.DataChanged = true;
                 return moved;
             }
             return null;
