@@ -15,10 +15,13 @@ namespace DataToolBox
     public ExternalTool(XmlNode ToolDef)
     {
       ToolPath = DataSource.GetAttrValue(ToolDef, "CLASS");
+      Commands = new Hashtable();
       
       foreach(XmlNode n in ToolDef.ChildNodes)
         {
           RunExec re = new RunExec(n);
+          if (n.Name == "ACTION")
+            Commands[DataSource.GetAttrValue(n, "NAME")] = re;
         }      
     }
 

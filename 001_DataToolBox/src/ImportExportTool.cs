@@ -53,7 +53,7 @@ namespace DataToolBox {
             }
           else
             {
-              myContext.Log.WriteWarning("Skipped node not compliant with model " + model.ModelName, n, n.OuterXml);
+              myContext.Log.WriteWarning("Skipped node not compliant with model " + model.ModelName, n as XmlElement, n.OuterXml);
             }
           myContext.SetStepProgress(1, ++progress);
           if (n2 != null)
@@ -68,7 +68,7 @@ namespace DataToolBox {
         private void ExportNode(XmlDocument doc, XmlNode Parent, XmlNode n)
         {
           XmlNode n2 = doc.ImportNode(n, false);
-          XmlAttribute a = n2.Attributes["ID"];
+          XmlAttribute a = n2.Attributes?["ID"];
 
           if (a != null)
             {
