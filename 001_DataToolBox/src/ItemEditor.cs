@@ -2,6 +2,7 @@ using System;
 using System.Xml;
 using System.Windows.Forms;
 using System.Collections;
+using System.Linq;
 using System.Drawing;
 using System.Drawing.Text;
 using Parameters;
@@ -408,7 +409,7 @@ namespace DataToolBox
 					string ModelType = null;
 					// Compare the new list with the existing one, (which may be null)
 					ArrayList lItemsList = ItemsList;
-					if ((lItemsList != null) && (value.Count > lItemsList.Count))
+					if ((lItemsList != null) && (MergeItem != null) && (value.Count > lItemsList.Count) && lItemsList.Cast<object>().All(value.Contains))
 					{
 						SubSet = new ArrayList();
 						// Try to find new ones ...
@@ -486,8 +487,10 @@ namespace DataToolBox
 									CurrentItem = MergeItem;
 							    }
 
-								if (DModel.IsReadOnly(ANode))
-									read_only = true;
+								read_only = false;
+								foreach(XmlNode n in ItemsList)
+									if (DModel.IsReadOnly(n))
+										read_only = true;
 							}
 
 							BuildForm();
@@ -586,8 +589,15 @@ namespace DataToolBox
 				foreach (XmlAttribute myAttr in ANode.Attributes)
 				{
 					HtmlElement inputField = HTMLDisplay.Document.GetElementById(myAttr.Name);
-					if (inputField != null)
-					    SetAttrValue(myAttr.Name, inputField.GetAttribute("VALUE"));
+					if (inputField != null && inputField.GetAttribute("VALUE") != myAttr.Value)
+					{
+						if (MergeItem == null)
+							SetAttrValue(myAttr.Name, inputField.GetAttribute("VALUE"));
+						else
+							foreach(XmlNode ANode2 in ItemsList)
+								((XmlElement)ANode2).SetAttribute(myAttr.Name, inputField.GetAttribute("VALUE"));
+						change_count++;
+					}
 				}
 			}
 			else foreach (Control myField in fieldPanel.Controls)
