@@ -39,6 +39,8 @@ namespace ActionsTestTool
 
 		public ExecutionResult PerformAction(IProcessContext Context)
 		{
+			if (Context.Parameters != null && Context.Parameters["throw"] != null)
+				throw new InvalidOperationException("The scale is broken");
 			if (Context.ActionToPerform == "TICK")
 			{
 				Interlocked.Increment(ref Ticks);
@@ -197,6 +199,11 @@ public class DataToolBoxActionsTests : IDisposable
 		log.GetAllMessages(0);
 		Assert.Contains(Enumerable.Range(0, log.GetSize()), i => log.GetMessage(i).Text == "Action is aborted");
 
+		// a tool that throws while it works: the action fails
+		ActionProcess thrown = gm.PerformAction(weigh, new Hashtable { { "throw", true } }, Packet(Chalk));
+		WaitFor(() => Done(thrown));
+		Assert.Equal(ExecutionStatus.Failed, thrown.Status);
+
 		// Cancel in the progress window of a running action: it ends cancelled
 		ActionProcess stopped = gm.PerformAction(weigh, new Hashtable(), Packet(Granite));
 		WaitFor(() => stopped.Status == ExecutionStatus.Running);
@@ -257,6 +264,7 @@ public class DataToolBoxActionsTests : IDisposable
 		Assert.Equal(new[] { "EXPORT", "IMPORT" }, builtIn.Actions.Keys.Cast<string>().OrderBy(k => k));
 
 		string file = Path.Combine(dir, "granite.xml");
+		Node(Granite).AppendChild(Node(Granite).OwnerDocument.CreateComment("cored twice"));
 		Reply(file);
 		ActionProcess export = gm.PerformAction(gm.GetToolAction("EXPORT"), new Hashtable(), Packet(Granite));
 		WaitFor(() => Done(export));
@@ -283,6 +291,9 @@ public class DataToolBoxActionsTests : IDisposable
 	[Fact]
 	public void ModelTriggerRunsItsActionOnItsEvent()
 	{
+		// a batch trigger of the same name: one setting runs both
+		string model = Path.Combine(dir, "Models", "Lab.xml");
+		File.WriteAllText(model, File.ReadAllText(model).Replace("<LINK ", "<TRIGGER NAME=\"Weigh new samples\" EVENT=\"AFTCREATE\" ACTION=\"WEIGH\"/><LINK "));
 		Open();
 		EnableTrigger(Lab, wrk, "Weigh new samples");
 		XmlNode created = gm.CreateItem(Node(Samples), "SAMPLE");
@@ -381,9 +392,14 @@ public class DataToolBoxActionsTests : IDisposable
 		Assert.Equal("41", Node(Chalk).Attributes["WEIGHT"].Value);
 		Assert.True(Lab.IsReadOnly(Node(Chalk)));
 		Assert.Null(gm.CreateItem(Node(Samples), "SAMPLE").ParentNode);
+		// an editor that showed the read-only data edits the live items again
+		var editor = new ItemEditor(gm);
+		editor.Item = Node(Chalk);
 		gm.SwitchToBaseline(v2);
 		Assert.Equal("42", Node(Chalk).Attributes["WEIGHT"].Value);
 		Assert.False(Lab.IsReadOnly(Node(Chalk)));
+		editor.Items = new ArrayList { Node(Granite), Node(Chalk) };
+		Assert.False(((IParameter)Field(editor, "WEIGHT").Tag).DisplayOnly);
 	}
 
 	[Fact]
@@ -399,13 +415,20 @@ public class DataToolBoxActionsTests : IDisposable
 		Assert.True(wrk.BL.CancelEvolution(edit.SelectSingleNode("ATTRIBUTE[@NAME='WEIGHT']")));
 		Assert.Equal("40", chalk.Attributes["WEIGHT"].Value);
 		Assert.Null(wrk.BL.GetItemEvolutions(chalk).Cast<XmlNode>().FirstOrDefault(n => n.Name == "EDIT"));
+
+		// a creation the user keeps (No) stays, with its record
+		XmlNode created = gm.CreateItem(Node(Samples), "SAMPLE");
+		XmlNode creation = wrk.BL.GetItemEvolutions(Node(Samples)).Cast<XmlNode>().Single(n => n.Name == "CREATION");
+		Answer(f => Btn(f, "No").PerformClick());
+		Assert.False(wrk.BL.CancelEvolution(creation));
+		Assert.Same(Node(Samples), created.ParentNode);
 	}
 
 	[Fact]
 	public void BaselineFileDialogListsTheBaselinesOfAFolder()
 	{
 		Open("V1");
-		new Baseline("V2", wrk.BL);
+		new Baseline("V2", wrk.BL) { Description = "Second run" }.Save();
 		string[] shown = null;
 		Answer(f =>
 		{
@@ -420,6 +443,7 @@ public class DataToolBoxActionsTests : IDisposable
 		Assert.Equal(new[] { "V1", "V2" }, shown);
 		Assert.Equal("V2", picked.Name);
 		Assert.Equal("V1", picked.ParentBaseline.Name);
+		Assert.Equal("Second run", picked.Description);
 	}
 
 	[Fact]
@@ -537,6 +561,17 @@ public class DataToolBoxActionsTests : IDisposable
 		Assert.Equal(1, editor.SaveChanges());
 		Assert.Equal(new[] { "70", "70" }, new[] { Granite, Chalk }.Select(id => Node(id).Attributes["WEIGHT"].Value));
 		Assert.Equal(new[] { "Granite", "Chalk" }, new[] { Granite, Chalk }.Select(id => Node(id).Attributes["NAME"].Value));
+
+		// a larger selection without Chalk: Chalk keeps its weight
+		XmlNode added = gm.CreateItem(Node(Samples), "SAMPLE"), other = gm.CreateItem(Node(Samples), "SAMPLE");
+		editor.Items = new ArrayList { Node(Granite), added, other };
+		((IParameter)Field(editor, "WEIGHT").Tag).Value = "80";
+		Assert.Equal(1, editor.SaveChanges());
+		Assert.Equal(new[] { "80", "70", "80" }, new[] { Node(Granite), Node(Chalk), other }.Select(n => n.Attributes["WEIGHT"].Value));
+		// after one item alone, a selection that holds the earlier ones shows what they share
+		editor.Item = Node(Chalk);
+		editor.Items = new ArrayList { Node(Granite), added, other, Node(Chalk) };
+		Assert.Equal("", ((IParameter)Field(editor, "NAME").Tag).Value);
 	}
 
 	[Fact]

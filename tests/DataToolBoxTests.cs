@@ -159,6 +159,8 @@ public class DataToolBoxTests : IDisposable
 		// a query with a mistake finds nothing
 		Assert.Null(gm.PerformSearch(null, "//SAMPLE["));
 		Assert.Null(gm.PerformSearch(link, "L2SAMPLE["));
+		// a node the model does not know has no attribute definition
+		Assert.Null(lab.GetAttributeDef(link.OwnerDocument.CreateElement("ROCK"), "NAME"));
 	}
 
 	[Fact]
@@ -180,6 +182,13 @@ public class DataToolBoxTests : IDisposable
 		Assert.NotEqual(Chalk, copy.Attributes["ID"].Value);
 		Assert.Same(granite.ParentNode, copy.ParentNode);
 		Assert.Equal(Chalk, link.Attributes["TARGETNODE"].Value);
+
+		// a sample moved into a folder is saved there
+		XmlNode folder = lab.CreateFolder(granite.ParentNode, null);
+		gm.SaveAll();
+		lab.MoveItem(folder, granite);
+		gm.SaveAll();
+		Assert.Equal("FOLDER", Open().GetNodeById(Granite).ParentNode.Name);
 	}
 
 	[Fact]
