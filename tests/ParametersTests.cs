@@ -276,47 +276,59 @@ public class ParametersTests : IDisposable
 		return r;
 	}
 
+	// Gives a filter whose form was already built the settings saved earlier: the form shown next.
+	static Form Restore(IFilter f, object args)
+	{
+		Assert.NotNull(f.Form);
+		f.Args = args;
+		return (Form)f.Form;
+	}
+
 	[Fact]
 	public void FilterFormsOpenOnTheirSettings()
 	{
 		IFilter s = ParametersManager.GetFilter("FILE");
-		var sa = (BaseFilterArgs)s.Args;
+		var sa = new BaseFilterArgs();
 		sa.Mode = BaseFilterMode.MatchString; sa.Condition = "abc"; sa.MatchCase = true;
+		Assert.Equal("abc", Restore(s, sa).Controls["fldCondition"].Text);
 		Assert.Equal(DialogResult.OK, PressFilter(s));
 		Assert.Equal(BaseFilterMode.MatchString, sa.Mode);
 		Assert.Equal("abc", sa.Condition);
 		Assert.True(sa.MatchCase);
 
 		IFilter b = ParametersManager.GetFilter("BOOL");
-		var ba = (BooleanFilterArgs)b.Args;
+		var ba = new BooleanFilterArgs();
 		ba.Activated = true; ba.Condition = false;
+		Assert.True(((RadioButton)Restore(b, ba).Controls["chkFalse"]).Checked);
 		Assert.Equal(DialogResult.OK, PressFilter(b));
 		Assert.True(ba.Activated);
 		Assert.False(ba.Condition);
 
 		IFilter d = ParametersManager.GetFilter("DATETIME");
-		var da = (DateFilterArgs)d.Args;
+		var da = new DateFilterArgs();
 		da.Mode = DateFilterMode.LastDays; da.NbLastDays = 5; da.Inverted = true;
+		Assert.True(((RadioButton)Restore(d, da).Controls["chkLastDays"]).Checked);
 		Assert.Equal(DialogResult.OK, PressFilter(d));
 		Assert.Equal(DateFilterMode.LastDays, da.Mode);
 		Assert.Equal(5, da.NbLastDays);
 		Assert.True(da.Inverted);
 
-		IFilter e = ParametersManager.GetFilter("ENUM");
-		var ea = (EnumFilterArgs)e.Args;
+		var e = (EnumFilter)ParametersManager.GetFilter("ENUM");
+		var ea = new EnumFilterArgs();
 		ea.Mode = EnumFilterMode.Exclusive;
-		ea.Values.Add(new EnumValue("a", "A"));
-		ea.Values.Add(new EnumValue("b", "B") { Checked = true });
+		Assert.True(((RadioButton)Restore(e, ea).Controls["chkExclusive"]).Checked);
+		e.Values = new ArrayList { new EnumValue("a", "A"), new EnumValue("b", "B") { Checked = true } };
 		Assert.Equal(DialogResult.OK, PressFilter(e));
 		Assert.Equal(EnumFilterMode.Exclusive, ea.Mode);
 		Assert.False(((EnumValue)ea.Values[0]).Checked);
 		Assert.True(((EnumValue)ea.Values[1]).Checked);
 
-		var n = (NumericFilter)ParametersManager.GetFilter("NUM");
-		n.SetRange(2.5m, 10);
-		n.Exclusive = true;
+		// in a culture that writes decimals with a comma
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		IFilter n = ParametersManager.GetFilter("NUM");
+		var na = new NumericFilterArgs { RangeStart = 2.5m, RangeEnd = 10, Mode = NumericFilterMode.Exclusive };
+		Assert.True(((RadioButton)Restore(n, na).Controls["chkExclusive"]).Checked);
 		Assert.Equal(DialogResult.OK, PressFilter(n));
-		var na = (NumericFilterArgs)n.Args;
 		Assert.Equal(NumericFilterMode.Exclusive, na.Mode);
 		Assert.Equal(2.5m, na.RangeStart);
 		Assert.Equal(10m, na.RangeEnd);

@@ -300,6 +300,7 @@ namespace Parameters
 								// Accepts only a BaseFilterArgs; any other object type makes the
 								// cast throw InvalidCastException.
 								myParams = (BaseFilterArgs)value;
+								myForm = null;
 						}
 				}
 
@@ -309,7 +310,7 @@ namespace Parameters
 				public virtual Control Form {
 						get {
 								// Built once and bound to the args object current at that moment;
-								// a later Args assignment does not rebind it.
+								// an Args assignment drops it, so the next read binds the new one.
 								if(myForm == null) {
 										myForm = new BaseFilterForm(myParams);
 								}

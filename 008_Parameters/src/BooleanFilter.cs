@@ -36,15 +36,15 @@ namespace Parameters
 		{
 			get { return myParams;}
 			// The cast throws if the object given is not a BooleanFilterArgs.
-			set { myParams = (BooleanFilterArgs) value; }
+			set { myParams = (BooleanFilterArgs) value; myForm = null; }
 		}	
 		///<inheritdoc/>
 		public virtual Control Form 
 		{
 			get
 			{
-				// The dialog is created once, around the args object current at that time; args
-				// assigned later are not seen by that dialog.
+				// The dialog is created once, around the args object current at that time; assigning
+				// Args drops it, so the next read builds it around the new args.
 				if (myForm == null) myForm = new BooleanFilterForm(myParams);
 				return myForm;
 			}

@@ -14,7 +14,7 @@ namespace Parameters
 		public virtual string XPathCondition
 		{get{return null;}}
 		public virtual object Args
-		{get{return myParams;}set{myParams=(DateFilterArgs)value;}}
+		{get{return myParams;}set{myParams=(DateFilterArgs)value;myForm=null;}}
 		public virtual Control Form
 		{get{if(myForm==null){myForm=new DateFilterForm(myParams);}return myForm;}}
 		public virtual DataToolTypes Type{get{return myType;}}

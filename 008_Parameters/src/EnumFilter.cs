@@ -292,7 +292,7 @@ namespace Parameters
 		private EnumFilterArgs myParams;
 		private DataToolTypes myType;
 		/// <summary>
-		/// Created on the first read of Form and reused after that.
+		/// Created on the first read of Form and reused until Args or Values is assigned.
 		/// </summary>
 		private EnumFilterForm myForm;
 
@@ -316,8 +316,9 @@ namespace Parameters
 			}
 			set {
 				// Replaces the list object inside the current args rather than the args object
-				// itself.
+				// itself; the dialog, whose rows follow the list, is built again on the next read.
 				myParams.Values = value;
+				myForm = null;
 			}
 		}
 
@@ -339,6 +340,7 @@ namespace Parameters
 			set {
 				// Any object that is not an EnumFilterArgs throws InvalidCastException here.
 				myParams = (EnumFilterArgs)value;
+				myForm = null;
 			}
 		}
 		/// <summary>

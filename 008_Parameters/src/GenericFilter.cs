@@ -72,11 +72,11 @@ namespace Parameters
 				opt["step"] = filter.Step.ToString(NumericInput.FormatInfo);
 				MinVal = new NumericInput();
 				MinVal.Options = opt;
-				MinVal.Value = filter.RangeStart.ToString();
+				MinVal.Value = filter.RangeStart.ToString(NumericInput.FormatInfo);
 				pnlTable.Controls.Add(MinVal.FormControl, 0, 0);
 				MaxVal = new NumericInput();
 				MaxVal.Options = opt;
-				MaxVal.Value = filter.RangeEnd.ToString();
+				MaxVal.Value = filter.RangeEnd.ToString(NumericInput.FormatInfo);
 				pnlTable.Controls.Add(MaxVal.FormControl, 1, 0);
 				switch (filter.Mode)
 				{
@@ -510,7 +510,7 @@ namespace Parameters
 		public virtual object Args
 		{
 			get{return myParams;}
-			set{myParams = (NumericFilterArgs) value;}
+			set{myParams = (NumericFilterArgs) value; myForm = null;}
 		}
 
 		public virtual bool IsActive
