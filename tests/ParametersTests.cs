@@ -207,6 +207,22 @@ public class ParametersTests : IDisposable
 		Assert.False(f.IsMatch(lastYear));
 		args.Mode = DateFilterMode.LastYear;
 		Assert.True(f.IsMatch(lastYear));
+		args.Mode = DateFilterMode.ThisMonth;
+		Assert.False(f.IsMatch(lastYear));
+		args.Mode = DateFilterMode.NextMonth;
+		Assert.False(f.IsMatch(DateTime.Today.AddMonths(1).AddYears(1).ToString()));
+		args.Mode = DateFilterMode.LastMonth;
+		Assert.False(f.IsMatch(DateTime.Today.AddMonths(-1).AddYears(-1).ToString()));
+		// weeks start on Sunday, at midnight
+		DateTime week = DateTime.Today.AddDays(-(int)DateTime.Today.DayOfWeek);
+		args.Mode = DateFilterMode.ThisWeek;
+		Assert.True(f.IsMatch(week.ToString()));
+		Assert.True(f.IsMatch(week.AddDays(7).AddMinutes(-1).ToString()));
+		args.Mode = DateFilterMode.NextWeek;
+		Assert.True(f.IsMatch(week.AddDays(7).ToString()));
+		args.Mode = DateFilterMode.LastWeek;
+		Assert.True(f.IsMatch(week.AddDays(-7).ToString()));
+		Assert.False(f.IsMatch(week.ToString()));
 		args.Mode = DateFilterMode.LastDays;
 		args.NbLastDays = 2;
 		Assert.True(f.IsMatch(DateTime.Now.AddDays(-1).ToString()));

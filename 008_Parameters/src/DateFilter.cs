@@ -32,29 +32,29 @@ namespace Parameters
 				case DateFilterMode.Yesterday:ret=(val.Date==(DateTime.Today-(new TimeSpan(1,0,0,0))));break;
 				case DateFilterMode.NextWeek:
 					int dow;dow=(int)(DateTime.Now.DayOfWeek);
-					DateTime nwStart;nwStart=DateTime.Now+(new TimeSpan(7-dow,0,0,0));
+					DateTime nwStart;nwStart=DateTime.Today+(new TimeSpan(7-dow,0,0,0));
 					DateTime nwEnd;nwEnd=nwStart+(new TimeSpan(6,0,0,0));
-					ret=(val>=nwStart && val<=nwEnd);break;
+					ret=(val.Date>=nwStart && val.Date<=nwEnd);break;
 				case DateFilterMode.ThisWeek:
 					int tdow;tdow=(int)DateTime.Now.DayOfWeek;
-					DateTime twStart;twStart=DateTime.Now-(new TimeSpan(tdow,0,0,0));
+					DateTime twStart;twStart=DateTime.Today-(new TimeSpan(tdow,0,0,0));
 					DateTime twEnd;twEnd=twStart+(new TimeSpan(6,0,0,0));
-					ret=(val>=twStart && val<=twEnd);
+					ret=(val.Date>=twStart && val.Date<=twEnd);
 					break;
 				case DateFilterMode.LastWeek:
 					int ldow;ldow=(int)DateTime.Now.DayOfWeek;
-					DateTime lwStart;lwStart=DateTime.Now-(new TimeSpan(7-ldow,0,0,0));
+					DateTime lwStart;lwStart=DateTime.Today-(new TimeSpan(7+ldow,0,0,0));
 					DateTime lwEnd;lwEnd=lwStart+(new TimeSpan(6,0,0,0));
-					ret=(val>=lwStart && val<=lwEnd);break;
+					ret=(val.Date>=lwStart && val.Date<=lwEnd);break;
 				case DateFilterMode.NextMonth:
 					if(DateTime.Now.Month==12)
-					{ret=(val.Month==1 && val.Year==(DateTime.Now.Year+1));}else{ret=(val.Month==(DateTime.Now.Month+1));}
+					{ret=(val.Month==1 && val.Year==(DateTime.Now.Year+1));}else{ret=(val.Month==(DateTime.Now.Month+1) && val.Year==DateTime.Now.Year);}
 					break;
 				case DateFilterMode.ThisMonth:
-					ret=(val.Month==DateTime.Now.Month);break;
+					ret=(val.Month==DateTime.Now.Month && val.Year==DateTime.Now.Year);break;
 				case DateFilterMode.LastMonth:
 					if(DateTime.Now.Month==1)
-					{ret=(val.Month==12 && val.Year==(DateTime.Now.Year-1));}else{ret=(val.Month==(DateTime.Now.Month-1));}
+					{ret=(val.Month==12 && val.Year==(DateTime.Now.Year-1));}else{ret=(val.Month==(DateTime.Now.Month-1) && val.Year==DateTime.Now.Year);}
 					break;
 				case DateFilterMode.NextYear:ret=(val.Year==(DateTime.Now.Year+1));break;
 				case DateFilterMode.ThisYear:ret=(val.Year==DateTime.Now.Year);break;
