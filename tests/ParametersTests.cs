@@ -143,6 +143,33 @@ public class ParametersTests : IDisposable
 	}
 
 	[Fact]
+	public void DateEditedByTheUserIsDefinedAndShownInHtml()
+	{
+		IParameter p = ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='P' TYPE='DATETIME' OPTIONS='mandatory=yes' DESC='p'/>"));
+		Assert.True(((IParameter)p.Clone()).IsUndefined);
+		((DateTimePicker)p.FormControl).Value = new DateTime(2020, 1, 2);
+		Assert.False(p.IsUndefined);
+		Assert.Equal("<INPUT TYPE='TEXT' NAME='P' VALUE='01/02/2020 00:00:00'>", p.BuildHTMLString());
+	}
+
+	[Fact]
+	public void BooleanPictureShowsAndReportsItsState()
+	{
+		var b = new BooleanInput();
+		Assert.True(((IParameter)b.Clone()).IsUndefined);
+		b.Display = BooleanDisplayTypes.Led;
+		var pic = (PictureBox)b.FormControl;
+		Image off = pic.Image;
+		b.Value = "YES"; b.Value = "NO";
+		Assert.Same(off, pic.Image);
+		string last = null;
+		b.ValueChanged += (s, e) => last = e.PreviousValue + ">" + e.NewValue;
+		// a click on the picture, as the user makes it
+		typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(pic, new object[] { EventArgs.Empty });
+		Assert.Equal("NO>YES", last);
+	}
+
+	[Fact]
 	public void GroupWithAMandatoryEmptyFieldIsUndefined()
 	{
 		IParameter g = ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='G' TYPE='GRP' DESC='g'>"

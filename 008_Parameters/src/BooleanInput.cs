@@ -112,7 +112,8 @@ namespace Parameters
 		
 		void Check_Handler(object sender, EventArgs e)
 		{
-			PreviousValue = Value;
+			// The checkbox has just flipped, and state may already hold the new value.
+			PreviousValue = (chk.Checked) ? "NO" : "YES";
 			state  = chk.Checked;
 			Undefined = false;
 			raise_OnValueChanged(this, new ParameterValueChangedEventArgs(PreviousValue, Value));
@@ -125,8 +126,8 @@ namespace Parameters
 		void PrepareControl()
 		{
 			
-			// Only the images and the exposed control change here; pic.Image keeps its earlier
-			// image until the next RefreshControl call.
+			// The images and the exposed control change here, then RefreshControl shows the
+			// new image for the current state.
 			ResourceManager rm = new ResourceManager("Parameters.Resources", Assembly.GetExecutingAssembly());
 			switch (myDisplay)
 			{
@@ -203,6 +204,7 @@ namespace Parameters
 					ctrl = chk;
 				break;
 			}
+			RefreshControl();
 		}
 		
 		///<inheritdoc/>
@@ -411,12 +413,12 @@ namespace Parameters
 			// The XML definition is applied first and may set a default value, which the Value
 			// assignment below then overwrites with this instance's state.
 			c.XmlDefinition = myDef;
-			c.Undefined = Undefined;
 			c.DisplayOnly = this.IsReadOnly;
 			c.Mandatory = this.Mandatory;
 			// Options are reapplied so the copy picks the same display mode and LED colour.
 			c.Options = myOptions;
             c.Value = state ? "YES" : "NO";
+			c.Undefined = Undefined;
 
 			// The names and texts are copied after XmlDefinition so that they replace whatever the
 			// definition set.

@@ -23,6 +23,7 @@ namespace Parameters
 		///<summary>The dateChanged method is used as listener to check if the date is changed.</summary>
 		private void dateChanged(Object sender,EventArgs e)
 		{ 
+			Undefined = false;
 			raise_OnValueChanged(this,new ParameterValueChangedEventArgs(PreviousValue,Value)); 
 		}
 
@@ -35,7 +36,7 @@ namespace Parameters
 			this.dtpick.CustomFormat = "dd/MM/yyyy HH:mm:ss";
 			
 			
-				DateTime minD = new DateTime(0);
+				DateTime minD = DateTimePicker.MinimumDateTime;
 				this.dtpick.MinDate = minD;
 							
 			this.dtpick.Visible = true;
@@ -136,7 +137,7 @@ namespace Parameters
 		public override string BuildHTMLString()
 		{
 
-			return "<INPUT TYPE='CHECKBOX' NAME='" + this.dtpick.Name + "'" + " VALUE='" + Value + "'>";
+			return "<INPUT TYPE='TEXT' NAME='" + myName + "'" + " VALUE='" + Value + "'>";
 		}
 
 		/// <summary>Overriden</summary>
@@ -144,11 +145,11 @@ namespace Parameters
 		{
 			DateInput d = new DateInput();
 			d.XmlDefinition = myDef;
-			d.Undefined = Undefined;
 			d.DisplayOnly = IsReadOnly;
 			d.Mandatory = Mandatory;
 			DateTime current = this.dtpick.Value;
 			d.Value = current.ToString();
+			d.Undefined = Undefined;
 
 			String newName,newDescr,newHint;
 			
