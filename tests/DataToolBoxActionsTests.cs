@@ -179,6 +179,17 @@ public class DataToolBoxActionsTests : IDisposable
 		ListView transactions = Ctl<ListView>(log, "lstTransactions");
 		ListViewItem t = transactions.Items.Cast<ListViewItem>().Single();
 		Assert.Equal(new[] { "Edit attribute value", "WEIGHT", "40", "999" }, new[] { 0, 2, 3, 4 }.Select(k => t.SubItems[k].Text));
+
+		// a commit takes an attribute removed from an item and passes over a text changed in it
+		var commit = new TransactionManager(gm) { AuthorizedTransactions = TransactionTypes.All };
+		commit.IsAccessGranted += (a, n) => true;
+		DataPacket copy = Packet(Granite);
+		commit.BindToItems(copy);
+		XmlElement granite = (XmlElement)copy.Items[0];
+		granite.RemoveAttribute("TYPE");
+		granite.AppendChild(granite.OwnerDocument.CreateTextNode("note")).Value = "new note";
+		commit.Commit();
+		Assert.Null(Node(Granite).Attributes["TYPE"]);
 	}
 
 	[Fact]

@@ -509,7 +509,7 @@ namespace DataToolBox
 			{
 				attr=(XmlAttribute)e.Node;
 				
-				XmlNode owner=attr.OwnerElement;
+				XmlNode owner=e.OldParent;
 				
 				if((owner!=null)&&(owner.Attributes["ID"]!=null))
 				{
@@ -598,7 +598,7 @@ namespace DataToolBox
 			XmlNode N;
 			XmlAttribute attr;
 			
-			if(e.Node.NodeType==XmlNodeType.Text)
+			if((e.Node.NodeType==XmlNodeType.Text)&&(e.NewParent is XmlAttribute))
 			{
 				attr=(XmlAttribute)e.NewParent;
 				
