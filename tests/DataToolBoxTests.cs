@@ -120,6 +120,7 @@ public class DataToolBoxTests : IDisposable
 		XmlNode granite = gm.GetNodeById(Granite);
 
 		gm.StartUserOperation("Rename and add");
+		granite.Attributes["NAME"].Value = "Basalt";
 		granite.Attributes["NAME"].Value = "Gneiss";
 		XmlNode added = gm.CreateItem(granite.ParentNode, "SAMPLE");
 		gm.EndUserOperation();
@@ -137,6 +138,12 @@ public class DataToolBoxTests : IDisposable
 		Assert.Same(granite.ParentNode, added.ParentNode);
 		gm.SaveAll();
 		Assert.Contains("Gneiss", File.ReadAllText(data));
+		// a deleted item comes back in its place
+		gm.StartUserOperation("Delete");
+		gm.GetDataManagerByName("Lab").DeleteItem(granite);
+		gm.EndUserOperation();
+		gm.Undo();
+		Assert.Same(granite, granite.ParentNode.FirstChild);
 	}
 
 	[Fact]

@@ -283,7 +283,7 @@ namespace DataToolBox
 					XmlDocument doc = Evolutions.Source.Data;
 					doc.NodeChanged += new XmlNodeChangedEventHandler(gm.XmlNodeEventHandler);
 					doc.NodeInserted += new XmlNodeChangedEventHandler(gm.XmlNodeEventHandler);
-					doc.NodeRemoved += new XmlNodeChangedEventHandler(gm.XmlNodeEventHandler);
+					doc.NodeRemoving += new XmlNodeChangedEventHandler(gm.XmlNodeEventHandler);
 				}
 				OnColorQuery = new DataManager.GetColorsEventHandler(GetAttributesColor );
 				OnCreation = new DataManager.CreationEventHandler(CreationHandler);

@@ -996,7 +996,7 @@ namespace DataToolBox
 					XmlDocument xmld = s.Data;
 					xmld.NodeChanged += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
 					xmld.NodeInserted += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
-					xmld.NodeRemoved += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
+					xmld.NodeRemoving += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
 					DatabaseHandler dbh = new DatabaseHandler(aModel, s);
 					DatabasesCache[s.Data] = dbh;
 					DatabasesCacheByTitle[s.Title] = dbh;
@@ -1059,7 +1059,7 @@ namespace DataToolBox
 							XmlDocument xmld = d.Data;
 							xmld.NodeChanged += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
 							xmld.NodeInserted += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
-							xmld.NodeRemoved += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
+							xmld.NodeRemoving += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
 							DatabaseHandler dbh = new DatabaseHandler(dm, d);
 							DatabasesCache[d.Data] = dbh;
 							DatabasesCacheByTitle[d.Title] = dbh;

@@ -35,6 +35,10 @@ namespace DataToolBox
             get { return myName; }
         }
         private XmlNodeChangedEventArgs[] Transactions;
+        /// <summary>
+        /// The node that followed each node when its transaction was recorded (before a removal), so that undo puts a removed node back in its place
+        /// </summary>
+        private XmlNode[] NextSiblings;
         string myName;
         /// <summary>
         /// Returns the number of actions that went into creating this transaction.
@@ -85,7 +89,7 @@ namespace DataToolBox
         {
             XmlNodeChangedEventArgs t;
             if (Transactions != null)
-                for (int i = 0; i < Transactions.Length; )
+                for (int i = Transactions.Length - 1; i >= 0; )
                 {
                     t = Transactions[i];
                     switch (t.Action)
@@ -95,18 +99,18 @@ namespace DataToolBox
                                 t.NewParent.Attributes.Remove((XmlAttribute)t.Node);
                             else
                                 t.NewParent.RemoveChild(t.Node);
-                            i = SkipTransactions(t.Node, i + 1);
+                            i -= 1;
                             break;
                         case XmlNodeChangedAction.Remove:
                             if (t.Node.NodeType == XmlNodeType.Attribute)
                                 t.OldParent.Attributes.Append((XmlAttribute)t.Node);
                             else
-                                t.OldParent.AppendChild(t.Node);
-                            i += 1;
+                                t.OldParent.InsertBefore(t.Node, NextSiblings[i]);
+                            i -= 1;
                             break;
                         case XmlNodeChangedAction.Change:
                             t.Node.Value = t.OldValue;
-                            i += 1;
+                            i -= 1;
                             break;
                     }
                 }
@@ -133,11 +137,14 @@ namespace DataToolBox
             if (Transactions == null)
             {
                 Transactions = new XmlNodeChangedEventArgs[] { t };
+                NextSiblings = new XmlNode[] { t.Node.NextSibling };
                 return;
             }
             int l = Transactions.Length;
             System.Array.Resize(ref Transactions, l + 1);
             Transactions[l] = t;
+            System.Array.Resize(ref NextSiblings, l + 1);
+            NextSiblings[l] = t.Node.NextSibling;
         }
     }
 }
