@@ -124,7 +124,7 @@ public class TmwrkmgrTests : IDisposable
 	public void CreateWritesTheFoldersAndAWorkspaceThatOpensWithTheChosenValues()
 	{
 		string dest = Path.Combine(root, "new");
-		string project = Path.Combine(root, "project");
+		string project = Path.Combine(root, "R&D's project");	// written as it is named
 		string splash = Path.Combine(root, "splash.png"), bg = Path.Combine(root, "bg.png");
 		Directory.CreateDirectory(dest);
 		Directory.CreateDirectory(project);

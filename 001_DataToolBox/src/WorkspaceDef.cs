@@ -1160,7 +1160,7 @@ namespace DataToolBox
 			string txt = string.Format("<WORKSPACE NAME='{0}' xmlns='http://www.workspace-schemas.example/workspaces'><IDENTIFIER>{1}</IDENTIFIER><DESCRIPTION>{2}</DESCRIPTION>",
 				System.Security.SecurityElement.Escape(Name), System.Security.SecurityElement.Escape(ID), System.Security.SecurityElement.Escape(AboutText));
 			if (Icon != null && Icon.Tag != null)
-				txt += string.Format ("<ICON>{0}</ICON>", AbsoluteToRelativePath((string)Icon.Tag));
+				txt += string.Format ("<ICON>{0}</ICON>", System.Security.SecurityElement.Escape(AbsoluteToRelativePath((string)Icon.Tag)));
 			txt += string.Format ("<AUTHOR>{0}</AUTHOR>", System.Security.SecurityElement.Escape(Author));
             if (System.IO.File.Exists(HelpFile))
             {
@@ -1170,7 +1170,7 @@ namespace DataToolBox
                     help_path = string.Copy(root_dir).Substring(WorkspaceDirectory.Length);
                 else
                     help_path = root_dir;
-				 txt += string.Format ("<HELPFILE>{0}</HELPFILE>", help_path);
+				 txt += string.Format ("<HELPFILE>{0}</HELPFILE>", System.Security.SecurityElement.Escape(help_path));
             }
             if (System.IO.File.Exists(BgImage))
             {
@@ -1180,7 +1180,7 @@ namespace DataToolBox
                     bckimg_path = string.Copy(root_dir).Substring(WorkspaceDirectory.Length);
                 else
                     bckimg_path = root_dir;
-				txt += string.Format ("<BACKGROUNDIMAGE LAYOUT='{1}'>{0}</BACKGROUNDIMAGE>", bckimg_path, this.BgLayout);
+				txt += string.Format ("<BACKGROUNDIMAGE LAYOUT='{1}'>{0}</BACKGROUNDIMAGE>", System.Security.SecurityElement.Escape(bckimg_path), this.BgLayout);
             }
             if (System.IO.File.Exists(SplashScreenBitmap))
             {
@@ -1190,12 +1190,12 @@ namespace DataToolBox
                     img_path = string.Copy(root_dir).Substring(WorkspaceDirectory.Length);
                 else
                     img_path = root_dir;
-					txt += string.Format ("<SPLASHSCREEN DURATION='{1}'>{0}</SPLASHSCREEN>", img_path, this.SplashScreenDuration);
+					txt += string.Format ("<SPLASHSCREEN DURATION='{1}'>{0}</SPLASHSCREEN>", System.Security.SecurityElement.Escape(img_path), this.SplashScreenDuration);
             }
 			foreach (string path in TypesPath) 
-				txt += string.Format ("<TYPESPATH>{0}</TYPESPATH>", AbsoluteToRelativePath(path));
+				txt += string.Format ("<TYPESPATH>{0}</TYPESPATH>", System.Security.SecurityElement.Escape(AbsoluteToRelativePath(path)));
 			foreach (ProjectHandler handler in ProjectsDataPath) 
-				txt += string.Format ("<PROJECTPATH BASELINE='{1}'>{0}</PROJECTPATH>", AbsoluteToRelativePath(handler.Path), handler.BaselineName);
+				txt += string.Format ("<PROJECTPATH BASELINE='{1}'>{0}</PROJECTPATH>", System.Security.SecurityElement.Escape(AbsoluteToRelativePath(handler.Path)), System.Security.SecurityElement.Escape(handler.BaselineName));
 			txt += "</WORKSPACE>";
 				
 			FileData.LoadXml (txt);
