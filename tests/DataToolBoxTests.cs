@@ -85,6 +85,9 @@ public class DataToolBoxTests : IDisposable
 	public void CreatesEditsAndDeletesDataThatSaveAllWritesAndReloadReads()
 	{
 		File.Delete(Path.Combine(dir, "Project", "LabDB.XML"));
+		// the new data file takes the model's label as its title
+		string model = Path.Combine(dir, "Models", "Lab.xml");
+		File.WriteAllText(model, File.ReadAllText(model).Replace("LABEL=\"Laboratory\"", "LABEL=\"Rock &amp; soil's lab\""));
 		GeneralManager gm = Open();
 		DataManager lab = gm.GetDataManagerByName("Lab");
 		XmlNode samples = Node(gm, "/LabDB/SAMPLES");
@@ -111,6 +114,7 @@ public class DataToolBoxTests : IDisposable
 		Assert.Equal(new[] { "1", "5" }, gm.GetAllItemsOrdered(Node(gm, "//MEASURES")).Cast<XmlNode>().Select(m => m.Attributes["T"].Value));
 		Assert.Same(basalt, gm.ResolveDataLink(Node(gm, "//BATCH/L2SAMPLE")));
 		Assert.Equal(1, gm.PerformSearch(null, "//SAMPLE").Count);
+		Assert.Equal("Rock & soil's lab", gm.GetDataManagerByName("Lab").Databases[0].Name);
 	}
 
 	[Fact]
@@ -166,6 +170,10 @@ public class DataToolBoxTests : IDisposable
 		// a query with a mistake finds nothing
 		Assert.Null(gm.PerformSearch(null, "//SAMPLE["));
 		Assert.Null(gm.PerformSearch(link, "L2SAMPLE["));
+		// a source whose file is not written yet finds nothing
+		DataSource none = new DataSource(Path.Combine(dir, "Project"), "NoneDB.XML", false);
+		Assert.Null(none.GetNodeById(Granite));
+		Assert.Null(none.GetNodeByName("SAMPLE"));
 	}
 
 	[Fact]

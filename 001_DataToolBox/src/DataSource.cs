@@ -4,7 +4,7 @@
  * folder, an optional baseline subfolder and the file name, then call ReadDataFromSource, which
  * loads the file and may start a FileSystemWatcher on it. The parameterless constructor leaves the
  * source unbound until InitNewDataSource gives it a name and a root element. WriteDataToDisk,
- * ReloadData and SwitchToBaseline all work through DataSourceName and pause or reuse the watcher,
+ * ReloadData and SwitchToBaseline all work through DataSourceName and pause or replace the watcher,
  * whose change callback sets DataChanged and raises SourceChangedExternal; Dispose releases that
  * watcher.
  */
@@ -100,21 +100,21 @@ namespace DataToolBox
         {
             string s;
 
-            // Path is appended after the item's own name, so with the empty start value passed by
-            // GetNodePath the result always ends in a slash.
-            s = Item.Name + "/" + Path;
+            // Path, when not empty, is appended after the item's own name, so the empty start
+            // value passed by GetNodePath leaves no trailing slash.
+            s = String.IsNullOrEmpty(Path) ? Item.Name : Item.Name + "/" + Path;
 
-            // Walks up ParentNode links and prepends each ancestor's Name until a node without a
-            // parent is reached; for a chain Root, Parent, Item where Root has no parent the
-            // result is 'Root/Parent/Item/'.
-            if (Item.ParentNode != null)
+            // Walks up ParentNode links and prepends each ancestor's Name until the root element
+            // (or a node without a parent) is reached; for a document whose root Root holds Parent,
+            // which holds Item, the result is 'Root/Parent/Item'.
+            if (Item.ParentNode != null && Item.ParentNode.NodeType != XmlNodeType.Document)
             {
                 do
                 {
                     Item = Item.ParentNode;
                     s = Item.Name + "/" + s;                    
                 }
-                while (Item.ParentNode != null);
+                while (Item.ParentNode != null && Item.ParentNode.NodeType != XmlNodeType.Document);
 
             };
 
@@ -340,7 +340,7 @@ namespace DataToolBox
                 ID = WorkspaceDef.Workspace.WorkspaceID + "/" + Model;
                 this.Title = Title;
 
-                Data.LoadXml("<" + ItemName + " TITLE='" + Title + "' MODEL='" + Model + "' ID='" + ID + "' LASTID='1'>\n</" + ItemName + ">");
+                Data.LoadXml("<" + ItemName + " TITLE='" + System.Security.SecurityElement.Escape(Title) + "' MODEL='" + Model + "' ID='" + System.Security.SecurityElement.Escape(ID) + "' LASTID='1'>\n</" + ItemName + ">");
             };
         }
 
@@ -370,7 +370,9 @@ namespace DataToolBox
                     {
 
                         // Watches the folder that actually holds the file (the baseline subfolder
-                        // when Baseline is set) and filters by the bare file name.
+                        // when Baseline is set) and filters by the bare file name; the watcher of
+                        // the file read before, if any, is released.
+                        ReleaseChangeWatcher();
                         if (Baseline != null)
                         {
                             SourceWatcher = new FileSystemWatcher(SourcePath + @"\" + Baseline.Name);
@@ -582,7 +584,7 @@ namespace DataToolBox
             };
 
             Path = "//*[@ID='" + ID + "']";
-            Item = Data.DocumentElement.SelectSingleNode(Path);
+            Item = Data.SelectSingleNode(Path);
 
             return Item;
         }
@@ -604,7 +606,7 @@ namespace DataToolBox
             // inside a GROUP.
             string Path = "//" + Name;
             
-            System.Xml.XmlNode Item = Data.DocumentElement.SelectSingleNode(Path);
+            System.Xml.XmlNode Item = Data.SelectSingleNode(Path);
 
             return Item;
         }
