@@ -475,6 +475,9 @@ public class DataToolBoxActionsTests : IDisposable
 	[Fact]
 	public void ReportIsBuiltOverTheDataThroughItsStylesheet()
 	{
+		// a second data file of the model; a report file that is not XML is left out
+		File.WriteAllText(Path.Combine(project, "MoreDB.XML"), "<LabDB TITLE='More' MODEL='Lab' ID='LAB/More' LASTID='2'><SAMPLES NAME='Samples' ID='1,LAB/More'><SAMPLE NAME='Basalt' WEIGHT='300' ID='2,LAB/More'/></SAMPLES></LabDB>");
+		File.WriteAllText(Path.Combine(dir, "Reports", "Broken.xpt"), "<REPORT");
 		Open();
 		Report report = gm.Reports.Cast<Report>().Single();
 		string html = Path.Combine(dir, "heavy.html");
@@ -483,7 +486,7 @@ public class DataToolBoxActionsTests : IDisposable
 		var page = new XmlDocument();
 		page.LoadXml(File.ReadAllText(html));
 		Assert.Equal("Heavy samples (over 100 g)", page.SelectSingleNode("//h1").InnerText);
-		Assert.Equal(new[] { "Granite" }, page.SelectNodes("//li").Cast<XmlNode>().Select(n => n.InnerText));
+		Assert.Equal(new[] { "Basalt", "Granite" }, page.SelectNodes("//li").Cast<XmlNode>().Select(n => n.InnerText).OrderBy(n => n));
 	}
 
 	[Fact]
@@ -506,6 +509,9 @@ public class DataToolBoxActionsTests : IDisposable
 	[Fact]
 	public void ItemIsExportedAsHtmlThroughItsModelStylesheet()
 	{
+		// a note of the data file among the item's measures
+		string data = Path.Combine(project, "LabDB.XML");
+		File.WriteAllText(data, File.ReadAllText(data).Replace("<MEASURE T=\"0\"", "<!-- recalibrated --><MEASURE T=\"0\""));
 		Open();
 		string dest = Path.Combine(dir, "granite");
 		Assert.Equal(dest + ".html", Report.Build(gm, new ArrayList { Node(Granite) }, dest, false));

@@ -325,11 +325,16 @@ namespace DataToolBox
 		{
 			XmlDocument d = new XmlDocument();
 			this.XmlIsValid = true;
-			d.Load(ReportDefFile);
-			d.Schemas = this.Schemas;
 			try
 			{
+				d.Load(ReportDefFile);
+				d.Schemas = this.Schemas;
 				d.Validate(this.myXMLValidationHandler);
+			}
+			catch (XmlException e)
+			{
+				LogBook.Add(ErrorLevel.Error, "Error occured while loading the XML file " + ReportDefFile, null, e.Message);
+				this.XmlIsValid = false;
 			}
 			catch (InvalidOperationException)
 			{
@@ -1474,7 +1479,7 @@ namespace DataToolBox
 					{
 						if ((tmp.Attributes != null) && (tmp.Attributes["ID"] != null))
 						{
-							if (tmp.Attributes["ID"].Value == xn.Attributes["ID"].Value)
+							if (tmp.Attributes["ID"].Value == DataSource.GetAttrValue(xn, "ID"))
 							{
 								LogBook.Add(ErrorLevel.Error,
 												   "Infinite loop detected",

@@ -271,6 +271,7 @@ namespace DataToolBox
                 foreach (DataManager dm in GMan.DataManagers) {
                     foreach (DataSource ds in dm.Databases) {
                         if (ds.Data.DocumentElement != null) {
+                            tmpdoc = new XmlDocument();
                             GMan.ExportItem(tmpdoc, tmpdoc.DocumentElement, ds.Data.DocumentElement);
 
                             XmlNodeList List = tmpdoc.DocumentElement.SelectNodes(NewXPath);
