@@ -85,6 +85,9 @@ public class DataToolBoxTests : IDisposable
 	public void CreatesEditsAndDeletesDataThatSaveAllWritesAndReloadReads()
 	{
 		File.Delete(Path.Combine(dir, "Project", "LabDB.XML"));
+		// the new data file takes the model's label as its title
+		string model = Path.Combine(dir, "Models", "Lab.xml");
+		File.WriteAllText(model, File.ReadAllText(model).Replace("LABEL=\"Laboratory\"", "LABEL=\"Rock &amp; soil's lab\""));
 		GeneralManager gm = Open();
 		DataManager lab = gm.GetDataManagerByName("Lab");
 		XmlNode samples = Node(gm, "/LabDB/SAMPLES");
@@ -111,6 +114,7 @@ public class DataToolBoxTests : IDisposable
 		Assert.Equal(new[] { "1", "5" }, gm.GetAllItemsOrdered(Node(gm, "//MEASURES")).Cast<XmlNode>().Select(m => m.Attributes["T"].Value));
 		Assert.Same(basalt, gm.ResolveDataLink(Node(gm, "//BATCH/L2SAMPLE")));
 		Assert.Equal(1, gm.PerformSearch(null, "//SAMPLE").Count);
+		Assert.Equal("Rock & soil's lab", gm.GetDataManagerByName("Lab").Databases[0].Name);
 	}
 
 	[Fact]
@@ -120,6 +124,7 @@ public class DataToolBoxTests : IDisposable
 		XmlNode granite = gm.GetNodeById(Granite);
 
 		gm.StartUserOperation("Rename and add");
+		granite.Attributes["NAME"].Value = "Basalt";
 		granite.Attributes["NAME"].Value = "Gneiss";
 		XmlNode added = gm.CreateItem(granite.ParentNode, "SAMPLE");
 		gm.EndUserOperation();
@@ -137,6 +142,12 @@ public class DataToolBoxTests : IDisposable
 		Assert.Same(granite.ParentNode, added.ParentNode);
 		gm.SaveAll();
 		Assert.Contains("Gneiss", File.ReadAllText(data));
+		// a deleted item comes back in its place
+		gm.StartUserOperation("Delete");
+		gm.GetDataManagerByName("Lab").DeleteItem(granite);
+		gm.EndUserOperation();
+		gm.Undo();
+		Assert.Same(granite, granite.ParentNode.FirstChild);
 	}
 
 	[Fact]
@@ -161,6 +172,10 @@ public class DataToolBoxTests : IDisposable
 		Assert.Null(gm.PerformSearch(link, "L2SAMPLE["));
 		// a node the model does not know has no attribute definition
 		Assert.Null(lab.GetAttributeDef(link.OwnerDocument.CreateElement("ROCK"), "NAME"));
+		// a source whose file is not written yet finds nothing
+		DataSource none = new DataSource(Path.Combine(dir, "Project"), "NoneDB.XML", false);
+		Assert.Null(none.GetNodeById(Granite));
+		Assert.Null(none.GetNodeByName("SAMPLE"));
 	}
 
 	[Fact]

@@ -325,11 +325,16 @@ namespace DataToolBox
 		{
 			XmlDocument d = new XmlDocument();
 			this.XmlIsValid = true;
-			d.Load(ReportDefFile);
-			d.Schemas = this.Schemas;
 			try
 			{
+				d.Load(ReportDefFile);
+				d.Schemas = this.Schemas;
 				d.Validate(this.myXMLValidationHandler);
+			}
+			catch (XmlException e)
+			{
+				LogBook.Add(ErrorLevel.Error, "Error occured while loading the XML file " + ReportDefFile, null, e.Message);
+				this.XmlIsValid = false;
 			}
 			catch (InvalidOperationException)
 			{
@@ -996,7 +1001,7 @@ namespace DataToolBox
 					XmlDocument xmld = s.Data;
 					xmld.NodeChanged += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
 					xmld.NodeInserted += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
-					xmld.NodeRemoved += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
+					xmld.NodeRemoving += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
 					DatabaseHandler dbh = new DatabaseHandler(aModel, s);
 					DatabasesCache[s.Data] = dbh;
 					DatabasesCacheByTitle[s.Title] = dbh;
@@ -1059,7 +1064,7 @@ namespace DataToolBox
 							XmlDocument xmld = d.Data;
 							xmld.NodeChanged += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
 							xmld.NodeInserted += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
-							xmld.NodeRemoved += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
+							xmld.NodeRemoving += new XmlNodeChangedEventHandler(this.XmlNodeEventHandler);
 							DatabaseHandler dbh = new DatabaseHandler(dm, d);
 							DatabasesCache[d.Data] = dbh;
 							DatabasesCacheByTitle[d.Title] = dbh;
@@ -1474,7 +1479,7 @@ namespace DataToolBox
 					{
 						if ((tmp.Attributes != null) && (tmp.Attributes["ID"] != null))
 						{
-							if (tmp.Attributes["ID"].Value == xn.Attributes["ID"].Value)
+							if (tmp.Attributes["ID"].Value == DataSource.GetAttrValue(xn, "ID"))
 							{
 								LogBook.Add(ErrorLevel.Error,
 												   "Infinite loop detected",
