@@ -185,6 +185,7 @@ public class DataToolBoxTests : IDisposable
 		DataManager lab = gm.GetDataManagerByName("Lab");
 		XmlNode granite = gm.GetNodeById(Granite), batch = gm.GetNodeById(BatchA);
 		XmlDocument clipboard = new XmlDocument();
+		gm.GetNodeById(Chalk).AppendChild(granite.OwnerDocument.CreateComment("soft"));
 		gm.ExportItem(clipboard, null, gm.GetNodeById(Chalk));
 
 		Assert.Equal(DragDropEffects.Copy, lab.CanDropItem(granite.ParentNode, clipboard.DocumentElement));
@@ -196,6 +197,7 @@ public class DataToolBoxTests : IDisposable
 		Assert.Equal("Chalk", copy.Attributes["NAME"].Value);
 		Assert.NotEqual(Chalk, copy.Attributes["ID"].Value);
 		Assert.Same(granite.ParentNode, copy.ParentNode);
+		Assert.Equal("soft", copy.LastChild.Value);
 		Assert.Equal(Chalk, link.Attributes["TARGETNODE"].Value);
 
 		// a sample moved into a folder is saved there

@@ -1524,7 +1524,11 @@ namespace DataToolBox
                     {
                         foreach (XmlNode child in Item.ChildNodes)
                         {
-                            ImportItem(imported, child);
+                            // a comment or text among the children has no attributes: it is copied as it is
+                            if (child is XmlElement)
+                                ImportItem(imported, child);
+                            else
+                                imported.AppendChild(source.Data.ImportNode(child, true));
                         }
                     }
                 }
