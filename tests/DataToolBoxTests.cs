@@ -227,7 +227,7 @@ public class DataToolBoxTests : IDisposable
 	public void LeavesOutAModelWithoutItems()
 	{
 		File.WriteAllText(Path.Combine(dir, "Models", "Empty.xml"),
-			"<DATAMODEL NAME='Empty' xmlns='http://www.workspace-schemas.example/models'><FOLDER NODENAME='NOTHING'/></DATAMODEL>");
+			"<DATAMODEL NAME='Empty' COLOR='#F00' xmlns='http://www.workspace-schemas.example/models'><FOLDER NODENAME='NOTHING'/></DATAMODEL>");
 
 		GeneralManager gm = Open();
 

@@ -56,7 +56,7 @@ public class ParametersTests : IDisposable
 	[InlineData("NUM", "showas=slider,mini=0,maxi=100", "10", "42", typeof(TableLayoutPanel))]
 	[InlineData("NUM", "showas=hexadecimal", "0x1F", "0xFF", typeof(TableLayoutPanel))]
 	[InlineData("NUM", "showas=button,mini=-5,maxi=5,step=0.5", "1", "2.5", typeof(TableLayoutPanel))]
-	[InlineData("NUM", "showas=gauge,gaugetype=gradientlinear,mini=0,maxi=10,colors=#00FF00|#FFFF00|#FF0000", "3", "7", typeof(TableLayoutPanel))]
+	[InlineData("NUM", "showas=gauge,gaugetype=gradientlinear,mini=0,maxi=10,colors=#00FF00|#FF0|#FF0000", "3", "7", typeof(TableLayoutPanel))]
 	[InlineData("DATETIME", "", "03/04/2020 05:06:07", "12/31/2021 23:59:00", typeof(DateTimePicker))]
 	[InlineData("BOOL", "", "YES", "NO", typeof(CheckBox))]
 	[InlineData("BOOL", "showas=greenswitch", "NO", "YES", typeof(PictureBox))]
@@ -165,6 +165,9 @@ public class ParametersTests : IDisposable
 		var bc = (BitmapInput)b.Clone();
 		Assert.True(bc.DisplayOnly);
 		Assert.IsType<SaveFileDialog>(typeof(BitmapInput).GetField("dlg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bc));
+		var f = (FileInput)ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='F' TYPE='FILE' DESC='f'/>"));
+		f.ForOutput = true;
+		Assert.IsType<SaveFileDialog>(typeof(FileInput).GetField("dlg", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f.Clone()));
 
 		var g = (GroupOfFields)ParametersManager.BuildParameter(Def("<ATTRIBUTE NAME='G' TYPE='GRP' DESC='g'>"
 			+ "<ATTRIBUTE NAME='A' TYPE='STR' DESC='a'/><ATTRIBUTE NAME='C' TYPE='BOOL' DESC='c'/></ATTRIBUTE>"));
@@ -190,6 +193,7 @@ public class ParametersTests : IDisposable
 			$"<ATTRIBUTE NAME='P' TYPE='{type}' OPTIONS='mandatory=yes' DESC='p'><ENUM VALUE='a'/></ATTRIBUTE>"));
 		Assert.True(p.IsMandatory);
 		Assert.True(p.IsUndefined);
+		Assert.True(((IParameter)((ICloneable)p).Clone()).IsUndefined);
 		// Filled as the item editor fills it: from the item's value.
 		p.RestoreValueFromItem(Def($"<ITEM P='{value}'/>"));
 		Assert.False(p.IsUndefined);

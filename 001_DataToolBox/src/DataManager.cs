@@ -59,7 +59,7 @@ namespace DataToolBox
             if (XmlIsValid)
             {
                 Model = XmlDefinition.OwnerDocument;
-                if (XmlDefinition.Attributes["COLOR"] != null)
+                if (XmlDefinition.Attributes["COLOR"] != null && XmlDefinition.Attributes["COLOR"].Value.Length >= 7)	// #RRGGBB
                 {
                     MyColor = Parameters.ColorInput.HTMLToColor(XmlDefinition.Attributes["COLOR"].Value);
                 }

@@ -462,10 +462,10 @@ namespace Parameters{
 			
 			p.XmlDefinition = myDef; 
 			
-			p.Undefined = Undefined; 
 			p.DisplayOnly = IsReadOnly;
 			p.Mandatory = Mandatory; 
 			p.Value = Value;
+			p.Undefined = Undefined; 
 			p.myDefExt = this.myDefExt; 
 			if (p.ForOut != this.ForOut) 
 				p.ForOutput = this.ForOut; 

@@ -324,12 +324,12 @@ namespace Parameters
 						ColorInput ret = new ColorInput();
 
 						ret.XmlDefinition = myDef;
-						ret.Undefined = Undefined;
 						ret.DisplayOnly = IsReadOnly;
 						ret.Mandatory = Mandatory;
 						// Set after XmlDefinition so the copy ends with this parameter's current
-						// color rather than the XML default.
+						// color rather than the XML default; Undefined after it, which it resets.
 						ret.Value = this.Value;
+						ret.Undefined = Undefined;
 
 						if(myName != null)
 								ret.myName = (string) myName.Clone();

@@ -145,7 +145,7 @@ namespace Parameters
 		public override object Clone()
 		{
 			FileInput ret;ret=new FileInput();
-			ret.myDefExt=myDefExt;ret.myFilters=myFilters;ret.ForOut=ForOut;
+			ret.myDefExt=myDefExt;ret.myFilters=myFilters;ret.ForOutput=ForOut;
 			ret.XmlDefinition=myDef;
 			ret.Undefined=Undefined;
 			ret.DisplayOnly=IsReadOnly;

@@ -431,7 +431,7 @@ namespace Parameters
 
 					for(i=0; i<ca.Length; i++)
 					{
-						Color cl = ColorInput.HTMLToColor(ca[i]);
+						Color cl = (ca[i].Length < 7) ? Color.White : ColorInput.HTMLToColor(ca[i]);	// too short for #RRGGBB: white, as ColorInput shows it
 						p = (int) step;
 						this.gaugeblend.Colors[p] = cl;
 						float fp = (float) (step / (float)(ca.Length - 1));
