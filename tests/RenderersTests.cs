@@ -272,6 +272,45 @@ public class RenderersTests : IDisposable
 		Assert.Equal(Color.Aquamarine, ChartTitle.BackColor);
 	}
 
+	// The chart's pages (a series each, in BrileBex's MultiPageControl) and their tabs
+	[Fact]
+	public void Graphical_PagesKeepInStepWithTheirTabsAndADragStopsAtTheFirst()
+	{
+		const BindingFlags all = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+		object Call(object o, string name, params object[] a) => o.GetType().GetMethods(all).First(m => m.Name == name && m.GetParameters().Length == a.Length).Invoke(o, a);
+		object Field(object o, string name) => o.GetType().GetField(name, all).GetValue(o);
+		Assembly bex = typeof(ChartPanel).Assembly;
+		Directory.CreateDirectory(dir);	// as Open does: Dispose removes it
+		object pages = Activator.CreateInstance(bex.GetType("BrileBex.MultiPageControl"), true);
+		using ((IDisposable)pages)
+		using (var b = new Bitmap(300, 200))
+		using (Graphics g = Graphics.FromImage(b))
+		{
+			Call(pages, "set_Size", new SizeF(300, 200));
+			foreach (string t in new[] { "a", "b" })
+				Call(pages, "AppendPage", t, Activator.CreateInstance(bex.GetType("BrileBex.BaseControl"), true));
+			// dragged rightwards on the first page, as a tick of its mover then steps, it stays where it is
+			Call(pages, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 150, 190, 0));
+			pages.GetType().GetField("vector", all).SetValue(pages, new PointF(1, 0));
+			Call(pages, "MovingProcScrollNFade", (object)null);
+			Assert.Equal(0f, Field(pages, "current_page_pos"));
+
+			// classic tabs: a click on the last one (the leftmost) makes its page the active one, then it is removed
+			Call(pages, "set_Style", Enum.ToObject(bex.GetType("BrileBex.MultiPageStyle"), 0));
+			Call(pages, "Refresh", g);
+			Call(pages, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 50, 190, 0));
+			Assert.Equal(1, Call(pages, "get_ActivePageIndex"));
+			Call(pages, "RemovePage", 1);
+			Call(pages, "Refresh", g);
+			Assert.Equal(0, Call(pages, "get_ActivePageIndex"));
+
+			Call(pages, "InsertPage", 0, "c", Activator.CreateInstance(bex.GetType("BrileBex.BaseControl"), true));
+			Assert.Equal(new[] { "c", "a" }, ((ArrayList)Field(Field(pages, "tabs"), "Names")).Cast<string>());
+			for (int i = 0; i < 2; i++)
+				Assert.Equal(new[] { "c", "a" }, ((IEnumerable)pages).Cast<object>().Select(h => (string)Field(h, "Title")));
+		}
+	}
+
 	[Fact]
 	public void Tabular_ShowsTheSeriesAttributesByIndexValues()
 	{

@@ -173,7 +173,7 @@ namespace BrileBex {
 				imgAttr2.SetColorMatrix(matrix2, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
 				this.current_page_idx = 0;
-				enumerator_idx = 0;
+				enumerator_idx = -1;
 
 				circle_radius = 3;
 
@@ -382,6 +382,7 @@ namespace BrileBex {
 
 			Pages[index] =temp;
 
+			tabs.RemoveTab(Pages.Length - 1);
 			tabs.InsertTab(index, title);
 
 			return hnd;
@@ -414,6 +415,8 @@ namespace BrileBex {
 				}
 
 				Array.Resize(ref this.Pages, last);
+				if (current_page_idx == last && last > 0)
+					current_page_idx--;
 				this.tabs.RemoveTab(index);
 
 			}
@@ -598,7 +601,7 @@ namespace BrileBex {
 				current_pos = (float)((vector.X*100) + current_page_pos);
 				bool current_pos_out = false;
 				
-				if (move_starts && (this.current_page == null))
+				if (move_starts && (this.current_page != null))
 				{
 					if (vector.X < 0)
 					{
@@ -700,7 +703,7 @@ namespace BrileBex {
      			float current_pos = 0;
 				bool current_pos_out = false;
 				
-				if (move_starts && current_page == null)
+				if (move_starts && current_page != null)
 				{
 					if (vector.X < 0)
 					{
@@ -813,7 +816,7 @@ namespace BrileBex {
 				current_pos = (float)((vector.X*100) + current_page_pos);
 				bool current_pos_out = false;
 				
-				if (move_starts && (this.current_page == null))
+				if (move_starts && (this.current_page != null))
 				{
 					if (vector.X < 0)
 					{
@@ -1047,6 +1050,7 @@ namespace BrileBex {
 		}
 
 		public virtual IEnumerator GetEnumerator(){
+			Reset();
 			return this;
 		}
 
@@ -1061,7 +1065,7 @@ namespace BrileBex {
 		}
 
 		public virtual void Reset(){
-			this.enumerator_idx =0;
+			this.enumerator_idx =-1;
 		}
 
 		public virtual Object Current{

@@ -344,6 +344,8 @@ class TabsControl : ScrollableControl
 	public void RemoveTab(int idx)
 	{
 		Names.RemoveAt(idx);
+		if (current_page_idx == Names.Count && current_page_idx > 0)
+			current_page_idx--;
 		SetBitmapSize();
 		must_be_prepared = true;
 	}
