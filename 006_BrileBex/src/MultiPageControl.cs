@@ -438,6 +438,7 @@ namespace BrileBex {
 					{
 						this.move_starts = true;
 						previous_p = new PointF(e.X, e.Y);
+						previous_p_date = DateTime.Now;
 						PreparePages();
 					}
 					else
@@ -493,9 +494,10 @@ namespace BrileBex {
 						{
 							DateTime now = DateTime.Now;
 							TimeSpan milisecs = now.Subtract(previous_p_date);
-							vector.X =(float)( ((e.X - previous_p.X)*2 )/ (float)milisecs.Milliseconds);
-							vector.Y = (float)((e.Y - previous_p.Y ) / (float)milisecs.Milliseconds);
+							vector.X =(float)( ((e.X - previous_p.X)*2 )/ (float)Math.Max(milisecs.TotalMilliseconds, 1));
+							vector.Y = (float)((e.Y - previous_p.Y ) / (float)Math.Max(milisecs.TotalMilliseconds, 1));
 							previous_p = new PointF(e.X, e.Y);	
+							previous_p_date = now;
 							mover.Change(0,30);
 						}
 						
