@@ -48,6 +48,7 @@ namespace BrileBex {
 
 		PageHandler[] Pages;
 		int current_page_idx;
+		int busy;	//1 while a Refresh (UI thread) or a tick of the mover (pool thread) works on the pages
 		int enumerator_idx;
 		MultiPageStyle style;
 		
@@ -594,9 +595,8 @@ namespace BrileBex {
 
 		private void MovingProcScrollNFade(Object o)
 		{	
-			if (not_busy)
+			if (Interlocked.CompareExchange(ref busy, 1, 0) == 0)
 			{
-				not_busy = false;
 
 				float current_pos;
 	
@@ -691,16 +691,15 @@ namespace BrileBex {
 					this.imgAttr2.SetColorMatrix(this.matrix2, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				} 
 
-				not_busy = true;
+				Interlocked.Exchange(ref busy, 0);
 				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
 				raise_invalidated(this, temp);
 			}	
 		}
 		private void MovingProcFadeAway(Object o)
 		{	
-			if (not_busy)
+			if (Interlocked.CompareExchange(ref busy, 1, 0) == 0)
 			{
-				not_busy = false;
 
      			float current_pos = 0;
 				bool current_pos_out = false;
@@ -775,7 +774,6 @@ namespace BrileBex {
 					this.next_page_pos = 0;
 					inflate_factor = 0;
 					this.mover.Change(Timeout.Infinite, Timeout.Infinite);
-					not_busy = true;
 					this.matrix.Matrix33 = 1;
 					this.imgAttr.SetColorMatrix(this.matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				}
@@ -802,7 +800,7 @@ namespace BrileBex {
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 				} 
 
-				not_busy = true;
+				Interlocked.Exchange(ref busy, 0);
 				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
 				raise_invalidated(this, temp);
 			}	
@@ -810,9 +808,8 @@ namespace BrileBex {
 		
 		private void MovingProcScrolling(Object o)
 		{	
-			if (not_busy)
+			if (Interlocked.CompareExchange(ref busy, 1, 0) == 0)
 			{
-				not_busy = false;
 				float current_pos;
 	
 				current_pos = (float)((vector.X*100) + current_page_pos);
@@ -908,7 +905,7 @@ namespace BrileBex {
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 				} 
 
-				not_busy = true;
+				Interlocked.Exchange(ref busy, 0);
 				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
 				raise_invalidated(this, temp);
 			}	
@@ -922,9 +919,8 @@ namespace BrileBex {
 		{
 			RectangleF clip = parent_g.ClipBounds;
 
-			if (!clip.IsEmpty && this.not_busy)
+			if (!clip.IsEmpty && Interlocked.CompareExchange(ref busy, 1, 0) == 0)
 			{
-				not_busy = false;
 				if (must_be_prepared)
 					PrepareBitmap();
 
@@ -990,7 +986,7 @@ namespace BrileBex {
 						parent_g.DrawImage(this.bmp, clip_region, source_rect, GraphicsUnit.Pixel);
 					}
 				}
-				not_busy = true;
+				Interlocked.Exchange(ref busy, 0);
 			}
 		}
 
