@@ -295,15 +295,19 @@ public class RenderersTests : IDisposable
 			Call(pages, "MovingProcScrollNFade", (object)null);
 			Assert.Equal(0f, Field(pages, "current_page_pos"));
 
-			// classic tabs: a click on the last one (the leftmost) makes its page the active one, then it is removed
+			// classic tabs: a click on the last one (the leftmost) makes its page the active one, and its tab the lit one;
+			// then that page is removed
 			Call(pages, "set_Style", Enum.ToObject(bex.GetType("BrileBex.MultiPageStyle"), 0));
 			Call(pages, "Refresh", g);
 			Call(pages, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 50, 190, 0));
 			Assert.Equal(1, Call(pages, "get_ActivePageIndex"));
+			Call(pages, "Refresh", g);
+			Assert.True(b.GetPixel(50, 192).GetBrightness() > b.GetPixel(150, 192).GetBrightness());
 			Call(pages, "RemovePage", 1);
 			Call(pages, "Refresh", g);
 			Assert.Equal(0, Call(pages, "get_ActivePageIndex"));
 
+			// a page inserted first gets one tab, the first; a foreach goes over every page, each time
 			Call(pages, "InsertPage", 0, "c", Activator.CreateInstance(bex.GetType("BrileBex.BaseControl"), true));
 			Assert.Equal(new[] { "c", "a" }, ((ArrayList)Field(Field(pages, "tabs"), "Names")).Cast<string>());
 			for (int i = 0; i < 2; i++)

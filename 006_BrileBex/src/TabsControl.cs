@@ -93,6 +93,7 @@ class TabsControl : ScrollableControl
 			if ((idx != current_page_idx) && (idx >= 0))
 			{
 				current_page_idx = idx;
+				must_be_prepared = true;
 				dlgt = TabClicked;
 				if (dlgt != null)
 					dlgt(this, new TabEventArgs(idx));
