@@ -48,6 +48,7 @@ namespace BrileBex {
 
 		PageHandler[] Pages;
 		int current_page_idx;
+		int busy;	//1 while a Refresh (UI thread) or a tick of the mover (pool thread) works on the pages
 		int enumerator_idx;
 		MultiPageStyle style;
 		
@@ -173,7 +174,7 @@ namespace BrileBex {
 				imgAttr2.SetColorMatrix(matrix2, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
 				this.current_page_idx = 0;
-				enumerator_idx = 0;
+				enumerator_idx = -1;
 
 				circle_radius = 3;
 
@@ -382,6 +383,7 @@ namespace BrileBex {
 
 			Pages[index] =temp;
 
+			tabs.RemoveTab(Pages.Length - 1);
 			tabs.InsertTab(index, title);
 
 			return hnd;
@@ -414,6 +416,8 @@ namespace BrileBex {
 				}
 
 				Array.Resize(ref this.Pages, last);
+				if (current_page_idx == last && last > 0)
+					current_page_idx--;
 				this.tabs.RemoveTab(index);
 
 			}
@@ -435,6 +439,7 @@ namespace BrileBex {
 					{
 						this.move_starts = true;
 						previous_p = new PointF(e.X, e.Y);
+						previous_p_date = DateTime.Now;
 						PreparePages();
 					}
 					else
@@ -490,9 +495,10 @@ namespace BrileBex {
 						{
 							DateTime now = DateTime.Now;
 							TimeSpan milisecs = now.Subtract(previous_p_date);
-							vector.X =(float)( ((e.X - previous_p.X)*2 )/ (float)milisecs.Milliseconds);
-							vector.Y = (float)((e.Y - previous_p.Y ) / (float)milisecs.Milliseconds);
+							vector.X =(float)( ((e.X - previous_p.X)*2 )/ (float)Math.Max(milisecs.TotalMilliseconds, 1));
+							vector.Y = (float)((e.Y - previous_p.Y ) / (float)Math.Max(milisecs.TotalMilliseconds, 1));
 							previous_p = new PointF(e.X, e.Y);	
+							previous_p_date = now;
 							mover.Change(0,30);
 						}
 						
@@ -589,16 +595,15 @@ namespace BrileBex {
 
 		private void MovingProcScrollNFade(Object o)
 		{	
-			if (not_busy)
+			if (Interlocked.CompareExchange(ref busy, 1, 0) == 0)
 			{
-				not_busy = false;
 
 				float current_pos;
 	
 				current_pos = (float)((vector.X*100) + current_page_pos);
 				bool current_pos_out = false;
 				
-				if (move_starts && (this.current_page == null))
+				if (move_starts && (this.current_page != null))
 				{
 					if (vector.X < 0)
 					{
@@ -686,21 +691,20 @@ namespace BrileBex {
 					this.imgAttr2.SetColorMatrix(this.matrix2, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				} 
 
-				not_busy = true;
+				Interlocked.Exchange(ref busy, 0);
 				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
 				raise_invalidated(this, temp);
 			}	
 		}
 		private void MovingProcFadeAway(Object o)
 		{	
-			if (not_busy)
+			if (Interlocked.CompareExchange(ref busy, 1, 0) == 0)
 			{
-				not_busy = false;
 
      			float current_pos = 0;
 				bool current_pos_out = false;
 				
-				if (move_starts && current_page == null)
+				if (move_starts && current_page != null)
 				{
 					if (vector.X < 0)
 					{
@@ -770,7 +774,6 @@ namespace BrileBex {
 					this.next_page_pos = 0;
 					inflate_factor = 0;
 					this.mover.Change(Timeout.Infinite, Timeout.Infinite);
-					not_busy = true;
 					this.matrix.Matrix33 = 1;
 					this.imgAttr.SetColorMatrix(this.matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				}
@@ -797,7 +800,7 @@ namespace BrileBex {
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 				} 
 
-				not_busy = true;
+				Interlocked.Exchange(ref busy, 0);
 				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
 				raise_invalidated(this, temp);
 			}	
@@ -805,15 +808,14 @@ namespace BrileBex {
 		
 		private void MovingProcScrolling(Object o)
 		{	
-			if (not_busy)
+			if (Interlocked.CompareExchange(ref busy, 1, 0) == 0)
 			{
-				not_busy = false;
 				float current_pos;
 	
 				current_pos = (float)((vector.X*100) + current_page_pos);
 				bool current_pos_out = false;
 				
-				if (move_starts && (this.current_page == null))
+				if (move_starts && (this.current_page != null))
 				{
 					if (vector.X < 0)
 					{
@@ -903,7 +905,7 @@ namespace BrileBex {
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 				} 
 
-				not_busy = true;
+				Interlocked.Exchange(ref busy, 0);
 				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
 				raise_invalidated(this, temp);
 			}	
@@ -917,9 +919,8 @@ namespace BrileBex {
 		{
 			RectangleF clip = parent_g.ClipBounds;
 
-			if (!clip.IsEmpty && this.not_busy)
+			if (!clip.IsEmpty && Interlocked.CompareExchange(ref busy, 1, 0) == 0)
 			{
-				not_busy = false;
 				if (must_be_prepared)
 					PrepareBitmap();
 
@@ -985,7 +986,7 @@ namespace BrileBex {
 						parent_g.DrawImage(this.bmp, clip_region, source_rect, GraphicsUnit.Pixel);
 					}
 				}
-				not_busy = true;
+				Interlocked.Exchange(ref busy, 0);
 			}
 		}
 
@@ -1047,6 +1048,7 @@ namespace BrileBex {
 		}
 
 		public virtual IEnumerator GetEnumerator(){
+			Reset();
 			return this;
 		}
 
@@ -1061,7 +1063,7 @@ namespace BrileBex {
 		}
 
 		public virtual void Reset(){
-			this.enumerator_idx =0;
+			this.enumerator_idx =-1;
 		}
 
 		public virtual Object Current{

@@ -93,6 +93,7 @@ class TabsControl : ScrollableControl
 			if ((idx != current_page_idx) && (idx >= 0))
 			{
 				current_page_idx = idx;
+				must_be_prepared = true;
 				dlgt = TabClicked;
 				if (dlgt != null)
 					dlgt(this, new TabEventArgs(idx));
@@ -344,6 +345,8 @@ class TabsControl : ScrollableControl
 	public void RemoveTab(int idx)
 	{
 		Names.RemoveAt(idx);
+		if (current_page_idx == Names.Count && current_page_idx > 0)
+			current_page_idx--;
 		SetBitmapSize();
 		must_be_prepared = true;
 	}
