@@ -176,17 +176,19 @@ public class RenderersTests : IDisposable
 		Assert.Equal(before, Png(Chart.Image));
 	}
 
-	[Fact]
-	public void Graphical_AFlatSeriesLiesOnItsGridLine()
+	[Theory]
+	[InlineData("4")]
+	[InlineData("-4")]
+	public void Graphical_AFlatSeriesLiesOnItsGridLine(string mm)
 	{
 		Open(Readings);
-		Rain(i => "4");
+		Rain(i => mm);
 		using (var b = (Bitmap)Chart.Image)
 		{
 			var area = Area(b);
 			int inside = (area.days[2] + area.days[3]) / 2;
 			int top = Enumerable.Range(0, area.bottom).First(y => Differ(b.GetPixel(inside, y), b.GetPixel(area.right, y)));
-			// the top grid line is 4 mm's
+			// the top grid line is 4 mm's (or 0 mm's, from which the series is filled down to -4)
 			Assert.InRange(top - area.mm[0], -2, 2);
 		}
 	}

@@ -770,6 +770,7 @@ namespace BrileBex
 						this.bounds.Height = (float)(offset - this.bounds.Y);
 					}
 					if( offset < this.bounds.Y ) {
+						this.bounds.Height	+= this.bounds.Y - offset;
 						this.bounds.Y		= offset;
 					}
 				}
