@@ -112,14 +112,14 @@ public class RenderersTests : IDisposable
 		return (days, Lines(y => b.GetPixel(right, y), 0, bottom), right, bottom);
 	}
 
-	// Sets the rain of each reading (by its rank), as the editor would.
-	void Rain(Func<int, string> mm)
+	// Sets the rain (or another attribute) of each reading (by its rank), as the editor would.
+	void Rain(Func<int, string> mm, string attribute = "RAIN")
 	{
 		var items = host.Item.ChildNodes.Cast<XmlNode>().ToList();
 		for (int i = 0; i < items.Count; i++)
 		{
 			XmlNode old = items[i].CloneNode(false);
-			items[i].Attributes["RAIN"].Value = mm(i);
+			items[i].Attributes[attribute].Value = mm(i);
 			host.Manager.EditItem(items[i], old);
 		}
 	}
@@ -190,6 +190,35 @@ public class RenderersTests : IDisposable
 			int top = Enumerable.Range(0, area.bottom).First(y => Differ(b.GetPixel(inside, y), b.GetPixel(area.right, y)));
 			// the top grid line is 4 mm's (or 0 mm's, from which the series is filled down to -4)
 			Assert.InRange(top - area.mm[0], -2, 2);
+		}
+	}
+
+	[Theory]
+	[InlineData("Merged", 0)]
+	[InlineData("Stacked", 2)]
+	public void Graphical_MergedAndStackedChartsHoldAllTheirSeries(string mode, int line)
+	{
+		Open(Readings);
+		// rain at -2 mm and temperatures at 4: merged, the temperatures lie on 4, stacked on the rain, on 2
+		Rain(i => "-2");
+		Rain(i => "4", "TEMP");
+		using (var f = new Form())
+		{
+			Control menu = Chart.PreferencesMenu;
+			menu.Dock = DockStyle.Fill;
+			f.Controls.Add(menu);
+			f.Show();
+			ComboBox modes = All(menu).OfType<ComboBox>().Single(c => c.Items.Contains("Stacked"));
+			modes.SelectedIndex = modes.Items.IndexOf(mode);
+		}
+		using (var b = (Bitmap)Chart.Image)
+		{
+			var area = Area(b);
+			// one grid line a unit from 4 down to -1, -2 being the day axis
+			Assert.Equal(6, area.mm.Count);
+			int inside = (area.days[8] + area.days[9]) / 2;
+			int top = Enumerable.Range(0, area.bottom).First(y => Differ(b.GetPixel(inside, y), b.GetPixel(area.right, y)));
+			Assert.Equal(area.mm[line], area.mm.OrderBy(y => Math.Abs(y - top)).First());
 		}
 	}
 

@@ -109,7 +109,7 @@ namespace BrileBex {
 						foreach(SeriesOfPoints sop in series.Values) {
 							sop.LowerSeries = prev;
 							RectangleF bb = sop.GetBounds();
-							if (bb.Contains(max_bb)) max_bb = bb;
+							max_bb = RectangleF.Union(max_bb, bb);
 							prev = sop;
 							s.Push(sop);
 						}
@@ -133,7 +133,7 @@ namespace BrileBex {
 					case LayerMode.Merged:
 						foreach (SeriesOfPoints sop in series.Values) {
 							RectangleF bb = sop.GetBounds();
-							if (bb.Contains(max_bb)) max_bb = bb;
+							max_bb = RectangleF.Union(max_bb, bb);
 							prev = sop;
 						}
 
