@@ -258,6 +258,14 @@ public class RenderersTests : IDisposable
 				Assert.InRange(area.days[2 * k], bars[k].first, bars[k].last);
 			Assert.InRange(area.days[12] + (area.days[13] - area.days[12]) * 2 / 3, bars[7].first, bars[7].last);
 		}
+		// -2 mm instead of 2: a bar down from 0 each, across -1.5 mm (past the grid line of -1, the lowest but the axis)
+		Rain(i => i % 2 == 1 ? "4" : "-2");
+		using (var b = (Bitmap)Chart.Image)
+		{
+			var area = Area(b);
+			int y15 = (area.mm[area.mm.Count - 1] + area.bottom) / 2;
+			Assert.Equal(8, Runs(x => Differ(b.GetPixel(x, y15), b.GetPixel(area.right, y15)), 0, area.right).Count(r => r.last - r.first > 3));
+		}
 	}
 
 	[Fact]

@@ -199,8 +199,8 @@ namespace BrileBex
 			
 			// width/2 is integer division, so an odd width puts the extra pixel on the right.
 			float	left_edge	= width/2;
-			// Bars stand on y 0 and reach up to y, drawn as a rectangle of height (int)y.
-			r = new Rectangle( (int)(x-left_edge), 0, width, (int)y );
+			// Bars stand on y 0 and reach up (or down) to y, drawn as a rectangle of height |(int)y|.
+			r = new Rectangle( (int)(x-left_edge), Math.Min( 0, (int)y ), width, Math.Abs( (int)y ) );
 
 			this.last_bar_right_edge = left_edge+x;
 
