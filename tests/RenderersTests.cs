@@ -266,6 +266,9 @@ public class RenderersTests : IDisposable
 			int y15 = (area.mm[area.mm.Count - 1] + area.bottom) / 2;
 			Assert.Equal(8, Runs(x => Differ(b.GetPixel(x, y15), b.GetPixel(area.right, y15)), 0, area.right).Count(r => r.last - r.first > 3));
 		}
+		// the menu of a chart shorter than its settings' part opens too
+		Chart.Height = 50;
+		Chart.PreferencesMenu.Dispose();
 	}
 
 	[Fact]

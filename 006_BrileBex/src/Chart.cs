@@ -398,7 +398,8 @@ namespace BrileBex {
 			get {
 				prefs_panel = new SplitContainer();
 				prefs_panel.Orientation = Orientation.Horizontal;
-				prefs_panel.SplitterDistance = (int)(bounds.Height-60.0);
+				prefs_panel.Height = (int)Math.Max(bounds.Height, 60.0);
+				prefs_panel.SplitterDistance = (int)Math.Max(bounds.Height-60.0, prefs_panel.Panel1MinSize);
 				prefs_panel.Panel2.AutoScroll = true;
 
 				SlicesControl sc = new SlicesControl();
