@@ -7,6 +7,8 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using System.Xml;
 using BrileBex;
@@ -144,7 +146,33 @@ public class RenderersTests : IDisposable
 			Assert.Equal(7, area.mm.Count);
 		}
 		// its preferences are kept in the workspace profile, by series
-		Assert.NotNull(((Hashtable)host.UserProfileForRenderers["__graphic_series__"])[Readings]);
+		object prefs = ((Hashtable)host.UserProfileForRenderers["__graphic_series__"])[Readings];
+		Assert.NotNull(prefs);
+		// saved without the layers' transparency (as an older version did), they draw the chart as before
+		byte[] before = Png(Chart.Image);
+		var selector = new SurrogateSelector();
+		selector.AddSurrogate(typeof(ChartPanel).Assembly.GetType("BrileBex.LayerUserPrefs"), new StreamingContext(StreamingContextStates.All), new Without("transparency"));
+		var saved = new MemoryStream();
+		new BinaryFormatter { SurrogateSelector = selector }.Serialize(saved, prefs);
+		saved.Position = 0;
+		Chart.UserProfile = new Hashtable { [Readings] = new BinaryFormatter().Deserialize(saved) };
+		Assert.Equal(before, Png(Chart.Image));
+	}
+
+	// Serializes an ISerializable without one of its values.
+	class Without : ISerializationSurrogate
+	{
+		readonly string name;
+		public Without(string name) { this.name = name; }
+		public void GetObjectData(object o, SerializationInfo info, StreamingContext context)
+		{
+			var all = new SerializationInfo(o.GetType(), new FormatterConverter());
+			((ISerializable)o).GetObjectData(all, context);
+			foreach (SerializationEntry e in all)
+				if (e.Name != name)
+					info.AddValue(e.Name, e.Value, e.ObjectType);
+		}
+		public object SetObjectData(object o, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) => throw new NotSupportedException();
 	}
 
 	[Fact]

@@ -55,7 +55,7 @@ namespace BrileBex
             }
             catch (SerializationException)
             {
-                transparency = 1F;
+                transparency = 100F;
             }
 
             try
