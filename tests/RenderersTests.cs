@@ -157,6 +157,14 @@ public class RenderersTests : IDisposable
 		saved.Position = 0;
 		Chart.UserProfile = new Hashtable { [Readings] = new BinaryFormatter().Deserialize(saved) };
 		Assert.Equal(before, Png(Chart.Image));
+
+		// a panel not given its series yet lays out, paints (nothing) and takes the mouse
+		using (var p = new ChartPanel(host.Manager) { Size = new Size(100, 80) })
+		using (var b = new Bitmap(100, 80))
+		{
+			p.DrawToBitmap(b, new Rectangle(0, 0, 100, 80));
+			Raise(p, "OnMouseEnter", EventArgs.Empty);
+		}
 	}
 
 	// Serializes an ISerializable without one of its values.

@@ -62,6 +62,8 @@ namespace BrileBex
 
 		protected override void OnResize(EventArgs e)
 		{
+			if(chart==null)
+				return;
 			SizeF z=new SizeF(Width, Height);
 			chart.Size=z;
 			chart.PrepareBitmap();
@@ -70,6 +72,8 @@ namespace BrileBex
 
 		protected override void OnPaint(PaintEventArgs e)
 		{
+			if(chart==null)
+				return;
 			Rectangle clip=e.ClipRectangle;
 			buf_g=BufferedGraphicsManager.Current.Allocate(e.Graphics, clip);
 			Graphics g=buf_g.Graphics;
@@ -85,27 +89,33 @@ namespace BrileBex
 		}
 		protected override void OnMouseClick(MouseEventArgs e)
 		{
-			chart.OnMouseClick(e);
+			if(chart!=null)
+				chart.OnMouseClick(e);
 		}
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
-			chart.OnMouseMove(e);
+			if(chart!=null)
+				chart.OnMouseMove(e);
 		}
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
-			chart.OnMouseDown(e);
+			if(chart!=null)
+				chart.OnMouseDown(e);
 		}
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
-			chart.OnMouseUp(e);
+			if(chart!=null)
+				chart.OnMouseUp(e);
 		}
 		protected override void OnMouseEnter(EventArgs e)
 		{
-			chart.OnMouseEnter(null);
+			if(chart!=null)
+				chart.OnMouseEnter(null);
 		}
 		protected override void OnMouseLeave(EventArgs e)
 		{
-			chart.OnMouseLeave(null);
+			if(chart!=null)
+				chart.OnMouseLeave(null);
 		}
 
 		public ChartPanel(IDataManager m)
