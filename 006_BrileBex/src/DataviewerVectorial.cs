@@ -560,9 +560,9 @@ namespace BrileBex
 				if( this.list != null ) {
 					this.list	= null;
 				}
-				// Clearing the cache makes Points rebuild from the current items; entries already
-				// in points are overwritten by index but never removed.
+				// Clearing both caches makes Points rebuild them from the current items.
 				this.list		= null;
+				this.points.Clear();
 
 				return this.Points;
 			}

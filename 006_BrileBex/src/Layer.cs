@@ -100,6 +100,7 @@ namespace BrileBex
                 s = area.Size;
                 v = prefs.zoom_v;
                 v_axis.Bounds = new RectangleF(0, 0, 32, (float) (s.Height * v));
+                area.Bounds = new RectangleF(0, 0, (float) (s.Width * prefs.zoom_h), (float) (s.Height * v));
                 must_be_prepared = true;
             }
         }
