@@ -7,6 +7,8 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using System.Xml;
 using BrileBex;
@@ -112,14 +114,14 @@ public class RenderersTests : IDisposable
 		return (days, Lines(y => b.GetPixel(right, y), 0, bottom), right, bottom);
 	}
 
-	// Sets the rain of each reading (by its rank), as the editor would.
-	void Rain(Func<int, string> mm)
+	// Sets the rain (or another attribute) of each reading (by its rank), as the editor would.
+	void Rain(Func<int, string> mm, string attribute = "RAIN")
 	{
 		var items = host.Item.ChildNodes.Cast<XmlNode>().ToList();
 		for (int i = 0; i < items.Count; i++)
 		{
 			XmlNode old = items[i].CloneNode(false);
-			items[i].Attributes["RAIN"].Value = mm(i);
+			items[i].Attributes[attribute].Value = mm(i);
 			host.Manager.EditItem(items[i], old);
 		}
 	}
@@ -144,7 +146,41 @@ public class RenderersTests : IDisposable
 			Assert.Equal(7, area.mm.Count);
 		}
 		// its preferences are kept in the workspace profile, by series
-		Assert.NotNull(((Hashtable)host.UserProfileForRenderers["__graphic_series__"])[Readings]);
+		object prefs = ((Hashtable)host.UserProfileForRenderers["__graphic_series__"])[Readings];
+		Assert.NotNull(prefs);
+		// saved without the layers' transparency (as an older version did), they draw the chart as before
+		byte[] before = Png(Chart.Image);
+		var selector = new SurrogateSelector();
+		selector.AddSurrogate(typeof(ChartPanel).Assembly.GetType("BrileBex.LayerUserPrefs"), new StreamingContext(StreamingContextStates.All), new Without("transparency"));
+		var saved = new MemoryStream();
+		new BinaryFormatter { SurrogateSelector = selector }.Serialize(saved, prefs);
+		saved.Position = 0;
+		Chart.UserProfile = new Hashtable { [Readings] = new BinaryFormatter().Deserialize(saved) };
+		Assert.Equal(before, Png(Chart.Image));
+
+		// a panel not given its series yet lays out, paints (nothing) and takes the mouse
+		using (var p = new ChartPanel(host.Manager) { Size = new Size(100, 80) })
+		using (var b = new Bitmap(100, 80))
+		{
+			p.DrawToBitmap(b, new Rectangle(0, 0, 100, 80));
+			Raise(p, "OnMouseEnter", EventArgs.Empty);
+		}
+	}
+
+	// Serializes an ISerializable without one of its values.
+	class Without : ISerializationSurrogate
+	{
+		readonly string name;
+		public Without(string name) { this.name = name; }
+		public void GetObjectData(object o, SerializationInfo info, StreamingContext context)
+		{
+			var all = new SerializationInfo(o.GetType(), new FormatterConverter());
+			((ISerializable)o).GetObjectData(all, context);
+			foreach (SerializationEntry e in all)
+				if (e.Name != name)
+					info.AddValue(e.Name, e.Value, e.ObjectType);
+		}
+		public object SetObjectData(object o, SerializationInfo info, StreamingContext context, ISurrogateSelector selector) => throw new NotSupportedException();
 	}
 
 	[Fact]
@@ -176,18 +212,49 @@ public class RenderersTests : IDisposable
 		Assert.Equal(before, Png(Chart.Image));
 	}
 
-	[Fact]
-	public void Graphical_AFlatSeriesLiesOnItsGridLine()
+	[Theory]
+	[InlineData("4")]
+	[InlineData("-4")]
+	public void Graphical_AFlatSeriesLiesOnItsGridLine(string mm)
 	{
 		Open(Readings);
-		Rain(i => "4");
+		Rain(i => mm);
 		using (var b = (Bitmap)Chart.Image)
 		{
 			var area = Area(b);
 			int inside = (area.days[2] + area.days[3]) / 2;
 			int top = Enumerable.Range(0, area.bottom).First(y => Differ(b.GetPixel(inside, y), b.GetPixel(area.right, y)));
-			// the top grid line is 4 mm's
+			// the top grid line is 4 mm's (or 0 mm's, from which the series is filled down to -4)
 			Assert.InRange(top - area.mm[0], -2, 2);
+		}
+	}
+
+	[Theory]
+	[InlineData("Merged", 0)]
+	[InlineData("Stacked", 2)]
+	public void Graphical_MergedAndStackedChartsHoldAllTheirSeries(string mode, int line)
+	{
+		Open(Readings);
+		// rain at -2 mm and temperatures at 4: merged, the temperatures lie on 4, stacked on the rain, on 2
+		Rain(i => "-2");
+		Rain(i => "4", "TEMP");
+		using (var f = new Form())
+		{
+			Control menu = Chart.PreferencesMenu;
+			menu.Dock = DockStyle.Fill;
+			f.Controls.Add(menu);
+			f.Show();
+			ComboBox modes = All(menu).OfType<ComboBox>().Single(c => c.Items.Contains("Stacked"));
+			modes.SelectedIndex = modes.Items.IndexOf(mode);
+		}
+		using (var b = (Bitmap)Chart.Image)
+		{
+			var area = Area(b);
+			// one grid line a unit from 4 down to -1, -2 being the day axis
+			Assert.Equal(6, area.mm.Count);
+			int inside = (area.days[8] + area.days[9]) / 2;
+			int top = Enumerable.Range(0, area.bottom).First(y => Differ(b.GetPixel(inside, y), b.GetPixel(area.right, y)));
+			Assert.Equal(area.mm[line], area.mm.OrderBy(y => Math.Abs(y - top)).First());
 		}
 	}
 
@@ -227,6 +294,17 @@ public class RenderersTests : IDisposable
 				Assert.InRange(area.days[2 * k], bars[k].first, bars[k].last);
 			Assert.InRange(area.days[12] + (area.days[13] - area.days[12]) * 2 / 3, bars[7].first, bars[7].last);
 		}
+		// -2 mm instead of 2: a bar down from 0 each, across -1.5 mm (past the grid line of -1, the lowest but the axis)
+		Rain(i => i % 2 == 1 ? "4" : "-2");
+		using (var b = (Bitmap)Chart.Image)
+		{
+			var area = Area(b);
+			int y15 = (area.mm[area.mm.Count - 1] + area.bottom) / 2;
+			Assert.Equal(8, Runs(x => Differ(b.GetPixel(x, y15), b.GetPixel(area.right, y15)), 0, area.right).Count(r => r.last - r.first > 3));
+		}
+		// the menu of a chart shorter than its settings' part opens too
+		Chart.Height = 50;
+		Chart.PreferencesMenu.Dispose();
 	}
 
 	[Fact]

@@ -109,7 +109,7 @@ namespace BrileBex {
 						foreach(SeriesOfPoints sop in series.Values) {
 							sop.LowerSeries = prev;
 							RectangleF bb = sop.GetBounds();
-							if (bb.Contains(max_bb)) max_bb = bb;
+							max_bb = RectangleF.Union(max_bb, bb);
 							prev = sop;
 							s.Push(sop);
 						}
@@ -133,7 +133,7 @@ namespace BrileBex {
 					case LayerMode.Merged:
 						foreach (SeriesOfPoints sop in series.Values) {
 							RectangleF bb = sop.GetBounds();
-							if (bb.Contains(max_bb)) max_bb = bb;
+							max_bb = RectangleF.Union(max_bb, bb);
 							prev = sop;
 						}
 
@@ -398,7 +398,8 @@ namespace BrileBex {
 			get {
 				prefs_panel = new SplitContainer();
 				prefs_panel.Orientation = Orientation.Horizontal;
-				prefs_panel.SplitterDistance = (int)(bounds.Height-60.0);
+				prefs_panel.Height = (int)Math.Max(bounds.Height, 60.0);
+				prefs_panel.SplitterDistance = (int)Math.Max(bounds.Height-60.0, prefs_panel.Panel1MinSize);
 				prefs_panel.Panel2.AutoScroll = true;
 
 				SlicesControl sc = new SlicesControl();
