@@ -235,9 +235,9 @@ public class RenderersTests : IDisposable
 	public void Graphical_MergedAndStackedChartsHoldAllTheirSeries(string mode, int line)
 	{
 		Open(Readings);
-		// rain at -2 mm and temperatures at 4: merged, the temperatures lie on 4, stacked on the rain, on 2
+		// rain at -2 mm and temperatures at 4 from the ninth day: merged, the temperatures lie on 4, stacked on the rain, on 2
 		Rain(i => "-2");
-		Rain(i => "4", "TEMP");
+		Rain(i => i < 8 ? "" : "4", "TEMP");
 		using (var f = new Form())
 		{
 			Control menu = Chart.PreferencesMenu;
@@ -255,6 +255,9 @@ public class RenderersTests : IDisposable
 			int inside = (area.days[8] + area.days[9]) / 2;
 			int top = Enumerable.Range(0, area.bottom).First(y => Differ(b.GetPixel(inside, y), b.GetPixel(area.right, y)));
 			Assert.Equal(area.mm[line], area.mm.OrderBy(y => Math.Abs(y - top)).First());
+			// over their own days only, not from the first
+			int before = (area.days[3] + area.days[4]) / 2;
+			Assert.NotEqual(area.mm[line], area.mm.OrderBy(y => Math.Abs(y - Enumerable.Range(0, area.bottom).First(z => Differ(b.GetPixel(before, z), b.GetPixel(area.right, z))))).First());
 		}
 	}
 

@@ -76,6 +76,11 @@ namespace BrileBex {
 
 				RectangleF max_bb = new RectangleF(0,0,0,0);
 				SeriesOfPoints prev = null;
+				PointInSeries first = new PointInSeries();	// the earliest first reading: a shared layer starts there
+				foreach (SeriesOfPoints sop in series.Values) {
+					if (sop.Points != null && (first.Index == null || sop.IndexPlotter.GetDistance(first.Index, sop.GetOrigin().Index) < 0))
+						first = sop.GetOrigin();
+				}
 				switch (mode) {
 					case LayerMode.Standalone:
 						multipage.Location = new PointF(0,0);
@@ -109,6 +114,7 @@ namespace BrileBex {
 						foreach(SeriesOfPoints sop in series.Values) {
 							sop.LowerSeries = prev;
 							RectangleF bb = sop.GetBounds();
+							if (first.Index != null) bb.X += sop.IndexPlotter.GetDistance(first.Index, sop.GetOrigin().Index);
 							max_bb = RectangleF.Union(max_bb, bb);
 							prev = sop;
 							s.Push(sop);
@@ -116,6 +122,7 @@ namespace BrileBex {
 
 						if (prev != null) {
 							PointInSeries origin = prev.GetOrigin();
+							if (first.Index != null) origin.Index = first.Index;
 							only_layer = new Layer(prev.IndexPlotter, prev.ValuePlotter, origin, max_bb);
 							only_layer.Preferences = prefs.CommonLayerPrefs;
 							only_layer.Location = new PointF(0,0);
@@ -133,12 +140,14 @@ namespace BrileBex {
 					case LayerMode.Merged:
 						foreach (SeriesOfPoints sop in series.Values) {
 							RectangleF bb = sop.GetBounds();
+							if (first.Index != null) bb.X += sop.IndexPlotter.GetDistance(first.Index, sop.GetOrigin().Index);
 							max_bb = RectangleF.Union(max_bb, bb);
 							prev = sop;
 						}
 
 						if (prev != null) {
 							PointInSeries origin = prev.GetOrigin();
+							if (first.Index != null) origin.Index = first.Index;
 							only_layer = new Layer(prev.IndexPlotter, prev.ValuePlotter, origin, max_bb);
 							only_layer.Preferences = prefs.CommonLayerPrefs;
 							only_layer.Location = new PointF(0,0);

@@ -502,8 +502,9 @@ namespace BrileBex
 		private Hashtable			points;
 
 		/// <summary>
-		/// Reference point for all distances: it starts at both plotters' zero, and its Index is
-		/// replaced by the first point's index once GetBounds sees data.
+		/// Reference point for the bounds and the values' distances: it starts at both plotters' zero,
+		/// and its Index is replaced by the first point's index once GetBounds sees data. Points are
+		/// drawn from the layer's origin, the earliest first index of the series sharing the layer.
 		/// </summary>
 		private PointInSeries		origin;
 
@@ -812,7 +813,7 @@ namespace BrileBex
 					foreach( PointInSeries _p in this.Points ) {
 						p			= _p;
 						string	idx		= p.Index;
-						float x_px		= idx_plot.GetDistance( origin.Index, idx );
+						float x_px		= idx_plot.GetDistance( l.Origin.Index, idx );
 						SeriesOfPoints	next	= lower_series;
 					
 						float offset_px		= 0;
