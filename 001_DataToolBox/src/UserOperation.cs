@@ -8,26 +8,6 @@ namespace DataToolBox
     public class UserOperation
     {
         /// <summary>
-        /// When skipping a transaction, consider other transactions
-        /// that take place within the context of the parent node.
-        /// </summary>
-        private int SkipTransactions(XmlNode deletedNode, int StartIndex)
-        {
-            int i = StartIndex;
-            XmlNodeChangedEventArgs t;
-            while (i < Transactions.Length)
-            {
-                t = Transactions[i];
-                if (t.Node != deletedNode && t.OldParent != deletedNode && t.NewParent != deletedNode)
-                    break;
-                if (t.Action == XmlNodeChangedAction.Insert)
-                    i = SkipTransactions(t.Node, i + 1);
-                else
-                    i += 1;
-            }
-            return i;
-        }
-        /// <summary>
         /// A string describing the user-action
         /// </summary>
         public string Name
@@ -89,7 +69,7 @@ namespace DataToolBox
         {
             XmlNodeChangedEventArgs t;
             if (Transactions != null)
-                for (int i = Transactions.Length - 1; i >= 0; )
+                for (int i = Transactions.Length - 1; i >= 0; i--)
                 {
                     t = Transactions[i];
                     switch (t.Action)
@@ -99,18 +79,15 @@ namespace DataToolBox
                                 t.NewParent.Attributes.Remove((XmlAttribute)t.Node);
                             else
                                 t.NewParent.RemoveChild(t.Node);
-                            i -= 1;
                             break;
                         case XmlNodeChangedAction.Remove:
                             if (t.Node.NodeType == XmlNodeType.Attribute)
                                 t.OldParent.Attributes.Append((XmlAttribute)t.Node);
                             else
                                 t.OldParent.InsertBefore(t.Node, NextSiblings[i]);
-                            i -= 1;
                             break;
                         case XmlNodeChangedAction.Change:
                             t.Node.Value = t.OldValue;
-                            i -= 1;
                             break;
                     }
                 }

@@ -36,7 +36,6 @@ namespace LogManager
 		/// </summary>
 		[NonSerialized] int CurrentIndex = 0;
 		[NonSerialized] System.Threading.EventWaitHandle ewh = null;
-		[NonSerialized] System.Threading.EventWaitHandle WaitForLastMessages = null;
 		/// <summary>
 		/// Messages that passed this logbook's filter, in arrival order; stays null until the first
 		/// match, which the readers below treat as empty.
@@ -98,13 +97,11 @@ namespace LogManager
 			List = null;
 			CurrentIndex = 0;
 			Active = false;
-			WaitForLastMessages = null;
 			LogFileFormat = FileFormat.Xml;
 		}
 
 		/// <summary>
-		/// Each wake-up of the auto-reset handle runs one pass over new messages, then signals
-		/// WaitForLastMessages if a release is waiting on it.
+		/// Each wake-up of the auto-reset handle runs one pass over new messages.
 		/// </summary>
 		void CaptureProcess()
 		{
@@ -114,8 +111,6 @@ namespace LogManager
 				{
 					ewh.WaitOne();
 					GetAllMessages();
-					if (WaitForLastMessages != null)
-						WaitForLastMessages.Set();
 				} while (Active );
 			}
 		}
@@ -337,14 +332,12 @@ namespace LogManager
 		}
 
 		/// <summary>
-		/// The handle is created before the worker is woken so that its last pass can signal it,
-		/// and Active is cleared first so that pass ends the loop. Only the disk case waits, for the
-		/// worker to end (at once when it never ran or has stopped), so the final entries are
-		/// written before the closing tag and the file close.
+		/// Active is cleared before the worker is woken so that its last pass ends the loop. Only the
+		/// disk case waits, for the worker to end (at once when it never ran or has stopped), so the
+		/// final entries are written before the closing tag and the file close.
 		/// </summary>
 		private void ReleaseResources()
 		{
-			WaitForLastMessages = new System.Threading.EventWaitHandle(false, System.Threading.EventResetMode.ManualReset);
 			Active = false;
 			if (ewh != null)
 			{

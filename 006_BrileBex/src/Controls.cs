@@ -22,7 +22,6 @@ namespace BrileBex
 		protected Graphics g;
 		protected Graphics child_g;
 		protected bool must_be_prepared = true;
-		protected bool not_busy = true;
 		protected List<IControl> controls = new List<IControl>();
 		protected ColorMatrix m = new ColorMatrix();
 		protected ImageAttributes ia = new ImageAttributes();

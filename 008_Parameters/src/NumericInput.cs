@@ -593,10 +593,7 @@ namespace Parameters
 				ComputeVal(Y);
 			}
 
-			Image old = lineargauge.BackgroundImage;
-			lineargauge.BackgroundImage = GenerateBitmap(lineargauge.Width, lineargauge.Height);
-			if(old != null)
-				old.Dispose();
+			BarRenderer(null, null);
 			PreviousValue = myField.Text;
 			myField.Text = this.curVal.ToString(FormatInfo);
 			myField.Refresh();
@@ -644,10 +641,7 @@ namespace Parameters
 					}
 				}
 
-				Image old = lineargauge.BackgroundImage;
-				lineargauge.BackgroundImage = GenerateBitmap(lineargauge.Width, lineargauge.Height);
-				if(old != null)
-					old.Dispose();
+				BarRenderer(null, null);
 				PreviousValue = myField.Text;
 				myField.Text = this.curVal.ToString(FormatInfo);
 				myField.Refresh();
