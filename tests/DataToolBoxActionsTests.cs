@@ -589,6 +589,18 @@ public class DataToolBoxActionsTests : IDisposable
 		editor.Item = Node(Chalk);
 		editor.Items = new ArrayList { Node(Granite), added, other, Node(Chalk) };
 		Assert.Equal("", ((IParameter)Field(editor, "NAME").Tag).Value);
+		// a sample that no source of the workspace holds is read only: added to the selection, it locks the form
+		XmlElement elsewhere = new XmlDocument().CreateElement("SAMPLE");
+		elsewhere.SetAttribute("ID", "1,ARCHIVE/Lab");
+		elsewhere.SetAttribute("WEIGHT", "80");
+		Assert.True(Lab.IsReadOnly(elsewhere));
+		editor.Items = new ArrayList { Node(Granite), added, other, Node(Chalk), elsewhere };
+		Assert.True(((IParameter)Field(editor, "WEIGHT").Tag).DisplayOnly);
+		// an item of another model added to the selection takes no sample's values
+		editor.Items = new ArrayList { Node(Granite), added, other, Node(Chalk), elsewhere, Node("6,LAB/Lab") };
+		((IParameter)Field(editor, "WEIGHT").Tag).Value = "90";
+		Assert.Equal(0, editor.SaveChanges());
+		Assert.Null(Node("6,LAB/Lab").Attributes["WEIGHT"]);
 	}
 
 	[Fact]

@@ -496,7 +496,30 @@ namespace DataToolBox
 							BuildForm();
 						}
 						else
-							UpdateForm();
+						{
+							// an item added to the merged one may be read only: the form is then built again, locked
+							ToolInterfaces.IDataModel DModel = Manager.GetModel(MergeItem);
+							bool was_read_only = read_only;
+							if (DModel != null)
+							{
+								read_only = false;
+								foreach(XmlNode n in ItemsList)
+									if (DModel.IsReadOnly(n))
+										read_only = true;
+							}
+
+							if (read_only != was_read_only)
+								BuildForm();
+							else
+								UpdateForm();
+						}
+					}
+					else
+					{
+						// items of several models are not edited together: nothing is merged, as for a new such list
+						MergeItem = null;
+						CurrentItem = null;
+						CurrentTemplate = null;
 					}
 				}
 			}
