@@ -474,9 +474,19 @@ namespace DataToolBox
 							}
 						}
 
+						// read_only is worked out over every selected item, those added to a merged selection too
+						ToolInterfaces.IDataModel DModel = Manager.GetModel(MergeItem);
+						bool was_read_only = read_only;
+						if (DModel != null)
+						{
+							read_only = false;
+							foreach(XmlNode n in ItemsList)
+								if (DModel.IsReadOnly(n))
+									read_only = true;
+						}
+
 						if (CurrentTemplate == null)
 						{
-							ToolInterfaces.IDataModel DModel = Manager.GetModel(MergeItem);
 							if (DModel != null)
 							{
 
@@ -486,33 +496,15 @@ namespace DataToolBox
 							        CurrentTemplate = myNode;
 									CurrentItem = MergeItem;
 							    }
-
-								read_only = false;
-								foreach(XmlNode n in ItemsList)
-									if (DModel.IsReadOnly(n))
-										read_only = true;
 							}
 
 							BuildForm();
 						}
+						// a read-only item added to the merged one locks the form, which is built again
+						else if (read_only != was_read_only)
+							BuildForm();
 						else
-						{
-							// an item added to the merged one may be read only: the form is then built again, locked
-							ToolInterfaces.IDataModel DModel = Manager.GetModel(MergeItem);
-							bool was_read_only = read_only;
-							if (DModel != null)
-							{
-								read_only = false;
-								foreach(XmlNode n in ItemsList)
-									if (DModel.IsReadOnly(n))
-										read_only = true;
-							}
-
-							if (read_only != was_read_only)
-								BuildForm();
-							else
-								UpdateForm();
-						}
+							UpdateForm();
 					}
 					else
 					{
