@@ -385,7 +385,7 @@ namespace GraphicalSeriesRenderer
 			Context.ParentForm.ToolBarItems.Add(this, new ToolStripItem[] {SnapshotToDiskBtn, SnapshotToClipboardBtn});
             Context.ParentControl.AutoScroll = true;
 
-            Hashtable profiles = (Hashtable)Context.ParentForm.Workspace.UserProfileForRenderers;
+            Hashtable profiles = Context.ParentForm.Workspace.UserProfileForRenderers;
             if(profiles != null)
             {
                 Hashtable prefs = (Hashtable)profiles["__graphic_series__"];
