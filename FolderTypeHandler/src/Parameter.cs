@@ -129,7 +129,7 @@ namespace FolderTypeHandler
         {
             dlg.Selection = folder;//might as well start at the current position
             //the system might want to limit movement
-            if (Options["readonly"] != (string)null)
+            if (Options["readonly"] != null)
             {
                 string ro = (string)Options["readonly"];
                 dlg.CanCreate = ((ro == "no"));//then other code can do may not
