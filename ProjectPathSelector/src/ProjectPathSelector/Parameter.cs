@@ -202,8 +202,7 @@ namespace ProjectPathSelector
                         while(i<t.Length)
                         {
                             var lvi = new ListViewItem(t[i++]);
-                            var txt = t[i++];
-                            lvi.SubItems.Add(txt);
+                            lvi.SubItems.Add(t[i++]);
                             this.lstProjects.Items.Add(lvi);
                         }
                     }
@@ -401,11 +400,9 @@ namespace ProjectPathSelector
                      System.Xml.XmlNode n;
                       // create a new element.
                      n = doc.CreateElement("PROJECTPATH");
-                     var txt = t[i++];
-                     n.InnerText = txt;
+                     n.InnerText = t[i++];
                      System.Xml.XmlAttribute att = doc.CreateAttribute("BASELINE");
-                     var atxt = t[i++];
-                     att.Value=atxt;
+                     att.Value=t[i++];
                      n.Attributes.Append(att);
                      System.Array.Resize(ref nodes, nodes.Length + 1);
                      nodes[nodes.Length - 1] = n;
