@@ -67,8 +67,7 @@ namespace ItemTypeHandler
                 {
                     if (mgr == null)
                     {
-                        IDataModel mod = DataToolBox.WorkspaceDef.DataManager.GetModel(i);
-                        mgr = (DataManager)mod;
+                        mgr = (DataManager)DataToolBox.WorkspaceDef.DataManager.GetModel(i);
                         if (mgr != null)
                         {
                             lst.LargeImageList = mgr.LargeIcons;
@@ -147,8 +146,7 @@ namespace ItemTypeHandler
                 }
                 itm = lst.Items[0];
             }
-            XmlNode x = (XmlNode)itm.Tag;
-            wrkspc.ShowItem(x);
+            wrkspc.ShowItem((XmlNode)itm.Tag);
         }
 
         /// <summary>
