@@ -259,13 +259,13 @@ namespace ItemTypeHandler
                 if (myUserPrefs != null     // Execution Preferences are undefined
                     && !string.IsNullOrEmpty(myUserPrefs.myRecentList))
                 {
-                    string[] lst = myUserPrefs.myRecentList.Split(';');
-                    if (lst != null)
+                    string[] ids = myUserPrefs.myRecentList.Split(';');
+                    if (ids != null)
                     {
                         int inx = 0;
-                        XmlNode[] v = new XmlNode[lst.Length];
+                        XmlNode[] v = new XmlNode[ids.Length];
 
-                        foreach (string i in lst)
+                        foreach (string i in ids)
                         {
                             XmlNode node = WorkspaceDef.DataManager.GetNodeById(i);
 
