@@ -17,7 +17,7 @@ namespace DataToolBox
         protected bool XmlIsValid   = false;
         protected XmlNode XmlDefinition;
 
-        protected XmlNamespaceManager da;
+        protected XmlNamespaceManager XmlNamespaces;
         #endregion
         #region Exposed Objects
         // General Information
@@ -49,9 +49,9 @@ namespace DataToolBox
             catch (Exception ex) { e = ex; LogBook.Add(ErrorLevel.Error, "Error occured while loading the XML file "+def_file, null, e.Message); };
 
             // Building XML Schema
-            da = new XmlNamespaceManager(new NameTable());
-            da.AddNamespace(string.Empty, namespace_value);
-            da.AddNamespace("zenrovex", namespace_value);
+            XmlNamespaces = new XmlNamespaceManager(new NameTable());
+            XmlNamespaces.AddNamespace(string.Empty, namespace_value);
+            XmlNamespaces.AddNamespace("zenrovex", namespace_value);
             schemaSet = new XmlSchemaSet();
             // First load schema
             ValidationEventHandler eventHandler = new ValidationEventHandler(this.XsdValidationEventHandler);
@@ -205,7 +205,7 @@ namespace DataToolBox
                 Label = Name; // default value
 
             // Loads the default description from XML
-            XmlNode desc = def.SelectSingleNode("zenrovex:DESC", da);
+            XmlNode desc = def.SelectSingleNode("zenrovex:DESC", XmlNamespaces);
             if (desc != null)
                 ContentDescription = desc.InnerText;
 
