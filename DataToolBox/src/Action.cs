@@ -29,17 +29,17 @@ namespace DataToolBox {
         {
             String[] flag;
             Owner = t;
-            string o, p, i;
-            string[] ag1, ag2;
-            string ag;
+            string options, iconPath, iconFile;
+            string[] incompatibilityList, optionList;
+            string incompatibilities;
             
             Name = DataSource.GetAttrValue(ActionDef, "NAME");
             Description = DataSource.GetAttrValue(ActionDef, "DESC");
             Group = DataSource.GetAttrValue(ActionDef, "GROUP");
             Icon = null;
 
-            o = DataSource.GetAttrValue(ActionDef, "OPTIONS");
-            ag = DataSource.GetAttrValue(ActionDef, "INCOMPATIBILITIES");            
+            options = DataSource.GetAttrValue(ActionDef, "OPTIONS");
+            incompatibilities = DataSource.GetAttrValue(ActionDef, "INCOMPATIBILITIES");            
 
             TriggerOnly = false;
             CanRunBackground = true;
@@ -52,11 +52,11 @@ namespace DataToolBox {
             GlobalIncompatibilities = new ArrayList();
             LocalIncompatibilities = new ArrayList();
 
-            if (o != null)
+            if (options != null)
             {
-                char[] s4 = { ',' };
-                ag2 = o.Split(s4);
-                foreach (string s in ag2)
+                char[] separators = { ',' };
+                optionList = options.Split(separators);
+                foreach (string s in optionList)
                 {
                     flag = s.Split('=');
                     if (flag.Length == 2)
@@ -101,11 +101,11 @@ namespace DataToolBox {
                 }
             }
 
-            if (ag != null)
+            if (incompatibilities != null)
             {
-                char[] s4 = { ',' };
-                ag1 = ag.Split(s4);
-                foreach (string s in ag1)
+                char[] separators = { ',' };
+                incompatibilityList = incompatibilities.Split(separators);
+                foreach (string s in incompatibilityList)
                 {
                     if (s.Contains("(*)"))
                     {
@@ -118,13 +118,13 @@ namespace DataToolBox {
                 }
             }
 
-            i = DataSource.GetAttrValue(ActionDef, "ICON");
-            if (i != null)
+            iconFile = DataSource.GetAttrValue(ActionDef, "ICON");
+            if (iconFile != null)
             {
-                p=WorkspaceDef.RelativeToAbsolutePath(i);
-                if (System.IO.File.Exists(p))
+                iconPath=WorkspaceDef.RelativeToAbsolutePath(iconFile);
+                if (System.IO.File.Exists(iconPath))
                 {
-                    Icon = System.Drawing.Image.FromFile(p.Replace('\\', System.IO.Path.DirectorySeparatorChar));
+                    Icon = System.Drawing.Image.FromFile(iconPath.Replace('\\', System.IO.Path.DirectorySeparatorChar));
                 }
             }
         }
