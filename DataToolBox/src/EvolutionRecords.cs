@@ -14,15 +14,15 @@ namespace DataToolBox
 		{
 			if (bl != null)
 			{
-				XmlAttribute attribute4 = bl.CreateAttribute("NAME");
-				attribute4.Value = AttrName;
-				base.Attributes.Append(attribute4);
-				XmlAttribute attribute2 = bl.CreateAttribute("BEFORE");
-				attribute2.Value = Bef;
-				base.Attributes.Append(attribute2);
-				XmlAttribute attribute3 = bl.CreateAttribute("AFTER");
-				attribute3.Value = Aft;
-				base.Attributes.Append(attribute3);
+				XmlAttribute nameAttribute = bl.CreateAttribute("NAME");
+				nameAttribute.Value = AttrName;
+				base.Attributes.Append(nameAttribute);
+				XmlAttribute beforeAttribute = bl.CreateAttribute("BEFORE");
+				beforeAttribute.Value = Bef;
+				base.Attributes.Append(beforeAttribute);
+				XmlAttribute afterAttribute = bl.CreateAttribute("AFTER");
+				afterAttribute.Value = Aft;
+				base.Attributes.Append(afterAttribute);
 			}
 		}
 	}
@@ -75,12 +75,12 @@ namespace DataToolBox
 				XmlAttribute attribute = bl.CreateAttribute("ID");
 				attribute.Value = OldNode.Attributes["ID"].Value;
 				base.Attributes.Append(attribute);
-				XmlAttribute attribute2 = bl.CreateAttribute("MODEL");
-				attribute2.Value = OldNode.Name;
-				base.Attributes.Append(attribute2);
-				XmlAttribute attribute3 = bl.CreateAttribute("LINKTO");
-				attribute3.Value = RootNode.Attributes["ID"].Value;
-				base.Attributes.Append(attribute3);
+				XmlAttribute modelAttribute = bl.CreateAttribute("MODEL");
+				modelAttribute.Value = OldNode.Name;
+				base.Attributes.Append(modelAttribute);
+				XmlAttribute linkAttribute = bl.CreateAttribute("LINKTO");
+				linkAttribute.Value = RootNode.Attributes["ID"].Value;
+				base.Attributes.Append(linkAttribute);
 				foreach (XmlAttribute current in OldNode.Attributes)
 				{
 					if (current.Name != "ID")
@@ -112,16 +112,16 @@ namespace DataToolBox
 					}
 					else
 					{
-						AttrChange change2 = new AttrChange(bl, attribute.Name, "", attribute.Value);
-						this.AppendChild(change2);
+						AttrChange change = new AttrChange(bl, attribute.Name, "", attribute.Value);
+						this.AppendChild(change);
 					}
 				}
-				foreach (XmlAttribute attribute3 in OldNode.Attributes)
+				foreach (XmlAttribute attribute in OldNode.Attributes)
 				{
-					if (NewNode.Attributes[attribute3.Name] == null)
+					if (NewNode.Attributes[attribute.Name] == null)
 					{
-						AttrChange change3 = new AttrChange(bl, attribute3.Name, attribute3.Value, "");
-						this.AppendChild(change3);
+						AttrChange change = new AttrChange(bl, attribute.Name, attribute.Value, "");
+						this.AppendChild(change);
 					}
 				}
 			}
@@ -191,7 +191,7 @@ namespace DataToolBox
 		
 		public XmlNode AddNewItem(XmlNode Item)
 		{
-			XmlNode newChild = this.Source.Data.CreateElement("CREATION");
+			XmlNode creation = this.Source.Data.CreateElement("CREATION");
 			XmlNode parentNode = Item.ParentNode;
 			XmlNode owner = null;
 			while ((owner == null) && (parentNode != null))
@@ -204,19 +204,19 @@ namespace DataToolBox
 			}
 			if (owner == null)
 			{
-				this.Root.AppendChild(newChild);
+				this.Root.AppendChild(creation);
 			}
 			else
 			{
-				owner.AppendChild(newChild);
+				owner.AppendChild(creation);
 			}
-			XmlAttribute node = this.Source.Data.CreateAttribute("ID");
-			node.Value = Item.Attributes["ID"].Value;
-			newChild.Attributes.Append(node);
-			node = this.Source.Data.CreateAttribute("MODEL");
-			node.Value = Item.Name;
-			newChild.Attributes.Append(node);
-			return newChild;
+			XmlAttribute attribute = this.Source.Data.CreateAttribute("ID");
+			attribute.Value = Item.Attributes["ID"].Value;
+			creation.Attributes.Append(attribute);
+			attribute = this.Source.Data.CreateAttribute("MODEL");
+			attribute.Value = Item.Name;
+			creation.Attributes.Append(attribute);
+			return creation;
 		}
 		
 		public void CancelEvolution(XmlNode evol)
@@ -237,12 +237,12 @@ namespace DataToolBox
 			}
 			this.Source.Data.LoadXml("<BASELINE NAME='' STATE='OPEN' PARENT=''>\n</BASELINE>");
 			this.Source.Data.DocumentElement.Attributes["NAME"].Value = this.BaselineName;
-			XmlElement newChild = this.Source.Data.CreateElement("DESCRIPTION");
-			newChild.InnerText = this.Description;
-			this.Source.Data.DocumentElement.AppendChild(newChild);
-			XmlElement element2 = this.Source.Data.CreateElement("EVOLUTIONS");
-			this.Root = element2;
-			this.Source.Data.DocumentElement.AppendChild(element2);
+			XmlElement description = this.Source.Data.CreateElement("DESCRIPTION");
+			description.InnerText = this.Description;
+			this.Source.Data.DocumentElement.AppendChild(description);
+			XmlElement evolutions = this.Source.Data.CreateElement("EVOLUTIONS");
+			this.Root = evolutions;
+			this.Source.Data.DocumentElement.AppendChild(evolutions);
 			if (!string.IsNullOrEmpty(this.ParentBaselineName))
 			{
 				this.Source.Data.DocumentElement.Attributes["PARENT"].Value = this.ParentBaselineName;
@@ -255,15 +255,15 @@ namespace DataToolBox
 			foreach (string fileName in Directory.GetFiles(this.FilePath, "*." + "xbl"))
 			{
 				document.Load(fileName);
-				string attrValue = DataSource.GetAttrValue(document.DocumentElement, "AKA");
-				string oldValue = DataSource.GetAttrValue(document.DocumentElement, "NAME");
-				if (!string.IsNullOrEmpty(attrValue))
+				string formerNames = DataSource.GetAttrValue(document.DocumentElement, "AKA");
+				string currentName = DataSource.GetAttrValue(document.DocumentElement, "NAME");
+				if (!string.IsNullOrEmpty(formerNames))
 				{
-					foreach (string text4 in attrValue.Split(new char[] { ',' }))
+					foreach (string formerName in formerNames.Split(new char[] { ',' }))
 					{
-						if (text4 == this.BaselineName)
+						if (formerName == this.BaselineName)
 						{
-							throw new BaselineRenamedException(this.BaselineName, oldValue);
+							throw new BaselineRenamedException(this.BaselineName, currentName);
 						}
 					}
 				}
@@ -294,10 +294,10 @@ namespace DataToolBox
 			else
 			{
 				this.Source.Data.DocumentElement.Attributes["NAME"].Value = this.BaselineName;
-				XmlNode nodeByName = this.Source.GetNodeByName("DESCRIPTION");
-				if (nodeByName != null)
+				XmlNode description = this.Source.GetNodeByName("DESCRIPTION");
+				if (description != null)
 				{
-					this.Description = nodeByName.InnerText;
+					this.Description = description.InnerText;
 				}
 				if (this.Source.Data.DocumentElement.Attributes["STATE"].Value == "OPEN")
 				{
@@ -326,22 +326,22 @@ namespace DataToolBox
 		
 		public void RecordDeletion(XmlNode Item, XmlNode RootItem)
 		{
-			XmlNode documentElement;
+			XmlNode owner;
 			if (Item.ParentNode != null)
 			{
 				XmlNode parentNode = Item.ParentNode;
-				documentElement = this.Source.GetNodeById(parentNode.Attributes["ID"].Value);
-				if (documentElement == null)
+				owner = this.Source.GetNodeById(parentNode.Attributes["ID"].Value);
+				if (owner == null)
 				{
-					documentElement = this.AddNewItem(Item.ParentNode);
+					owner = this.AddNewItem(Item.ParentNode);
 				}
 			}
 			else
 			{
-				documentElement = this.Source.Data.DocumentElement;
+				owner = this.Source.Data.DocumentElement;
 			}
-			this.NotSavedItems.Add(documentElement.AppendChild(new NodeDeletion(this.Source.Data, Item, RootItem)));
-			this.NotSavedItems.Add(documentElement);
+			this.NotSavedItems.Add(owner.AppendChild(new NodeDeletion(this.Source.Data, Item, RootItem)));
+			this.NotSavedItems.Add(owner);
 		}
 		
 		public void RecordEdition(XmlNode OldItem, XmlNode NewItem)
@@ -358,10 +358,10 @@ namespace DataToolBox
 		{
 			if (null != this.Source)
 			{
-				XmlNode nodeByName = this.Source.GetNodeByName("DESCRIPTION");
-				if (nodeByName != null)
+				XmlNode description = this.Source.GetNodeByName("DESCRIPTION");
+				if (description != null)
 				{
-					nodeByName.InnerText = this.Description;
+					description.InnerText = this.Description;
 				}
 				this.Source.WriteDataToDisk();
 			}
@@ -374,10 +374,10 @@ namespace DataToolBox
 			if (null != this.Source)
 			{
 				this.Source.Data.DocumentElement.Attributes["STATE"].Value = "CLOSED";
-				XmlAttribute node = this.Source.Data.CreateAttribute("CLOSED_ON");
+				XmlAttribute closedOn = this.Source.Data.CreateAttribute("CLOSED_ON");
 				DateTime time = DateTime.Now;
-				node.Value = time.ToString();
-				this.Source.Data.DocumentElement.Attributes.Append(node);
+				closedOn.Value = time.ToString();
+				this.Source.Data.DocumentElement.Attributes.Append(closedOn);
 				this.UpdateReferencedProjects();
 			}
 			this.Save();
@@ -390,45 +390,45 @@ namespace DataToolBox
 		
 		private void UpdateReferencedProjects()
 		{
-			XmlNode newChild = this.Source.Data.SelectSingleNode("//BASELINE/REFERENCES");
+			XmlNode references = this.Source.Data.SelectSingleNode("//BASELINE/REFERENCES");
 			
-			if (newChild != null)
+			if (references != null)
 			{
-				newChild.RemoveAll();
+				references.RemoveAll();
 			}
 			else
 			{
-				newChild = this.Source.Data.CreateElement("REFERENCES");
-				this.Source.Data.DocumentElement.AppendChild(newChild);
+				references = this.Source.Data.CreateElement("REFERENCES");
+				this.Source.Data.DocumentElement.AppendChild(references);
 			}
 			foreach (ToolInterfaces.ProjectHandler handler in WorkspaceDef.DataManager.Projects)
 			{
 				if (handler.Path != WorkspaceDef.DataManager.ProjectPath)
 				{
-					XmlNode node = this.Source.Data.CreateElement("PROJECT");
-					XmlAttribute attribute = this.Source.Data.CreateAttribute("PATH");
-					XmlAttribute attribute2 = this.Source.Data.CreateAttribute("BASELINE");
-					attribute.Value = handler.Path;
-					attribute2.Value = handler.BaselineName;
-					node.Attributes.Append(attribute);
-					node.Attributes.Append(attribute2);
-					newChild.AppendChild(node);
+					XmlNode projectNode = this.Source.Data.CreateElement("PROJECT");
+					XmlAttribute pathAttribute = this.Source.Data.CreateAttribute("PATH");
+					XmlAttribute baselineAttribute = this.Source.Data.CreateAttribute("BASELINE");
+					pathAttribute.Value = handler.Path;
+					baselineAttribute.Value = handler.BaselineName;
+					projectNode.Attributes.Append(pathAttribute);
+					projectNode.Attributes.Append(baselineAttribute);
+					references.AppendChild(projectNode);
 				}
 			}
 		}
 
 		public bool Rename(string NewName)
 		{
-			string text = this.FilePath + @"\" + this.BaselineName;
-			string text2 = (this.FilePath + @"\") + NewName;
-			string str3 = text + "." + "xbl";
-			string path = text2 + "." + "xbl";
-			if (text != text2)
+			string oldFolder = this.FilePath + @"\" + this.BaselineName;
+			string newFolder = (this.FilePath + @"\") + NewName;
+			string oldFile = oldFolder + "." + "xbl";
+			string newFile = newFolder + "." + "xbl";
+			if (oldFolder != newFolder)
 			{
 				try
 				{
-					Directory.Move(text, text2);
-					File.Move(str3, path);
+					Directory.Move(oldFolder, newFolder);
+					File.Move(oldFile, newFile);
 				}
 				catch (IOException exception)
 				{
@@ -436,35 +436,35 @@ namespace DataToolBox
 					return false;
 				}
 				this.Source.Data.DocumentElement.Attributes["NAME"].Value = NewName;
-				XmlAttribute node = this.Source.Data.DocumentElement.Attributes["AKA"];
-				if (node == null)
+				XmlAttribute aka = this.Source.Data.DocumentElement.Attributes["AKA"];
+				if (aka == null)
 				{
-					node = this.Source.Data.CreateAttribute("AKA");
-					this.Source.Data.DocumentElement.Attributes.Append(node);
+					aka = this.Source.Data.CreateAttribute("AKA");
+					this.Source.Data.DocumentElement.Attributes.Append(aka);
 				}
-				if (string.IsNullOrEmpty(node.Value))
+				if (string.IsNullOrEmpty(aka.Value))
 				{
-					node.Value = this.BaselineName;
+					aka.Value = this.BaselineName;
 				}
 				else
 				{
-					node.Value = node.Value + "," + this.BaselineName;
+					aka.Value = aka.Value + "," + this.BaselineName;
 				}
-				string str4 = node.Value;
+				string formerNames = aka.Value;
 				XmlDocument document = new XmlDocument();
-				document.Load(path);
+				document.Load(newFile);
 				if (document.DocumentElement != null)
 				{
 					document.DocumentElement.Attributes["NAME"].Value = NewName;
-					node = document.DocumentElement.Attributes["AKA"];
-					if (node == null)
+					aka = document.DocumentElement.Attributes["AKA"];
+					if (aka == null)
 					{
-						node = document.CreateAttribute("AKA");
-						document.DocumentElement.Attributes.Append(node);
+						aka = document.CreateAttribute("AKA");
+						document.DocumentElement.Attributes.Append(aka);
 					}
-					node.Value = str4;
+					aka.Value = formerNames;
 					document.DocumentElement.Attributes["NAME"].Value = NewName;
-					document.Save(path);
+					document.Save(newFile);
 				}
 				this.BaselineName = NewName;
 				// the source reads and writes the moved file, keeping the evolutions in memory
