@@ -485,8 +485,8 @@ namespace DataToolBox
 			for(int i = 0; i < Files.Length; i++)
 			{
 				string file = Files[i];
-				FileInfo myifl = new FileInfo(file);
-				File.Copy(file, Evolutions.FilePath + "\\" + BLName + "\\" + myifl.Name);
+				FileInfo fileInfo = new FileInfo(file);
+				File.Copy(file, Evolutions.FilePath + "\\" + BLName + "\\" + fileInfo.Name);
 			}
 		}
 

@@ -24,16 +24,16 @@ namespace DataToolBox
 		// Methods
 		public BaselineFileOpenDialog(Baseline[] ListOfBaselines)
 		{
-			bool flag = false;
+			bool initialized = false;
 			try
 			{
 				this.InitializeComponent();
 				this.FillList(ListOfBaselines);
-				flag = true;
+				initialized = true;
 			}
 			finally
 			{
-				if (!flag)
+				if (!initialized)
 				{
 					base.Dispose(true);
 				}
@@ -77,12 +77,12 @@ namespace DataToolBox
 			{
 				if (bl.ParentBaseline != null)
 				{
-					TreeNode node2 = (TreeNode) this.nodes[bl.ParentBaseline.Name];
-					if (node2 == null)
+					TreeNode parentNode = (TreeNode) this.nodes[bl.ParentBaseline.Name];
+					if (parentNode == null)
 					{
-						node2 = this.AddTreeNode(bl.ParentBaseline);
+						parentNode = this.AddTreeNode(bl.ParentBaseline);
 					}
-					node = node2.Nodes.Add(bl.Name);
+					node = parentNode.Nodes.Add(bl.Name);
 					node.Tag = bl;
 					this.nodes[bl.Name] = node;
 				}

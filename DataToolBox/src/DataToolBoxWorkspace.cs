@@ -56,9 +56,9 @@ namespace DataToolBox
             // First load schema
             ValidationEventHandler eventHandler = new ValidationEventHandler(this.XsdValidationEventHandler);
             try { schemaSet.Add(namespace_value, Application.StartupPath + schema_file); }
-            catch (System.IO.FileNotFoundException oo)
+            catch (System.IO.FileNotFoundException notFound)
             {
-                SchemaFileNotFoundE = oo;
+                SchemaFileNotFoundE = notFound;
                 LogBook.Add(ErrorLevel.Error, "The following schema (XSD) is missing in the application directory :\n" + SchemaFileNotFoundE.FileName,
                 null, "Some elements may not be loaded properly. Be sure the schema files are present in the application folder and ZENROVEX has sufficient privileges to load them.\n" +
                      "If you can't recover them, re-install ZENROVEX this will not change your project data.");
