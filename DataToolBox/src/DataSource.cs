@@ -524,9 +524,7 @@ namespace DataToolBox
         public static string GetNodePath(XmlNode Item)
         {
             // The empty tail is the start value BuildPath expects.
-            string s = "";
-
-            return BuildPath(Item, s);
+            return BuildPath(Item, "");
         }
 
         /// <summary>
@@ -573,7 +571,6 @@ namespace DataToolBox
         /// <returns></returns>
         public XmlNode GetNodeById(string ID)
         {
-            XmlNode Item;
             string Path;
 
             // Every constructor creates Data, so this check only matters if the public field is
@@ -584,9 +581,7 @@ namespace DataToolBox
             };
 
             Path = "//*[@ID='" + ID + "']";
-            Item = Data.SelectSingleNode(Path);
-
-            return Item;
+            return Data.SelectSingleNode(Path);
         }
 
         /// <summary>
@@ -606,9 +601,7 @@ namespace DataToolBox
             // inside a GROUP.
             string Path = "//" + Name;
             
-            System.Xml.XmlNode Item = Data.SelectSingleNode(Path);
-
-            return Item;
+            return Data.SelectSingleNode(Path);
         }
 
         /// <summary>

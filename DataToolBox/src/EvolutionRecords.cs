@@ -33,9 +33,7 @@ namespace DataToolBox
 		public EvolutionPacket(string Name, XmlDocument bl) : base(null, Name, null, bl)
 		{
 			XmlAttribute attribute = bl.CreateAttribute("DATE");
-			DateTime time = DateTime.Now;
-			
-			attribute.Value = time.ToString();
+			attribute.Value = DateTime.Now.ToString();
 			base.Attributes.Append(attribute);
 		}
 	}
@@ -283,8 +281,7 @@ namespace DataToolBox
 			{
 				this.Source.Dispose();
 			}
-			DataSource source2 = new DataSource(this.FilePath, bsname, detectExternalChanges);
-			this.Source = source2;
+			this.Source = new DataSource(this.FilePath, bsname, detectExternalChanges);
 			if (this.Source.Data.DocumentElement == null)
 			{
 				this.DetectIfRenamed();
@@ -314,8 +311,7 @@ namespace DataToolBox
 		
 		public void RecordCreation(XmlNode Item)
 		{
-			XmlNode parent = Item.ParentNode;
-			XmlNode nodeById = this.Source.GetNodeById(parent.Attributes["ID"].Value);
+			XmlNode nodeById = this.Source.GetNodeById(Item.ParentNode.Attributes["ID"].Value);
 			if (nodeById == null)
 			{
 				nodeById = this.AddNewItem(Item.ParentNode);
@@ -329,8 +325,7 @@ namespace DataToolBox
 			XmlNode owner;
 			if (Item.ParentNode != null)
 			{
-				XmlNode parentNode = Item.ParentNode;
-				owner = this.Source.GetNodeById(parentNode.Attributes["ID"].Value);
+				owner = this.Source.GetNodeById(Item.ParentNode.Attributes["ID"].Value);
 				if (owner == null)
 				{
 					owner = this.AddNewItem(Item.ParentNode);
@@ -375,8 +370,7 @@ namespace DataToolBox
 			{
 				this.Source.Data.DocumentElement.Attributes["STATE"].Value = "CLOSED";
 				XmlAttribute closedOn = this.Source.Data.CreateAttribute("CLOSED_ON");
-				DateTime time = DateTime.Now;
-				closedOn.Value = time.ToString();
+				closedOn.Value = DateTime.Now.ToString();
 				this.Source.Data.DocumentElement.Attributes.Append(closedOn);
 				this.UpdateReferencedProjects();
 			}
