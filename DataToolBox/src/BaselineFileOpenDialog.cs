@@ -45,7 +45,7 @@ namespace DataToolBox
 			Container components = this.components;
 			if (components != null)
 			{
-				((IDisposable) components).Dispose();
+				components.Dispose();
 			}
 		}
 		
