@@ -89,7 +89,6 @@ namespace DataToolBox
 
         #endregion
 
-        #region BACKLOG ITEM 13 UNITINFO - participation
         /// <summary>
         /// Helper function that allows to create full pass from the root element in documefnt in the format that is further processed with
         /// one of XPath processors
@@ -120,7 +119,6 @@ namespace DataToolBox
 
             return s;
         }
-        #endregion
 
         #region SourceWatcher EventHandler
 
