@@ -89,7 +89,6 @@ namespace DataToolBox
 
         #endregion
 
-        #region BACKLOG ITEM 13 UNITINFO - participation
         /// <summary>
         /// Helper function that allows to create full pass from the root element in documefnt in the format that is further processed with
         /// one of XPath processors
@@ -120,7 +119,6 @@ namespace DataToolBox
 
             return s;
         }
-        #endregion
 
         #region SourceWatcher EventHandler
 
@@ -524,9 +522,7 @@ namespace DataToolBox
         public static string GetNodePath(XmlNode Item)
         {
             // The empty tail is the start value BuildPath expects.
-            string s = "";
-
-            return BuildPath(Item, s);
+            return BuildPath(Item, "");
         }
 
         /// <summary>
@@ -573,7 +569,6 @@ namespace DataToolBox
         /// <returns></returns>
         public XmlNode GetNodeById(string ID)
         {
-            XmlNode Item;
             string Path;
 
             // Every constructor creates Data, so this check only matters if the public field is
@@ -584,9 +579,7 @@ namespace DataToolBox
             };
 
             Path = "//*[@ID='" + ID + "']";
-            Item = Data.SelectSingleNode(Path);
-
-            return Item;
+            return Data.SelectSingleNode(Path);
         }
 
         /// <summary>
@@ -606,9 +599,7 @@ namespace DataToolBox
             // inside a GROUP.
             string Path = "//" + Name;
             
-            System.Xml.XmlNode Item = Data.SelectSingleNode(Path);
-
-            return Item;
+            return Data.SelectSingleNode(Path);
         }
 
         /// <summary>
