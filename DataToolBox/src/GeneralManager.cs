@@ -34,10 +34,10 @@ namespace DataToolBox
 		private ArrayList PeriodicTriggers;
 		private System.Threading.Timer PeriodicTriggersProc;
 
-        private OperationEventHandler ea;
-        private OperationEventHandler eb;
-        private OperationEventHandler ec;
-        private SourceChangedEventHandler ed;
+        private OperationEventHandler OperationRecordedHandlers;
+        private OperationEventHandler OperationUndoneHandlers;
+        private OperationEventHandler OperationRedoneHandlers;
+        private SourceChangedEventHandler SourceChangedHandlers;
         #endregion
 
         #region public fields
@@ -140,14 +140,14 @@ namespace DataToolBox
 		private event OperationEventHandler OnOperationRecorded
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { ea = (OperationEventHandler)Delegate.Combine(ea, value); }
+			add { OperationRecordedHandlers = (OperationEventHandler)Delegate.Combine(OperationRecordedHandlers, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { ea = (OperationEventHandler)Delegate.Remove(ea, value); }
+			remove { OperationRecordedHandlers = (OperationEventHandler)Delegate.Remove(OperationRecordedHandlers, value); }
 		}
 
 		protected void raise_OnOperationRecorded(GeneralManager value0, UserOperation value1, UserOperation value2)
 		{
-			OperationEventHandler ev = ea;
+			OperationEventHandler ev = OperationRecordedHandlers;
 			if (ev != null)
 				ev(value0, value1, value2);
 		}
@@ -161,14 +161,14 @@ namespace DataToolBox
 		private event OperationEventHandler OnOperationUndone
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { eb = (OperationEventHandler)Delegate.Combine(eb, value); }
+			add { OperationUndoneHandlers = (OperationEventHandler)Delegate.Combine(OperationUndoneHandlers, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { eb = (OperationEventHandler)Delegate.Remove(eb, value); }
+			remove { OperationUndoneHandlers = (OperationEventHandler)Delegate.Remove(OperationUndoneHandlers, value); }
 		}
 
 		protected void raise_OnOperationUndone(GeneralManager value0, UserOperation value1, UserOperation value2)
 		{
-			OperationEventHandler ev = eb;
+			OperationEventHandler ev = OperationUndoneHandlers;
 			if (ev != null)
 				ev(value0, value1, value2);
 		}
@@ -182,14 +182,14 @@ namespace DataToolBox
 		private event OperationEventHandler OnOperationRedone
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { ec = (OperationEventHandler)Delegate.Combine(ec, value); }
+			add { OperationRedoneHandlers = (OperationEventHandler)Delegate.Combine(OperationRedoneHandlers, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { ec = (OperationEventHandler)Delegate.Remove(ec, value); }
+			remove { OperationRedoneHandlers = (OperationEventHandler)Delegate.Remove(OperationRedoneHandlers, value); }
 		}
 
 		protected void raise_OnOperationRedone(GeneralManager value0, UserOperation value1, UserOperation value2)
 		{
-			OperationEventHandler ev = ec;
+			OperationEventHandler ev = OperationRedoneHandlers;
 			if (ev != null)
 				ev(value0, value1, value2);
 		}
@@ -203,14 +203,14 @@ namespace DataToolBox
 		private event SourceChangedEventHandler OnSourceChanged
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { ed = (SourceChangedEventHandler)Delegate.Combine(ed, value); }
+			add { SourceChangedHandlers = (SourceChangedEventHandler)Delegate.Combine(SourceChangedHandlers, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { ed = (SourceChangedEventHandler)Delegate.Remove(ed, value); }
+			remove { SourceChangedHandlers = (SourceChangedEventHandler)Delegate.Remove(SourceChangedHandlers, value); }
 		}
 
 		protected void raise_OnSourceChanged(GeneralManager value0, DataSource value1)
 		{
-			SourceChangedEventHandler ev = ed;
+			SourceChangedEventHandler ev = SourceChangedHandlers;
 			if (ev != null)
 				ev(value0, value1);
 		}
@@ -366,7 +366,7 @@ namespace DataToolBox
 		private void SourceChangedWatcher(object source, SourceChangedExternalEventArgs e)
 		{
             DataSource data = (DataSource)source;
-            SourceChangedEventHandler ev = ed;
+            SourceChangedEventHandler ev = SourceChangedHandlers;
             if (ev != null)
                 ev(this, data);
 		}
@@ -1076,7 +1076,7 @@ namespace DataToolBox
                 CurrentOperation = null;
                 UndoStack.Clear();
                 RedoStack.Clear();
-                OperationEventHandler ev = ea;
+                OperationEventHandler ev = OperationRecordedHandlers;
 				if (ev != null)
                     ev(this, null, null);
             }
@@ -1668,7 +1668,7 @@ namespace DataToolBox
 			if (CurrentOperation != null)
 			{
 				UndoStack.Push(CurrentOperation);
-				OperationEventHandler ev = ea;
+				OperationEventHandler ev = OperationRecordedHandlers;
 				if (ev != null)
 					ev(this, CurrentOperation, null);
 				CurrentOperation = null;
@@ -1706,13 +1706,13 @@ namespace DataToolBox
             if (UndoStack.Count > 0)
 			{
 				todo = (UserOperation)UndoStack.Peek();
-                ev = eb;
+                ev = OperationUndoneHandlers;
                 if (ev != null)
                     ev(this, todo, done);
 			}
 			else
             {
-                ev = eb;
+                ev = OperationUndoneHandlers;
                 if (ev != null)
                     ev(this, null, done);
             }
@@ -1738,13 +1738,13 @@ namespace DataToolBox
             if (RedoStack.Count > 0)
 			{
 				todo = (UserOperation)RedoStack.Peek();
-                ev = ec;
+                ev = OperationRedoneHandlers;
                 if (ev != null)
                     ev(this, done, todo);
 			}
 			else
 			{
-                ev = ec;
+                ev = OperationRedoneHandlers;
                 if (ev != null)
                     ev(this, done, null);
 			}
