@@ -145,11 +145,11 @@ namespace DataToolBox
 			remove { OperationRecordedHandlers = (OperationEventHandler)Delegate.Remove(OperationRecordedHandlers, value); }
 		}
 
-		protected void raise_OnOperationRecorded(GeneralManager value0, UserOperation value1, UserOperation value2)
+		protected void raise_OnOperationRecorded(GeneralManager sender, UserOperation NextUndo, UserOperation NextRedo)
 		{
 			OperationEventHandler ev = OperationRecordedHandlers;
 			if (ev != null)
-				ev(value0, value1, value2);
+				ev(sender, NextUndo, NextRedo);
 		}
 
 		public event OperationEventHandler OperationUndone
@@ -166,11 +166,11 @@ namespace DataToolBox
 			remove { OperationUndoneHandlers = (OperationEventHandler)Delegate.Remove(OperationUndoneHandlers, value); }
 		}
 
-		protected void raise_OnOperationUndone(GeneralManager value0, UserOperation value1, UserOperation value2)
+		protected void raise_OnOperationUndone(GeneralManager sender, UserOperation NextUndo, UserOperation NextRedo)
 		{
 			OperationEventHandler ev = OperationUndoneHandlers;
 			if (ev != null)
-				ev(value0, value1, value2);
+				ev(sender, NextUndo, NextRedo);
 		}
 
 		public event OperationEventHandler OperationRedone
@@ -187,11 +187,11 @@ namespace DataToolBox
 			remove { OperationRedoneHandlers = (OperationEventHandler)Delegate.Remove(OperationRedoneHandlers, value); }
 		}
 
-		protected void raise_OnOperationRedone(GeneralManager value0, UserOperation value1, UserOperation value2)
+		protected void raise_OnOperationRedone(GeneralManager sender, UserOperation NextUndo, UserOperation NextRedo)
 		{
 			OperationEventHandler ev = OperationRedoneHandlers;
 			if (ev != null)
-				ev(value0, value1, value2);
+				ev(sender, NextUndo, NextRedo);
 		}
 
 		public event SourceChangedEventHandler SourceChanged
@@ -208,11 +208,11 @@ namespace DataToolBox
 			remove { SourceChangedHandlers = (SourceChangedEventHandler)Delegate.Remove(SourceChangedHandlers, value); }
 		}
 
-		protected void raise_OnSourceChanged(GeneralManager value0, DataSource value1)
+		protected void raise_OnSourceChanged(GeneralManager source, DataSource data)
 		{
 			SourceChangedEventHandler ev = SourceChangedHandlers;
 			if (ev != null)
-				ev(value0, value1);
+				ev(source, data);
 		}
         #endregion
 
