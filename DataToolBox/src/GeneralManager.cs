@@ -1011,7 +1011,7 @@ namespace DataToolBox
 				{
 				LogBook.Add(ErrorLevel.Error,
 										   "Can't load data from " + Fn + ". Model " + s.ModelName + " is missing.");
-				if (s is IDisposable) ((IDisposable)s).Dispose();
+				if (s is IDisposable) s.Dispose();
 				}
 			}
 			return data;
@@ -1145,7 +1145,7 @@ namespace DataToolBox
 				for (int i = 0; i < dsl.Length; i++)
 				{
 					DataSource data = dsl[i];
-					if (data is IDisposable) ((IDisposable)data).Dispose();
+					if (data is IDisposable) data.Dispose();
 				}
 				Array.Resize(ref dm.Databases, 0);
 			}
@@ -1639,7 +1639,7 @@ namespace DataToolBox
 			if (PeriodicTriggersProc != null)
 			{
 				PeriodicTriggersProc.Change(-1, -1);
-                if (PeriodicTriggersProc is IDisposable) ((IDisposable)PeriodicTriggersProc).Dispose();
+                if (PeriodicTriggersProc is IDisposable) PeriodicTriggersProc.Dispose();
 				PeriodicTriggersProc = null;
 			}
 		}

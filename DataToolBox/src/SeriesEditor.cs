@@ -190,7 +190,7 @@ namespace DataToolBox
 					{
 						CurrentSeries = value;
 						name_changed = false;
-						OldSeries = (XmlNode)value.CloneNode(false);
+						OldSeries = value.CloneNode(false);
 						Model = DModel;
 						SeriesName.DisplayOnly = DModel.IsReadOnly(value);
 						BuildForm();
