@@ -459,8 +459,7 @@ namespace DataToolBox
 									continue;
 								}
 
-								TimeSpan period = TimeSpan.FromMilliseconds(dval);
-								pt.Period = period;
+								pt.Period = TimeSpan.FromMilliseconds(dval);
 								pt.ContextRoot = new ArrayList();
 								DataSource[] sourceList = dm.Databases;
 								for (int ind = 0; ind < sourceList.Length; ind++)
@@ -1330,13 +1329,11 @@ namespace DataToolBox
                 string[] dbmodel = parms[1].Split(new char[] {'/'});
 				if (dbmodel.Length == 2)
 				{
-					string s = dbmodel[1];
-					return (DataManager)DataManagerCache[s];
+					return (DataManager)DataManagerCache[dbmodel[1]];
 				}
 				else
 				{
-					string ss = parms[1];
-					return (DataManager)(DataManagerCache[ss]);
+					return (DataManager)(DataManagerCache[parms[1]]);
 				}
             }
 			return null;
@@ -1363,8 +1360,7 @@ namespace DataToolBox
 					{
 						if (Item.Attributes["ID"] != null)
 						{
-							string nodeid = (Item.Attributes["ID"].Value);
-							result = GetItemSource(nodeid);
+							result = GetItemSource(Item.Attributes["ID"].Value);
 						}
 					}
 				}

@@ -215,9 +215,7 @@ namespace DataToolBox {
         #region ITool Members
 
         public ImportExportTool() {                        
-            FileInput fi = new FileInput();
-
-            file = fi;
+            file = new FileInput();
             file.Name = "FILE";
             file.IsMandatory = true;
             file.DefaultExtension = ".xml";

@@ -45,8 +45,6 @@ namespace DataToolBox
 			{
 				if(File.Exists(this.LibraryPath))
 				{
-					Exception E=null;
-					
 					try
 					{
 						myDLL=Assembly.LoadFrom(LibraryPath);
@@ -57,8 +55,7 @@ namespace DataToolBox
 					}
 					catch(Exception ex)
 					{
-						E=ex;
-						WorkspaceDef.SystemLogger.WriteError("Can't load assembly "+LibraryPath+ ". Renderer "+Name+" is not loaded.",null,E.Message);
+						WorkspaceDef.SystemLogger.WriteError("Can't load assembly "+LibraryPath+ ". Renderer "+Name+" is not loaded.",null,ex.Message);
 						this.XmlIsValid=false;
 						return;
 					}

@@ -1254,9 +1254,8 @@ namespace DataToolBox
 						if (ret == null)
 							ret = new BaseWorkspaceElement[0];
 						int l = ret.Length;
-						int o = l;
 						Array.Resize (ref ret, b.Length + l);
-						b.CopyTo (ret, o);
+						b.CopyTo (ret, l);
 						added = true;
 					}
 				}
@@ -1268,9 +1267,8 @@ namespace DataToolBox
 						if (ret == null)
 							ret = new BaseWorkspaceElement[0];
 						int l = ret.Length;
-						int o = l;
 						Array.Resize (ref ret, t.Length + l);
-						t.CopyTo (ret, o);
+						t.CopyTo (ret, l);
 						added = true;
 					}
 				}
@@ -1282,9 +1280,8 @@ namespace DataToolBox
 						if (ret == null)
 							ret = new BaseWorkspaceElement[0];
 						int l = ret.Length;
-						int o = l;
 						Array.Resize (ref ret, t.Length + l);
-						t.CopyTo (ret, o);
+						t.CopyTo (ret, l);
 						added = true;
 					}
 				}
@@ -1415,9 +1412,8 @@ namespace DataToolBox
 			
 			if (f.ShowDialog () == DialogResult.OK)
 			{
-				string file_name = f.FileName;
 				wd = new WorkspaceDef (null);
-				wd.ReadWorkspaceFile (file_name);
+				wd.ReadWorkspaceFile (f.FileName);
 			}
 			return wd;
 		}
@@ -1446,9 +1442,8 @@ namespace DataToolBox
 					if (ret == null)
 						ret = new BaseWorkspaceElement[0];
 					int l = ret.Length;
-					int o = l;
 					Array.Resize (ref ret, b.Length + l);
-					b.CopyTo (ret, o);
+					b.CopyTo (ret, l);
 				}
 			}
 			return ret;
