@@ -16,7 +16,7 @@ namespace DataToolBox
         private string XPath;
         private string StyleSheet;
         private string FileName;
-        private string myIcon;
+        private string myIconPath;
         private ArrayList ParamList;
         private Image prvIcon;
         public string Group;
@@ -93,7 +93,7 @@ namespace DataToolBox
         public Report(XmlNode ReportDef) {
             myName = "noname";
             Group = null;
-            myIcon = null;
+            myIconPath = null;
             XPath = "//";
             StyleSheet = "";
 			prvIcon = null;
@@ -107,7 +107,7 @@ namespace DataToolBox
                     IconPath = WorkspaceDef.RelativeToAbsolutePath(IconPath);
                     if (File.Exists(IconPath)) {
                         this.prvIcon = Image.FromFile(IconPath.Replace('\\', Path.DirectorySeparatorChar));
-                        myIcon = IconPath;
+                        myIconPath = IconPath;
                     }
                 }
 				if (ReportDef.HasChildNodes) {
@@ -131,7 +131,7 @@ namespace DataToolBox
         {
             myName = "noname";
             Group = null;
-            myIcon = null;
+            myIconPath = null;
             XPath = "//";
             StyleSheet = "";
             prvIcon = null;
@@ -144,7 +144,7 @@ namespace DataToolBox
                 iconpath = WorkspaceDef.RelativeToAbsolutePath(iconpath);
                 if (File.Exists(iconpath)) {
                     this.prvIcon = Image.FromFile(iconpath.Replace('\\', Path.DirectorySeparatorChar));
-                    myIcon = iconpath;
+                    myIconPath = iconpath;
                 }
             }
 
@@ -157,7 +157,7 @@ namespace DataToolBox
             attr.Value = this.myName;
             NewItem.Attributes.Append(attr);
             attr = doc.CreateAttribute("ICON");
-            attr.Value = WorkspaceDef.AbsoluteToRelativePath(this.myIcon);
+            attr.Value = WorkspaceDef.AbsoluteToRelativePath(this.myIconPath);
             NewItem.Attributes.Append(attr);
             attr = doc.CreateAttribute("GROUP");
             attr.Value = Group;
