@@ -1447,14 +1447,14 @@ namespace DataToolBox
 			XmlNode newNode;
 			XmlNode srcNode;
 			XmlNode newChild;
-			XmlNode TInfNode = ResolveDataLink(SourceItem);
-			if (TInfNode != null)
+			XmlNode linkTarget = ResolveDataLink(SourceItem);
+			if (linkTarget != null)
 			{
-				newNode = doc.ImportNode(TInfNode, false);
-				XmlAttribute ATT2 = doc.CreateAttribute("__LINKID__");
-				ATT2.Value = SourceItem.Attributes["ID"].Value;
-				newNode.Attributes.Append(ATT2);
-				srcNode = TInfNode;
+				newNode = doc.ImportNode(linkTarget, false);
+				XmlAttribute linkIdAttr = doc.CreateAttribute("__LINKID__");
+				linkIdAttr.Value = SourceItem.Attributes["ID"].Value;
+				newNode.Attributes.Append(linkIdAttr);
+				srcNode = linkTarget;
 			}
 			else
 			{

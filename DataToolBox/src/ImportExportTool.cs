@@ -18,28 +18,28 @@ namespace DataToolBox {
 
         private void ImportNode(XmlDocument doc, XmlNode Parent, XmlNode n)
         {
-          XmlNode import_node = null;
+          XmlNode model_node = null;
           IDataModel model;
           XmlNode n2 = null;
 
           model = myContext.DataContext.GetModel(Parent);
           if (model != null)
             {
-              import_node = model.GetModelByName(n.Name);
+              model_node = model.GetModelByName(n.Name);
             }
           else
             {
               foreach(IDataModel mod in myContext.DataContext.Models)
                 {
                   model = mod;
-                  import_node = mod.GetModelByName(n.Name);
-                  if (import_node != null)
+                  model_node = mod.GetModelByName(n.Name);
+                  if (model_node != null)
                     {
                       break;
                     }
                 }
             }
-          if (import_node != null)
+          if (model_node != null)
             {
               n2 = doc.ImportNode(n, false);
               if (Parent != null)
