@@ -34,10 +34,10 @@ namespace DataToolBox
 		private ArrayList PeriodicTriggers;
 		private System.Threading.Timer PeriodicTriggersProc;
 
-        private OperationEventHandler ea;
-        private OperationEventHandler eb;
-        private OperationEventHandler ec;
-        private SourceChangedEventHandler ed;
+        private OperationEventHandler OperationRecordedHandlers;
+        private OperationEventHandler OperationUndoneHandlers;
+        private OperationEventHandler OperationRedoneHandlers;
+        private SourceChangedEventHandler SourceChangedHandlers;
         #endregion
 
         #region public fields
@@ -140,16 +140,16 @@ namespace DataToolBox
 		private event OperationEventHandler OnOperationRecorded
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { ea = (OperationEventHandler)Delegate.Combine(ea, value); }
+			add { OperationRecordedHandlers = (OperationEventHandler)Delegate.Combine(OperationRecordedHandlers, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { ea = (OperationEventHandler)Delegate.Remove(ea, value); }
+			remove { OperationRecordedHandlers = (OperationEventHandler)Delegate.Remove(OperationRecordedHandlers, value); }
 		}
 
-		protected void raise_OnOperationRecorded(GeneralManager value0, UserOperation value1, UserOperation value2)
+		protected void raise_OnOperationRecorded(GeneralManager sender, UserOperation NextUndo, UserOperation NextRedo)
 		{
-			OperationEventHandler ev = ea;
+			OperationEventHandler ev = OperationRecordedHandlers;
 			if (ev != null)
-				ev(value0, value1, value2);
+				ev(sender, NextUndo, NextRedo);
 		}
 
 		public event OperationEventHandler OperationUndone
@@ -161,16 +161,16 @@ namespace DataToolBox
 		private event OperationEventHandler OnOperationUndone
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { eb = (OperationEventHandler)Delegate.Combine(eb, value); }
+			add { OperationUndoneHandlers = (OperationEventHandler)Delegate.Combine(OperationUndoneHandlers, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { eb = (OperationEventHandler)Delegate.Remove(eb, value); }
+			remove { OperationUndoneHandlers = (OperationEventHandler)Delegate.Remove(OperationUndoneHandlers, value); }
 		}
 
-		protected void raise_OnOperationUndone(GeneralManager value0, UserOperation value1, UserOperation value2)
+		protected void raise_OnOperationUndone(GeneralManager sender, UserOperation NextUndo, UserOperation NextRedo)
 		{
-			OperationEventHandler ev = eb;
+			OperationEventHandler ev = OperationUndoneHandlers;
 			if (ev != null)
-				ev(value0, value1, value2);
+				ev(sender, NextUndo, NextRedo);
 		}
 
 		public event OperationEventHandler OperationRedone
@@ -182,16 +182,16 @@ namespace DataToolBox
 		private event OperationEventHandler OnOperationRedone
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { ec = (OperationEventHandler)Delegate.Combine(ec, value); }
+			add { OperationRedoneHandlers = (OperationEventHandler)Delegate.Combine(OperationRedoneHandlers, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { ec = (OperationEventHandler)Delegate.Remove(ec, value); }
+			remove { OperationRedoneHandlers = (OperationEventHandler)Delegate.Remove(OperationRedoneHandlers, value); }
 		}
 
-		protected void raise_OnOperationRedone(GeneralManager value0, UserOperation value1, UserOperation value2)
+		protected void raise_OnOperationRedone(GeneralManager sender, UserOperation NextUndo, UserOperation NextRedo)
 		{
-			OperationEventHandler ev = ec;
+			OperationEventHandler ev = OperationRedoneHandlers;
 			if (ev != null)
-				ev(value0, value1, value2);
+				ev(sender, NextUndo, NextRedo);
 		}
 
 		public event SourceChangedEventHandler SourceChanged
@@ -203,16 +203,16 @@ namespace DataToolBox
 		private event SourceChangedEventHandler OnSourceChanged
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { ed = (SourceChangedEventHandler)Delegate.Combine(ed, value); }
+			add { SourceChangedHandlers = (SourceChangedEventHandler)Delegate.Combine(SourceChangedHandlers, value); }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { ed = (SourceChangedEventHandler)Delegate.Remove(ed, value); }
+			remove { SourceChangedHandlers = (SourceChangedEventHandler)Delegate.Remove(SourceChangedHandlers, value); }
 		}
 
-		protected void raise_OnSourceChanged(GeneralManager value0, DataSource value1)
+		protected void raise_OnSourceChanged(GeneralManager source, DataSource data)
 		{
-			SourceChangedEventHandler ev = ed;
+			SourceChangedEventHandler ev = SourceChangedHandlers;
 			if (ev != null)
-				ev(value0, value1);
+				ev(source, data);
 		}
         #endregion
 
@@ -366,7 +366,7 @@ namespace DataToolBox
 		private void SourceChangedWatcher(object source, SourceChangedExternalEventArgs e)
 		{
             DataSource data = (DataSource)source;
-            SourceChangedEventHandler ev = ed;
+            SourceChangedEventHandler ev = SourceChangedHandlers;
             if (ev != null)
                 ev(this, data);
 		}
@@ -459,8 +459,7 @@ namespace DataToolBox
 									continue;
 								}
 
-								TimeSpan period = TimeSpan.FromMilliseconds(dval);
-								pt.Period = period;
+								pt.Period = TimeSpan.FromMilliseconds(dval);
 								pt.ContextRoot = new ArrayList();
 								DataSource[] sourceList = dm.Databases;
 								for (int ind = 0; ind < sourceList.Length; ind++)
@@ -1011,7 +1010,7 @@ namespace DataToolBox
 				{
 				LogBook.Add(ErrorLevel.Error,
 										   "Can't load data from " + Fn + ". Model " + s.ModelName + " is missing.");
-				if (s is IDisposable) ((IDisposable)s).Dispose();
+				if (s is IDisposable) s.Dispose();
 				}
 			}
 			return data;
@@ -1076,7 +1075,7 @@ namespace DataToolBox
                 CurrentOperation = null;
                 UndoStack.Clear();
                 RedoStack.Clear();
-                OperationEventHandler ev = ea;
+                OperationEventHandler ev = OperationRecordedHandlers;
 				if (ev != null)
                     ev(this, null, null);
             }
@@ -1145,7 +1144,7 @@ namespace DataToolBox
 				for (int i = 0; i < dsl.Length; i++)
 				{
 					DataSource data = dsl[i];
-					if (data is IDisposable) ((IDisposable)data).Dispose();
+					if (data is IDisposable) data.Dispose();
 				}
 				Array.Resize(ref dm.Databases, 0);
 			}
@@ -1330,13 +1329,11 @@ namespace DataToolBox
                 string[] dbmodel = parms[1].Split(new char[] {'/'});
 				if (dbmodel.Length == 2)
 				{
-					string s = dbmodel[1];
-					return (DataManager)DataManagerCache[s];
+					return (DataManager)DataManagerCache[dbmodel[1]];
 				}
 				else
 				{
-					string ss = parms[1];
-					return (DataManager)(DataManagerCache[ss]);
+					return (DataManager)(DataManagerCache[parms[1]]);
 				}
             }
 			return null;
@@ -1363,8 +1360,7 @@ namespace DataToolBox
 					{
 						if (Item.Attributes["ID"] != null)
 						{
-							string nodeid = (Item.Attributes["ID"].Value);
-							result = GetItemSource(nodeid);
+							result = GetItemSource(Item.Attributes["ID"].Value);
 						}
 					}
 				}
@@ -1451,14 +1447,14 @@ namespace DataToolBox
 			XmlNode newNode;
 			XmlNode srcNode;
 			XmlNode newChild;
-			XmlNode TInfNode = ResolveDataLink(SourceItem);
-			if (TInfNode != null)
+			XmlNode linkTarget = ResolveDataLink(SourceItem);
+			if (linkTarget != null)
 			{
-				newNode = doc.ImportNode(TInfNode, false);
-				XmlAttribute ATT2 = doc.CreateAttribute("__LINKID__");
-				ATT2.Value = SourceItem.Attributes["ID"].Value;
-				newNode.Attributes.Append(ATT2);
-				srcNode = TInfNode;
+				newNode = doc.ImportNode(linkTarget, false);
+				XmlAttribute linkIdAttr = doc.CreateAttribute("__LINKID__");
+				linkIdAttr.Value = SourceItem.Attributes["ID"].Value;
+				newNode.Attributes.Append(linkIdAttr);
+				srcNode = linkTarget;
 			}
 			else
 			{
@@ -1639,7 +1635,7 @@ namespace DataToolBox
 			if (PeriodicTriggersProc != null)
 			{
 				PeriodicTriggersProc.Change(-1, -1);
-                if (PeriodicTriggersProc is IDisposable) ((IDisposable)PeriodicTriggersProc).Dispose();
+                if (PeriodicTriggersProc is IDisposable) PeriodicTriggersProc.Dispose();
 				PeriodicTriggersProc = null;
 			}
 		}
@@ -1668,7 +1664,7 @@ namespace DataToolBox
 			if (CurrentOperation != null)
 			{
 				UndoStack.Push(CurrentOperation);
-				OperationEventHandler ev = ea;
+				OperationEventHandler ev = OperationRecordedHandlers;
 				if (ev != null)
 					ev(this, CurrentOperation, null);
 				CurrentOperation = null;
@@ -1706,13 +1702,13 @@ namespace DataToolBox
             if (UndoStack.Count > 0)
 			{
 				todo = (UserOperation)UndoStack.Peek();
-                ev = eb;
+                ev = OperationUndoneHandlers;
                 if (ev != null)
                     ev(this, todo, done);
 			}
 			else
             {
-                ev = eb;
+                ev = OperationUndoneHandlers;
                 if (ev != null)
                     ev(this, null, done);
             }
@@ -1738,13 +1734,13 @@ namespace DataToolBox
             if (RedoStack.Count > 0)
 			{
 				todo = (UserOperation)RedoStack.Peek();
-                ev = ec;
+                ev = OperationRedoneHandlers;
                 if (ev != null)
                     ev(this, done, todo);
 			}
 			else
 			{
-                ev = ec;
+                ev = OperationRedoneHandlers;
                 if (ev != null)
                     ev(this, done, null);
 			}
