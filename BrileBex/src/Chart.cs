@@ -14,11 +14,11 @@ using ToolInterfaces;
 namespace BrileBex {
 	internal class Chart: BaseControl	{
 
-		protected void raise_ModeChanged(object value0, EventArgs value1)
+		protected void raise_ModeChanged(object sender, EventArgs e)
 		{
 			EventHandler tmp = ModeChanged;
 			if (tmp != null) {
-				tmp(value0, value1);
+				tmp(sender, e);
 			}
 		}
 

@@ -36,11 +36,11 @@ namespace BrileBex
 			raise_ModeChanged(o, null);
 		}
 
-		protected void raise_ModeChanged(object value0, EventArgs value1)
+		protected void raise_ModeChanged(object sender, EventArgs e)
 		{
 			EventHandler h=ModeChanged;
 			if(h!=null)
-				h(value0, value1);
+				h(sender, e);
 		}
 
 		/// <summary>
