@@ -434,9 +434,9 @@ namespace BrileBex
             }
         }
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(bool d)
+        protected override void Dispose(bool disposing)
         {
-            if (d == true)
+            if (disposing == true)
             {
                 try
                 {

@@ -285,9 +285,9 @@ namespace BrileBex
             dim.OnMouseLeave(e);
         }
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(bool d)
+        protected override void Dispose(bool disposing)
         {
-            if (d)
+            if (disposing)
             {
                 try
                 {
