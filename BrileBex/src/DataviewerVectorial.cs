@@ -339,9 +339,9 @@ namespace BrileBex
 
 		private void ParamValueChangeHandler( object sender, ParameterValueChangedEventArgs e ) {
 			// Copying the delegate first keeps it from turning null between the test and the call.
-			EventHandler curve = PreferenceChanged;
-			if( curve != null ) {
-				curve( this, new EventArgs() );
+			EventHandler handler = PreferenceChanged;
+			if( handler != null ) {
+				handler( this, new EventArgs() );
 			}
 		}
 
@@ -439,9 +439,9 @@ namespace BrileBex
 		/// ValueChanged and therefore PreferenceChanged.
 		/// </summary>
 		public void FillPreferencesSlice( Slice parent_slice ) {
-			Slice pucker_slice	= new Slice( "Show points" );
-			pucker_slice.Item	= show_pts_select;
-			parent_slice.AddChild( pucker_slice );
+			Slice show_pts_slice	= new Slice( "Show points" );
+			show_pts_slice.Item	= show_pts_select;
+			parent_slice.AddChild( show_pts_slice );
 
 			Slice pts_col_slice	= new Slice( "Points color" );
 			pts_col_slice.Item	= pts_color_select;
@@ -783,11 +783,11 @@ namespace BrileBex
 		public void		DrawInto( Layer l )
 		{
 			Graphics		g	= l.Graphics;
-			DotTracer		supp_tracer1	= null;
+			DotTracer		marker_tracer	= null;
 			if( g != null ) {
 				// Point markers get a separate dot tracer, drawn over the main one.
 				if( prefs.b_show_points ) {
-					supp_tracer1	= new DotTracer();
+					marker_tracer	= new DotTracer();
 				}
 				
 				// Nothing is drawn when bounds is empty; a single point gives a Width of 0, so it
@@ -798,9 +798,9 @@ namespace BrileBex
 					tracer.Color		= prefs.PointsColor;
 					tracer.StartDrawing( g );
 
-					if( supp_tracer1 != null ) {
-						supp_tracer1.StartDrawing( g );
-						supp_tracer1.Color	= prefs.PointsColor;
+					if( marker_tracer != null ) {
+						marker_tracer.StartDrawing( g );
+						marker_tracer.Color	= prefs.PointsColor;
 					}
 
 					bool		first_draw	= true;
@@ -852,8 +852,8 @@ namespace BrileBex
 						}
 					
 						// Markers are stamped at every point, the first one included.
-						if( supp_tracer1 != null ) {
-							supp_tracer1.DrawTo( x_px, offset_px );
+						if( marker_tracer != null ) {
+							marker_tracer.DrawTo( x_px, offset_px );
 						}
 					}
 				}
