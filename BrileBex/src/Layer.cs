@@ -224,9 +224,9 @@ namespace BrileBex
                 return;
 
             ClearControls();
-            double V = logical_bounds.Height;
-            double v = logical_bounds.Y;
-            double h_axis_position = area.Bounds.Height * (V + v);
+            double logical_height = logical_bounds.Height;
+            double logical_y = logical_bounds.Y;
+            double h_axis_position = area.Bounds.Height * (logical_height + logical_y);
             h_axis_location = (int) (h_axis_position / logical_bounds.Height);
             RectangleF p = new RectangleF();
             p.X = 0;
@@ -304,8 +304,8 @@ namespace BrileBex
                     for (int i = 0; i < v_tics.Length; i++)
                     {
                         target = area.Bounds;
-                        double V1 = (target.Width * v_tics[i]);
-                        float x = (float) (V1 / logical_bounds.Width);
+                        double scaled_x = (target.Width * v_tics[i]);
+                        float x = (float) (scaled_x / logical_bounds.Width);
                         target = area.Bounds;
                         g.DrawLine(grid_pen, x, 0, x, target.Height);
                     }
@@ -315,8 +315,8 @@ namespace BrileBex
                     for (int i = 0; i < v_sub_tics.Length; i++)
                     {
                         target = area.Bounds;
-                        double V1 = (target.Width * v_sub_tics[i]);
-                        float x = (float) (V1 / logical_bounds.Width);
+                        double scaled_x = (target.Width * v_sub_tics[i]);
+                        float x = (float) (scaled_x / logical_bounds.Width);
                         target = area.Bounds;
                         g.DrawLine(sub_grid_pen, x, 0, x, target.Height);
                     }
@@ -328,8 +328,8 @@ namespace BrileBex
                     for (int i = 0; i < h_tics.Length; i++)
                     {
                         target = area.Bounds;
-                        double V1 = (target.Height * h_tics[i]);
-                        float y = (float) (target.Height - V1 / logical_bounds.Height);
+                        double scaled_y = (target.Height * h_tics[i]);
+                        float y = (float) (target.Height - scaled_y / logical_bounds.Height);
                         target = area.Bounds;
                         g.DrawLine(grid_pen, 0, y, target.Width, y);
                     }
@@ -339,8 +339,8 @@ namespace BrileBex
                     for (int i = 0; i < h_sub_tics.Length; i++)
                     {
                         target = area.Bounds;
-                        double V1 = (target.Height * h_sub_tics[i]);
-                        float y = (float) (target.Height - V1 / logical_bounds.Height);
+                        double scaled_y = (target.Height * h_sub_tics[i]);
+                        float y = (float) (target.Height - scaled_y / logical_bounds.Height);
                         target = area.Bounds;
                         g.DrawLine(sub_grid_pen, 0, y, target.Width, y);
                     }
