@@ -323,10 +323,10 @@ namespace BrileBex
 						int index = 0;
 						float v = 0;
 
-						var y_val = (double)zoom * interv;
+						var step = (double)zoom * interv;
 						do {
 							markers[index] = v;
-							v += (float)y_val;
+							v += (float)step;
 						}while(++index < num);
 
 						if (marks > 160) {
@@ -335,13 +335,13 @@ namespace BrileBex
 							index = 0; v = 0;
 							interv /= 10;
 							int n = 0;
-							y_val = (double)zoom * interv;
+							step = (double)zoom * interv;
 							do {
 								if (index % 10 != 0) {
 									sub_marks[n] = v;
 									n++;
 								}
-								v += (float)y_val;
+								v += (float)step;
 							}while(++index < num);
 						} else {
 							sub_marks = null;
