@@ -403,7 +403,7 @@ namespace BrileBex
 				var smtbr = new SolidBrush(Color.FromArgb(prefs.col.ToArgb() & 0x00FFFFFF | 0x40000000));
 
 				var size = g.MeasureString(name,fnt); 
-				pivot = (float)(len-size.Width)*0.5F;
+				pivot = (len-size.Width)*0.5F;
 				switch(prefs.align)
 				{
 				case AxisAlignment.Left:

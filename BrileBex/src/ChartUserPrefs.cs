@@ -211,13 +211,13 @@ namespace BrileBex
 				mode  = LayerMode.Standalone;
 			}
 
-			info.AddValue("Mode", mode , ((LayerMode)localMode).GetType());
+			info.AddValue("Mode", mode , localMode.GetType());
 
 			pageMode_int = int.Parse(page_select.Value);
 
 			MultiPageStyle pageMode = (MultiPageStyle)int.Parse(page_select.Value);
-			info.AddValue("PageMode", (MultiPageStyle)pageMode  , 
-				((MultiPageStyle)(MultiPageStyle)pageMode_int).GetType());
+			info.AddValue("PageMode", pageMode  , 
+				((MultiPageStyle)pageMode_int).GetType());
 
 			info.AddValue("Color", bg_select.Value, typeof(string));
 			info.AddValue("LayersPrefs", LayerPrefs, typeof(Hashtable));	

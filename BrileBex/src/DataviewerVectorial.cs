@@ -768,7 +768,7 @@ namespace BrileBex
 					// Example from empty bounds: offsets 3 and then 9 set Height to 3 and then 9,
 					// with Y staying at 0.
 					if( offset > this.bounds.Height + this.bounds.Y ) {
-						this.bounds.Height = (float)(offset - this.bounds.Y);
+						this.bounds.Height = offset - this.bounds.Y;
 					}
 					if( offset < this.bounds.Y ) {
 						this.bounds.Height	+= this.bounds.Y - offset;

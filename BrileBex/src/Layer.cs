@@ -100,7 +100,7 @@ namespace BrileBex
                 s = area.Size;
                 v = prefs.zoom_v;
                 v_axis.Bounds = new RectangleF(0, 0, 32, (float) (s.Height * v));
-                area.Bounds = new RectangleF(0, 0, (float) (s.Width * prefs.zoom_h), (float) (s.Height * v));
+                area.Bounds = new RectangleF(0, 0, s.Width * prefs.zoom_h, (float) (s.Height * v));
                 must_be_prepared = true;
             }
         }
@@ -131,8 +131,8 @@ namespace BrileBex
                         area_size.Height = bounds.Height - 32;
                 area.Size = area_size;
                 area.Bounds = new RectangleF(0, 0,
-                    (float) (area_size.Width * prefs.zoom_h),
-                    (float) (area_size.Height * prefs.zoom_v));
+                    area_size.Width * prefs.zoom_h,
+                    area_size.Height * prefs.zoom_v);
                 h_axis.Bounds = new RectangleF(0, 0,
                     area_size.Width * prefs.zoom_h, 32); ;
                 v_axis.Bounds = new RectangleF(0, 0, 32,
@@ -410,7 +410,7 @@ namespace BrileBex
                     if (d > 0 && d < step) step = d;
                 }
             }
-            return (float)((float)g.ClipBounds.Width * step / (logical_bounds.Width * series_num));
+            return g.ClipBounds.Width * step / (logical_bounds.Width * series_num);
         }
 
         private void ReleaseResources()

@@ -495,8 +495,8 @@ namespace BrileBex {
 						{
 							DateTime now = DateTime.Now;
 							TimeSpan milisecs = now.Subtract(previous_p_date);
-							vector.X =(float)( ((e.X - previous_p.X)*2 )/ (float)Math.Max(milisecs.TotalMilliseconds, 1));
-							vector.Y = (float)((e.Y - previous_p.Y ) / (float)Math.Max(milisecs.TotalMilliseconds, 1));
+							vector.X = ((e.X - previous_p.X)*2 )/ (float)Math.Max(milisecs.TotalMilliseconds, 1);
+							vector.Y = (e.Y - previous_p.Y ) / (float)Math.Max(milisecs.TotalMilliseconds, 1);
 							previous_p = new PointF(e.X, e.Y);	
 							previous_p_date = now;
 							mover.Change(0,30);
@@ -520,7 +520,7 @@ namespace BrileBex {
 			float strt;
 
 			if(Pages.Length>1){
-				step = (float)(bounds.Width / (float)(Pages.Length-1));
+				step = bounds.Width / (float)(Pages.Length-1);
 				if (step > 32)
 					step = 32;
 				strt = (float)((bounds.Width - (float)(Pages.Length - 1) * step)*0.5);
@@ -600,7 +600,7 @@ namespace BrileBex {
 
 				float current_pos;
 	
-				current_pos = (float)((vector.X*100) + current_page_pos);
+				current_pos = (vector.X*100) + current_page_pos;
 				bool current_pos_out = false;
 				
 				if (move_starts && (this.current_page != null))
@@ -610,14 +610,14 @@ namespace BrileBex {
 						if (current_page_idx >= Pages.Length-1)
 							current_pos_out = true;
 						if (current_pos < -bounds.Width)
-							current_pos = -(float)bounds.Width;
+							current_pos = -bounds.Width;
 					}
 					else
 					{
 						if (current_page_idx <= 0)
 							current_pos_out = true;
 						if (current_pos > bounds.Width)
-							current_pos = (float)bounds.Width;
+							current_pos = bounds.Width;
 					}
 				}
 				else if (move_ends)
@@ -669,13 +669,13 @@ namespace BrileBex {
 						inflate_factor--;
                     else if (inflate_factor < 0)
 						inflate_factor++;
-					prev_page_pos = (float)(current_pos - bounds.Width);
+					prev_page_pos = current_pos - bounds.Width;
 
 					if (inflate_factor_prev > -Math.Abs(prev_page_pos)/5 )
 						inflate_factor_prev--;
 					else if (inflate_factor_prev < 0 )
 						inflate_factor_prev++;
-					next_page_pos = (float)(bounds.Width + current_pos);
+					next_page_pos = bounds.Width + current_pos;
 					if (inflate_factor_next > -Math.Abs(next_page_pos)/5)
 						inflate_factor_next--;
 					else if (inflate_factor_next < 0)
@@ -686,8 +686,8 @@ namespace BrileBex {
 					if (Math.Abs(this.vector.X) < 0.00001)
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 					
-					float angle = (float)Math.Abs(current_pos);
-					this.matrix2.Matrix33 = (angle)/(float)bounds.Width;
+					float angle = Math.Abs(current_pos);
+					this.matrix2.Matrix33 = (angle)/bounds.Width;
 					this.imgAttr2.SetColorMatrix(this.matrix2, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				} 
 
@@ -711,21 +711,21 @@ namespace BrileBex {
 						if (current_page_idx >= Pages.Length-1)
 							current_pos_out = true;
 						else
-							current_pos = (float)bounds.Width;
+							current_pos = bounds.Width;
 					}
 					else
 					{
 						if (current_page_idx <= 0)
 							current_pos_out = true;
 						else
-							current_pos = (float)-bounds.Width;
+							current_pos = -bounds.Width;
 					}
 				}
 				else if (move_ends)
 				{
 					if (this.show_next_page)
 					{
-						current_pos = (float)((vector.X*100) + next_page_pos);
+						current_pos = (vector.X*100) + next_page_pos;
 						if (current_pos <= 0 || current_pos > bounds.Width)
 						{
 							if (current_pos <= 0)
@@ -742,7 +742,7 @@ namespace BrileBex {
 					}
 					else
 					{
-						current_pos = (float)((vector.X*100) + prev_page_pos);
+						current_pos = (vector.X*100) + prev_page_pos;
 						if (current_pos >= 0 || current_pos < -bounds.Width)
 						{
 							if (current_pos >= 0)
@@ -761,9 +761,9 @@ namespace BrileBex {
 				else
 				{
 					if (this.show_next_page)
-						current_pos = (float)((vector.X*100) + next_page_pos);
+						current_pos = (vector.X*100) + next_page_pos;
 					else
-						current_pos = (float)((vector.X*100) + prev_page_pos);
+						current_pos = (vector.X*100) + prev_page_pos;
 				}
 
 				if (current_pos_out)
@@ -791,11 +791,11 @@ namespace BrileBex {
 						prev_page_pos = current_pos;
 						show_prev_page = true;
 					}
-					float angle = (float)Math.Abs(current_pos);
-					this.matrix.Matrix33 = (angle)/(float)bounds.Width;
+					float angle = Math.Abs(current_pos);
+					this.matrix.Matrix33 = (angle)/bounds.Width;
 					this.imgAttr.SetColorMatrix(this.matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
-					inflate_factor = (int)((this.bounds.Width - (float)Math.Abs(current_pos))*(-0.25));
+					inflate_factor = (int)((this.bounds.Width - Math.Abs(current_pos))*(-0.25));
 					if (Math.Abs(this.vector.X) < 0.00001)
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 				} 
@@ -812,7 +812,7 @@ namespace BrileBex {
 			{
 				float current_pos;
 	
-				current_pos = (float)((vector.X*100) + current_page_pos);
+				current_pos = (vector.X*100) + current_page_pos;
 				bool current_pos_out = false;
 				
 				if (move_starts && (this.current_page != null))
@@ -822,14 +822,14 @@ namespace BrileBex {
 						if (current_page_idx >= Pages.Length-1)
 							current_pos_out = true;
 						if (current_pos < -bounds.Width)
-							current_pos = -(float)bounds.Width;
+							current_pos = -bounds.Width;
 					}
 					else
 					{
 						if (current_page_idx <= 0)
 							current_pos_out = true;
 						if (current_pos > bounds.Width)
-							current_pos = (float)bounds.Width;
+							current_pos = bounds.Width;
 					}
 				}
 				else if (move_ends)
@@ -892,13 +892,13 @@ namespace BrileBex {
 					if (current_pos >= 0)
 					{
 						show_prev_page = true;
-						prev_page_pos = (float)(current_pos - bounds.Width);
+						prev_page_pos = current_pos - bounds.Width;
 						show_next_page = false;
 					}
 					else
 					{
 						show_prev_page = false;
-						next_page_pos = (float)(bounds.Width + current_pos);
+						next_page_pos = bounds.Width + current_pos;
 						show_next_page = true;
 					}
 					if (Math.Abs(this.vector.X) < 0.00001)

@@ -24,14 +24,14 @@ class TabsControl : ScrollableControl
 		tab_border.AddArc(new RectangleF(0,(float)h2,5,5),90,90);
 
 		tab_border.AddLine(new PointF(5,(float)h),
-			new Point((int)((int)tab_size.Width+5),(int)h));
+			new Point((int)tab_size.Width+5,(int)h));
 		
 		i = (int)(h-2);
-		tab_border.AddLine(new PointF((float)(tab_size.Width+5),(float)h),
+		tab_border.AddLine(new PointF(tab_size.Width+5,(float)h),
 			new Point((int)(tab_size.Width+5+5),i));
 
 		tab_border.AddLine(new Point((int)(tab_size.Width+5+5),i),
-			new PointF((float)(tab_size.Width+16),(float)0));
+			new PointF(tab_size.Width+16,(float)0));
 	}
 
 	private void SetBitmapSize()
@@ -437,7 +437,7 @@ class TabsControl : ScrollableControl
 					g.ScaleTransform(-1,-1);
 					   
 					g.DrawString(s,tab_font,tab_font_color,
-						(float)(-tab_size.Width - 3),(float)(3 - h));
+						-tab_size.Width - 3,(float)(3 - h));
 
 					g.ScaleTransform(-1,-1);
 				}
@@ -457,7 +457,7 @@ class TabsControl : ScrollableControl
 					g.ScaleTransform(-1,1);
 					   
 					g.DrawString(s,tab_font,tab_font_color,
-						(float)(-tab_size.Width - 3),3);
+						-tab_size.Width - 3,3);
 
 					g.ScaleTransform(-1,1);
 				}
@@ -485,7 +485,7 @@ class TabsControl : ScrollableControl
 					   
 					g.DrawString((string)Names[current_page_idx],tab_font,
 						active_tab_font_color,
-						(float)(-tab_size.Width - 3),(float)(3 - h));
+						-tab_size.Width - 3,(float)(3 - h));
 
 					g.ScaleTransform(-1,-1);
 				}
@@ -506,7 +506,7 @@ class TabsControl : ScrollableControl
 					   
 					g.DrawString((string)Names[current_page_idx],tab_font,
 						active_tab_font_color,
-						(float)(-tab_size.Width - 3),3);
+						-tab_size.Width - 3,3);
 
 					g.ScaleTransform(-1,1);
 				}
