@@ -27,8 +27,7 @@ namespace BrileBex
 		/// </summary>
 		void InvalidationHandler(object o, InvalidateEventArgs e)
 		{
-			Rectangle r=e.InvalidRect;
-			this.Invalidate(r);
+			this.Invalidate(e.InvalidRect);
 		}
 
 		void ModeHandler(object o, EventArgs e)
@@ -64,8 +63,7 @@ namespace BrileBex
 		{
 			if(chart==null)
 				return;
-			SizeF z=new SizeF(Width, Height);
-			chart.Size=z;
+			chart.Size=new SizeF(Width, Height);
 			chart.PrepareBitmap();
 			Refresh();
 		}
@@ -74,11 +72,9 @@ namespace BrileBex
 		{
 			if(chart==null)
 				return;
-			Rectangle clip=e.ClipRectangle;
-			buf_g=BufferedGraphicsManager.Current.Allocate(e.Graphics, clip);
+			buf_g=BufferedGraphicsManager.Current.Allocate(e.Graphics, e.ClipRectangle);
 			Graphics g=buf_g.Graphics;
-			Rectangle r=e.ClipRectangle;
-			g.SetClip(r);
+			g.SetClip(e.ClipRectangle);
 			chart.Refresh(g);
 			buf_g.Render(e.Graphics);
 			using (buf_g) { }
@@ -154,13 +150,11 @@ namespace BrileBex
 				if(chart!=null)
 					chart.Dispose();
 				chart=new Chart(man, value);
-				SizeF z=new SizeF(Width, Height);
-				chart.Size=z;
+				chart.Size=new SizeF(Width, Height);
 				chart.Invalidated+=new InvalidateEventHandler(InvalidationHandler);	
 				chart.ModeChanged+=new EventHandler(ModeHandler);
-				object fi=prof;
-				if(fi!=null)
-					ApplyProfile(fi);
+				if(prof!=null)
+					ApplyProfile(prof);
 				Invalidate();
 			}
 		}
@@ -223,8 +217,7 @@ namespace BrileBex
 				if(chart!=null)
 				{
 					Bitmap b=new Bitmap(Width, Height);
-					Rectangle r=new Rectangle(0, 0, Width, Height);
-					DrawToBitmap(b, r);
+					DrawToBitmap(b, new Rectangle(0, 0, Width, Height));
 					return b;
 				}
 				return null;			}
