@@ -77,7 +77,7 @@ namespace BrileBex
 			g.SetClip(e.ClipRectangle);
 			chart.Refresh(g);
 			buf_g.Render(e.Graphics);
-			using (buf_g) { }
+			buf_g.Dispose();
 		}
 		protected override void OnPaintBackground(PaintEventArgs e)
 		{
