@@ -373,15 +373,12 @@ namespace BrileBex {
 		public PageHandler InsertPage(int index, string title, IControl ctl){
 
 			PageHandler hnd = AppendPage(title, ctl);
-			PageHandler temp = hnd;
 
 			for (int i = Pages.Length - 1; i > index; i--) {
-				PageHandler[] p = this.Pages;
-				int j =i-1;
-				p[i] = p[j];
+				Pages[i] = Pages[i-1];
 			}
 
-			Pages[index] =temp;
+			Pages[index] =hnd;
 
 			tabs.RemoveTab(Pages.Length - 1);
 			tabs.InsertTab(index, title);
@@ -393,9 +390,7 @@ namespace BrileBex {
 		{
 			if (page_idx < 0 || page_idx>= Pages.Length)
 			{
-				PageHandler p;
-				p= new PageHandler();
-				return p;
+				return new PageHandler();
 			}else
 				return this.Pages[page_idx];
 		}
@@ -409,9 +404,7 @@ namespace BrileBex {
 				{
 					for (int i = index; i< last; i++)
 					{
-						PageHandler[] p = this.Pages;
-						int j = i+1;
-						p[i] = p[j];
+						Pages[i] = Pages[i+1];
 					}
 				}
 
@@ -447,10 +440,8 @@ namespace BrileBex {
 				}
 				else if (page_clip.Contains(e.X, e.Y))
 				{
-					PageHandler[] p;
-					p = Pages;
-					if (p.Length > 0)
-						p[current_page_idx].Page.OnMouseDown(e);
+					if (Pages.Length > 0)
+						Pages[current_page_idx].Page.OnMouseDown(e);
 				}
 				else
 					base.OnMouseDown(e);
@@ -472,10 +463,8 @@ namespace BrileBex {
 			}
 			else if (page_clip.Contains(e.X, e.Y))
 			{
-				PageHandler[] p;
-				p = Pages;
-				if (p.Length > 0)
-					p[current_page_idx].Page.OnMouseUp(e);
+				if (Pages.Length > 0)
+					Pages[current_page_idx].Page.OnMouseUp(e);
 			}
 			else
 				base.OnMouseUp(e);
@@ -506,10 +495,8 @@ namespace BrileBex {
 			}
 			else if (page_clip.Contains(e.X, e.Y))
 			{
-				PageHandler[] p;
-				p = Pages;
-				if (p.Length > 0)
-					p[current_page_idx].Page.OnMouseMove(e);
+				if (Pages.Length > 0)
+					Pages[current_page_idx].Page.OnMouseMove(e);
 			}
 
 		}
@@ -588,8 +575,7 @@ namespace BrileBex {
 			{
 				this.current_page_idx = tab_index;
 				this.PrepareBackground();
-				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
-				raise_invalidated(this, temp);
+				raise_invalidated(this, new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height)));
 			}
 		}
 
@@ -686,14 +672,12 @@ namespace BrileBex {
 					if (Math.Abs(this.vector.X) < 0.00001)
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 					
-					float angle = Math.Abs(current_pos);
-					this.matrix2.Matrix33 = (angle)/bounds.Width;
+					this.matrix2.Matrix33 = Math.Abs(current_pos)/bounds.Width;
 					this.imgAttr2.SetColorMatrix(this.matrix2, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				} 
 
 				Interlocked.Exchange(ref busy, 0);
-				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
-				raise_invalidated(this, temp);
+				raise_invalidated(this, new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height)));
 			}	
 		}
 		private void MovingProcFadeAway(Object o)
@@ -791,8 +775,7 @@ namespace BrileBex {
 						prev_page_pos = current_pos;
 						show_prev_page = true;
 					}
-					float angle = Math.Abs(current_pos);
-					this.matrix.Matrix33 = (angle)/bounds.Width;
+					this.matrix.Matrix33 = Math.Abs(current_pos)/bounds.Width;
 					this.imgAttr.SetColorMatrix(this.matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
 					inflate_factor = (int)((this.bounds.Width - Math.Abs(current_pos))*(-0.25));
@@ -801,8 +784,7 @@ namespace BrileBex {
 				} 
 
 				Interlocked.Exchange(ref busy, 0);
-				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
-				raise_invalidated(this, temp);
+				raise_invalidated(this, new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height)));
 			}	
 		}
 		
@@ -906,8 +888,7 @@ namespace BrileBex {
 				} 
 
 				Interlocked.Exchange(ref busy, 0);
-				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
-				raise_invalidated(this, temp);
+				raise_invalidated(this, new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height)));
 			}	
 		}
 
@@ -1001,46 +982,32 @@ namespace BrileBex {
 			{
 				case ClassicTabsPosition.Left :
 				{					
-					PointF p = new PointF(0,0);
-					tabs.Location = p;	
+					tabs.Location = new PointF(0,0);
 				}break;
 				case ClassicTabsPosition.Right :
 				{
 					SizeF offset = tabs.TabSize;	
-					PointF p = new PointF(bounds.Width - offset.Height*2,0);
-					tabs.Location = p;
+					tabs.Location = new PointF(bounds.Width - offset.Height*2,0);
 				}break;
 				case ClassicTabsPosition.Top :
 				{
-					PointF p = new PointF(0,0);
-					tabs.Location = p;
+					tabs.Location = new PointF(0,0);
 				}break;
 				case ClassicTabsPosition.Bottom :
 				{
 					SizeF offset = tabs.TabSize;	
-					PointF p = new PointF(0, bounds.Height-offset.Height*2);
-					tabs.Location = p;
+					tabs.Location = new PointF(0, bounds.Height-offset.Height*2);
 				}break;		
 			}
 
-			SizeF sz = tab_clip.Size;
-
-			tabs.Size = sz;
+			tabs.Size = tab_clip.Size;
 			
 			if (Pages != null)
 			{
-				PageHandler p = new PageHandler();
 				foreach (PageHandler h in Pages)
 				{
-					p = h;
-					PointF loc = page_clip.Location;
-					
-					p.Page.Location = loc;
-
-					SizeF sizel= page_clip.Size;
-
-					p.Page.Size = sizel;
-
+					h.Page.Location = page_clip.Location;
+					h.Page.Size = page_clip.Size;
 				}
 			}
 
