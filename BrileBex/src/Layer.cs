@@ -88,9 +88,8 @@ namespace BrileBex
         public PointF Scale
         {
             get { 
-                PointF p = new PointF(
-                    prefs.zoom_h, prefs.zoom_v);
-                return p;}
+                return new PointF(
+                    prefs.zoom_h, prefs.zoom_v);}
             set {
                 prefs.zoom_h = value.X;
                 prefs.zoom_v = value.Y;
@@ -172,8 +171,7 @@ namespace BrileBex
             {
                 prefs.GridColor = value;
                 grid_pen = new Pen(value);
-                Color c = Color.FromArgb(value.ToArgb() & 0xffffff | 0x40000000);
-                sub_grid_pen = new Pen(c);
+                sub_grid_pen = new Pen(Color.FromArgb(value.ToArgb() & 0xffffff | 0x40000000));
                 must_be_prepared = true;
             }
         }
@@ -190,8 +188,7 @@ namespace BrileBex
                     prefs = value;
                     Transparency = value.transparency;
 
-                    Color c = value.GridColor;
-                    Color = c;
+                    Color = value.GridColor;
 
                     h_axis.Preferences = value.h_axis_prefs;
                     v_axis.Preferences = value.v_axis_prefs;

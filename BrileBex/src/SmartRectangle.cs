@@ -148,8 +148,7 @@ namespace BrileBex
         {
             get
             {
-	            PointF p = new PointF(bounds.X, bounds.Y);
-	            return p;}
+	            return new PointF(bounds.X, bounds.Y);}
             set{
                 bounds.Location = value;
                 if (dim != null) dim.Location = value;
@@ -191,8 +190,7 @@ namespace BrileBex
         {
             RectangleF work_bounds = bounds;
             dim.PrepareBitmap();
-            Color c = Color.Transparent;
-            dim.Graphics.Clear(c);
+            dim.Graphics.Clear(Color.Transparent);
             RectangleUserPrefs p = prefs;
             float rounded = p.radius;
             float shadow = p.frame_width + p.shadow;
@@ -243,30 +241,25 @@ namespace BrileBex
             if (rounded > 0)
                 frame.AddArc(r2.Left, r1.Top,
                     rounded, rounded, 180, 90);
-            Color white = Color.White;
             PointF p1 = new PointF(
                 0.0F, work_bounds.Height);
             PointF p2 = new PointF(0, 0);
-            frame_bg = new LinearGradientBrush(p2, p1, prefs.backcolor,white);
+            frame_bg = new LinearGradientBrush(p2, p1, prefs.backcolor,Color.White);
             //
             // make a shadow
             if (shadow > 0)
             {
                 shadow_brush = new PathGradientBrush(frame);
-                Color c1 = Color.Black;
-                shadow_brush.CenterColor = c1;
+                shadow_brush.CenterColor = Color.Black;
                 Color[] s_array = new Color[1];
-                Color c2 = Color.Transparent;
-                s_array[0] = c2;
+                s_array[0] = Color.Transparent;
                 shadow_brush.SurroundColors = s_array;
-                PointF focus = new PointF(0.8F, 0.8F);
-                shadow_brush.FocusScales = focus;
+                shadow_brush.FocusScales = new PointF(0.8F, 0.8F);
                 dim.Graphics.TranslateTransform(shadow, shadow);
                 dim.Graphics.FillPath(shadow_brush, frame);
                 //
                 // reset the transform back ..
-                float f = -shadow;
-                dim.Graphics.TranslateTransform(f, f);
+                dim.Graphics.TranslateTransform(-shadow, -shadow);
             }
             dim.Graphics.FillPath(frame_bg, frame);
             dim.Graphics.DrawPath(prefs.frame_border, frame);
