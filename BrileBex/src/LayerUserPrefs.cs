@@ -50,8 +50,7 @@ namespace BrileBex
 
             try
             {
-                decimal i = info.GetDecimal("transparency");
-                transparency = (float)i;
+                transparency = (float)info.GetDecimal("transparency");
             }
             catch (SerializationException)
             {
@@ -60,8 +59,7 @@ namespace BrileBex
 
             try
             {
-                decimal h = info.GetDecimal("zoom_h");
-                zoom_h = (float)h;
+                zoom_h = (float)info.GetDecimal("zoom_h");
             }
             catch (SerializationException)
             {
@@ -70,8 +68,7 @@ namespace BrileBex
 
             try
             {
-                decimal v = info.GetDecimal("zoom_v");
-                zoom_v = (float)v;
+                zoom_v = (float)info.GetDecimal("zoom_v");
             }
             catch (SerializationException)
             {
@@ -84,13 +81,11 @@ namespace BrileBex
             }
             catch (SerializationException)
             {
-                Color d = Color.LightGray;
-                grid_select.Value = ColorInput.ColorToHTML(d);
+                grid_select.Value = ColorInput.ColorToHTML(Color.LightGray);
             }
             catch (InvalidCastException)
             {
-                Color e = Color.LightGray;
-                grid_select.Value = ColorInput.ColorToHTML(e);
+                grid_select.Value = ColorInput.ColorToHTML(Color.LightGray);
             }
 
             try
@@ -218,28 +213,21 @@ namespace BrileBex
 
         public virtual void GetObjectData(SerializationInfo info, StreamingContext ctx)
         {
-            float ztrans = float.Parse(transparency_select.Value, NumericInput.FormatInfo);
             float trans = float.Parse(transparency_select.Value, NumericInput.FormatInfo);
-            info.AddValue("transparency", trans, ztrans.GetType());
-            float zh = float.Parse(zoomh_select.Value, NumericInput.FormatInfo);
+            info.AddValue("transparency", trans, trans.GetType());
             float hh = float.Parse(zoomh_select.Value, NumericInput.FormatInfo);
-            info.AddValue("zoom_h", hh, zh.GetType());
-            float zv = float.Parse(zoomv_select.Value, NumericInput.FormatInfo);
+            info.AddValue("zoom_h", hh, hh.GetType());
             float vh = float.Parse(zoomv_select.Value, NumericInput.FormatInfo);
-            info.AddValue("zoom_v", vh, zv.GetType());
+            info.AddValue("zoom_v", vh, vh.GetType());
             info.AddValue("GridColor", grid_select.Value, typeof(string));
-            bool bgrid = (grid_visible_select.Value == "YES");
             bool grid = (grid_visible_select.Value == "YES");
-            info.AddValue("grid_is_visible", grid, bgrid.GetType());
-            bool blayer = (layer_visible_select.Value == "YES");
+            info.AddValue("grid_is_visible", grid, grid.GetType());
             bool layer = (layer_visible_select.Value == "YES");
-            info.AddValue("layer_is_visible", layer, blayer.GetType());
-            bool bh_axis = (axish_visible_select.Value == "YES");
+            info.AddValue("layer_is_visible", layer, layer.GetType());
             bool h_axis = (axish_visible_select.Value == "YES");
-            info.AddValue("h_axis_visible", h_axis, bh_axis.GetType());
-            bool bv_axis = (axisv_visible_select.Value == "YES");
+            info.AddValue("h_axis_visible", h_axis, h_axis.GetType());
             bool v_axis = (axisv_visible_select.Value == "YES");
-            info.AddValue("v_axis_visible", v_axis, bv_axis.GetType());
+            info.AddValue("v_axis_visible", v_axis, v_axis.GetType());
             info.AddValue("h_axis_prefs", h_axis_prefs, h_axis_prefs.GetType());
             info.AddValue("v_axis_prefs", v_axis_prefs, v_axis_prefs.GetType());
         }
@@ -271,8 +259,7 @@ namespace BrileBex
             get { return float.Parse(transparency_select.Value, NumericInput.FormatInfo); }
             set
             {
-                float new_value = value;
-                transparency_select.Value = new_value.ToString(NumericInput.FormatInfo);
+                transparency_select.Value = value.ToString(NumericInput.FormatInfo);
             }
         }
         
@@ -323,8 +310,7 @@ namespace BrileBex
             get { return float.Parse(zoomh_select.Value, NumericInput.FormatInfo); }
             set
             {
-                float new_value = value;
-                zoomh_select.Value = new_value.ToString(NumericInput.FormatInfo);
+                zoomh_select.Value = value.ToString(NumericInput.FormatInfo);
             }
         }
 
@@ -333,8 +319,7 @@ namespace BrileBex
             get { return float.Parse(zoomv_select.Value, NumericInput.FormatInfo); }
             set
             {
-                float new_value = value;
-                zoomv_select.Value = new_value.ToString(NumericInput.FormatInfo);
+                zoomv_select.Value = value.ToString(NumericInput.FormatInfo);
             }
         }
 
