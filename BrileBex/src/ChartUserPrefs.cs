@@ -186,19 +186,8 @@ namespace BrileBex
 
 		public void GetObjectData(SerializationInfo info, StreamingContext ctx)
 		{
-			int mode_int, pageMode_int;
+			int mode_int;
 
-			LayerMode localMode;
-
-			if(int.TryParse(mode_select.Value, out mode_int))
-			{
-				localMode = (LayerMode)mode_int;
-			}
-			else
-			{
-				mode_select.Value = "0";
-				localMode = LayerMode.Standalone;
-			}
 			LayerMode mode;
 
 			if(int.TryParse(mode_select.Value, out mode_int))
@@ -211,13 +200,11 @@ namespace BrileBex
 				mode  = LayerMode.Standalone;
 			}
 
-			info.AddValue("Mode", mode , localMode.GetType());
-
-			pageMode_int = int.Parse(page_select.Value);
+			info.AddValue("Mode", mode , mode.GetType());
 
 			MultiPageStyle pageMode = (MultiPageStyle)int.Parse(page_select.Value);
 			info.AddValue("PageMode", pageMode  , 
-				((MultiPageStyle)pageMode_int).GetType());
+				pageMode.GetType());
 
 			info.AddValue("Color", bg_select.Value, typeof(string));
 			info.AddValue("LayersPrefs", LayerPrefs, typeof(Hashtable));	
@@ -267,16 +254,14 @@ namespace BrileBex
 
 
 			set { 
-				int mode = (int)value;
-				mode_select.Value = mode.ToString(); 
+				mode_select.Value = ((int)value).ToString(); 
 			}
 		}
 
 		public MultiPageStyle PageMode {
 			get { return (MultiPageStyle)int.Parse(page_select.Value); } 
 			set { 
-				int pageMode = (int)value;
-				page_select.Value = pageMode.ToString(); 
+				page_select.Value = ((int)value).ToString(); 
 			}
 		}
 
