@@ -157,8 +157,7 @@ namespace BrileBex
 			}
 			set {
 				// Alpha is forced to 255, so bars are opaque whatever colour is passed in.
-				Color	px_col	= Color.FromArgb( 255, value );
-				this.p = new Pen( px_col, 1 );
+				this.p = new Pen( Color.FromArgb( 255, value ), 1 );
 
 				Color c_end	= Color.White;
 				Color c_start	= p.Color;
@@ -320,16 +319,14 @@ namespace BrileBex
 				try {
 					// The text is parsed with NumericInput.FormatInfo, matching the "0", "1" and
 					// "2" entries offered by tracer_select; unparsable text falls back to Dots.
-					int id = int.Parse( tracer_select.Value, NumericInput.FormatInfo );
-					return (TracerIdent)id;
+					return (TracerIdent)int.Parse( tracer_select.Value, NumericInput.FormatInfo );
 				}
 				catch( FormatException fe ) {
 					return TracerIdent.Dots;
 				}
 			}
 			set {
-				int id = (int)value;
-				tracer_select.Value = id.ToString( NumericInput.FormatInfo );
+				tracer_select.Value = ((int)value).ToString( NumericInput.FormatInfo );
 			}
 		}
 		
@@ -375,11 +372,9 @@ namespace BrileBex
 			} catch( SerializationException se ) {
 				// A missing or non-string colour gets a random default colour, as a new preference
 				// would.
-				Color pt_col = DefaultColors[ rand.Next(16) ];
-				pts_color_select.Value	= ColorInput.ColorToHTML( pt_col );
+				pts_color_select.Value	= ColorInput.ColorToHTML( DefaultColors[ rand.Next(16) ] );
 			} catch( InvalidCastException ice ) {
-				Color pt_col = DefaultColors[ rand.Next(16) ];
-				pts_color_select.Value	= ColorInput.ColorToHTML( pt_col );
+				pts_color_select.Value	= ColorInput.ColorToHTML( DefaultColors[ rand.Next(16) ] );
 			}
 
 			try {
@@ -412,8 +407,7 @@ namespace BrileBex
 			tracer_select.AddEnumerateValue( new EnumValue( "2", "Bars" ) );
 
 			this.show_pts_select.Value	= "NO";
-			Color pt_col =	DefaultColors[ rand.Next(16) ];
-			this.pts_color_select.Value	= ColorInput.ColorToHTML( pt_col );
+			this.pts_color_select.Value	= ColorInput.ColorToHTML( DefaultColors[ rand.Next(16) ] );
 			// A new preference starts with points hidden, a random colour and entry "1", the curve
 			// tracer.
 			this.tracer_select.Value	= (1).ToString( NumericInput.FormatInfo );
@@ -755,8 +749,7 @@ namespace BrileBex
 						
 							string idx	= p.Index;
 							if( next.points.ContainsKey( idx ) ) {
-								string key	= idx;
-								PointInSeries ips	= (PointInSeries)next.points[key];
+								PointInSeries ips	= (PointInSeries)next.points[idx];
 								offset	+= ps2.GetDistance( this.origin.Value, ips.Value );
 							}
 
@@ -809,9 +802,7 @@ namespace BrileBex
 					if( tracer.ID == TracerIdent.Bars ) {
 						((BarTracer)tracer).Width	= (int)l.GetBarWidth();
 					}
-					PointInSeries	p;
-					foreach( PointInSeries _p in this.Points ) {
-						p			= _p;
+					foreach( PointInSeries p in this.Points ) {
 						string	idx		= p.Index;
 						float x_px		= idx_plot.GetDistance( l.Origin.Index, idx );
 						SeriesOfPoints	next	= lower_series;
@@ -823,8 +814,7 @@ namespace BrileBex
 							IPlottingServices ps1	= next.val_plot;
 							IPlottingServices ps2	= val_plot;
 							if( ps1 == ps2 && next.points.ContainsKey( idx ) ) {
-									string key		= idx;
-									PointInSeries ips	= (PointInSeries)next.points[key];
+									PointInSeries ips	= (PointInSeries)next.points[idx];
 									offset_px		+= ps2.GetDistance( origin.Value, ips.Value );
 							}
 						
@@ -838,9 +828,8 @@ namespace BrileBex
 						// Example: clip width 400, layer width 100 and distance 25 give x 100.
 						double 		relat_pos_x	= g.ClipBounds.Width * x_px;
 						x_px		= (float)(relat_pos_x / layer_bounds.Width);
-						RectangleF	layer_bounds1	= l.Bounds;
 						double		relat_pos_y	= Math.Abs( g.ClipBounds.Height ) * offset_px;	// under the layer's flip, Mono gives the clip a negative height
-						offset_px		= (float)(relat_pos_y / layer_bounds1.Height);
+						offset_px		= (float)(relat_pos_y / layer_bounds.Height);
 
 						// The first point only positions the tracer; every later point draws from
 						// the previous one.
