@@ -152,8 +152,7 @@ namespace BrileBex
 
 		public virtual void GetObjectData(SerializationInfo info, StreamingContext ctx)
 		{
-			var font_name = fnt_select.Value;
-			info.AddValue("FontName",font_name,typeof(string));
+			info.AddValue("FontName",fnt_select.Value,typeof(string));
 			var font_size = int.Parse(fnt_size_select.Value);
 			info.AddValue("FontSize",font_size,font_size.GetType());
 			var al = (AxisAlignment)(int.Parse(align_select.Value,NumericInput.FormatInfo));
@@ -436,8 +435,7 @@ namespace BrileBex
 				case AxisAlignment.Right:
 				case AxisAlignment.AlignedToOriginX:
 					for(int j=0;j<marks.Length;j++) {
-						var val = marks[j];
-						var lbl = plot.GetNextValue(minimum,val,precision);
+						var lbl = plot.GetNextValue(minimum,marks[j],precision);
 						size = g.MeasureString(lbl,fnt);
 						delta = marks[j] * (float)len / logical_len;
 						pivot = (float)(delta - size.Width*0.5);
@@ -463,8 +461,7 @@ namespace BrileBex
 				case AxisAlignment.Bottom:
 				case AxisAlignment.AlignedToOriginY:
 					for(int j=0;j<marks.Length;j++) {
-						var val = marks[j];
-						var lbl = plot.GetNextValue(minimum,val,precision);
+						var lbl = plot.GetNextValue(minimum,marks[j],precision);
 						size = g.MeasureString(lbl,fnt);
 						delta = marks[j] * (float)len / logical_len;
 						pivot = (float)(delta - size.Width*0.5);

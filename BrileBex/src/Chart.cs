@@ -100,7 +100,7 @@ namespace BrileBex {
 
 							current_layer.AddSeries(sop);
 
-							PageHandler ph = multipage.AppendPage(sop.Name, current_layer);
+							multipage.AppendPage(sop.Name, current_layer);
 							n++;
 						}
 
@@ -364,8 +364,7 @@ namespace BrileBex {
 			UnsuscribePrefsHandler();
 			this.prefs = (ChartUserPrefs)prefs;
 			this.prefs.PreferenceChanged += prefs_hdl;
-			Color bg = this.prefs.bgColor;
-			multipage.BackgroundColor = bg;
+			multipage.BackgroundColor = this.prefs.bgColor;
 
 			if (series != null)
 			{
@@ -490,10 +489,8 @@ namespace BrileBex {
 					int y = 4;
 					foreach(SeriesOfPoints s in series.Values) {
 						SizeF sz = g.MeasureString(s.Name, arial);
-						double lunghezza = sz.Height + 2.0;
-						sz.Width += (float)(lunghezza);
-						double deltaX = max_caption.Width;
-						if (deltaX < sz.Width) max_caption.Width = sz.Width;
+						sz.Width += (float)(sz.Height + 2.0);
+						if (max_caption.Width < sz.Width) max_caption.Width = sz.Width;
 
 						Bitmap colour = new Bitmap((int)sz.Height, (int)sz.Height);
 						Graphics tmpg = Graphics.FromImage(colour);
