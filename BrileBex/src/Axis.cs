@@ -138,7 +138,7 @@ namespace BrileBex
 				Description="Font size (pt)"};
 
 			color_select.Value = ColorInput.ColorToHTML(Color.Black);
-			align_select.Value = 0.ToString();
+			align_select.Value = ((int)AxisAlignment.Left).ToString();
 			fnt_size_select.Value = 6.ToString();
 			fnt_select.Value = "Arial";
 			title_select.Value = "-";

@@ -410,7 +410,7 @@ namespace BrileBex
 			this.pts_color_select.Value	= ColorInput.ColorToHTML( DefaultColors[ rand.Next(16) ] );
 			// A new preference starts with points hidden, a random colour and entry "1", the curve
 			// tracer.
-			this.tracer_select.Value	= (1).ToString( NumericInput.FormatInfo );
+			this.tracer_select.Value	= ((int)TracerIdent.Curve).ToString( NumericInput.FormatInfo );
 
 			show_pts_select.ValueChanged	+= new ParameterValueChangedEventHandler( this.ParamValueChangeHandler );
 			pts_color_select.ValueChanged	+= new ParameterValueChangedEventHandler( this.ParamValueChangeHandler );
