@@ -138,7 +138,7 @@ namespace BrileBex
 				Description="Font size (pt)"};
 
 			color_select.Value = ColorInput.ColorToHTML(Color.Black);
-			align_select.Value = 0.ToString();
+			align_select.Value = ((int)AxisAlignment.Left).ToString();
 			fnt_size_select.Value = 6.ToString();
 			fnt_select.Value = "Arial";
 			title_select.Value = "-";
@@ -152,8 +152,7 @@ namespace BrileBex
 
 		public virtual void GetObjectData(SerializationInfo info, StreamingContext ctx)
 		{
-			var font_name = fnt_select.Value;
-			info.AddValue("FontName",font_name,typeof(string));
+			info.AddValue("FontName",fnt_select.Value,typeof(string));
 			var font_size = int.Parse(fnt_size_select.Value);
 			info.AddValue("FontSize",font_size,font_size.GetType());
 			var al = (AxisAlignment)(int.Parse(align_select.Value,NumericInput.FormatInfo));
@@ -323,10 +322,10 @@ namespace BrileBex
 						int index = 0;
 						float v = 0;
 
-						var y_val = (double)zoom * interv;
+						var step = (double)zoom * interv;
 						do {
 							markers[index] = v;
-							v += (float)y_val;
+							v += (float)step;
 						}while(++index < num);
 
 						if (marks > 160) {
@@ -335,13 +334,13 @@ namespace BrileBex
 							index = 0; v = 0;
 							interv /= 10;
 							int n = 0;
-							y_val = (double)zoom * interv;
+							step = (double)zoom * interv;
 							do {
 								if (index % 10 != 0) {
 									sub_marks[n] = v;
 									n++;
 								}
-								v += (float)y_val;
+								v += (float)step;
 							}while(++index < num);
 						} else {
 							sub_marks = null;
@@ -403,7 +402,7 @@ namespace BrileBex
 				var smtbr = new SolidBrush(Color.FromArgb(prefs.col.ToArgb() & 0x00FFFFFF | 0x40000000));
 
 				var size = g.MeasureString(name,fnt); 
-				pivot = (float)(len-size.Width)*0.5F;
+				pivot = (len-size.Width)*0.5F;
 				switch(prefs.align)
 				{
 				case AxisAlignment.Left:
@@ -436,8 +435,7 @@ namespace BrileBex
 				case AxisAlignment.Right:
 				case AxisAlignment.AlignedToOriginX:
 					for(int j=0;j<marks.Length;j++) {
-						var val = marks[j];
-						var lbl = plot.GetNextValue(minimum,val,precision);
+						var lbl = plot.GetNextValue(minimum,marks[j],precision);
 						size = g.MeasureString(lbl,fnt);
 						delta = marks[j] * (float)len / logical_len;
 						pivot = (float)(delta - size.Width*0.5);
@@ -463,8 +461,7 @@ namespace BrileBex
 				case AxisAlignment.Bottom:
 				case AxisAlignment.AlignedToOriginY:
 					for(int j=0;j<marks.Length;j++) {
-						var val = marks[j];
-						var lbl = plot.GetNextValue(minimum,val,precision);
+						var lbl = plot.GetNextValue(minimum,marks[j],precision);
 						size = g.MeasureString(lbl,fnt);
 						delta = marks[j] * (float)len / logical_len;
 						pivot = (float)(delta - size.Width*0.5);

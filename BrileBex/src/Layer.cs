@@ -88,9 +88,8 @@ namespace BrileBex
         public PointF Scale
         {
             get { 
-                PointF p = new PointF(
-                    prefs.zoom_h, prefs.zoom_v);
-                return p;}
+                return new PointF(
+                    prefs.zoom_h, prefs.zoom_v);}
             set {
                 prefs.zoom_h = value.X;
                 prefs.zoom_v = value.Y;
@@ -100,7 +99,7 @@ namespace BrileBex
                 s = area.Size;
                 v = prefs.zoom_v;
                 v_axis.Bounds = new RectangleF(0, 0, 32, (float) (s.Height * v));
-                area.Bounds = new RectangleF(0, 0, (float) (s.Width * prefs.zoom_h), (float) (s.Height * v));
+                area.Bounds = new RectangleF(0, 0, s.Width * prefs.zoom_h, (float) (s.Height * v));
                 must_be_prepared = true;
             }
         }
@@ -131,8 +130,8 @@ namespace BrileBex
                         area_size.Height = bounds.Height - 32;
                 area.Size = area_size;
                 area.Bounds = new RectangleF(0, 0,
-                    (float) (area_size.Width * prefs.zoom_h),
-                    (float) (area_size.Height * prefs.zoom_v));
+                    area_size.Width * prefs.zoom_h,
+                    area_size.Height * prefs.zoom_v);
                 h_axis.Bounds = new RectangleF(0, 0,
                     area_size.Width * prefs.zoom_h, 32); ;
                 v_axis.Bounds = new RectangleF(0, 0, 32,
@@ -172,8 +171,7 @@ namespace BrileBex
             {
                 prefs.GridColor = value;
                 grid_pen = new Pen(value);
-                Color c = Color.FromArgb(value.ToArgb() & 0xffffff | 0x40000000);
-                sub_grid_pen = new Pen(c);
+                sub_grid_pen = new Pen(Color.FromArgb(value.ToArgb() & 0xffffff | 0x40000000));
                 must_be_prepared = true;
             }
         }
@@ -190,8 +188,7 @@ namespace BrileBex
                     prefs = value;
                     Transparency = value.transparency;
 
-                    Color c = value.GridColor;
-                    Color = c;
+                    Color = value.GridColor;
 
                     h_axis.Preferences = value.h_axis_prefs;
                     v_axis.Preferences = value.v_axis_prefs;
@@ -224,9 +221,9 @@ namespace BrileBex
                 return;
 
             ClearControls();
-            double V = logical_bounds.Height;
-            double v = logical_bounds.Y;
-            double h_axis_position = area.Bounds.Height * (V + v);
+            double logical_height = logical_bounds.Height;
+            double logical_y = logical_bounds.Y;
+            double h_axis_position = area.Bounds.Height * (logical_height + logical_y);
             h_axis_location = (int) (h_axis_position / logical_bounds.Height);
             RectangleF p = new RectangleF();
             p.X = 0;
@@ -304,8 +301,8 @@ namespace BrileBex
                     for (int i = 0; i < v_tics.Length; i++)
                     {
                         target = area.Bounds;
-                        double V1 = (target.Width * v_tics[i]);
-                        float x = (float) (V1 / logical_bounds.Width);
+                        double scaled_x = (target.Width * v_tics[i]);
+                        float x = (float) (scaled_x / logical_bounds.Width);
                         target = area.Bounds;
                         g.DrawLine(grid_pen, x, 0, x, target.Height);
                     }
@@ -315,8 +312,8 @@ namespace BrileBex
                     for (int i = 0; i < v_sub_tics.Length; i++)
                     {
                         target = area.Bounds;
-                        double V1 = (target.Width * v_sub_tics[i]);
-                        float x = (float) (V1 / logical_bounds.Width);
+                        double scaled_x = (target.Width * v_sub_tics[i]);
+                        float x = (float) (scaled_x / logical_bounds.Width);
                         target = area.Bounds;
                         g.DrawLine(sub_grid_pen, x, 0, x, target.Height);
                     }
@@ -328,8 +325,8 @@ namespace BrileBex
                     for (int i = 0; i < h_tics.Length; i++)
                     {
                         target = area.Bounds;
-                        double V1 = (target.Height * h_tics[i]);
-                        float y = (float) (target.Height - V1 / logical_bounds.Height);
+                        double scaled_y = (target.Height * h_tics[i]);
+                        float y = (float) (target.Height - scaled_y / logical_bounds.Height);
                         target = area.Bounds;
                         g.DrawLine(grid_pen, 0, y, target.Width, y);
                     }
@@ -339,8 +336,8 @@ namespace BrileBex
                     for (int i = 0; i < h_sub_tics.Length; i++)
                     {
                         target = area.Bounds;
-                        double V1 = (target.Height * h_sub_tics[i]);
-                        float y = (float) (target.Height - V1 / logical_bounds.Height);
+                        double scaled_y = (target.Height * h_sub_tics[i]);
+                        float y = (float) (target.Height - scaled_y / logical_bounds.Height);
                         target = area.Bounds;
                         g.DrawLine(sub_grid_pen, 0, y, target.Width, y);
                     }
@@ -410,7 +407,7 @@ namespace BrileBex
                     if (d > 0 && d < step) step = d;
                 }
             }
-            return (float)((float)g.ClipBounds.Width * step / (logical_bounds.Width * series_num));
+            return g.ClipBounds.Width * step / (logical_bounds.Width * series_num);
         }
 
         private void ReleaseResources()
@@ -434,9 +431,9 @@ namespace BrileBex
             }
         }
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(bool d)
+        protected override void Dispose(bool disposing)
         {
-            if (d == true)
+            if (disposing == true)
             {
                 try
                 {

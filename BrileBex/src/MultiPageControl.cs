@@ -373,15 +373,12 @@ namespace BrileBex {
 		public PageHandler InsertPage(int index, string title, IControl ctl){
 
 			PageHandler hnd = AppendPage(title, ctl);
-			PageHandler temp = hnd;
 
 			for (int i = Pages.Length - 1; i > index; i--) {
-				PageHandler[] p = this.Pages;
-				int j =i-1;
-				p[i] = p[j];
+				Pages[i] = Pages[i-1];
 			}
 
-			Pages[index] =temp;
+			Pages[index] =hnd;
 
 			tabs.RemoveTab(Pages.Length - 1);
 			tabs.InsertTab(index, title);
@@ -393,9 +390,7 @@ namespace BrileBex {
 		{
 			if (page_idx < 0 || page_idx>= Pages.Length)
 			{
-				PageHandler p;
-				p= new PageHandler();
-				return p;
+				return new PageHandler();
 			}else
 				return this.Pages[page_idx];
 		}
@@ -409,9 +404,7 @@ namespace BrileBex {
 				{
 					for (int i = index; i< last; i++)
 					{
-						PageHandler[] p = this.Pages;
-						int j = i+1;
-						p[i] = p[j];
+						Pages[i] = Pages[i+1];
 					}
 				}
 
@@ -447,10 +440,8 @@ namespace BrileBex {
 				}
 				else if (page_clip.Contains(e.X, e.Y))
 				{
-					PageHandler[] p;
-					p = Pages;
-					if (p.Length > 0)
-						p[current_page_idx].Page.OnMouseDown(e);
+					if (Pages.Length > 0)
+						Pages[current_page_idx].Page.OnMouseDown(e);
 				}
 				else
 					base.OnMouseDown(e);
@@ -472,10 +463,8 @@ namespace BrileBex {
 			}
 			else if (page_clip.Contains(e.X, e.Y))
 			{
-				PageHandler[] p;
-				p = Pages;
-				if (p.Length > 0)
-					p[current_page_idx].Page.OnMouseUp(e);
+				if (Pages.Length > 0)
+					Pages[current_page_idx].Page.OnMouseUp(e);
 			}
 			else
 				base.OnMouseUp(e);
@@ -495,8 +484,8 @@ namespace BrileBex {
 						{
 							DateTime now = DateTime.Now;
 							TimeSpan milisecs = now.Subtract(previous_p_date);
-							vector.X =(float)( ((e.X - previous_p.X)*2 )/ (float)Math.Max(milisecs.TotalMilliseconds, 1));
-							vector.Y = (float)((e.Y - previous_p.Y ) / (float)Math.Max(milisecs.TotalMilliseconds, 1));
+							vector.X = ((e.X - previous_p.X)*2 )/ (float)Math.Max(milisecs.TotalMilliseconds, 1);
+							vector.Y = (e.Y - previous_p.Y ) / (float)Math.Max(milisecs.TotalMilliseconds, 1);
 							previous_p = new PointF(e.X, e.Y);	
 							previous_p_date = now;
 							mover.Change(0,30);
@@ -506,10 +495,8 @@ namespace BrileBex {
 			}
 			else if (page_clip.Contains(e.X, e.Y))
 			{
-				PageHandler[] p;
-				p = Pages;
-				if (p.Length > 0)
-					p[current_page_idx].Page.OnMouseMove(e);
+				if (Pages.Length > 0)
+					Pages[current_page_idx].Page.OnMouseMove(e);
 			}
 
 		}
@@ -520,7 +507,7 @@ namespace BrileBex {
 			float strt;
 
 			if(Pages.Length>1){
-				step = (float)(bounds.Width / (float)(Pages.Length-1));
+				step = bounds.Width / (float)(Pages.Length-1);
 				if (step > 32)
 					step = 32;
 				strt = (float)((bounds.Width - (float)(Pages.Length - 1) * step)*0.5);
@@ -588,8 +575,7 @@ namespace BrileBex {
 			{
 				this.current_page_idx = tab_index;
 				this.PrepareBackground();
-				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
-				raise_invalidated(this, temp);
+				raise_invalidated(this, new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height)));
 			}
 		}
 
@@ -600,7 +586,7 @@ namespace BrileBex {
 
 				float current_pos;
 	
-				current_pos = (float)((vector.X*100) + current_page_pos);
+				current_pos = (vector.X*100) + current_page_pos;
 				bool current_pos_out = false;
 				
 				if (move_starts && (this.current_page != null))
@@ -610,14 +596,14 @@ namespace BrileBex {
 						if (current_page_idx >= Pages.Length-1)
 							current_pos_out = true;
 						if (current_pos < -bounds.Width)
-							current_pos = -(float)bounds.Width;
+							current_pos = -bounds.Width;
 					}
 					else
 					{
 						if (current_page_idx <= 0)
 							current_pos_out = true;
 						if (current_pos > bounds.Width)
-							current_pos = (float)bounds.Width;
+							current_pos = bounds.Width;
 					}
 				}
 				else if (move_ends)
@@ -669,13 +655,13 @@ namespace BrileBex {
 						inflate_factor--;
                     else if (inflate_factor < 0)
 						inflate_factor++;
-					prev_page_pos = (float)(current_pos - bounds.Width);
+					prev_page_pos = current_pos - bounds.Width;
 
 					if (inflate_factor_prev > -Math.Abs(prev_page_pos)/5 )
 						inflate_factor_prev--;
 					else if (inflate_factor_prev < 0 )
 						inflate_factor_prev++;
-					next_page_pos = (float)(bounds.Width + current_pos);
+					next_page_pos = bounds.Width + current_pos;
 					if (inflate_factor_next > -Math.Abs(next_page_pos)/5)
 						inflate_factor_next--;
 					else if (inflate_factor_next < 0)
@@ -686,14 +672,12 @@ namespace BrileBex {
 					if (Math.Abs(this.vector.X) < 0.00001)
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 					
-					float angle = (float)Math.Abs(current_pos);
-					this.matrix2.Matrix33 = (angle)/(float)bounds.Width;
+					this.matrix2.Matrix33 = Math.Abs(current_pos)/bounds.Width;
 					this.imgAttr2.SetColorMatrix(this.matrix2, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 				} 
 
 				Interlocked.Exchange(ref busy, 0);
-				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
-				raise_invalidated(this, temp);
+				raise_invalidated(this, new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height)));
 			}	
 		}
 		private void MovingProcFadeAway(Object o)
@@ -711,21 +695,21 @@ namespace BrileBex {
 						if (current_page_idx >= Pages.Length-1)
 							current_pos_out = true;
 						else
-							current_pos = (float)bounds.Width;
+							current_pos = bounds.Width;
 					}
 					else
 					{
 						if (current_page_idx <= 0)
 							current_pos_out = true;
 						else
-							current_pos = (float)-bounds.Width;
+							current_pos = -bounds.Width;
 					}
 				}
 				else if (move_ends)
 				{
 					if (this.show_next_page)
 					{
-						current_pos = (float)((vector.X*100) + next_page_pos);
+						current_pos = (vector.X*100) + next_page_pos;
 						if (current_pos <= 0 || current_pos > bounds.Width)
 						{
 							if (current_pos <= 0)
@@ -742,7 +726,7 @@ namespace BrileBex {
 					}
 					else
 					{
-						current_pos = (float)((vector.X*100) + prev_page_pos);
+						current_pos = (vector.X*100) + prev_page_pos;
 						if (current_pos >= 0 || current_pos < -bounds.Width)
 						{
 							if (current_pos >= 0)
@@ -761,9 +745,9 @@ namespace BrileBex {
 				else
 				{
 					if (this.show_next_page)
-						current_pos = (float)((vector.X*100) + next_page_pos);
+						current_pos = (vector.X*100) + next_page_pos;
 					else
-						current_pos = (float)((vector.X*100) + prev_page_pos);
+						current_pos = (vector.X*100) + prev_page_pos;
 				}
 
 				if (current_pos_out)
@@ -791,18 +775,16 @@ namespace BrileBex {
 						prev_page_pos = current_pos;
 						show_prev_page = true;
 					}
-					float angle = (float)Math.Abs(current_pos);
-					this.matrix.Matrix33 = (angle)/(float)bounds.Width;
+					this.matrix.Matrix33 = Math.Abs(current_pos)/bounds.Width;
 					this.imgAttr.SetColorMatrix(this.matrix, ColorMatrixFlag.Default, ColorAdjustType.Bitmap);
 
-					inflate_factor = (int)((this.bounds.Width - (float)Math.Abs(current_pos))*(-0.25));
+					inflate_factor = (int)((this.bounds.Width - Math.Abs(current_pos))*(-0.25));
 					if (Math.Abs(this.vector.X) < 0.00001)
 						this.mover.Change(Timeout.Infinite, Timeout.Infinite);
 				} 
 
 				Interlocked.Exchange(ref busy, 0);
-				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
-				raise_invalidated(this, temp);
+				raise_invalidated(this, new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height)));
 			}	
 		}
 		
@@ -812,7 +794,7 @@ namespace BrileBex {
 			{
 				float current_pos;
 	
-				current_pos = (float)((vector.X*100) + current_page_pos);
+				current_pos = (vector.X*100) + current_page_pos;
 				bool current_pos_out = false;
 				
 				if (move_starts && (this.current_page != null))
@@ -822,14 +804,14 @@ namespace BrileBex {
 						if (current_page_idx >= Pages.Length-1)
 							current_pos_out = true;
 						if (current_pos < -bounds.Width)
-							current_pos = -(float)bounds.Width;
+							current_pos = -bounds.Width;
 					}
 					else
 					{
 						if (current_page_idx <= 0)
 							current_pos_out = true;
 						if (current_pos > bounds.Width)
-							current_pos = (float)bounds.Width;
+							current_pos = bounds.Width;
 					}
 				}
 				else if (move_ends)
@@ -892,13 +874,13 @@ namespace BrileBex {
 					if (current_pos >= 0)
 					{
 						show_prev_page = true;
-						prev_page_pos = (float)(current_pos - bounds.Width);
+						prev_page_pos = current_pos - bounds.Width;
 						show_next_page = false;
 					}
 					else
 					{
 						show_prev_page = false;
-						next_page_pos = (float)(bounds.Width + current_pos);
+						next_page_pos = bounds.Width + current_pos;
 						show_next_page = true;
 					}
 					if (Math.Abs(this.vector.X) < 0.00001)
@@ -906,8 +888,7 @@ namespace BrileBex {
 				} 
 
 				Interlocked.Exchange(ref busy, 0);
-				System.Windows.Forms.InvalidateEventArgs temp = new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height));
-				raise_invalidated(this, temp);
+				raise_invalidated(this, new System.Windows.Forms.InvalidateEventArgs(new System.Drawing.Rectangle((int)bounds.X, (int)bounds.Y, (int)bounds.Width, (int)bounds.Height)));
 			}	
 		}
 
@@ -1001,46 +982,32 @@ namespace BrileBex {
 			{
 				case ClassicTabsPosition.Left :
 				{					
-					PointF p = new PointF(0,0);
-					tabs.Location = p;	
+					tabs.Location = new PointF(0,0);
 				}break;
 				case ClassicTabsPosition.Right :
 				{
 					SizeF offset = tabs.TabSize;	
-					PointF p = new PointF(bounds.Width - offset.Height*2,0);
-					tabs.Location = p;
+					tabs.Location = new PointF(bounds.Width - offset.Height*2,0);
 				}break;
 				case ClassicTabsPosition.Top :
 				{
-					PointF p = new PointF(0,0);
-					tabs.Location = p;
+					tabs.Location = new PointF(0,0);
 				}break;
 				case ClassicTabsPosition.Bottom :
 				{
 					SizeF offset = tabs.TabSize;	
-					PointF p = new PointF(0, bounds.Height-offset.Height*2);
-					tabs.Location = p;
+					tabs.Location = new PointF(0, bounds.Height-offset.Height*2);
 				}break;		
 			}
 
-			SizeF sz = tab_clip.Size;
-
-			tabs.Size = sz;
+			tabs.Size = tab_clip.Size;
 			
 			if (Pages != null)
 			{
-				PageHandler p = new PageHandler();
 				foreach (PageHandler h in Pages)
 				{
-					p = h;
-					PointF loc = page_clip.Location;
-					
-					p.Page.Location = loc;
-
-					SizeF sizel= page_clip.Size;
-
-					p.Page.Size = sizel;
-
+					h.Page.Location = page_clip.Location;
+					h.Page.Size = page_clip.Size;
 				}
 			}
 

@@ -27,8 +27,7 @@ namespace BrileBex
 		/// </summary>
 		void InvalidationHandler(object o, InvalidateEventArgs e)
 		{
-			Rectangle r=e.InvalidRect;
-			this.Invalidate(r);
+			this.Invalidate(e.InvalidRect);
 		}
 
 		void ModeHandler(object o, EventArgs e)
@@ -36,11 +35,11 @@ namespace BrileBex
 			raise_ModeChanged(o, null);
 		}
 
-		protected void raise_ModeChanged(object value0, EventArgs value1)
+		protected void raise_ModeChanged(object sender, EventArgs e)
 		{
 			EventHandler h=ModeChanged;
 			if(h!=null)
-				h(value0, value1);
+				h(sender, e);
 		}
 
 		/// <summary>
@@ -64,8 +63,7 @@ namespace BrileBex
 		{
 			if(chart==null)
 				return;
-			SizeF z=new SizeF(Width, Height);
-			chart.Size=z;
+			chart.Size=new SizeF(Width, Height);
 			chart.PrepareBitmap();
 			Refresh();
 		}
@@ -74,14 +72,12 @@ namespace BrileBex
 		{
 			if(chart==null)
 				return;
-			Rectangle clip=e.ClipRectangle;
-			buf_g=BufferedGraphicsManager.Current.Allocate(e.Graphics, clip);
+			buf_g=BufferedGraphicsManager.Current.Allocate(e.Graphics, e.ClipRectangle);
 			Graphics g=buf_g.Graphics;
-			Rectangle r=e.ClipRectangle;
-			g.SetClip(r);
+			g.SetClip(e.ClipRectangle);
 			chart.Refresh(g);
 			buf_g.Render(e.Graphics);
-			using (buf_g) { }
+			buf_g.Dispose();
 		}
 		protected override void OnPaintBackground(PaintEventArgs e)
 		{
@@ -154,13 +150,11 @@ namespace BrileBex
 				if(chart!=null)
 					chart.Dispose();
 				chart=new Chart(man, value);
-				SizeF z=new SizeF(Width, Height);
-				chart.Size=z;
+				chart.Size=new SizeF(Width, Height);
 				chart.Invalidated+=new InvalidateEventHandler(InvalidationHandler);	
 				chart.ModeChanged+=new EventHandler(ModeHandler);
-				object fi=prof;
-				if(fi!=null)
-					ApplyProfile(fi);
+				if(prof!=null)
+					ApplyProfile(prof);
 				Invalidate();
 			}
 		}
@@ -223,8 +217,7 @@ namespace BrileBex
 				if(chart!=null)
 				{
 					Bitmap b=new Bitmap(Width, Height);
-					Rectangle r=new Rectangle(0, 0, Width, Height);
-					DrawToBitmap(b, r);
+					DrawToBitmap(b, new Rectangle(0, 0, Width, Height));
 					return b;
 				}
 				return null;			}
