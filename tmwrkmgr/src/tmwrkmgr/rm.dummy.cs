@@ -38,7 +38,7 @@ namespace tmwrkmgr
 
         public dummy(string action, string path)
         {
-            jc();
+            InitializeComponent();
             WorkspaceDef.StartSystemLogbook();
 
             my_tool = new Tool("RepositoryTool", Assembly.GetExecutingAssembly());
@@ -68,7 +68,7 @@ namespace tmwrkmgr
         {
             this.Close();
         }
-        private void jc()
+        private void InitializeComponent()
         {
             // the program's window is the progress window: this one stays out of sight
             this.ShowInTaskbar = false;
