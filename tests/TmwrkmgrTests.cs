@@ -18,7 +18,7 @@ using PathSelector;
 using Xunit;
 using static UserActions;
 
-// The workspace manager program (010 tmwrkmgr) run as its Main joins it: dummy, RepositoryTool through
+// The workspace manager program (010 tmwrkmgr) run as its Main joins it: MainForm, RepositoryTool through
 // DataToolBox's ActionProcess, the ActionWizard, on a repository registered as the user's.
 public class TmwrkmgrTests : IDisposable
 {
@@ -101,7 +101,7 @@ public class TmwrkmgrTests : IDisposable
 			t.Start();
 		};
 		t.Start();
-		var program = new tmwrkmgr.dummy(action, path);
+		var program = new tmwrkmgr.MainForm(action, path);
 		if (!program.operation_cancelled)
 			Application.Run(program);
 		t.Dispose();

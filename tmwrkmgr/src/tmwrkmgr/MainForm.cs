@@ -8,7 +8,7 @@ using Parameters;
 
 namespace tmwrkmgr
 {
-    public class dummy : Form
+    public class MainForm : Form
     {
         Tool my_tool;
         DataToolBox.Action act;
@@ -30,13 +30,13 @@ namespace tmwrkmgr
                 return;
             }
             Application.EnableVisualStyles();
-            dummy d = new dummy(args[0].ToUpper(), args[1]);
+            MainForm d = new MainForm(args[0].ToUpper(), args[1]);
             if (!d.operation_cancelled)
                 Application.Run(d);
             WorkspaceDef.SystemLogbook.Dispose();
         }
 
-        public dummy(string action, string path)
+        public MainForm(string action, string path)
         {
             InitializeComponent();
             WorkspaceDef.StartSystemLogbook();
