@@ -28,7 +28,7 @@ namespace ToolInterfaces
 		{
 			foreach (XmlNode Child in Parent.ChildNodes) 
 			{
-				if ((System.Object)Child == Item) 
+				if (Child == Item) 
 				{
 					return true;
 				} 
@@ -199,7 +199,7 @@ namespace ToolInterfaces
 			bool Accepted = false;
 			foreach (XmlNode Descendant in Items)
 			{
-				if ((System.Object)Descendant == Parent)
+				if (Descendant == Parent)
 				{
 					Accepted = true;
 					break;
@@ -231,7 +231,7 @@ namespace ToolInterfaces
 				}
 				foreach (XmlNode Node in Items)
 				{
-					if ((System.Object)Node == Parent)
+					if (Node == Parent)
 					{
 						Accepted = true;
 						break;

@@ -202,7 +202,7 @@ namespace WorkspaceEditorTool
 
         private void BuildChildrenForItem(XmlDocument mdl, XmlNode parent, XmlNode itm)
         {
-            XmlNodeList children = (XmlNodeList) itm.SelectNodes("CHILDREN/ITEM");
+            XmlNodeList children = itm.SelectNodes("CHILDREN/ITEM");
             if (children != null)
             {
                 foreach (XmlNode child in children)
@@ -210,7 +210,7 @@ namespace WorkspaceEditorTool
                     BuildItemForModel(mdl, parent, child);
                 }
             }
-            children = (XmlNodeList) itm.SelectNodes("CHILDREN/FOLDER");
+            children = itm.SelectNodes("CHILDREN/FOLDER");
             if (children != null)
             {
                 foreach (XmlNode child in children)
@@ -218,7 +218,7 @@ namespace WorkspaceEditorTool
                     BuildItemForModel(mdl, parent, child);
                 }
             }
-            children = (XmlNodeList) itm.SelectNodes("CHILDREN/SERIES");
+            children = itm.SelectNodes("CHILDREN/SERIES");
             if (children != null)
             {
                 foreach (XmlNode child in children)
@@ -226,7 +226,7 @@ namespace WorkspaceEditorTool
                     BuildItemForModel(mdl, parent, child);
                 }
             }
-            children = (XmlNodeList) itm.SelectNodes("CHILDREN/QUERY");
+            children = itm.SelectNodes("CHILDREN/QUERY");
             if (children != null)
             {
                 foreach (XmlNode child in children)
@@ -301,7 +301,7 @@ namespace WorkspaceEditorTool
             if ((new_node.Name == "ITEM") || (new_node.Name == "FOLDER") || (new_node.Name == "SERIES"))
             {
                 // Actions management
-                XmlNodeList acts = (XmlNodeList)itm.SelectNodes("ACTIONS/ACTION");
+                XmlNodeList acts = itm.SelectNodes("ACTIONS/ACTION");
                 if (acts != null)
                 {
                     foreach (XmlNode act in acts)
@@ -316,7 +316,7 @@ namespace WorkspaceEditorTool
 
                 // Triggers management
 
-                XmlNodeList trigs = (XmlNodeList)itm.SelectNodes("TRIGGERS/TRIG");
+                XmlNodeList trigs = itm.SelectNodes("TRIGGERS/TRIG");
                 if (trigs != null)
                 {
                     foreach (XmlNode trig in trigs)
@@ -334,7 +334,7 @@ namespace WorkspaceEditorTool
                 }
 
                 // Attributes 
-                XmlNodeList attrs = (XmlNodeList)itm.SelectNodes("ATTRIBUTES/*");
+                XmlNodeList attrs = itm.SelectNodes("ATTRIBUTES/*");
                 if (attrs != null)
                 {
                     foreach (XmlNode attr in attrs)
@@ -348,7 +348,7 @@ namespace WorkspaceEditorTool
 
                 // Inherits attributes, action and triggers
 
-                XmlNodeList inherits = (XmlNodeList)itm.SelectNodes("INHERITANCES/INHERITS");
+                XmlNodeList inherits = itm.SelectNodes("INHERITANCES/INHERITS");
                 if (inherits != null)
                 {
                     foreach (XmlNode inherit in inherits)
@@ -671,7 +671,7 @@ namespace WorkspaceEditorTool
 
             // copy actions one after one
 
-            XmlNodeList actions = (XmlNodeList)def.SelectNodes("ACTIONS/ACTION");
+            XmlNodeList actions = def.SelectNodes("ACTIONS/ACTION");
             if (actions != null)
             {
                 foreach (XmlNode action in actions)
@@ -781,7 +781,7 @@ namespace WorkspaceEditorTool
 
             // copy modes one after one
 
-            XmlNodeList modes = (XmlNodeList)def.SelectNodes("MODES/MODE");
+            XmlNodeList modes = def.SelectNodes("MODES/MODE");
             if (modes != null)
             {
                 foreach (XmlNode mode in modes)
@@ -1018,7 +1018,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up tools...");
-            nodes = (XmlNodeList)root.SelectNodes(".//TOOL");
+            nodes = root.SelectNodes(".//TOOL");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)
@@ -1029,7 +1029,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up renderers...");
-            nodes = (XmlNodeList)root.SelectNodes(".//RENDERER");
+            nodes = root.SelectNodes(".//RENDERER");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)
@@ -1040,7 +1040,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up type handlers...");
-            nodes = (XmlNodeList)root.SelectNodes(".//TYPEHANDLER");
+            nodes = root.SelectNodes(".//TYPEHANDLER");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)

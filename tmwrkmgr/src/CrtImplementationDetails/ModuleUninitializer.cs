@@ -31,7 +31,7 @@ namespace CrtImplementationDetails
           try
           {
             foreach(EventHandler handler in this)
-              ((EventHandler)handler)(source, arguments);
+              handler(source, arguments);
           }
           finally
           {
