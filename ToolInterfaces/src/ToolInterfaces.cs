@@ -123,9 +123,9 @@ namespace ToolInterfaces
 
             #region IDisposable Membres
 
-            protected virtual void Dispose(bool b)
+            protected virtual void Dispose(bool disposing)
             {
-                if (b == true)
+                if (disposing == true)
                 {
                     if (this.DisplayedItems != null)
                     {

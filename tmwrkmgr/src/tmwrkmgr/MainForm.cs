@@ -77,21 +77,21 @@ namespace tmwrkmgr
             this.Location = new System.Drawing.Point(-2000, -2000);
             this.Size = new System.Drawing.Size(1, 1);
         }
-        protected override void Dispose(bool d)
+        protected override void Dispose(bool disposing)
         {
-            if (d)
+            if (disposing)
             {
                 try
                 {
                 }
                 finally
                 {
-                    base.Dispose(d);
+                    base.Dispose(disposing);
                 }
             }
             else
             {
-                base.Dispose(d);
+                base.Dispose(disposing);
             }
         }
     }
