@@ -279,9 +279,9 @@ namespace tmwrkmgr
 
 		private bool PrepareNewWorkspace()
 		{
-			int nb_steps=2;
-			int color_slides_nb=20;
-			int color_slides_step=1;
+			int min_duration=2;
+			int max_duration=20;
+			int duration_step=1;
 
 			this.myContext.AddStep("Creating default folders",5);
 
@@ -333,9 +333,9 @@ namespace tmwrkmgr
 			NumericInput p_spd=new NumericInput();
 			p_spd.Name="Duration (s)";
 			p_spd.Description="Duration of the splashscreen in seconds";
-			p_spd.MinValue=nb_steps;
-			p_spd.MaxValue=color_slides_nb;
-			p_spd.StepValue=color_slides_step;
+			p_spd.MinValue=min_duration;
+			p_spd.MaxValue=max_duration;
+			p_spd.StepValue=duration_step;
 			p_spd.ButtonCursor = NumericButtonCursor.Dot;
 			p_spd.ButtonDisplayType = NumericButtonType.Normal;
 			p_spd.Display = NumericDisplay.Slider;
