@@ -192,10 +192,10 @@ namespace tmwrkmgr
 
 				if (Directory.Exists(this.wrk.RootPath+"Types"))
 				{
-					string[]dirs=Directory.GetFiles(this.wrk.RootPath+"Types","*.dll");
-					for(int i=0;i<dirs.Length;i++)
+					string[]files=Directory.GetFiles(this.wrk.RootPath+"Types","*.dll");
+					for(int i=0;i<files.Length;i++)
 					{
-						string path=dirs[i];
+						string path=files[i];
 						fi=new FileInfo(path);
 						la.Add(new CopyJob(path,this.types_folder+fi.Name));
 					}
@@ -209,10 +209,10 @@ namespace tmwrkmgr
 
 				if (Directory.Exists(this.wrk.RootPath+"Bitmaps"))
 				{
-					string[]dirs=Directory.GetFiles(this.wrk.RootPath+"Bitmaps","*.*");
-					for(int i=0;i<dirs.Length;i++)
+					string[]files=Directory.GetFiles(this.wrk.RootPath+"Bitmaps","*.*");
+					for(int i=0;i<files.Length;i++)
 					{
-						string path=dirs[i];
+						string path=files[i];
 						fi=new FileInfo(path);
 						lb.Add(new CopyJob(path,this.bmp_folder+fi.Name));
 					}
