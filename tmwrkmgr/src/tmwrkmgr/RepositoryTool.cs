@@ -187,8 +187,8 @@ namespace tmwrkmgr
 
 				this.file_lists=new Hashtable();
 
-				ArrayList la=new ArrayList();
-				this.file_lists["types"]=la;
+				ArrayList type_jobs=new ArrayList();
+				this.file_lists["types"]=type_jobs;
 
 				if (Directory.Exists(this.wrk.RootPath+"Types"))
 				{
@@ -197,15 +197,15 @@ namespace tmwrkmgr
 					{
 						string path=files[i];
 						fi=new FileInfo(path);
-						la.Add(new CopyJob(path,this.types_folder+fi.Name));
+						type_jobs.Add(new CopyJob(path,this.types_folder+fi.Name));
 					}
 				}
 
-				myContext.AddStep("Copying types to the repository",la.Count+1);
+				myContext.AddStep("Copying types to the repository",type_jobs.Count+1);
 
 				
-				ArrayList lb=new ArrayList();
-				this.file_lists["bitmaps"]=lb;
+				ArrayList bitmap_jobs=new ArrayList();
+				this.file_lists["bitmaps"]=bitmap_jobs;
 
 				if (Directory.Exists(this.wrk.RootPath+"Bitmaps"))
 				{
@@ -214,15 +214,15 @@ namespace tmwrkmgr
 					{
 						string path=files[i];
 						fi=new FileInfo(path);
-						lb.Add(new CopyJob(path,this.bmp_folder+fi.Name));
+						bitmap_jobs.Add(new CopyJob(path,this.bmp_folder+fi.Name));
 					}
 				}
 
-				myContext.AddStep("Copying bitmaps to the repository",lb.Count+1);
+				myContext.AddStep("Copying bitmaps to the repository",bitmap_jobs.Count+1);
 
 
-				ArrayList lc=new ArrayList();
-				this.file_lists["tools"]=lc;
+				ArrayList tool_elements=new ArrayList();
+				this.file_lists["tools"]=tool_elements;
 
 				foreach(ElementSelection sel in this.wrk.ToolsPath)
 				{
@@ -232,14 +232,14 @@ namespace tmwrkmgr
 					foreach(BaseWorkspaceElement el in ar)
 					{
 						if (!el.IsRepositoryElement)
-							lc.Add(el);
+							tool_elements.Add(el);
 					}
 				}
 
-				myContext.AddStep("Copying tools to the repository",lc.Count+1);
+				myContext.AddStep("Copying tools to the repository",tool_elements.Count+1);
 
-				ArrayList ld=new ArrayList();
-				this.file_lists["renderers"]=ld;
+				ArrayList renderer_elements=new ArrayList();
+				this.file_lists["renderers"]=renderer_elements;
 
 				foreach(ElementSelection sel in this.wrk.RenderersPath)
 				{
@@ -249,14 +249,14 @@ namespace tmwrkmgr
 					foreach(BaseWorkspaceElement el in ar)
 					{
 						if (!el.IsRepositoryElement)
-							ld.Add(el);
+							renderer_elements.Add(el);
 					}
 				}
 
-				myContext.AddStep("Copying renderers to the repository",ld.Count+1);
+				myContext.AddStep("Copying renderers to the repository",renderer_elements.Count+1);
 
-				ArrayList le=new ArrayList();
-				this.file_lists["models"]=le;
+				ArrayList model_elements=new ArrayList();
+				this.file_lists["models"]=model_elements;
 
 				foreach(ElementSelection sel in this.wrk.ModelsPath)
 				{
@@ -266,11 +266,11 @@ namespace tmwrkmgr
 					foreach(BaseWorkspaceElement el in ar)
 					{
 						if (!el.IsRepositoryElement)
-							le.Add(el);
+							model_elements.Add(el);
 					}
 				}
 
-				myContext.AddStep("Copying models to the repository",le.Count+1);
+				myContext.AddStep("Copying models to the repository",model_elements.Count+1);
 
 				return true;
 			}
