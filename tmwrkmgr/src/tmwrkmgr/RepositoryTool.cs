@@ -30,7 +30,7 @@ namespace tmwrkmgr
 
 		private bool CopyWorkspaceToRepository()
 		{
-			string[]str_ar=new string[]{"tools","renderers","models"};
+			string[]element_list_keys=new string[]{"tools","renderers","models"};
 
 			this.myContext.StartStep(1);
 
@@ -112,7 +112,7 @@ namespace tmwrkmgr
 			this.myContext.CompleteStep(4);
 
 			int step_num=5;
-			foreach(string s in str_ar)
+			foreach(string s in element_list_keys)
 			{
 				this.myContext.StartStep(step_num);
 				l=(ArrayList)this.file_lists[s];
