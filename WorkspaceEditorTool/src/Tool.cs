@@ -884,14 +884,14 @@ namespace WorkspaceEditorTool
 
         public virtual string[] Init(IWorkspace wrk, ILogbookWriter log)
         {
-            string[] toolList = new string[5];
-            toolList[0] = "MODELS";
-            toolList[1] = "WORKSPACES";
-            toolList[2] = "RENDERERS";
-            toolList[3] = "TOOLS";
-            toolList[4] = "REPORTS";
+            string[] requiredModels = new string[5];
+            requiredModels[0] = "MODELS";
+            requiredModels[1] = "WORKSPACES";
+            requiredModels[2] = "RENDERERS";
+            requiredModels[3] = "TOOLS";
+            requiredModels[4] = "REPORTS";
 
-            return toolList;
+            return requiredModels;
         }
 
         public virtual void BuildDataPacket(DataPacket d, DataObject o)
