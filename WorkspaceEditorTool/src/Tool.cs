@@ -734,20 +734,20 @@ namespace WorkspaceEditorTool
 
             XmlNode xmldecl = mdl.CreateXmlDeclaration("1.0", "UTF-8", null);
             mdl.AppendChild(xmldecl);
-            XmlNode rendereronde = mdl.CreateElement("RENDERER");
-            mdl.AppendChild(rendereronde);
+            XmlNode renderernode = mdl.CreateElement("RENDERER");
+            mdl.AppendChild(renderernode);
 
             attr = mdl.CreateAttribute("xmlns");
             attr.Value = "http://www.workspace-schemas.example/renderers";
-            rendereronde.Attributes.Append(attr);
+            renderernode.Attributes.Append(attr);
 
             if (def.Attributes["NAME"] != null)
-                rendereronde.Attributes.Append((XmlAttribute)mdl.ImportNode(def.Attributes["NAME"], false));
+                renderernode.Attributes.Append((XmlAttribute)mdl.ImportNode(def.Attributes["NAME"], false));
 
-            strBaseName = rendereronde.Attributes["NAME"].Value;
+            strBaseName = renderernode.Attributes["NAME"].Value;
 
             if (def.Attributes["LABEL"] != null)
-                rendereronde.Attributes.Append((XmlAttribute)mdl.ImportNode(def.Attributes["LABEL"], false));
+                renderernode.Attributes.Append((XmlAttribute)mdl.ImportNode(def.Attributes["LABEL"], false));
 
             // Store Renderer lib file
 
@@ -757,7 +757,7 @@ namespace WorkspaceEditorTool
                 strValue = RegisterFile("Renderers", strValue);
                 attr = mdl.CreateAttribute("PATH");
                 attr.Value = strValue;
-                rendereronde.Attributes.Append(attr);
+                renderernode.Attributes.Append(attr);
             }
 
             // Store Icon file
@@ -768,14 +768,14 @@ namespace WorkspaceEditorTool
                 strValue = RegisterFile("Bitmaps", strValue);
                 attr = mdl.CreateAttribute("ICON");
                 attr.Value = strValue;
-                rendereronde.Attributes.Append(attr);
+                renderernode.Attributes.Append(attr);
             }
 
             // Copy descriptions
             if (def.Attributes["DESC"] != null)
             {
                 child = mdl.CreateElement("DESC");
-                rendereronde.AppendChild(child);
+                renderernode.AppendChild(child);
                 child.InnerText = def.Attributes["DESC"].Value;
             }
 
@@ -787,7 +787,7 @@ namespace WorkspaceEditorTool
                 foreach (XmlNode mode in modes)
                 {
                     child1 = mdl.CreateElement("MODE");
-                    rendereronde.AppendChild(child1);
+                    renderernode.AppendChild(child1);
 
                     CopyAttribute(mdl, child1, mode.Attributes["NAME"]);
                     CopyAttribute(mdl, child1, mode.Attributes["DESC"]);
