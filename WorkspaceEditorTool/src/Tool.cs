@@ -202,7 +202,7 @@ namespace WorkspaceEditorTool
 
         private void BuildChildrenForItem(XmlDocument mdl, XmlNode parent, XmlNode itm)
         {
-            XmlNodeList children = (XmlNodeList) itm.SelectNodes("CHILDREN/ITEM");
+            XmlNodeList children = itm.SelectNodes("CHILDREN/ITEM");
             if (children != null)
             {
                 foreach (XmlNode child in children)
@@ -210,7 +210,7 @@ namespace WorkspaceEditorTool
                     BuildItemForModel(mdl, parent, child);
                 }
             }
-            children = (XmlNodeList) itm.SelectNodes("CHILDREN/FOLDER");
+            children = itm.SelectNodes("CHILDREN/FOLDER");
             if (children != null)
             {
                 foreach (XmlNode child in children)
@@ -218,7 +218,7 @@ namespace WorkspaceEditorTool
                     BuildItemForModel(mdl, parent, child);
                 }
             }
-            children = (XmlNodeList) itm.SelectNodes("CHILDREN/SERIES");
+            children = itm.SelectNodes("CHILDREN/SERIES");
             if (children != null)
             {
                 foreach (XmlNode child in children)
@@ -226,7 +226,7 @@ namespace WorkspaceEditorTool
                     BuildItemForModel(mdl, parent, child);
                 }
             }
-            children = (XmlNodeList) itm.SelectNodes("CHILDREN/QUERY");
+            children = itm.SelectNodes("CHILDREN/QUERY");
             if (children != null)
             {
                 foreach (XmlNode child in children)
@@ -301,7 +301,7 @@ namespace WorkspaceEditorTool
             if ((new_node.Name == "ITEM") || (new_node.Name == "FOLDER") || (new_node.Name == "SERIES"))
             {
                 // Actions management
-                XmlNodeList acts = (XmlNodeList)itm.SelectNodes("ACTIONS/ACTION");
+                XmlNodeList acts = itm.SelectNodes("ACTIONS/ACTION");
                 if (acts != null)
                 {
                     foreach (XmlNode act in acts)
@@ -316,7 +316,7 @@ namespace WorkspaceEditorTool
 
                 // Triggers management
 
-                XmlNodeList trigs = (XmlNodeList)itm.SelectNodes("TRIGGERS/TRIG");
+                XmlNodeList trigs = itm.SelectNodes("TRIGGERS/TRIG");
                 if (trigs != null)
                 {
                     foreach (XmlNode trig in trigs)
@@ -334,7 +334,7 @@ namespace WorkspaceEditorTool
                 }
 
                 // Attributes 
-                XmlNodeList attrs = (XmlNodeList)itm.SelectNodes("ATTRIBUTES/*");
+                XmlNodeList attrs = itm.SelectNodes("ATTRIBUTES/*");
                 if (attrs != null)
                 {
                     foreach (XmlNode attr in attrs)
@@ -348,7 +348,7 @@ namespace WorkspaceEditorTool
 
                 // Inherits attributes, action and triggers
 
-                XmlNodeList inherits = (XmlNodeList)itm.SelectNodes("INHERITANCES/INHERITS");
+                XmlNodeList inherits = itm.SelectNodes("INHERITANCES/INHERITS");
                 if (inherits != null)
                 {
                     foreach (XmlNode inherit in inherits)
@@ -671,7 +671,7 @@ namespace WorkspaceEditorTool
 
             // copy actions one after one
 
-            XmlNodeList actions = (XmlNodeList)def.SelectNodes("ACTIONS/ACTION");
+            XmlNodeList actions = def.SelectNodes("ACTIONS/ACTION");
             if (actions != null)
             {
                 foreach (XmlNode action in actions)
@@ -734,20 +734,20 @@ namespace WorkspaceEditorTool
 
             XmlNode xmldecl = mdl.CreateXmlDeclaration("1.0", "UTF-8", null);
             mdl.AppendChild(xmldecl);
-            XmlNode rendereronde = mdl.CreateElement("RENDERER");
-            mdl.AppendChild(rendereronde);
+            XmlNode renderernode = mdl.CreateElement("RENDERER");
+            mdl.AppendChild(renderernode);
 
             attr = mdl.CreateAttribute("xmlns");
             attr.Value = "http://www.workspace-schemas.example/renderers";
-            rendereronde.Attributes.Append(attr);
+            renderernode.Attributes.Append(attr);
 
             if (def.Attributes["NAME"] != null)
-                rendereronde.Attributes.Append((XmlAttribute)mdl.ImportNode(def.Attributes["NAME"], false));
+                renderernode.Attributes.Append((XmlAttribute)mdl.ImportNode(def.Attributes["NAME"], false));
 
-            strBaseName = rendereronde.Attributes["NAME"].Value;
+            strBaseName = renderernode.Attributes["NAME"].Value;
 
             if (def.Attributes["LABEL"] != null)
-                rendereronde.Attributes.Append((XmlAttribute)mdl.ImportNode(def.Attributes["LABEL"], false));
+                renderernode.Attributes.Append((XmlAttribute)mdl.ImportNode(def.Attributes["LABEL"], false));
 
             // Store Renderer lib file
 
@@ -757,7 +757,7 @@ namespace WorkspaceEditorTool
                 strValue = RegisterFile("Renderers", strValue);
                 attr = mdl.CreateAttribute("PATH");
                 attr.Value = strValue;
-                rendereronde.Attributes.Append(attr);
+                renderernode.Attributes.Append(attr);
             }
 
             // Store Icon file
@@ -768,26 +768,26 @@ namespace WorkspaceEditorTool
                 strValue = RegisterFile("Bitmaps", strValue);
                 attr = mdl.CreateAttribute("ICON");
                 attr.Value = strValue;
-                rendereronde.Attributes.Append(attr);
+                renderernode.Attributes.Append(attr);
             }
 
             // Copy descriptions
             if (def.Attributes["DESC"] != null)
             {
                 child = mdl.CreateElement("DESC");
-                rendereronde.AppendChild(child);
+                renderernode.AppendChild(child);
                 child.InnerText = def.Attributes["DESC"].Value;
             }
 
             // copy modes one after one
 
-            XmlNodeList modes = (XmlNodeList)def.SelectNodes("MODES/MODE");
+            XmlNodeList modes = def.SelectNodes("MODES/MODE");
             if (modes != null)
             {
                 foreach (XmlNode mode in modes)
                 {
                     child1 = mdl.CreateElement("MODE");
-                    rendereronde.AppendChild(child1);
+                    renderernode.AppendChild(child1);
 
                     CopyAttribute(mdl, child1, mode.Attributes["NAME"]);
                     CopyAttribute(mdl, child1, mode.Attributes["DESC"]);
@@ -884,14 +884,14 @@ namespace WorkspaceEditorTool
 
         public virtual string[] Init(IWorkspace wrk, ILogbookWriter log)
         {
-            string[] toolList = new string[5];
-            toolList[0] = "MODELS";
-            toolList[1] = "WORKSPACES";
-            toolList[2] = "RENDERERS";
-            toolList[3] = "TOOLS";
-            toolList[4] = "REPORTS";
+            string[] requiredModels = new string[5];
+            requiredModels[0] = "MODELS";
+            requiredModels[1] = "WORKSPACES";
+            requiredModels[2] = "RENDERERS";
+            requiredModels[3] = "TOOLS";
+            requiredModels[4] = "REPORTS";
 
-            return toolList;
+            return requiredModels;
         }
 
         public virtual void BuildDataPacket(DataPacket d, DataObject o)
@@ -1018,7 +1018,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up tools...");
-            nodes = (XmlNodeList)root.SelectNodes(".//TOOL");
+            nodes = root.SelectNodes(".//TOOL");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)
@@ -1029,7 +1029,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up renderers...");
-            nodes = (XmlNodeList)root.SelectNodes(".//RENDERER");
+            nodes = root.SelectNodes(".//RENDERER");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)
@@ -1040,7 +1040,7 @@ namespace WorkspaceEditorTool
             Context.Log.WriteInfo("Done");
 
             Context.Log.WriteInfo("Setting up type handlers...");
-            nodes = (XmlNodeList)root.SelectNodes(".//TYPEHANDLER");
+            nodes = root.SelectNodes(".//TYPEHANDLER");
             if (nodes != null)
             {
                 foreach (XmlNode node in nodes)

@@ -30,7 +30,7 @@ namespace tmwrkmgr
 
 		private bool CopyWorkspaceToRepository()
 		{
-			string[]str_ar=new string[]{"tools","renderers","models"};
+			string[]element_list_keys=new string[]{"tools","renderers","models"};
 
 			this.myContext.StartStep(1);
 
@@ -112,7 +112,7 @@ namespace tmwrkmgr
 			this.myContext.CompleteStep(4);
 
 			int step_num=5;
-			foreach(string s in str_ar)
+			foreach(string s in element_list_keys)
 			{
 				this.myContext.StartStep(step_num);
 				l=(ArrayList)this.file_lists[s];
@@ -187,42 +187,42 @@ namespace tmwrkmgr
 
 				this.file_lists=new Hashtable();
 
-				ArrayList la=new ArrayList();
-				this.file_lists["types"]=la;
+				ArrayList type_jobs=new ArrayList();
+				this.file_lists["types"]=type_jobs;
 
 				if (Directory.Exists(this.wrk.RootPath+"Types"))
 				{
-					string[]dirs=Directory.GetFiles(this.wrk.RootPath+"Types","*.dll");
-					for(int i=0;i<dirs.Length;i++)
+					string[]files=Directory.GetFiles(this.wrk.RootPath+"Types","*.dll");
+					for(int i=0;i<files.Length;i++)
 					{
-						string path=dirs[i];
+						string path=files[i];
 						fi=new FileInfo(path);
-						la.Add(new CopyJob(path,this.types_folder+fi.Name));
+						type_jobs.Add(new CopyJob(path,this.types_folder+fi.Name));
 					}
 				}
 
-				myContext.AddStep("Copying types to the repository",la.Count+1);
+				myContext.AddStep("Copying types to the repository",type_jobs.Count+1);
 
 				
-				ArrayList lb=new ArrayList();
-				this.file_lists["bitmaps"]=lb;
+				ArrayList bitmap_jobs=new ArrayList();
+				this.file_lists["bitmaps"]=bitmap_jobs;
 
 				if (Directory.Exists(this.wrk.RootPath+"Bitmaps"))
 				{
-					string[]dirs=Directory.GetFiles(this.wrk.RootPath+"Bitmaps","*.*");
-					for(int i=0;i<dirs.Length;i++)
+					string[]files=Directory.GetFiles(this.wrk.RootPath+"Bitmaps","*.*");
+					for(int i=0;i<files.Length;i++)
 					{
-						string path=dirs[i];
+						string path=files[i];
 						fi=new FileInfo(path);
-						lb.Add(new CopyJob(path,this.bmp_folder+fi.Name));
+						bitmap_jobs.Add(new CopyJob(path,this.bmp_folder+fi.Name));
 					}
 				}
 
-				myContext.AddStep("Copying bitmaps to the repository",lb.Count+1);
+				myContext.AddStep("Copying bitmaps to the repository",bitmap_jobs.Count+1);
 
 
-				ArrayList lc=new ArrayList();
-				this.file_lists["tools"]=lc;
+				ArrayList tool_elements=new ArrayList();
+				this.file_lists["tools"]=tool_elements;
 
 				foreach(ElementSelection sel in this.wrk.ToolsPath)
 				{
@@ -232,14 +232,14 @@ namespace tmwrkmgr
 					foreach(BaseWorkspaceElement el in ar)
 					{
 						if (!el.IsRepositoryElement)
-							lc.Add(el);
+							tool_elements.Add(el);
 					}
 				}
 
-				myContext.AddStep("Copying tools to the repository",lc.Count+1);
+				myContext.AddStep("Copying tools to the repository",tool_elements.Count+1);
 
-				ArrayList ld=new ArrayList();
-				this.file_lists["renderers"]=ld;
+				ArrayList renderer_elements=new ArrayList();
+				this.file_lists["renderers"]=renderer_elements;
 
 				foreach(ElementSelection sel in this.wrk.RenderersPath)
 				{
@@ -249,14 +249,14 @@ namespace tmwrkmgr
 					foreach(BaseWorkspaceElement el in ar)
 					{
 						if (!el.IsRepositoryElement)
-							ld.Add(el);
+							renderer_elements.Add(el);
 					}
 				}
 
-				myContext.AddStep("Copying renderers to the repository",ld.Count+1);
+				myContext.AddStep("Copying renderers to the repository",renderer_elements.Count+1);
 
-				ArrayList le=new ArrayList();
-				this.file_lists["models"]=le;
+				ArrayList model_elements=new ArrayList();
+				this.file_lists["models"]=model_elements;
 
 				foreach(ElementSelection sel in this.wrk.ModelsPath)
 				{
@@ -266,11 +266,11 @@ namespace tmwrkmgr
 					foreach(BaseWorkspaceElement el in ar)
 					{
 						if (!el.IsRepositoryElement)
-							le.Add(el);
+							model_elements.Add(el);
 					}
 				}
 
-				myContext.AddStep("Copying models to the repository",le.Count+1);
+				myContext.AddStep("Copying models to the repository",model_elements.Count+1);
 
 				return true;
 			}
@@ -279,9 +279,9 @@ namespace tmwrkmgr
 
 		private bool PrepareNewWorkspace()
 		{
-			int nb_steps=2;
-			int color_slides_nb=20;
-			int color_slides_step=1;
+			int min_duration=2;
+			int max_duration=20;
+			int duration_step=1;
 
 			this.myContext.AddStep("Creating default folders",5);
 
@@ -333,9 +333,9 @@ namespace tmwrkmgr
 			NumericInput p_spd=new NumericInput();
 			p_spd.Name="Duration (s)";
 			p_spd.Description="Duration of the splashscreen in seconds";
-			p_spd.MinValue=nb_steps;
-			p_spd.MaxValue=color_slides_nb;
-			p_spd.StepValue=color_slides_step;
+			p_spd.MinValue=min_duration;
+			p_spd.MaxValue=max_duration;
+			p_spd.StepValue=duration_step;
 			p_spd.ButtonCursor = NumericButtonCursor.Dot;
 			p_spd.ButtonDisplayType = NumericButtonType.Normal;
 			p_spd.Display = NumericDisplay.Slider;

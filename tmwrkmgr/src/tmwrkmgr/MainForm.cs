@@ -8,7 +8,7 @@ using Parameters;
 
 namespace tmwrkmgr
 {
-    public class dummy : Form
+    public class MainForm : Form
     {
         Tool my_tool;
         DataToolBox.Action act;
@@ -30,15 +30,15 @@ namespace tmwrkmgr
                 return;
             }
             Application.EnableVisualStyles();
-            dummy d = new dummy(args[0].ToUpper(), args[1]);
+            MainForm d = new MainForm(args[0].ToUpper(), args[1]);
             if (!d.operation_cancelled)
                 Application.Run(d);
             WorkspaceDef.SystemLogbook.Dispose();
         }
 
-        public dummy(string action, string path)
+        public MainForm(string action, string path)
         {
-            jc();
+            InitializeComponent();
             WorkspaceDef.StartSystemLogbook();
 
             my_tool = new Tool("RepositoryTool", Assembly.GetExecutingAssembly());
@@ -68,7 +68,7 @@ namespace tmwrkmgr
         {
             this.Close();
         }
-        private void jc()
+        private void InitializeComponent()
         {
             // the program's window is the progress window: this one stays out of sight
             this.ShowInTaskbar = false;
@@ -77,21 +77,21 @@ namespace tmwrkmgr
             this.Location = new System.Drawing.Point(-2000, -2000);
             this.Size = new System.Drawing.Size(1, 1);
         }
-        protected override void Dispose(bool d)
+        protected override void Dispose(bool disposing)
         {
-            if (d)
+            if (disposing)
             {
                 try
                 {
                 }
                 finally
                 {
-                    base.Dispose(d);
+                    base.Dispose(disposing);
                 }
             }
             else
             {
-                base.Dispose(d);
+                base.Dispose(disposing);
             }
         }
     }
