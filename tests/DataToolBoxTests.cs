@@ -9,7 +9,7 @@ using LogManager;
 using Parameters;
 using Xunit;
 
-// DataToolBox (001): a workspace folder opened and loaded through GeneralManager, as a program does.
+// DataToolBox: a workspace folder opened and loaded through GeneralManager, as a program does.
 public class DataToolBoxTests : IDisposable
 {
 	const string Granite = "3,LAB/Lab", Chalk = "4,LAB/Lab", BatchA = "6,LAB/Lab";

@@ -13,7 +13,7 @@ using ToolInterfaces;
 using Xunit;
 using static UserActions;
 
-// The workspace editor tool (012) and the ITEM and FOLDER type handlers (004, 005), plug-ins of
+// The workspace editor tool and the ITEM and FOLDER type handlers, plug-ins of
 // DataToolBox, in the example host over a copy of tests/data/plugins/workspace.
 public class PluginsTests : IDisposable
 {

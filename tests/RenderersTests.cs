@@ -18,7 +18,7 @@ using RendererInterfaces;
 using Xunit;
 using static UserActions;
 
-// The renderer plug-ins (007, 009) through the example that hosts them (examples/RendererHost).
+// The renderer plug-ins through the example that hosts them (examples/RendererHost).
 public class RenderersTests : IDisposable
 {
 	const string Readings = "1,WEATHEREX/WEATHER";

@@ -18,7 +18,7 @@ using PathSelector;
 using Xunit;
 using static UserActions;
 
-// The workspace manager program (010 tmwrkmgr) run as its Main joins it: MainForm, RepositoryTool through
+// The workspace manager program (tmwrkmgr) run as its Main joins it: MainForm, RepositoryTool through
 // DataToolBox's ActionProcess, the ActionWizard, on a repository registered as the user's.
 public class TmwrkmgrTests : IDisposable
 {
