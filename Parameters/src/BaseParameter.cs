@@ -355,7 +355,7 @@ public class BaseParameter : IParameter
 		}
 		else
 		{
-			((TextBoxBase)myField).BackColor = myColor;
+			myField.BackColor = myColor;
 		}
 	}
 
@@ -414,7 +414,7 @@ public class BaseParameter : IParameter
 	{
 		ResourceManager o = new ResourceManager("Parameters.Resources", Assembly.GetExecutingAssembly());
 		Label val = new Label();
-		val.Font = new Font(TypeFace, (float)Size, Style, GraphicsUnit.Point, (byte)0);
+		val.Font = new Font(TypeFace, Size, Style, GraphicsUnit.Point, (byte)0);
 		val.Text = myDescr;
 		val.AutoSize = false;
 		val.Padding = new Padding(4, 2, 4, 2);

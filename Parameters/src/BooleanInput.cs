@@ -455,7 +455,7 @@ namespace Parameters
 					float x =  (float) (w*0.7/tmp.Width) ;
 					float y =  (float) (h*0.7/tmp.Height);
 					
-					float c = (float) System.Math.Min((float) x, (float)y);
+					float c = System.Math.Min(x, y);
 					
 					// A factor below 1 draws a shrunken copy onto a new w×h bitmap; otherwise the
 					// image is returned as is, for example a 16×16 image with w = h = 40 (factor

@@ -140,7 +140,7 @@ namespace Parameters
 
 						byte[] res = {(byte)'#', hexa[r], hexa[g], hexa[b], hexa[Rd], hexa[rD], hexa[RD]};
 
-						return (new System.Text.ASCIIEncoding().GetString(res, 0, (int)7));
+						return (new System.Text.ASCIIEncoding().GetString(res, 0, 7));
 
 				}
           

@@ -81,7 +81,7 @@ namespace Parameters
 				if (i >= 0) {
 					// The cast truncates toward zero, so 1.9 steps forward one place and -1.9
 					// steps back one; from b in a,b,c that gives c and a.
-					i = (int)((double)distance) + i;			
+					i = (int)distance + i;			
 					// A step past either end, or an unknown start value, yields null.
 					if ((i >= 0) && (i < list.Count)) {
 						return (string)list[i];

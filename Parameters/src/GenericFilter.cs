@@ -24,11 +24,11 @@ namespace Parameters
 			int maxInt = Int32.MaxValue;
 			int stepInt = 1;
 			int rangeStartInt = 0;
-			Minimum = (decimal) minInt;
-			Maximum = (decimal) maxInt;
-			Step = (decimal) stepInt;
-			RangeStart = (decimal) rangeStartInt;
-			RangeEnd = (decimal) rangeStartInt;
+			Minimum = minInt;
+			Maximum = maxInt;
+			Step = stepInt;
+			RangeStart = rangeStartInt;
+			RangeEnd = rangeStartInt;
 		}
 	}
 

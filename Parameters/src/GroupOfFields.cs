@@ -70,7 +70,7 @@ namespace Parameters
 			Image img;
 			string s;
 			s = ss.Text;
-			img = (Image)ss.Icon;
+			img = ss.Icon;
 			ss.Text = btn.Text;
 			ss.Icon = btn.Image;
 			btn.Image = img;
@@ -140,7 +140,7 @@ namespace Parameters
 				PreviousState s = new PreviousState();
 				s.Text = "      " + myDescr;
 				s.Icon = (Image)rManager.GetObject("expand_arrow");
-				btn.Tag = (Object)s;
+				btn.Tag = s;
 
 				mainPanel.Controls.Add(btn,0,0);
 				mainPanel.Controls.Add(subPanel,0,1);
@@ -195,7 +195,7 @@ namespace Parameters
 				{
 					ctrl.Dock = dock;
 					ctrl.AutoSize = false;
-					ctrl.Tag = (Object)p;
+					ctrl.Tag = p;
 					idx = ParametersManager.CurrentTabIndex;
 					ParametersManager.CurrentTabIndex--;
 					ctrl.TabIndex = idx;

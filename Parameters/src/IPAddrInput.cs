@@ -60,7 +60,7 @@ namespace Parameters
 			for(int i=0;i<4;i++)
 			{
 				flds[i]=CreateField();
-				flds[i].Tag=(object)i;
+				flds[i].Tag=i;
 				int cnum=i*2;
 				pnl.Controls.Add(flds[i],cnum,0);
 				if(i<3)

@@ -83,7 +83,7 @@ namespace Parameters
 
 				Bitmap bitmap = new Bitmap(w, h);
 				Graphics gr = Graphics.FromImage(bitmap);
-				r = new RectangleF(0, 0, (float) w, (float) h);
+				r = new RectangleF(0, 0, w, h);
 				
 				if(gauge != GaugeType.GradientLinear)
 				{
@@ -93,16 +93,16 @@ namespace Parameters
 						if(is_horizontal)
 						{
 							float nw;
-							nw = (float) r.Width * redzone_angle / 270;
+							nw = r.Width * redzone_angle / 270;
 							gr.FillRectangle(normal_pen, 0, 0, nw, r.Height);
-							gr.FillRectangle(red_pen, nw, 0, (float)r.Width - nw, r.Height);
+							gr.FillRectangle(red_pen, nw, 0, r.Width - nw, r.Height);
 						}
 						else
 						{
 							float nh;
-							nh = (float) r.Height * redzone_angle / 270;
-							gr.FillRectangle(red_pen, 0, 0, r.Width, (float)r.Height - nh);
-							gr.FillRectangle(normal_pen, 0, (float)r.Height - nh, r.Width, r.Height);
+							nh = r.Height * redzone_angle / 270;
+							gr.FillRectangle(red_pen, 0, 0, r.Width, r.Height - nh);
+							gr.FillRectangle(normal_pen, 0, r.Height - nh, r.Width, r.Height);
 						}
 					}
 					else
@@ -386,16 +386,16 @@ namespace Parameters
 				decimal a;
 				decimal den;
 				decimal fact;
-				decimal wh = (decimal) deltaangle;
+				decimal wh = deltaangle;
 
 				a = (this.maxVal + this.minVal) / wh;
 				den = this.maxVal - a;
 				fact = (curVal - a) / den;
-				r = ((decimal) angle) * fact;
+				r = angle * fact;
 			}
 			else
 			{
-				r = (decimal) angleprecision;
+				r = angleprecision;
 			}
 
 			Graphics g = Graphics.FromImage(bmp);
@@ -434,7 +434,7 @@ namespace Parameters
 						Color cl = (ca[i].Length < 7) ? Color.White : ColorInput.HTMLToColor(ca[i]);	// too short for #RRGGBB: white, as ColorInput shows it
 						p = (int) step;
 						this.gaugeblend.Colors[p] = cl;
-						float fp = (float) (step / (float)(ca.Length - 1));
+						float fp = step / (ca.Length - 1);
 						this.gaugeblend.Positions[p] = fp;
 						step++;
 					}
@@ -478,9 +478,9 @@ namespace Parameters
 			int gp = 4;
 			if(is_horizontal)
 			{
-				decimal wh = (decimal) gp;
-				decimal hta = (decimal) this.gaugecursor.Width;
-				decimal left = (decimal) this.lineargauge.Width - hta - wh;
+				decimal wh = gp;
+				decimal hta = this.gaugecursor.Width;
+				decimal left = this.lineargauge.Width - hta - wh;
 				decimal ml = this.maxVal - this.minVal;
 				decimal val = v * ml / left;
 				decimal newval = this.minVal + val;
@@ -488,9 +488,9 @@ namespace Parameters
 			}
 			else
 			{
-				decimal wh = (decimal) gp;
-				decimal ht = (decimal) this.gaugecursor.Height;
-				decimal bottom = (decimal) this.lineargauge.Height - ht - wh;
+				decimal wh = gp;
+				decimal ht = this.gaugecursor.Height;
+				decimal bottom = this.lineargauge.Height - ht - wh;
 				decimal ml = this.maxVal - this.minVal;
 				decimal val = v * ml / bottom;
 				decimal newval = this.minVal + val;
@@ -531,7 +531,7 @@ namespace Parameters
 		{
 			if(rotate)
 			{
-				decimal th = (decimal) (e.Y - previousY) * step;
+				decimal th = (e.Y - previousY) * step;
 				decimal p = decimal.Truncate((curVal + th) / step) * step;
 				decimal c = decimal.Round(p, this.precision);
 				if(c >= this.minVal)
@@ -554,7 +554,7 @@ namespace Parameters
 
 		private void Rotary_RotatesWheel(object sender, MouseEventArgs e)
 		{
-			decimal th = (decimal) (e.Delta / SystemInformation.MouseWheelScrollDelta) * step;
+			decimal th = (e.Delta / SystemInformation.MouseWheelScrollDelta) * step;
 			decimal p = decimal.Truncate((curVal + th) / step) * step;
 			decimal c = decimal.Round(p, this.precision);
 			if(c >= this.minVal)
@@ -584,12 +584,12 @@ namespace Parameters
 
 			if(is_horizontal)
 			{
-				decimal X = (decimal) e.X;
+				decimal X = e.X;
 				ComputeVal(X);
 			}
 			else
 			{
-				decimal Y = (decimal) (lineargauge.Height - e.Y);
+				decimal Y = lineargauge.Height - e.Y;
 				ComputeVal(Y);
 			}
 
@@ -614,7 +614,7 @@ namespace Parameters
 				{
 					if((e.X >= 0) && (e.X <= lineargauge.Width))
 					{
-						decimal X = (decimal) e.X;
+						decimal X = e.X;
 						ComputeVal(X);
 					}
 					else
@@ -629,7 +629,7 @@ namespace Parameters
 				{
 					if((e.Y >= 0) && (e.Y <= lineargauge.Height))
 					{
-						decimal Y = (decimal) (lineargauge.Height - e.Y);
+						decimal Y = lineargauge.Height - e.Y;
 						ComputeVal(Y);
 					}
 					else
@@ -715,13 +715,13 @@ namespace Parameters
 
 			type_name = "NUM";
 			myDisplay = NumericDisplay.Field;
-			step = (decimal) step_def;
+			step = step_def;
 			precision = 0;
 			btn_type = NumericButtonType.Normal;
 			gauge = GaugeType.Linear;
 
-			minVal = (decimal) min_def;
-			maxVal = (decimal) max_def;
+			minVal = min_def;
+			maxVal = max_def;
 
 			my_hdl = new BitmapHandler(BitmapMaker);
 			btn_cursor_type = NumericButtonCursor.Dot;
@@ -763,8 +763,8 @@ namespace Parameters
 
 			updw.ValueChanged += new EventHandler(UpDwnValueChanged);
 			
-			decimal maxdefault = (decimal) max_def;
-			decimal mindefault = (decimal) min_def;
+			decimal maxdefault = max_def;
+			decimal mindefault = min_def;
 			updw.Minimum = mindefault;
 			updw.Maximum = maxdefault;
 			#endregion
@@ -924,7 +924,7 @@ namespace Parameters
 				int min_prec = 0, dp = 10, one = 1, two = 2;
 
 				step = value;
-				if(step > (decimal) min_prec)
+				if(step > min_prec)
 				{
 					updw.Increment = step;
 					decimal i = new decimal(1);
@@ -932,7 +932,7 @@ namespace Parameters
 					int p = 0;
 					while(step % i != 0)
 					{
-						decimal pw = (decimal) dp;
+						decimal pw = dp;
 						i = ip / pw;
 						ip = i;
 						p++;
@@ -941,14 +941,14 @@ namespace Parameters
 				}
 				else
 				{
-					decimal o = (decimal) one;
+					decimal o = one;
 					updw.Increment = o;
 				}
-				decimal v = (decimal) two;
+				decimal v = two;
 				decimal vs = updw.Increment * v;
 				updw.Accelerations.Add(new NumericUpDownAcceleration(3, vs));
 
-				decimal b = (decimal) dp;
+				decimal b = dp;
 				decimal bb = updw.Increment * b;
 				updw.Accelerations.Add(new NumericUpDownAcceleration(10, bb));
 				RefreshControl();
@@ -1049,7 +1049,7 @@ namespace Parameters
 					decimal diff;
 					diff = this.maxVal - this.minVal;
 					decimal delt = value - this.minVal;
-					decimal angle = ((decimal) nm) * delt / diff;
+					decimal angle = nm * delt / diff;
 					this.redzone_angle = (float) angle;
 				}
 				catch(Exception)
@@ -1366,7 +1366,7 @@ namespace Parameters
 		{
 			set
 			{
-				decimal g = (decimal) 0;
+				decimal g = 0;
 
 				this.PreviousValue = this.CurrentValue;
 				if(!string.IsNullOrEmpty(value))
@@ -1379,7 +1379,7 @@ namespace Parameters
 							{
 								value = value.Substring(2);
 							}
-							g = (decimal) int.Parse(value, NumberStyles.HexNumber);
+							g = int.Parse(value, NumberStyles.HexNumber);
 						}
 						else
 						{
