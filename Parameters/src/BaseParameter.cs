@@ -253,7 +253,7 @@ public class BaseParameter : IParameter
 			PreviousValue = myField.Text;
 			if (!string.IsNullOrEmpty(value))
 			{
-				string text2 = (InitValue = (myField.Text = value));
+				InitValue = myField.Text = value;
 			}
 			else
 			{
@@ -343,15 +343,14 @@ public class BaseParameter : IParameter
 
 	protected void CheckStatus()
 	{
-		bool undefined = (Undefined = string.IsNullOrEmpty(myField.Text));
+		Undefined = string.IsNullOrEmpty(myField.Text);
 		if (!Mandatory)
 		{
 			return;
 		}
-		if (undefined)
+		if (Undefined)
 		{
-			Color backColor = Color.FromKnownColor(KnownColor.Salmon);
-			myField.BackColor = backColor;
+			myField.BackColor = Color.FromKnownColor(KnownColor.Salmon);
 		}
 		else
 		{
@@ -368,18 +367,15 @@ public class BaseParameter : IParameter
 		IsReadOnly = false;
 		myOptions = new Hashtable();
 		myMenu = null;
-		Color color = (myColor = Color.FromKnownColor(KnownColor.Window));
+		myColor = Color.FromKnownColor(KnownColor.Window);
 		myType = DataToolTypes.CMN_String;
 		Tip = null;
 		type_name = "STR";
 		myField = new TextBox();
-		int counter = Counter;
-		Counter = Counter + 1;
-		string text2 = (myName = $"PARAM{counter}");
-		myField.Name = text2;
+		myName = $"PARAM{Counter++}";
+		myField.Name = myName;
 		myField.Multiline = false;
-		EventHandler value = Field_OnChange;
-		myField.Leave += value;
+		myField.Leave += Field_OnChange;
 		myField.Padding = new Padding(2);
 		myMaxNumberOfChars = 0;
 		myNumberOfLines = 1;
@@ -388,8 +384,7 @@ public class BaseParameter : IParameter
 	private void Field_OnChange(object sender, EventArgs e)
 	{
 		ParameterValueChangedEventArgs e2 = new ParameterValueChangedEventArgs(PreviousValue, myField.Text);
-		ParameterValueChangedEventHandler onValueChangedEvent = this.OnValueChanged;
-		onValueChangedEvent?.Invoke(this, e2);
+		this.OnValueChanged?.Invoke(this, e2);
 		PreviousValue = myField.Text;
 		CheckStatus();
 	}

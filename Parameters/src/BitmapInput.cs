@@ -87,8 +87,6 @@ namespace Parameters{
 			ResourceManager rm;
 			rm = new ResourceManager("Parameters.Resources",Assembly.GetExecutingAssembly());
 			EventHandler d = new EventHandler(DisplayClick); 
-			Point p; 
-			Color c; 
 			int xoff; 
 
 			type_name = "CMN_Bitmap"; 
@@ -109,8 +107,7 @@ namespace Parameters{
 			pic.Width  = 300; 
 			pic.Height = 300; 
 			pic.BorderStyle = BorderStyle.FixedSingle;
-			c = Color.White;
-			pic.BackColor = c; 
+			pic.BackColor = Color.White; 
 			pic.ErrorImage = (Image) rm.GetObject("nothing");
 			pic.InitialImage = pic.ErrorImage; 
 			pic.SizeMode = PictureBoxSizeMode.Zoom; 
@@ -121,8 +118,7 @@ namespace Parameters{
 			pnl.Controls.Add(pic,0,1); 
 			pnl.SetRowSpan(pic,2); 
 
-			p = new Point(0,0); 
-			myField.Location = p;
+			myField.Location = new Point(0,0);
 			myField.Dock  = DockStyle.Fill; 
 			myField.Leave += new EventHandler(FieldChanged);  
 
@@ -214,15 +210,12 @@ namespace Parameters{
 					{
 						try 
 						{
-							Color c; 
-							c = ColorInput.HTMLToColor((String) value["bgcolor"]); 
-							pic.BackColor = c; 
+							pic.BackColor = ColorInput.HTMLToColor((String) value["bgcolor"]); 
 
 						}
 						catch( System.ArgumentException  ) 
 						{	
-							Color c = Color.Transparent;  
-							pic.BackColor = c; 
+							pic.BackColor = Color.Transparent; 
 						}						
 					}
 
@@ -230,10 +223,8 @@ namespace Parameters{
 					{
 						try
 						{
-							Color c1; 
 							pic.BorderStyle = BorderStyle.FixedSingle; 
-							c1 = ColorInput.HTMLToColor((String)value["bordercolor"]);
-							pic.ForeColor = c1;
+							pic.ForeColor = ColorInput.HTMLToColor((String)value["bordercolor"]);
 									
 						}
 						catch(System.ArgumentException)
@@ -417,11 +408,10 @@ namespace Parameters{
 			}
 			set
 			{ 
-				bool t1 = true; 
 				if (dlg != null)
 					dlg.Dispose(); 
 				ForOut = value; 
-				if (value == t1) 
+				if (value) 
 				{ 
 					dlg = new SaveFileDialog(); 
 				} else { 

@@ -271,8 +271,7 @@ namespace Parameters
 				chk.Enabled = (!value);
 				// Both controls are enabled or disabled together; the getter reads only the
 				// checkbox.
-				byte tmp = (byte) ( (!value) ? 1 : 0);
-				pic.Enabled = (tmp !=0 );
+				pic.Enabled = !value;
 			}
 			get { return (!chk.Enabled); }
 		}

@@ -247,8 +247,7 @@ namespace Parameters
 								// other text is parsed and then rewritten by ColorToHTML, so the stored
 								// text always has the "#RRGGBB" form.
 								if(!string.IsNullOrEmpty(value) && value.Length >= 7) {
-										Color c = HTMLToColor(value);
-										lbl.BackColor = c;
+										lbl.BackColor = HTMLToColor(value);
 								} else  {
 										lbl.BackColor = Color.White;
 								}

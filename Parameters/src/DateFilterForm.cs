@@ -113,8 +113,7 @@ namespace Parameters
                 }
                 this.chkInverse.Checked = filter.Inverted;
                 this.chkWithBounds.Checked = filter.WithBounds;
-                decimal num = filter.NbLastDays;
-                this.fldLastDays.Value = num;
+                this.fldLastDays.Value = filter.NbLastDays;
                 this.dateStart.Value = filter.RangeStart;
                 this.dateEnd.Value = filter.RangeEnd;
                 flag = true;
@@ -517,10 +516,8 @@ namespace Parameters
                 this.myFilter.Mode = DateFilterMode.Deactivated;
             }
             this.myFilter.NbLastDays = (int) this.fldLastDays.Value;
-            DateTime value = this.dateStart.Value;
-            this.myFilter.RangeStart = value;
-            value = this.dateEnd.Value;
-            this.myFilter.RangeEnd = value;
+            this.myFilter.RangeStart = this.dateStart.Value;
+            this.myFilter.RangeEnd = this.dateEnd.Value;
             this.myFilter.WithBounds = this.chkWithBounds.Checked;
             this.myFilter.Inverted = this.chkInverse.Checked;
             base.Close();

@@ -36,13 +36,11 @@ namespace Parameters
 			this.dtpick.CustomFormat = "dd/MM/yyyy HH:mm:ss";
 			
 			
-				DateTime minD = DateTimePicker.MinimumDateTime;
-				this.dtpick.MinDate = minD;
+				this.dtpick.MinDate = DateTimePicker.MinimumDateTime;
 							
 			this.dtpick.Visible = true;
 
-			Size s = new Size(200,20);
-			dtpick.Size = s;
+			dtpick.Size = new Size(200,20);
 			
 			dtpick.ValueChanged+=new EventHandler(dateChanged);
 			
@@ -63,7 +61,7 @@ namespace Parameters
 		///	<value> The parameter value is the string representation of the value entered in the control </value>
 		public override String Value
 		{
-			get{DateTime date = this.dtpick.Value; return date.ToString();}
+			get{return this.dtpick.Value.ToString();}
 			set
 			{
 				DateTime date;
@@ -147,8 +145,7 @@ namespace Parameters
 			d.XmlDefinition = myDef;
 			d.DisplayOnly = IsReadOnly;
 			d.Mandatory = Mandatory;
-			DateTime current = this.dtpick.Value;
-			d.Value = current.ToString();
+			d.Value = this.dtpick.Value.ToString();
 			d.Undefined = Undefined;
 
 			String newName,newDescr,newHint;

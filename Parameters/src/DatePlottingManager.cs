@@ -87,9 +87,7 @@ namespace Parameters
 		///<summary>Implements <see cref="Parameters.IPlottingServices.GetZero" /> </summary>
 		public virtual String GetZero()
 		{
-			DateTime d = DateTime.Now;
-
-			return d.ToString();
+			return DateTime.Now.ToString();
 		}
 	}
 }

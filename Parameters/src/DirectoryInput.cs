@@ -38,7 +38,7 @@ namespace Parameters
 			pnl.Controls.Add(myField,0,0);
 			pnl.Controls.Add(btnBrowse,1,0);
 			pnl.AutoSize=false;pnl.Height=26;
-			Padding pad=new Padding(1);pnl.Padding=pad;
+			pnl.Padding=new Padding(1);
 		}
 		public bool ForOutput
 		{

@@ -38,8 +38,8 @@ namespace Parameters
 			pnl.ColumnStyles.Add(new ColumnStyle(SizeType.Percent,90.0f));
 			pnl.ColumnStyles.Add(new ColumnStyle(SizeType.AutoSize));
 			pnl.AutoSize=false;pnl.Height=26;
-			Padding pad=new Padding(1);pnl.Padding=pad;
-			Point loc;loc=new Point(0,0);myField.Location=loc;myField.Dock=DockStyle.Fill;
+			pnl.Padding=new Padding(1);
+			myField.Location=new Point(0,0);myField.Dock=DockStyle.Fill;
 			myFilters="All Files (*.*)|*.*";myDefExt="";ForOut=false;
 			dlg=new OpenFileDialog();dlg.Filter=myFilters;dlg.DefaultExt=myDefExt;dlg.FileName="";
 			btnBrowse.Text="...";btnBrowse.Click+=new EventHandler(BrowseClick);btnBrowse.Width=30;

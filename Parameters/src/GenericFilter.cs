@@ -20,15 +20,11 @@ namespace Parameters
 
 		public NumericFilterArgs()
 		{
-			int minInt = Int32.MinValue;
-			int maxInt = Int32.MaxValue;
-			int stepInt = 1;
-			int rangeStartInt = 0;
-			Minimum = minInt;
-			Maximum = maxInt;
-			Step = stepInt;
-			RangeStart = rangeStartInt;
-			RangeEnd = rangeStartInt;
+			Minimum = Int32.MinValue;
+			Maximum = Int32.MaxValue;
+			Step = 1;
+			RangeStart = 0;
+			RangeEnd = 0;
 		}
 	}
 

@@ -111,7 +111,6 @@ namespace Parameters
 			IParameter p;
 			Label lbl;
 			Control ctrl;
-			int idx;
 			DockStyle dock;
 			ResourceManager rManager;
 			Font boldFont = new Font("Arial", 8, FontStyle.Bold, GraphicsUnit.Point, 0);
@@ -179,8 +178,7 @@ namespace Parameters
 					lbl.Dock = dock;
 					if (p.IsMandatory)
 					{
-						Color whichColor = Color.Red;
-					    lbl.ForeColor = whichColor;
+						lbl.ForeColor = Color.Red;
 					}
 
 					if ((myTip != null) && (!String.IsNullOrEmpty(p.Hint)))
@@ -196,9 +194,7 @@ namespace Parameters
 					ctrl.Dock = dock;
 					ctrl.AutoSize = false;
 					ctrl.Tag = p;
-					idx = ParametersManager.CurrentTabIndex;
-					ParametersManager.CurrentTabIndex--;
-					ctrl.TabIndex = idx;
+					ctrl.TabIndex = ParametersManager.CurrentTabIndex--;
 					p.DisplayOnly = DisplayOnly;
 					fieldPanel.Controls.Add(ctrl);
 					
@@ -262,42 +258,31 @@ namespace Parameters
 		#region Constructors
 		public GroupOfFields() : base()
 		{
-			Label    lbl0 = new Label();
-			btn = lbl0;
-			lbl0.TextAlign = ContentAlignment.MiddleLeft;
+			btn = new Label();
+			btn.TextAlign = ContentAlignment.MiddleLeft;
 			btn.Click += new EventHandler(this.BtnClick);
 			btn.Dock = DockStyle.Fill;
-			Color blackColor = Color.Black;
-			btn.BackColor = blackColor;
-			Color whiteColor = System.Drawing.Color.White;
-			btn.ForeColor = whiteColor;
+			btn.BackColor = Color.Black;
+			btn.ForeColor = System.Drawing.Color.White;
 			btn.Font = new System.Drawing.Font("Arial", 7, FontStyle.Regular, GraphicsUnit.Point, 0);
 			btn.FlatStyle = FlatStyle.Flat;
-			Padding paddingX = new Padding(3);
-			btn.Padding = paddingX;
-			Padding marginX = new Padding(0);
-			btn.Margin = marginX;
+			btn.Padding = new Padding(3);
+			btn.Margin = new Padding(0);
 			
-			TableLayoutPanel y = new TableLayoutPanel();
-			mainPanel = y;
-			y.ColumnCount = 1;
+			mainPanel = new TableLayoutPanel();
+			mainPanel.ColumnCount = 1;
 			mainPanel.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 			mainPanel.CellBorderStyle = TableLayoutPanelCellBorderStyle.None;
 			mainPanel.BorderStyle = BorderStyle.FixedSingle;
-			Padding marginY = new Padding(0);
-			mainPanel.Margin = marginY;
-			Padding paddingY = new Padding(0);
-			mainPanel.Padding = paddingY;
+			mainPanel.Margin = new Padding(0);
+			mainPanel.Padding = new Padding(0);
 			mainPanel.AutoSize = false;
 			mainPanel.AutoScroll = false;
 			mainPanel.GotFocus += new System.EventHandler(this.GotFocusHandler);
 
-			SplitContainer y1 = new SplitContainer();
-			subPanel = y1;
-			Padding marginZ = new Padding(0);
-			subPanel.Margin = marginZ;
-			Padding paddingZ = new Padding(1);
-			subPanel.Padding = paddingZ;
+			subPanel = new SplitContainer();
+			subPanel.Margin = new Padding(0);
+			subPanel.Padding = new Padding(1);
 			subPanel.BorderStyle = BorderStyle.None;
 			subPanel.Dock = DockStyle.Fill;
 
@@ -373,8 +358,7 @@ namespace Parameters
 					base.Options = value;
 					if (value["orientation"] != null)
 					{
-						bool b = ((string)value["orientation"] == "horizontal");
-						Horizontal = b;
+						Horizontal = ((string)value["orientation"] == "horizontal");
 						BuildControl();
 					}
 					if (value["expandable"] != null)

@@ -16,12 +16,8 @@ namespace Parameters
 		private NumericUpDown CreateField()
 		{
 			NumericUpDown fld = new NumericUpDown();
-			int max;max=255;
-			int min;min=0;
-			decimal daMax;daMax=max;
-			fld.Maximum=daMax;
-			decimal daMin;daMin=min;
-			fld.Minimum=daMin;
+			fld.Maximum=255;
+			fld.Minimum=0;
 			fld.Dock=DockStyle.Fill;
 			fld.ValueChanged+=new EventHandler(ValueChangeHandler);
 			fld.KeyPress+=new KeyPressEventHandler(KeyHandler);
@@ -44,8 +40,8 @@ namespace Parameters
 		public IPAddrInput()
 		{
 			pnl=new TableLayoutPanel();
-			Padding pad;pad=new Padding(0);pnl.Padding=pad;
-			Padding pad2;pad2=new Padding(0);pnl.Margin=pad2;
+			pnl.Padding=new Padding(0);
+			pnl.Margin=new Padding(0);
 			pnl.RowCount=1;pnl.ColumnCount=8;
 			pnl.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute,50.0f));
 			pnl.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute,2.0f));

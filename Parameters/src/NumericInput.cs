@@ -217,15 +217,13 @@ namespace Parameters
 			if(DisplayOnly)
 			{
 				myField.BorderStyle = BorderStyle.None;
-				Color ctl = Color.FromKnownColor(KnownColor.Control);
-				base.myField.BackColor = ctl; 
+				base.myField.BackColor = Color.FromKnownColor(KnownColor.Control);
 				pnl.Enabled = false;
 			}
 			else
 			{
 				myField.BorderStyle = BorderStyle.FixedSingle;
-				Color w = Color.White;
-				base.myField.BackColor = w; 
+				base.myField.BackColor = Color.White;
 				pnl.Enabled = true;
 			}
 
@@ -386,9 +384,8 @@ namespace Parameters
 				decimal a;
 				decimal den;
 				decimal fact;
-				decimal wh = deltaangle;
 
-				a = (this.maxVal + this.minVal) / wh;
+				a = (this.maxVal + this.minVal) / deltaangle;
 				den = this.maxVal - a;
 				fact = (curVal - a) / den;
 				r = angle * fact;
@@ -445,10 +442,8 @@ namespace Parameters
 		private void DrawCircularGauge()
 		{
 			// Creation du fond
-			Rectangle rcpie;
 			Graphics dc = Graphics.FromImage(this.img_bg);
-			Rectangle rc = new Rectangle(0, 0, this.img_bg.Width - 2, this.img_bg.Height - 2);
-			rcpie = rc;
+			Rectangle rcpie = new Rectangle(0, 0, this.img_bg.Width - 2, this.img_bg.Height - 2);
 
 			dc.SmoothingMode = SmoothingMode.AntiAlias;
 
@@ -468,8 +463,7 @@ namespace Parameters
 				dc.FillPie(this.normal_pen, rcpie, 135, 270);
 			}
 
-			Color v = Color.FromKnownColor(KnownColor.Control);
-			dc.FillPie(new SolidBrush(v), rcpie.Left + 10, rcpie.Top + 10, rcpie.Width - 20, rcpie.Height - 20, 0, 360);
+			dc.FillPie(new SolidBrush(Color.FromKnownColor(KnownColor.Control)), rcpie.Left + 10, rcpie.Top + 10, rcpie.Width - 20, rcpie.Height - 20, 0, 360);
 		}
 
 		#region Linear gauge techniques
@@ -483,8 +477,7 @@ namespace Parameters
 				decimal left = this.lineargauge.Width - hta - wh;
 				decimal ml = this.maxVal - this.minVal;
 				decimal val = v * ml / left;
-				decimal newval = this.minVal + val;
-				curVal = newval;
+				curVal = this.minVal + val;
 			}
 			else
 			{
@@ -493,16 +486,11 @@ namespace Parameters
 				decimal bottom = this.lineargauge.Height - ht - wh;
 				decimal ml = this.maxVal - this.minVal;
 				decimal val = v * ml / bottom;
-				decimal newval = this.minVal + val;
-				curVal = newval;
+				curVal = this.minVal + val;
 			}
 
-			decimal p, p1;
-
-			p = decimal.Truncate( curVal / step) * step;
-			curVal = p;
-			p1 = decimal.Round(curVal, this.precision);
-			curVal = p1;
+			curVal = decimal.Truncate( curVal / step) * step;
+			curVal = decimal.Round(curVal, this.precision);
 
 			if(curVal > this.maxVal)
 				curVal = this.maxVal;
@@ -584,13 +572,11 @@ namespace Parameters
 
 			if(is_horizontal)
 			{
-				decimal X = e.X;
-				ComputeVal(X);
+				ComputeVal(e.X);
 			}
 			else
 			{
-				decimal Y = lineargauge.Height - e.Y;
-				ComputeVal(Y);
+				ComputeVal(lineargauge.Height - e.Y);
 			}
 
 			BarRenderer(null, null);
@@ -614,8 +600,7 @@ namespace Parameters
 				{
 					if((e.X >= 0) && (e.X <= lineargauge.Width))
 					{
-						decimal X = e.X;
-						ComputeVal(X);
+						ComputeVal(e.X);
 					}
 					else
 					{
@@ -629,8 +614,7 @@ namespace Parameters
 				{
 					if((e.Y >= 0) && (e.Y <= lineargauge.Height))
 					{
-						decimal Y = lineargauge.Height - e.Y;
-						ComputeVal(Y);
+						ComputeVal(lineargauge.Height - e.Y);
 					}
 					else
 					{
@@ -664,8 +648,7 @@ namespace Parameters
 		/// </summary>
 		private void EnterFld(object sender, EventArgs e)
 		{
-			Color w = Color.White;
-			myField.BackColor = w;
+			myField.BackColor = Color.White;
 		}
 
 		private void BarValueChanged(object sender, EventArgs e)
@@ -742,10 +725,8 @@ namespace Parameters
 
 			lbl = new Label();
 			lbl.AutoSize = false;
-			Color c = Color.FromKnownColor(KnownColor.Window);
-			lbl.BackColor = c;
-			Color cf = Color.Black;
-			lbl.ForeColor = cf;
+			lbl.BackColor = Color.FromKnownColor(KnownColor.Window);
+			lbl.ForeColor = Color.Black;
 			lbl.BorderStyle = BorderStyle.FixedSingle;
 
 			#region Slider InitializeComponent
@@ -763,10 +744,8 @@ namespace Parameters
 
 			updw.ValueChanged += new EventHandler(UpDwnValueChanged);
 			
-			decimal maxdefault = max_def;
-			decimal mindefault = min_def;
-			updw.Minimum = mindefault;
-			updw.Maximum = maxdefault;
+			updw.Minimum = min_def;
+			updw.Maximum = max_def;
 			#endregion
 
 			#region Text field
@@ -778,8 +757,7 @@ namespace Parameters
 
 			#region Rotary
 			rotary = new PictureBox();
-			Color tp = Color.Transparent;
-			rotary.BackColor = tp;
+			rotary.BackColor = Color.Transparent;
 			rotary.BorderStyle = BorderStyle.None;
 			rotary.AutoSize	= false;
 			rotary.Width	= 48;
@@ -800,8 +778,7 @@ namespace Parameters
 
 			#region Gauge parts
 			lineargauge = new PictureBox();
-			Color tpa = Color.Transparent;
-			lineargauge.BackColor = tpa;
+			lineargauge.BackColor = Color.Transparent;
 			lineargauge.BorderStyle = BorderStyle.Fixed3D;
 			lineargauge.Dock = DockStyle.Fill;
 			lineargauge.SizeChanged += new EventHandler(BarRenderer);
@@ -812,30 +789,21 @@ namespace Parameters
 			verticalgaugecursor	= (Image) rm.GetObject("gauge_cursor_vert");
 
 			shadoweffect = new ColorBlend(4);
-			Color wht = Color.White;
-			shadoweffect.Colors[0] = wht;
-			Color nn = Color.Transparent;
-			shadoweffect.Colors[1] = nn;
-			Color nn2 = Color.Transparent;
-			shadoweffect.Colors[2] = nn2;
-			Color bk = Color.Black;
-			shadoweffect.Colors[3] = bk;
+			shadoweffect.Colors[0] = Color.White;
+			shadoweffect.Colors[1] = Color.Transparent;
+			shadoweffect.Colors[2] = Color.Transparent;
+			shadoweffect.Colors[3] = Color.Black;
 			shadoweffect.Positions[0] = 0.0F;
 			shadoweffect.Positions[1] = 0.5F;
 			shadoweffect.Positions[2] = 0.7F;
 			shadoweffect.Positions[3] = 1.0F;
 
-			Color Red = Color.Red;
-			red_pen = new SolidBrush(Red);
-			Color Green = Color.Green;
-			normal_pen = new SolidBrush(Green);
-			Color Black = Color.Black;
-			black_pen = new SolidBrush(Black);
-			Color White = Color.White;
-			white_pen = new SolidBrush(White);
+			red_pen = new SolidBrush(Color.Red);
+			normal_pen = new SolidBrush(Color.Green);
+			black_pen = new SolidBrush(Color.Black);
+			white_pen = new SolidBrush(Color.White);
 			
-			FontFamily familyf = new FontFamily("Arial");
-			myFont = new Font(familyf, 10f, FontStyle.Bold, GraphicsUnit.Pixel);
+			myFont = new Font(new FontFamily("Arial"), 10f, FontStyle.Bold, GraphicsUnit.Pixel);
 
 			GradientColors = "";
 
@@ -928,29 +896,21 @@ namespace Parameters
 				{
 					updw.Increment = step;
 					decimal i = new decimal(1);
-					decimal ip = i;
 					int p = 0;
 					while(step % i != 0)
 					{
-						decimal pw = dp;
-						i = ip / pw;
-						ip = i;
+						i = i / dp;
 						p++;
 					}
 					this.precision = p;
 				}
 				else
 				{
-					decimal o = one;
-					updw.Increment = o;
+					updw.Increment = one;
 				}
-				decimal v = two;
-				decimal vs = updw.Increment * v;
-				updw.Accelerations.Add(new NumericUpDownAcceleration(3, vs));
+				updw.Accelerations.Add(new NumericUpDownAcceleration(3, updw.Increment * two));
 
-				decimal b = dp;
-				decimal bb = updw.Increment * b;
-				updw.Accelerations.Add(new NumericUpDownAcceleration(10, bb));
+				updw.Accelerations.Add(new NumericUpDownAcceleration(10, updw.Increment * dp));
 				RefreshControl();
 			}
 			get
@@ -1121,10 +1081,8 @@ namespace Parameters
 				{
 					this.gradient_colors = "#00FF00|#FF0000";
 					gaugeblend = new ColorBlend(2);
-					Color c1 = Color.Green;
-					gaugeblend.Colors[0] = c1;
-					Color c2 = Color.Red;
-					gaugeblend.Colors[1] = c2;
+					gaugeblend.Colors[0] = Color.Green;
+					gaugeblend.Colors[1] = Color.Red;
 					gaugeblend.Positions[0] = 0.0F;
 					gaugeblend.Positions[1] = 1.0F;
 				}
@@ -1256,19 +1214,13 @@ namespace Parameters
 					}
 					if(value["withcursor"] != null)
 					{
-						bool by = ((string)value["withcursor"]).ToLower() == "yes";
-						show_cursor = by;
+						show_cursor = ((string)value["withcursor"]).ToLower() == "yes";
 						RefreshControl();
 					}
 
 					if(value["orientation"] != null)
 					{
-						int by;
-						if(((string)value["orientation"]).ToLower() == "horizontal")
-							by = 1;
-						else
-							by = 0;
-						is_horizontal = (by != 0);
+						is_horizontal = ((string)value["orientation"]).ToLower() == "horizontal";
 						RefreshControl();
 					}
 					if(value["height"] != null)
@@ -1332,9 +1284,7 @@ namespace Parameters
 						string sk = (string) value["redzone"];
 						try
 						{
-							decimal di;
-							di = decimal.Parse(sk, FormatInfo);
-							this.GaugeRedZone = di;
+							this.GaugeRedZone = decimal.Parse(sk, FormatInfo);
 						}
 						catch(FormatException)
 						{
@@ -1571,8 +1521,7 @@ namespace Parameters
 				{
 					if(item.Attributes[this.myName] != null)
 					{
-						string val = item.Attributes[this.myName].Value;
-						Value = val;
+						Value = item.Attributes[this.myName].Value;
 					}
 				}
 			}
