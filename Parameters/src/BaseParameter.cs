@@ -124,20 +124,20 @@ public class BaseParameter : IParameter
 			}
 			if (value["mandatory"] != null)
 			{
-				string text = (string)value["mandatory"];
-				Mandatory = text == "yes";
+				string mandatory = (string)value["mandatory"];
+				Mandatory = mandatory == "yes";
 			}
 			if (value["readonly"] != null)
 			{
-				string text2 = (string)value["readonly"];
-				DisplayOnly = text2 == "yes";
+				string readOnly = (string)value["readonly"];
+				DisplayOnly = readOnly == "yes";
 			}
 			if (value["lines"] != null)
 			{
-				string s = (string)value["lines"];
+				string lines = (string)value["lines"];
 				try
 				{
-					NumberOfLines = int.Parse(s);
+					NumberOfLines = int.Parse(lines);
 				}
 				catch (Exception)
 				{
@@ -146,10 +146,10 @@ public class BaseParameter : IParameter
 			}
 			if (value["length"] != null)
 			{
-				string s2 = (string)value["length"];
+				string length = (string)value["length"];
 				try
 				{
-					MaxNumberOfChars = int.Parse(s2);
+					MaxNumberOfChars = int.Parse(length);
 				}
 				catch (Exception)
 				{
@@ -174,9 +174,9 @@ public class BaseParameter : IParameter
 			}
 			if (value.Attributes["NAME"] != null)
 			{
-				string value2 = value.Attributes["NAME"].Value;
-				myName = value2;
-				myField.Name = value2;
+				string name = value.Attributes["NAME"].Value;
+				myName = name;
+				myField.Name = name;
 			}
 			if (value.Attributes["TYPE"] != null)
 			{
@@ -260,9 +260,9 @@ public class BaseParameter : IParameter
 				InitValue = "";
 				myField.Text = "";
 			}
-			string text4 = myField.Text;
-			CurrentValue = text4;
-			Undefined = string.IsNullOrEmpty(text4);
+			string text = myField.Text;
+			CurrentValue = text;
+			Undefined = string.IsNullOrEmpty(text);
 		}
 	}
 
@@ -383,8 +383,8 @@ public class BaseParameter : IParameter
 
 	private void Field_OnChange(object sender, EventArgs e)
 	{
-		ParameterValueChangedEventArgs e2 = new ParameterValueChangedEventArgs(PreviousValue, myField.Text);
-		this.OnValueChanged?.Invoke(this, e2);
+		ParameterValueChangedEventArgs args = new ParameterValueChangedEventArgs(PreviousValue, myField.Text);
+		this.OnValueChanged?.Invoke(this, args);
 		PreviousValue = myField.Text;
 		CheckStatus();
 	}
@@ -400,29 +400,29 @@ public class BaseParameter : IParameter
 		InitObject();
 	}
 
-	protected void raise_OnValueChanged(object value0, ParameterValueChangedEventArgs value1)
+	protected void raise_OnValueChanged(object sender, ParameterValueChangedEventArgs e)
 	{
-		this.OnValueChanged?.Invoke(value0, value1);
+		this.OnValueChanged?.Invoke(sender, e);
 	}
 
 	public virtual Control BuildLabel(string TypeFace, FontStyle Style, ushort Size)
 	{
-		ResourceManager o = new ResourceManager("Parameters.Resources", Assembly.GetExecutingAssembly());
-		Label val = new Label();
-		val.Font = new Font(TypeFace, Size, Style, GraphicsUnit.Point, (byte)0);
-		val.Text = myDescr;
-		val.AutoSize = false;
-		val.Padding = new Padding(4, 2, 4, 2);
+		ResourceManager rm = new ResourceManager("Parameters.Resources", Assembly.GetExecutingAssembly());
+		Label label = new Label();
+		label.Font = new Font(TypeFace, Size, Style, GraphicsUnit.Point, (byte)0);
+		label.Text = myDescr;
+		label.AutoSize = false;
+		label.Padding = new Padding(4, 2, 4, 2);
 		if (Mandatory)
 		{
-			val.BackgroundImage = (Image)o.GetObject("labelbgmandatory");
+			label.BackgroundImage = (Image)rm.GetObject("labelbgmandatory");
 		}
 		else
 		{
-			val.BackgroundImage = (Image)o.GetObject("labelbg");
+			label.BackgroundImage = (Image)rm.GetObject("labelbg");
 		}
-		val.BackgroundImageLayout = ImageLayout.Stretch;
-		return val;
+		label.BackgroundImageLayout = ImageLayout.Stretch;
+		return label;
 	}
 
 	public virtual string BuildHTMLString()

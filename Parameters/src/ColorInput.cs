@@ -69,11 +69,11 @@ namespace Parameters
 				static bool IsDark(Color col) {
 						int c = col.ToArgb();
 
-						byte	b = (byte)((c >> 20) & 0xF); // Red
+						byte	r = (byte)((c >> 20) & 0xF); // Red
 						byte	g = (byte)((c >> 12) & 0xF); // Green
-						byte  r = (byte)((c >> 4) & 0xF); // Blue
+						byte  b = (byte)((c >> 4) & 0xF); // Blue
 
-						return(b+g+r<20);
+						return(r+g+b<20);
 
 				}
 
@@ -131,14 +131,14 @@ namespace Parameters
 						// "#FF8000".
 						int colors = col.ToArgb() &0xFFFFFF;
 
-						byte r = (byte)((colors>>20) &0xF);
-						byte g = (byte)((colors>>16) &0xF);
-						byte b = (byte)((colors>>12) &0xF);
-						byte Rd = (byte)((colors>>8) &0xF);
-						byte rD = (byte)((colors>>4) &0xF);
-						byte RD = (byte)(colors &0xF);
+						byte rHigh = (byte)((colors>>20) &0xF);
+						byte rLow = (byte)((colors>>16) &0xF);
+						byte gHigh = (byte)((colors>>12) &0xF);
+						byte gLow = (byte)((colors>>8) &0xF);
+						byte bHigh = (byte)((colors>>4) &0xF);
+						byte bLow = (byte)(colors &0xF);
 
-						byte[] res = {(byte)'#', hexa[r], hexa[g], hexa[b], hexa[Rd], hexa[rD], hexa[RD]};
+						byte[] res = {(byte)'#', hexa[rHigh], hexa[rLow], hexa[gHigh], hexa[gLow], hexa[bHigh], hexa[bLow]};
 
 						return (new System.Text.ASCIIEncoding().GetString(res, 0, 7));
 
@@ -262,10 +262,10 @@ namespace Parameters
 								// gives 4+4+4 = 12, below 20, so the text turns white; "#FF8000"
 								// gives 15+8+0 = 23, so it stays black.
 								int argb = lbl.BackColor.ToArgb();
-								byte	b = (byte)((argb >> 20) & 0xF); // Red
+								byte	r = (byte)((argb >> 20) & 0xF); // Red
 								byte	g = (byte)((argb >> 12) & 0xF); // Green
-								byte  r = (byte)((argb >> 4) & 0xF); // Blue
-								if(b+g+r<20)
+								byte  b = (byte)((argb >> 4) & 0xF); // Blue
+								if(r+g+b<20)
 										lbl.ForeColor = Color.White;
 								else
 										lbl.ForeColor = Color.Black;

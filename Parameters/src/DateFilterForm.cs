@@ -40,7 +40,7 @@ namespace Parameters
 
         public DateFilterForm(DateFilterArgs filter)
         {
-            bool flag = false;
+            bool built = false;
             try
             {
                 this.InitializeComponent();
@@ -116,11 +116,11 @@ namespace Parameters
                 this.fldLastDays.Value = filter.NbLastDays;
                 this.dateStart.Value = filter.RangeStart;
                 this.dateEnd.Value = filter.RangeEnd;
-                flag = true;
+                built = true;
             }
             finally
             {
-                if (!flag)
+                if (!built)
                 {
                     base.Dispose(true);
                 }

@@ -195,12 +195,12 @@ namespace Parameters
 
 		private void RefreshControl()
 		{
-			bool eh = false;
+			bool gauge_without_limits = false;
 			bool single_field = true;
 
 			if((LimitsOn == false) && (myDisplay == NumericDisplay.Gauge))
 			{
-				eh = true;
+				gauge_without_limits = true;
 			}
 
 			pnl.Controls.Clear();
@@ -227,7 +227,7 @@ namespace Parameters
 				pnl.Enabled = true;
 			}
 
-			if(eh == false)
+			if(gauge_without_limits == false)
 			{
 				switch(this.myDisplay)
 				{
