@@ -271,8 +271,7 @@ namespace Parameters
 				chk.Enabled = (!value);
 				// Both controls are enabled or disabled together; the getter reads only the
 				// checkbox.
-				byte tmp = (byte) ( (!value) ? 1 : 0);
-				pic.Enabled = (tmp !=0 );
+				pic.Enabled = !value;
 			}
 			get { return (!chk.Enabled); }
 		}
@@ -455,7 +454,7 @@ namespace Parameters
 					float x =  (float) (w*0.7/tmp.Width) ;
 					float y =  (float) (h*0.7/tmp.Height);
 					
-					float c = (float) System.Math.Min((float) x, (float)y);
+					float c = System.Math.Min(x, y);
 					
 					// A factor below 1 draws a shrunken copy onto a new w×h bitmap; otherwise the
 					// image is returned as is, for example a 16×16 image with w = h = 40 (factor
