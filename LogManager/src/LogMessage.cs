@@ -104,10 +104,9 @@ namespace LogManager
             LoggedBy = null;
             ActionName = null;
             // DateTime.Now gives local time, not UTC.
-            DateTime now = DateTime.Now;
             // CaptureDate is typed ValueType, so the DateTime is boxed here, and readers must cast
             // it back to DateTime.
-            CaptureDate = now;
+            CaptureDate = DateTime.Now;
             ItemID = null;
         }
 
@@ -132,8 +131,7 @@ namespace LogManager
             Help = null;
             LoggedBy = null;
             ActionName = null;
-            DateTime now = DateTime.Now;
-            CaptureDate = now;
+            CaptureDate = DateTime.Now;
             ItemID = null;
             // Item is optional; when it is null or has no ID attribute, ItemID stays null.
             // Attributes is null for node kinds other than elements, so Item is expected to be an
@@ -168,8 +166,7 @@ namespace LogManager
            
             LoggedBy = null;
             ActionName = null;
-            DateTime now = DateTime.Now;
-            CaptureDate = now;
+            CaptureDate = DateTime.Now;
             ItemID = null;
             Displayed = false;
             if (Item != null)

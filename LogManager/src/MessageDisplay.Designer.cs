@@ -47,8 +47,7 @@ namespace LogManager
 		private void DisposeComponents()
 		{
 			global::System.ComponentModel.IContainer contact = this.components;
-			bool flag = contact != null;
-			if (flag)
+			if (contact != null)
 			{
 				contact.Dispose();
 			}
@@ -274,8 +273,7 @@ namespace LogManager
 		[global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
 		protected override void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			bool flag = disposing;
-			if (flag)
+			if (disposing)
 			{
 				try
 				{
