@@ -455,7 +455,7 @@ namespace LogManager
 						// Released first: its worker's last pass would otherwise Invoke on this
 						// thread while Dispose waits for that pass.
 						CurrentLogbook.ReleaseFromListView();
-						((IDisposable) CurrentLogbook).Dispose();
+						CurrentLogbook.Dispose();
 					}
 					// Focus leaves the page first: Mono fails to move it off a page being removed.
 					tabLogbooks.Focus();
