@@ -46,10 +46,10 @@ namespace LogManager
 
 		private void DisposeComponents()
 		{
-			global::System.ComponentModel.IContainer contact = this.components;
-			if (contact != null)
+			global::System.ComponentModel.IContainer container = this.components;
+			if (container != null)
 			{
-				contact.Dispose();
+				container.Dispose();
 			}
 		}
 
