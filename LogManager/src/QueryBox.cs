@@ -22,7 +22,7 @@ namespace LogManager
 		private System.Windows.Forms.Button btnCancel;
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.CheckBox chkSaveReply;
-		private System.Windows.Forms.Label textBox;
+		private System.Windows.Forms.Label MessageText;
 		string Help;
 
 		/// <summary>
@@ -63,7 +63,7 @@ namespace LogManager
 					}
 				}
 
-				textBox.Text = m.Text;
+				MessageText.Text = m.Text;
 				Help = m.Help;
 
 				if (!SaveReply)
@@ -111,7 +111,7 @@ namespace LogManager
 			this.btnOK = new System.Windows.Forms.Button();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.chkSaveReply = new System.Windows.Forms.CheckBox();
-			this.textBox = new System.Windows.Forms.Label();
+			this.MessageText = new System.Windows.Forms.Label();
 			( (System.ComponentModel.ISupportInitialize)(this.MessageIcon) ).BeginInit();
 			this.SuspendLayout();
 			// 
@@ -189,15 +189,15 @@ namespace LogManager
 			this.chkSaveReply.Text = "Save my reply and do not ask me this question again";
 			this.chkSaveReply.UseVisualStyleBackColor = true;
 			// 
-			// textBox
+			// MessageText
 			// 
-			this.textBox.Anchor = ( (System.Windows.Forms.AnchorStyles)( ( ( System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left )
+			this.MessageText.Anchor = ( (System.Windows.Forms.AnchorStyles)( ( ( System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left )
 						| System.Windows.Forms.AnchorStyles.Right ) ) );
-			this.textBox.Location = new System.Drawing.Point( 87, 12 );
-			this.textBox.Name = "textBox";
-			this.textBox.Size = new System.Drawing.Size( 354, 26 );
-			this.textBox.TabIndex = 7;
-			this.textBox.Text = "Message text";
+			this.MessageText.Location = new System.Drawing.Point( 87, 12 );
+			this.MessageText.Name = "MessageText";
+			this.MessageText.Size = new System.Drawing.Size( 354, 26 );
+			this.MessageText.TabIndex = 7;
+			this.MessageText.Text = "Message text";
 			// 
 			// QueryBox
 			// 
@@ -205,7 +205,7 @@ namespace LogManager
 			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
 			this.CancelButton = this.btnCancel;
 			this.ClientSize = new System.Drawing.Size( 453, 173 );
-			this.Controls.Add( this.textBox );
+			this.Controls.Add( this.MessageText );
 			this.Controls.Add( this.chkSaveReply );
 			this.Controls.Add( this.btnCancel );
 			this.Controls.Add( this.btnOK );
