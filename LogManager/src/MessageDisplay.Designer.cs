@@ -46,11 +46,10 @@ namespace LogManager
 
 		private void DisposeComponents()
 		{
-			global::System.ComponentModel.IContainer contact = this.components;
-			bool flag = contact != null;
-			if (flag)
+			global::System.ComponentModel.IContainer container = this.components;
+			if (container != null)
 			{
-				contact.Dispose();
+				container.Dispose();
 			}
 		}
 
@@ -274,8 +273,7 @@ namespace LogManager
 		[global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
 		protected override void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
 		{
-			bool flag = disposing;
-			if (flag)
+			if (disposing)
 			{
 				try
 				{
