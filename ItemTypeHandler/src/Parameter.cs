@@ -184,7 +184,7 @@ namespace ItemTypeHandler
             switch (lst.SelectedItems.Count)
             {
                 case 0:
-                    btnOpen.Enabled = multiselect ? false : (lst.Items.Count > 0 ? true : false);
+                    btnOpen.Enabled = multiselect ? false : lst.Items.Count > 0;
                     btnRemove.Enabled = multiselect ? false : true;
                     btnBrowse.Enabled = true;
                     break;

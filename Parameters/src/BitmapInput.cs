@@ -307,7 +307,7 @@ namespace Parameters{
 
 				if (!ForOut) 
 					pic.ImageLocation = value;  
-				Undefined = ((string.IsNullOrEmpty(value)) ? true : false);
+				Undefined = string.IsNullOrEmpty(value);
 				CurrentValue = Value;  
 			}
 		}

@@ -34,7 +34,7 @@ namespace tmwrkmgr
 
         public override bool IsUndefined
         {
-            get { return browser.TemplateSelections.Count == 0 ? true : false; }
+            get { return browser.TemplateSelections.Count == 0; }
         }
         public override DataToolTypes Type
         {
